@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Com.Evletro.Common.Efa.EvletroTicketing.ViewModels;
+
+namespace Com.Evletro.Common.Efa.EvletroTicketing
+{
+    public enum PurchasedFromValues
+    {
+        /// <summary>
+        /// Records where a ticket purchase was started from.
+        /// </summary>
+        List, Journeyplanner, Historical
+    }
+}

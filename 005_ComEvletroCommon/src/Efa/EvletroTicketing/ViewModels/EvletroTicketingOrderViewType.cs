@@ -1,0 +1,13 @@
+using Com.Evletro.Common.Efa.EvletroTicketing.Data;
+using Com.Evletro.Common.Helpers.ViewModels;
+
+namespace Com.Evletro.Common.Efa.EvletroTicketing.ViewModels
+{
+    public enum EvletroTicketingOrderViewType
+    {
+        /// <summary>
+        /// Row kinds shown in the order list.
+        /// </summary>
+        HeaderView, OrderView, BalanceView
+    };
+}

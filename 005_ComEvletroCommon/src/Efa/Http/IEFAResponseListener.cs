@@ -1,0 +1,15 @@
+using System;
+using Com.Evletro.Common.Http;
+using Com.Evletro.Common.Util.Helpers;
+
+namespace Com.Evletro.Common.Efa.Http
+{
+    public interface IEFAResponseListener
+    {
+        /// <summary>
+        /// Called for each object as soon as the parser produces it.
+        /// </summary>
+        void OnNewObjectParsed(AbstractEFAResponseHandler parser, Object newObject);
+        void OnParsingStarting();
+    }
+}

@@ -1,0 +1,38 @@
+using Com.Evletro.Common.Efa.Basic;
+using Com.Evletro.Common.Navigation.Observer;
+using Com.Evletro.Common.Navigation.Policies;
+using Com.Evletro.Common.Util;
+using Com.Evletro.Common.Util.Location;
+
+namespace Com.Evletro.Common.Navigation.Events
+{
+	public class UserKnowsBetterEventArgs : NavigationEventArgs
+	{
+
+		/// <summary>
+		/// The reason to abort the autmatted action
+		/// </summary>
+		public ManualConfirmationReason Reason { get; set; }
+		
+		/// <summary>
+		/// For how long to abort the autmatted action (in milliseconds)
+		/// </summary>
+		public long Delay { get; set; } = 60000;
+
+
+		public UserKnowsBetterEventArgs(NavigationObserver source) : base(source)
+		{
+
+		}
+
+		public override string ToString()
+		{
+			return base.ToString()
+				+ ": "
+				+ Reason.ToString()
+				+ " for " + Delay + "ms";
+		}
+
+	}
+
+}

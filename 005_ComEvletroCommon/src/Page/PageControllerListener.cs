@@ -1,0 +1,14 @@
+using Com.Evletro.Common.Commands;
+using Com.Evletro.Common.ViewModels;
+using Xamarin.Forms;
+
+namespace Com.Evletro.Common.Page
+{
+    /// <summary>
+    /// Receives commands raised by a PageController.
+    /// </summary>
+    public interface PageControllerListener
+    {
+        void OnCommandTriggered(PageController source, EvletroCommand cmd);
+    }
+}

@@ -1,0 +1,16 @@
+using System.Net.Http;
+using Com.Evletro.Common.Util.Web;
+
+namespace Com.Evletro.Common.Util
+{
+	/// <summary>
+	/// Each call returns a new HttpClient with its own handler; the caller owns and disposes it.
+	/// </summary>
+	public static class LoggingHttpClient
+	{
+		public static HttpClient Get(string logTag = null)
+		{
+			return new HttpClient(new LoggingHttpHandler(logTag));
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using Com.Evletro.Common.Commands;
+using Com.Evletro.Common.ViewModels;
+
+namespace Com.Evletro.Common.ViewModels
+{
+    /// <summary>
+    /// Receives commands raised by a view model.
+    /// </summary>
+    public interface ViewModelListener
+    {
+        void OnCommandTriggered(ViewModel source, EvletroCommand cmd);
+    }
+}

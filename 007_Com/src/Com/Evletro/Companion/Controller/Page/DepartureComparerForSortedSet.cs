@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using Com.Evletro.Common.Util;
+using Com.Evletro.Companion.ViewModels.Departures;
+
+namespace Com.Evletro.Companion.Controller.Page
+{
+    /// <summary>
+    /// Orders departures for a SortedSet: by the time chosen in config, then by line number; ties
+    /// are kept rather than merged.
+    /// </summary>
+    public class DepartureComparerForSortedSet : IComparer<DepartureViewModel>
+    {
+        public DepartureComparerForSortedSet()
+        {
+        }
+
+        public int Compare(DepartureViewModel x, DepartureViewModel y)
+        {
+            int compareValue;
+            // The config is read on every call, so the sort key can switch between realtime and
+            // planned time.
+            if (AppConfig.Instance.Departures_RealtimeDisplayConfig.TimeDisplayType == Config.TimeDisplayType.Realtime)
+            {
+                compareValue = x.Departure.RealtimeDepartureTime.CompareTo(y.Departure.RealtimeDepartureTime);
+            }
+            else
+            {
+                compareValue = x.Departure.PlannedDepartureTime.CompareTo(y.Departure.PlannedDepartureTime);
+            }
+            // Time is equal
+            if (compareValue == 0)
+            {
+                compareValue = x.Departure.Line.Number.CompareTo(y.Departure.Line.Number);
+            }
+            // Time and number are equal
+            if (compareValue == 0)
+            {
+                // SortedSet treats 0 as a duplicate and drops the entry, so distinct departures
+                // with equal time and line return -1 to keep both.
+                if (x.Equals(y))
+                {
+                    return compareValue;
+                }
+                else
+                {
+                    return -1;
+                }
+            }
+            return compareValue;
+        }
+    }
+}

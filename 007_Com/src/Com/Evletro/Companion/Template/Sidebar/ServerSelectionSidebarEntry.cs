@@ -1,0 +1,16 @@
+using Evletro.Companion.Template.Page;
+using Com.Evletro.Common.Util.AppConfig;
+
+namespace Com.Evletro.Companion.Template.Sidebar
+{
+    public class ServerSelectionSidebarEntry : SidebarMenuEntry
+    {
+        /// <summary>
+        /// Passes only key and page type; remaining base arguments keep their defaults.
+        /// </summary>
+        public ServerSelectionSidebarEntry() : base(SidebarMenuEntry.SERVERSELECTION, typeof(ServerSelectionPage))
+        {
+
+        }
+    }
+}

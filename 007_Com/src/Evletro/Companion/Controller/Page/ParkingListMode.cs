@@ -1,0 +1,18 @@
+namespace Evletro.Companion.Controller.Page
+{
+    /// <summary>
+    /// Parking list mode.
+    /// </summary>
+    public enum ParkingListMode
+    {
+        /// <summary>
+        /// Park and ride
+        /// </summary>
+        ParkAndRide,
+
+        /// <summary>
+        /// Bike and ride
+        /// </summary>
+        BikeAndRide
+    }
+}

@@ -46,6 +46,7 @@ using System.Text;
 using System.Linq;
 using AndroidX.Core.Content;
 using Com.Evletro.Common.Util.Basic;
+using Rectangle = Xamarin.Forms.Rectangle;
 
 namespace Com.Evletro.Companion.Droid
 {

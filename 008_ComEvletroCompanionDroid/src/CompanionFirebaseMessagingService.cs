@@ -8,7 +8,6 @@ using Com.Evletro.Common.Util;
 using Com.Evletro.Companion.Util.FileAccess;
 using Com.Evletro.Companion.Util;
 using LifecycleState = Com.Evletro.Common.Util.Lifecycle;
-using Com.Evletro.Companion.Droid.Notification;
 using Com.Evletro.Companion.Droid.Display.Util;
 using Firebase;
 using Android.Gms.Extensions;

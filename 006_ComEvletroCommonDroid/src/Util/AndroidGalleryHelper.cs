@@ -20,7 +20,7 @@ namespace Com.Evletro.Common.Droid.Util
             Intent pickIntent = new Intent();
             pickIntent.SetType("image/*");
             pickIntent.SetAction(Intent.ActionGetContent);
-            activity.StartActivityForResult(Intent.CreateChooser(pickIntent, I18n.I18n.Get("IconSelectorView_OpenGallery")), PickImageId);
+            activity.StartActivityForResult(Intent.CreateChooser(pickIntent, Com.Evletro.Common.I18n.I18n.Get("IconSelectorView_OpenGallery")), PickImageId);
 
             activity.PickImageTaskCompletionSource = new TaskCompletionSource<Stream>();
             // The task yields null when the user cancels.

@@ -115,10 +115,10 @@ namespace Com.Evletro.Common.Droid.Util
                 {
                     MainThreadHelper.InvokeOnMainThread(() => {
                         AlertDialog.Builder builder = new AlertDialog.Builder(Xamarin.Forms.Forms.Context);
-                        builder.SetTitle(I18n.I18n.Get("Information"));
-                        builder.SetMessage(I18n.I18n.Get("PermissionDenied_Description_Notification"));
+                        builder.SetTitle(Com.Evletro.Common.I18n.I18n.Get("Information"));
+                        builder.SetMessage(Com.Evletro.Common.I18n.I18n.Get("PermissionDenied_Description_Notification"));
 
-                        builder.SetPositiveButton(I18n.I18n.Get("Ok"), delegate (object c, DialogClickEventArgs ev)
+                        builder.SetPositiveButton(Com.Evletro.Common.I18n.I18n.Get("Ok"), delegate (object c, DialogClickEventArgs ev)
                         {
                             return;
                         });

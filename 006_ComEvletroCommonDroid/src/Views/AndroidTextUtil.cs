@@ -4,6 +4,7 @@ using Android.Runtime;
 using Com.Evletro.Common.Views;
 using Xamarin.Forms;
 using Color = System.Drawing.Color;
+using Rect = Android.Graphics.Rect;
 
 namespace Com.Evletro.Common.Droid.Views
 {

@@ -96,7 +96,7 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
             {
                 // Diagonal from top-right to bottom-left: the first color fills the upper-left
                 // triangle, the second the lower-right one.
-                case EvletroRectangleDivided.SeperatorType.LeftToRightDesc:
+                case EvletroRectangleDivided.SeperatorType.ASCENDING:
                     {
                         Paint paint = new Paint
                         {
@@ -129,7 +129,7 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
                     }
                 // Diagonal from top-left to bottom-right: the first color fills the upper-right
                 // triangle, the second the lower-left one.
-                case EvletroRectangleDivided.SeperatorType.LeftToRightAsc:
+                case EvletroRectangleDivided.SeperatorType.DESCENDING:
                     {
                         Paint paint = new Paint
                         {
@@ -162,7 +162,7 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
                     }
                 // Horizontal split at mid height: first color on top, second below. With top 0 and
                 // bottom 40 the seam is at 20.
-                case EvletroRectangleDivided.SeperatorType.RightToLeftDesc:
+                case EvletroRectangleDivided.SeperatorType.HORIZONTAL:
                     {
                         Paint paint = new Paint
                         {
@@ -197,7 +197,7 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
                     }
                 // Vertical split at mid width: first color on the left, second on the right. With
                 // left 0 and right 60 the seam is at 30.
-                case EvletroRectangleDivided.SeperatorType.RightToLeftAsc:
+                case EvletroRectangleDivided.SeperatorType.VERTICAL:
                     {
                         Paint paint = new Paint
                         {

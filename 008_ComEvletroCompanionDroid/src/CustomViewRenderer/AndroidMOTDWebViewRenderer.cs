@@ -11,6 +11,8 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Object = Java.Lang.Object;
+using WebView = Xamarin.Forms.WebView;
+using LayerType = Android.Views.LayerType;
 
 [assembly: ExportRenderer(typeof(MessageOfTheDayWebView), typeof(AndroidMOTDWebViewRenderer))]
 namespace Com.Evletro.Companion.Droid.CustomViewRenderer

@@ -8,7 +8,7 @@ using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.Efa.Basic;
 using System;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.Keys;
+using static Com.Evletro.Common.Util.Keys;
 using Com.Evletro.Common.I18n;
 using static Com.Evletro.Common.Navigation.NavigationController;
 

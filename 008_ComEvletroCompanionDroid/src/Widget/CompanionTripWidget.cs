@@ -10,7 +10,7 @@ using Com.Evletro.Common.Http;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.AppConfig;
+using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Companion.Droid.Widget.TripWidget;
 using System;

@@ -18,7 +18,7 @@ namespace Com.Evletro.Common.Droid.Common.ViewRenderers
     /// Feeds raw Android touch and generic-motion events to gesture detectors that forward taps,
     /// pans, flings and pinch zoom to the shared EvletroSkiaMapView.
     /// </summary>
-    public class AndroidEvletroSkiaMapViewRenderer : ViewRenderer
+    public class AndroidEvletroSkiaMapViewRenderer : Xamarin.Forms.Platform.Android.ViewRenderer
     {
 
         private TouchListener _touchListener;

@@ -7,7 +7,6 @@ using Com.Evletro.Common.Droid.Common.ViewRenderers;
 using Com.Evletro.Common.TextHelper;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Xamarin.Forms.Platform.Android.FastRenderers;
 
 [assembly: ExportRenderer(typeof(EvletroLabel), typeof(AndroidLabelRenderer))]
 namespace Com.Evletro.Common.Droid.Common.ViewRenderers

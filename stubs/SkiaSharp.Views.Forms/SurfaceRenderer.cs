@@ -11,6 +11,7 @@ namespace SkiaSharp.Views.Forms
     {
         private readonly View _view;
         private readonly Action<SKSurface, SKImageInfo> _paint;
+        private readonly object _lock = new object();
         private bool _pending;
 
         public SurfaceRenderer(View view, Action<SKSurface, SKImageInfo> paint)
@@ -35,7 +36,7 @@ namespace SkiaSharp.Views.Forms
                 Draw();
                 return;
             }
-            lock (this)
+            lock (_lock)
             {
                 if (_pending)
                 {
@@ -48,7 +49,7 @@ namespace SkiaSharp.Views.Forms
 
         private void Draw()
         {
-            lock (this)
+            lock (_lock)
             {
                 _pending = false;
             }

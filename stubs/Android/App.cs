@@ -38,7 +38,13 @@ namespace Android.App
 			var entry = System.Reflection.Assembly.GetEntryAssembly()?.GetName();
 			packageName = (entry?.Name ?? "app").ToLowerInvariant();
 			VersionName = entry?.Version?.ToString(3) ?? "1.0.0";
-			DataRoot = System.Environment.GetEnvironmentVariable("ANDROID_DATA") ?? Path.Combine(AppContext.BaseDirectory, "android-data");
+			var data = System.Environment.GetEnvironmentVariable("EVLETRO_DATA_DIR");
+			if (string.IsNullOrEmpty(data))
+			{
+				var local = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+				data = Path.Combine(string.IsNullOrEmpty(local) ? Path.GetTempPath() : local, "evletro");
+			}
+			DataRoot = Path.Combine(data, "android");
 			AssetsDir = Path.Combine(AppContext.BaseDirectory, "Assets");
 		}
 
@@ -48,7 +54,8 @@ namespace Android.App
 		public string ManifestPackage { get => packageName; set => packageName = value; }
 		public string VersionName { get; set; }
 		public int VersionCode { get; set; } = 1;
-		/// <summary>Root of the device's storage: $ANDROID_DATA, else "android-data" beside the program.</summary>
+		/// <summary>Root of the device's storage: "android" in the stand-in devices' data folder,
+		/// $EVLETRO_DATA_DIR (default ~/.local/share/evletro), as Xamarin.Essentials' stand-in uses.</summary>
 		public string DataRoot { get; set; }
 		public string DataDir => Path.Combine(DataRoot, "data", PackageName);
 		public string StorageDir => Path.Combine(DataRoot, "storage");

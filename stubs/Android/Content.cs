@@ -458,21 +458,25 @@ namespace Android.OS
 
 	public enum BuildVersionCodes { Lollipop = 21, M = 23, O = 26, Q = 29, R = 30 }
 
-	/// <summary>The device's build, as a phone reports it; the host may set other values.</summary>
+	/// <summary>The device's build: this machine, with the settings Xamarin.Essentials' stand-in reads
+	/// (EVLETRO_DEVICE_MODEL, EVLETRO_DEVICE_MANUFACTURER, EVLETRO_DEVICE_OS_VERSION, default 14).</summary>
 	public class Build : Java.Lang.Object
 	{
-		public static string Brand { get; set; } = "evletro";
-		public static string Device { get; set; } = "headless";
-		public static string Fingerprint { get; set; } = "evletro/headless/headless:11/RQ3A/1:user/release-keys";
-		public static string Manufacturer { get; set; } = "Evletro";
-		public static string Model { get; set; } = "Headless";
-		public static string Product { get; set; } = "headless";
+		static string Setting(string name, string fallback) { var v = System.Environment.GetEnvironmentVariable(name); return string.IsNullOrEmpty(v) ? fallback : v; }
+
+		public static string Brand => Manufacturer;
+		public static string Device => Product;
+		public static string Manufacturer => Setting("EVLETRO_DEVICE_MANUFACTURER", System.Runtime.InteropServices.RuntimeInformation.OSDescription);
+		public static string Model => Setting("EVLETRO_DEVICE_MODEL", System.Environment.MachineName);
+		public static string Product => Model.ToLowerInvariant().Replace(' ', '_');
+		public static string Fingerprint => Brand + "/" + Product + "/" + Device + ":" + VERSION.Release + "/" + VERSION.Sdk + ":user/release-keys";
 
 		public class VERSION : Java.Lang.Object
 		{
-			public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.R;
+			static readonly Dictionary<int, int> apiLevels = new Dictionary<int, int> { [9] = 28, [10] = 29, [11] = 30, [12] = 31, [13] = 33, [14] = 34, [15] = 35 };
+			public static string Release => Setting("EVLETRO_DEVICE_OS_VERSION", "14");
+			public static BuildVersionCodes SdkInt => (BuildVersionCodes)(int.TryParse(Release.Split('.')[0], out var major) && apiLevels.TryGetValue(major, out var api) ? api : 34);
 			public static string Sdk => ((int)SdkInt).ToString();
-			public static string Release { get; set; } = "11";
 		}
 	}
 

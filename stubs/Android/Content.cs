@@ -94,6 +94,12 @@ namespace Android.Content
 		public bool HasAction(string action) => actions.Contains(action);
 	}
 
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class BroadcastReceiverAttribute : Attribute
+	{
+		public bool Enabled { get; set; }
+	}
+
 	public abstract class ContentProvider : Java.Lang.Object { }
 
 	public class ClipDescription : Java.Lang.Object

@@ -43,6 +43,24 @@ namespace Com.Evletro.Common.Droid.Views
         /// Picks a loader by source type. Any other source type gives null, and the image is then
         /// left unchanged.
         /// </summary>
+        /// <summary>
+        /// Turns the image upside down and back, by scaling its height to -1 and then to 1 again.
+        /// </summary>
+        public ScaledImage.FlipAnimationResult Flip()
+        {
+            var image = Element;
+            if (image == null)
+            {
+                return ScaledImage.FlipAnimationResult.Error;
+            }
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                await image.ScaleYTo(-1, 250);
+                await image.ScaleYTo(1, 250);
+            });
+            return ScaledImage.FlipAnimationResult.Done;
+        }
+
         async Task<Bitmap> GetImageFromImageSource(ImageSource imageSource)
         {
             IImageSourceHandler handler = null;

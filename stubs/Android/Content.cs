@@ -78,7 +78,6 @@ namespace Android.Content
 		public ComponentName(string packageName, string className) { PackageName = packageName; ClassName = className; }
 		public string PackageName { get; }
 		public string ClassName { get; }
-		public string FlattenToString() => PackageName + "/" + ClassName;
 	}
 
 	public abstract class BroadcastReceiver : Java.Lang.Object
@@ -90,7 +89,6 @@ namespace Android.Content
 	{
 		readonly List<string> actions = new List<string>();
 		public IntentFilter(string action) { actions.Add(action); }
-		public void AddAction(string action) => actions.Add(action);
 		public bool HasAction(string action) => actions.Contains(action);
 	}
 
@@ -197,7 +195,6 @@ namespace Android.Content
 		public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
 		public string GetStringExtra(string name) => extras?.GetString(name);
 		public int GetIntExtra(string name, int defaultValue) => extras?.Get(name) is int v ? v : defaultValue;
-		public bool GetBooleanExtra(string name, bool defaultValue) => extras?.Get(name) is bool v ? v : defaultValue;
 		public int[] GetIntArrayExtra(string name) => extras?.Get(name) as int[];
 
 		public static Intent CreateChooser(Intent target, string title) => new Intent(ActionChooser).Put(ExtraIntent, target).Put(ExtraTitle, title);
@@ -493,9 +490,7 @@ namespace Android.OS
 		public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
 		public bool ContainsKey(string key) => values.ContainsKey(key);
 		public ICollection<string> KeySet() => values.Keys;
-		public void PutString(string key, string value) => values[key] = value;
 		public string GetString(string key) => Get(key) as string ?? (Get(key) is ICharSequence cs ? cs.ToString() : null);
-		public int Size() => values.Count;
 	}
 
 	public class Environment : Java.Lang.Object
@@ -625,7 +620,6 @@ namespace Android.Database
 		int position = -1;
 
 		public MatrixCursor(string[] columnNames) { columns = columnNames; }
-		public void AddRow(object[] columnValues) => rows.Add(columnValues);
 		public int Count => rows.Count;
 		public void Close() { }
 		public int GetColumnIndex(string columnName) => Array.IndexOf(columns, columnName);

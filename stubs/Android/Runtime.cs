@@ -16,10 +16,8 @@ namespace Java.Interop
 
 	public struct JniObjectReference
 	{
-		public JniObjectReference(IntPtr handle, JniObjectReferenceType type = JniObjectReferenceType.Local) { Handle = handle; Type = type; }
+		public JniObjectReference(IntPtr handle, JniObjectReferenceType type = JniObjectReferenceType.Local) { Handle = handle; }
 		public IntPtr Handle { get; }
-		public JniObjectReferenceType Type { get; }
-		public bool IsValid => Handle != IntPtr.Zero;
 	}
 
 	public struct JniArgumentValue
@@ -27,15 +25,12 @@ namespace Java.Interop
 		readonly long value;
 		public JniArgumentValue(IntPtr value) { this.value = (long)value; }
 		public JniArgumentValue(bool value) { this.value = value ? 1 : 0; }
-		public JniArgumentValue(int value) { this.value = value; }
-		public JniArgumentValue(long value) { this.value = value; }
 		public override string ToString() => value.ToString();
 	}
 
 	public class JniType
 	{
-		public JniType(string name) { Name = name; PeerReference = new JniObjectReference(JniHandles.ClassHandle(name), JniObjectReferenceType.Global); }
-		public string Name { get; }
+		public JniType(string name) { PeerReference = new JniObjectReference(JniHandles.ClassHandle(name), JniObjectReferenceType.Global); }
 		public JniObjectReference PeerReference { get; }
 	}
 
@@ -45,7 +40,6 @@ namespace Java.Interop
 	{
 		public JniPeerMembers(string jniPeerTypeName, Type managedPeerType)
 		{
-			JniPeerTypeName = jniPeerTypeName;
 			ManagedPeerType = managedPeerType;
 			JniPeerType = new JniType(jniPeerTypeName);
 			InstanceMethods = new JniInstanceMethods();
@@ -54,7 +48,6 @@ namespace Java.Interop
 			StaticFields = new JniStaticFields(this);
 		}
 
-		public string JniPeerTypeName { get; }
 		public Type ManagedPeerType { get; }
 		public JniType JniPeerType { get; }
 		public JniInstanceMethods InstanceMethods { get; }
@@ -166,7 +159,6 @@ namespace Android.Runtime
 	{
 		readonly long value;
 		public JValue(IntPtr value) { this.value = (long)value; }
-		public JValue(int value) { this.value = value; }
 	}
 
 	public class XAPeerMembers : JniPeerMembers

@@ -73,14 +73,11 @@ namespace Android.Views
 		public Drawable Background { get; set; }
 		public string ContentDescription { get; set; }
 		public bool IsInEditMode => false;
-		public bool HasFocus { get; private set; }
 		public IBinder WindowToken => null;
 		public int Left { get; private set; }
 		public int Top { get; private set; }
 		public int Right { get; private set; }
 		public int Bottom { get; private set; }
-		public int Width => Right - Left;
-		public int Height => Bottom - Top;
 		public int MeasuredWidth { get; private set; }
 		public int MeasuredHeight { get; private set; }
 
@@ -108,8 +105,7 @@ namespace Android.Views
 		public virtual void SetLayerType(LayerType layerType, Paint paint) { }
 		public virtual void SetBackgroundColor(Color color) => Background = new ColorDrawable(color);
 		public virtual void SetBackgroundResource(int resid) => Background = resid == 0 ? null : new ResourceDrawable(resid);
-		public virtual void ClearFocus() => HasFocus = false;
-		public bool RequestFocus() => HasFocus = true;
+		public virtual void ClearFocus() { }
 
 		public void GetLocationOnScreen(int[] location)
 		{
@@ -138,8 +134,6 @@ namespace Android.Views
 		}
 
 		public virtual bool OnTouchEvent(MotionEvent e) => false;
-		public bool DispatchGenericMotionEvent(MotionEvent e) { var args = new GenericMotionEventArgs(true, e); GenericMotion?.Invoke(this, args); return GenericMotion != null && args.Handled; }
-		public bool DispatchDragEvent(DragEvent e) => dragListener?.OnDrag(this, e) ?? false;
 
 		/// <summary>A tap: the click handlers run.</summary>
 		public bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return Click != null; }

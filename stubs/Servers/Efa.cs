@@ -457,12 +457,15 @@ namespace Evletro.Stubs.Servers
         #endregion
 
         #region Coordinate search (§2.4) and park objects (§3.5)
-        /// <summary>A point as "x:y:MAP" (map name ignored: the stand-in works in WGS84).</summary>
+        /// <summary>A point as "x:y:MAP", in WGS84.</summary>
         static bool XY(string value, out double x, out double y)
         {
             x = y = 0;
             var p = value?.Split(':');
-            return p != null && p.Length >= 2 && double.TryParse(p[0], NumberStyles.Float, Network.Inv, out x) && double.TryParse(p[1], NumberStyles.Float, Network.Inv, out y);
+            if (p == null || p.Length < 2 || !double.TryParse(p[0], NumberStyles.Float, Network.Inv, out x) || !double.TryParse(p[1], NumberStyles.Float, Network.Inv, out y))
+                return false;
+            (x, y) = Network.ToWgs84(p.Length > 2 ? p[2] : null, x, y);
+            return true;
         }
 
         string Coord(Query q, bool parkingOnly)

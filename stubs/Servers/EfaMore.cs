@@ -114,13 +114,15 @@ namespace Evletro.Stubs.Servers
             var lineFilter = q["LineID"]?.Split('-');
             var mots = q["ModCode"]?.Split(',').Select(m => int.TryParse(m, out var v) ? v : -1).ToList();
             int minDelay = q.Int("MinDelaySeconds", int.MinValue);
-            double Coordinate(string key, double fallback)
-            {
-                if (!double.TryParse(q[key] ?? "", NumberStyles.Float, Network.Inv, out var v))
-                    return fallback;
-                return Math.Abs(v) > 180 ? v / 1e6 : v;
-            }
+            double Coordinate(string key, double fallback) => double.TryParse(q[key] ?? "", NumberStyles.Float, Network.Inv, out var v) ? v : fallback;
             double minX = Coordinate("MinX", -180), maxX = Coordinate("MaxX", 180), minY = Coordinate("MinY", -90), maxY = Coordinate("MaxY", 90);
+            // Values beyond degrees are map coordinates in metres (MRCV, y to the south).
+            if (new[] { minX, maxX, minY, maxY }.Any(v => Math.Abs(v) > 180))
+            {
+                var (ax, ay) = Network.ToWgs84("MRCV", minX, minY);
+                var (bx, by) = Network.ToWgs84("MRCV", maxX, maxY);
+                (minX, maxX, minY, maxY) = (Math.Min(ax, bx), Math.Max(ax, bx), Math.Min(ay, by), Math.Max(ay, by));
+            }
             foreach (var run in N.RunsOf(now.Date.AddDays(-1)).Concat(N.RunsOf(now.Date)))
             {
                 int delay = run.Realtime ? run.Delay : 0;

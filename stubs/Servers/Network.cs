@@ -263,6 +263,18 @@ namespace Evletro.Stubs.Servers
         /// <summary>Walking minutes for a straight-line distance (paths are a fifth longer than the line).</summary>
         public int WalkMinutes(double metres, double speed = 0) => (int)Math.Ceiling(metres * 1.2 / (speed > 0 ? speed : WalkMetresPerMinute));
 
+        /// <summary>
+        /// A coordinate of the given map system in WGS84 degrees: MRCV (spherical Mercator in
+        /// metres, y to the south) is converted, anything else is taken as WGS84.
+        /// </summary>
+        public static (double lon, double lat) ToWgs84(string map, double x, double y)
+        {
+            const double R = 6378137.0;
+            if (map == null || !map.StartsWith("MRCV", StringComparison.OrdinalIgnoreCase))
+                return (x, y);
+            return (x / R * 180 / Math.PI, (2 * Math.Atan(Math.Exp(-y / R)) - Math.PI / 2) * 180 / Math.PI);
+        }
+
         public static string Coord(double lon, double lat) => lon.ToString("0.00000", Inv) + "," + lat.ToString("0.00000", Inv);
 
         public static string Polyline(IEnumerable<Stop> stops) => string.Join(" ", stops.Select(s => Coord(s.Lon, s.Lat)));
@@ -320,6 +332,7 @@ namespace Evletro.Stubs.Servers
                 var parts = name.Split(':');
                 if (parts.Length < 3 || !double.TryParse(parts[1], NumberStyles.Float, Inv, out var x) || !double.TryParse(parts[2], NumberStyles.Float, Inv, out var y))
                     return null;
+                (x, y) = ToWgs84(parts.Length > 3 ? parts[3] : null, x, y);
                 var label = parts.Length > 4 && parts[4].Length > 0 ? parts[4] : null;
                 var nearest = StopsNear(x, y, 150).FirstOrDefault();
                 return new Location

@@ -1,7 +1,7 @@
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Template;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.AppConfig;
+using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Config;
 using Com.Evletro.Common.Util.Helpers;

@@ -14,7 +14,7 @@ using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Companion.Template.Page;
 using Com.Evletro.Common.Util.Helpers;
-using Com.Evletro.Common.Util.AppConfig;
+using static Com.Evletro.Common.Util.AppConfig;
 
 namespace Com.Evletro.Companion.Util
 {

@@ -16,7 +16,7 @@ using Com.Evletro.Common.Views;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Efa.Http.BookingOnDemand;
 using Evletro.Companion.EvletroProfile.Http;
-using Com.Evletro.Common.Util.AppConfig;
+using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Efa.Basic;
 
 namespace Com.Evletro.Companion.Controller.Page

@@ -2,7 +2,7 @@ using System;
 using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Efa.Http.ModeSharing;
 using Com.Evletro.Common.Http;
-using Com.Evletro.Common.ModeSharing.ModeSharingUtils;
+using static Com.Evletro.Common.ModeSharing.ModeSharingUtils;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;

@@ -17,7 +17,7 @@ using Com.Evletro.Common.Navigation.Views;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
-using Com.Evletro.Common.Util.Keys;
+using static Com.Evletro.Common.Util.Keys;
 using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.Util.Location.Providers;
 using Com.Evletro.Common.Views;

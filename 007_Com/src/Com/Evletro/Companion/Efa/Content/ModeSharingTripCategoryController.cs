@@ -1,5 +1,5 @@
 using Com.Evletro.Common.Efa.Content;
-using Com.Evletro.Common.Util.AppConfig;
+using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Util;
 
 namespace Com.Evletro.Companion.Efa.Content

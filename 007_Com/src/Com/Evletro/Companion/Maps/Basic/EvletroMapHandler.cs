@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Com.Evletro.Common.EventArguments;
 using Com.Evletro.Common.Views;
-using Com.Evletro.Common.Views.CustomSwipeGrid;
+using static Com.Evletro.Common.Views.CustomSwipeGrid;
 using Com.Evletro.Common.SelectViews;
 
 using Evletro.Companion.Efa.Views;

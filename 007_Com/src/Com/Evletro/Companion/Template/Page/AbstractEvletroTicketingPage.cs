@@ -1,6 +1,6 @@
 using Com.Evletro.Common.Efa.EvletroTicketing;
 using Com.Evletro.Common.Page;
-using Com.Evletro.Common.Util.Keys;
+using static Com.Evletro.Common.Util.Keys;
 using Com.Evletro.Common.Views;
 using Evletro.Companion.Template.Page;
 using System;

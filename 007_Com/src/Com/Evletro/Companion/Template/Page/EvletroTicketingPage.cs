@@ -21,7 +21,7 @@ using Com.Evletro.Common.ViewModels;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Common.Views.Utils;
 using Xamarin.Forms;
-using Com.Evletro.Common.I18n;
+using I18n = Com.Evletro.Common.I18n;
 using Evletro.Companion.Template.Page;
 
 namespace Com.Evletro.Companion.Template.Page

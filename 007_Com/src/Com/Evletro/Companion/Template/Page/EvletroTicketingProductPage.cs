@@ -9,6 +9,7 @@ using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.EvletroTicketing;
 using Com.Evletro.Companion.Controller.Page;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
+using I18n = Com.Evletro.Common.I18n;
 
 namespace Com.Evletro.Companion.Template.Page
 {

@@ -23,6 +23,7 @@ using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using LocationManager = Com.Evletro.Common.Util.Location.EvletroLocationManager;
+using RuntimePlatform = Xamarin.Forms.Device;
 
 namespace Com.Evletro.Companion.Template.Page
 {

@@ -14,7 +14,7 @@ using Com.Evletro.Companion.Util;
 using Com.Evletro.Common.DataImport;
 using Com.Evletro.Common.DataImport.ZoomTariffZones;
 using Com.Evletro.Common.Util.Basic;
-using Com.Evletro.Common.I18n;
+using I18n = Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util.Analytics;
 using Com.Evletro.Common.Analytics;
 using Com.Evletro.Common.Profile;

@@ -23,17 +23,17 @@ using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Maps.Skia;
 using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Companion.ViewModels.Trips;
-using Com.Evletro.Common.Views.CustomSwipeGrid;
+using static Com.Evletro.Common.Views.CustomSwipeGrid;
 using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Analytics;
 using Com.Evletro.Companion.Maps.Basic;
 using Com.Evletro.Companion.Efa.Views.Point;
 using Com.Evletro.Companion.Efa.Views.Trips;
-using Com.Evletro.Companion.Efa.Views.Trips.TripEventVisualizer;
+using static Com.Evletro.Companion.Efa.Views.Trips.TripEventVisualizer;
 using Com.Evletro.Common.Sharing.Trips;
 using Com.Evletro.Common.Util.Storage;
 using Com.Evletro.Common.Profile;
-using Com.Evletro.Common.Util.Keys;
+using static Com.Evletro.Common.Util.Keys;
 
 namespace Com.Evletro.Companion.Template.Page
 {

@@ -1,6 +1,6 @@
 using System;
 using Com.Evletro.Common.Page;
-using Com.Evletro.Common.I18n;
+using I18n = Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Companion.Controller.Page;
 using Xamarin.Forms;

@@ -8,7 +8,7 @@ using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
-using Com.Evletro.Common.Util.Keys;
+using static Com.Evletro.Common.Util.Keys;
 using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.Util.Location.Providers;
 using Com.Evletro.Common.Views;

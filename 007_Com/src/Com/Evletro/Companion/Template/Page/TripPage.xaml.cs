@@ -26,7 +26,7 @@ using Evletro.Companion.Template.Page;
 using Com.Evletro.Common.EvletroEventArgs;
 using Com.Evletro.Common.Util.Analytics;
 using Com.Evletro.Common.Analytics;
-using Com.Evletro.Common.I18n;
+using I18n = Com.Evletro.Common.I18n;
 
 namespace Com.Evletro.Companion.Template.Page
 {

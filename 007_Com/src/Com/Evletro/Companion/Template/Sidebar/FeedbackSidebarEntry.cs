@@ -1,4 +1,4 @@
-using Com.Evletro.Common.Util.AppConfig;
+using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;
 namespace Com.Evletro.Companion.Template.Sidebar

@@ -1,5 +1,5 @@
 using Evletro.Companion.Template.Page;
-using Com.Evletro.Common.Util.AppConfig;
+using static Com.Evletro.Common.Util.AppConfig;
 
 namespace Com.Evletro.Companion.Template.Sidebar
 {

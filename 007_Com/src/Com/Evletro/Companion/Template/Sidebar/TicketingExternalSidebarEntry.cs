@@ -1,5 +1,5 @@
 using Com.Evletro.Common.Page;
-using Com.Evletro.Common.Util.AppConfig;
+using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Util.Basic;
 
 namespace Com.Evletro.Companion.Template.Sidebar

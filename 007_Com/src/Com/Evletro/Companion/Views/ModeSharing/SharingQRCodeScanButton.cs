@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Com.Evletro.Common.Efa.Basic.Odv;
+using static Com.Evletro.Common.Efa.Basic.Odv;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Com.Evletro.Common.Efa.Basic.Odv;
+using static Com.Evletro.Common.Efa.Basic.Odv;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Efa.Views.Geometry;
 using Com.Evletro.Common.Extensions;

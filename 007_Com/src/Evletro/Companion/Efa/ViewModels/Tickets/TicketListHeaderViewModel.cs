@@ -24,7 +24,7 @@ namespace Evletro.Companion.Efa.ViewModels.Tickets
         /// taking a single Trip.
         /// </summary>
         public static Type TEMPLATE_TYPE = typeof(TicketListHeaderViewModel);
-		private Trip _trip;
+		protected Trip _trip;
 		private Layout<View> _motLayout;
 
 		public static TicketListHeaderViewModel CreateInstance(Trip trip)

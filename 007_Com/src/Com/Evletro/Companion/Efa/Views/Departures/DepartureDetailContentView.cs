@@ -5,7 +5,7 @@ using Com.Evletro.Common.Efa.Content;
 using Com.Evletro.Common.Efa.Realtime;
 using Com.Evletro.Common.Efa.Views.Geometry;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
+using I18n = Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Config;

@@ -7,7 +7,7 @@ using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.EvletroEventArgs;
-using Com.Evletro.Common.I18n;
+using I18n = Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Companion.Controller.Page;
 using Com.Evletro.Companion.Template.Page;

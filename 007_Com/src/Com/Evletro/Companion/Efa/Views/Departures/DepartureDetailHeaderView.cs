@@ -7,7 +7,7 @@ using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
-using Com.Evletro.Common.I18n;
+using I18n = Com.Evletro.Common.I18n;
 using Com.Evletro.Companion.Efa.Views.Point;
 using Com.Evletro.Companion.Template.Page;
 using Com.Evletro.Companion.ViewModels.Departures;

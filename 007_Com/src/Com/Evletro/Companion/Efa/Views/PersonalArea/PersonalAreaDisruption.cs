@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Common.Profile;
-using Com.Evletro.Common.I18n;
+using I18n = Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Extensions;

@@ -1,6 +1,6 @@
 using System;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Basic.Odv;
+using static Com.Evletro.Common.Efa.Basic.Odv;
 using Com.Evletro.Common.Efa.Realtime;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;

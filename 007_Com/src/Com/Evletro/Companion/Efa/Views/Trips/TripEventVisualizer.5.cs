@@ -1,7 +1,7 @@
 using System;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
+using I18n = Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Commands;
 using Com.Evletro.Common.Util.Helpers;

@@ -1,14 +1,11 @@
 using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Content;
-using Com.Evletro.Common.Efa.Request.Request;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.Mot;
 using Com.Evletro.Common.Views;
-using Com.Evletro.Companion.Controller.Localize;
 using Com.Evletro.Companion.Controller.Page;
 using Com.Evletro.Companion.View.Page;
 using Com.Evletro.Companion.Template.Page;

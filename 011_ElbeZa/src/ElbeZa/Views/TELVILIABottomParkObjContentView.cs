@@ -1,11 +1,7 @@
 using System;
 using Evletro.Companion;
-using Evletro.Companion.Efa.Content.TELVILIA;
-using Evletro.Companion.Efa.Content.TELVILIA.Parking;
 using Evletro.Companion.Efa.Views.Point;
-using Evletro.Companion.Page;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Content.Basic;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;

@@ -2,7 +2,6 @@ using System;
 
 using Evletro.Companion.Views;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Content.Basic;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;

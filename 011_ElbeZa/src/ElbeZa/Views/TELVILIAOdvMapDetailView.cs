@@ -1,11 +1,8 @@
-using Evletro.Companion.Content.Efa.Content;
-using Evletro.Companion.ViewModels.Landing;
 using Evletro.Companion.ViewModels.Parking;
 using Evletro.Companion.Views;
 using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Content.Basic;
 using Com.Evletro.Common.Util;
 using Evletro.Companion.Efa.Views.Point;
 

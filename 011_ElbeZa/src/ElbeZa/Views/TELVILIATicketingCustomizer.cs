@@ -2,7 +2,6 @@ using System.Linq;
  using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Content;
 using Com.Evletro.Common.Efa.Views;
-using Com.Evletro.Common.Efa.Views.Custom.UI;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;

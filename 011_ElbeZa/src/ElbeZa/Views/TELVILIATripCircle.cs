@@ -1,28 +1,21 @@
 using System;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Search;
 using Com.Evletro.Companion.Template.Page;
 using Com.Evletro.Common.Util.Helpers;
 using Xamarin.Forms;
-using Com.Evletro.Common.Search.Data;
 using Com.Evletro.Companion.Controller.Page;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Analytics;
 using Com.Evletro.Common.Analytics;
-using Com.Evletro.Companion.Controller.Common;
 using MCSearch = Com.Evletro.Common.Search.Search;
-using Com.Evletro.Common.Config;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.Util.Location.Providers;
 using Com.Evletro.Common.EventArguments;
-using Com.Evletro.Companion.Controller.Common.Search;
-using Com.Evletro.Common.Util.Location.EventArgs;
 using Com.Evletro.Companion.Views;
-using ElbeZa.Template.Page;
 using static Com.Evletro.Companion.Views.TripPageHeaderView;
 
 namespace ElbeZa.Views

@@ -12,7 +12,6 @@ using Com.Evletro.Companion.Controller.Page;
 using Com.Evletro.Companion.Template.Page;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Companion.Template.Component;
 using Com.Evletro.Common.Accessibility;
 
 namespace ElbeZa.Views {

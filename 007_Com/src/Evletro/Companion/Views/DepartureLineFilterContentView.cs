@@ -1,4 +1,3 @@
-using Com.Evletro.Common.Creator;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;

@@ -21,16 +21,11 @@ using Evletro.Companion.CloudMessaging.Model;
 using Com.Evletro.Common.I18n;
 using Evletro.Companion.Util;
 using Com.Evletro.Companion.Util;
-using Com.Evletro.Common.Util.Http;
-using Com.Evletro.Common.Util.RuntimePermissions;
-using Com.Evletro.Common.Util.Lists;
 using Evletro.Companion.CloudMessaging;
 using System.Threading.Tasks;
 using System;
 using Com.Evletro.Common.Sharing;
-using Com.Evletro.Common.Util.Help;
 using Com.Evletro.Common.Task;
-using Com.Evletro.Common.Hafas.Http;
 
 namespace Com.Evletro.Companion.Template
 {

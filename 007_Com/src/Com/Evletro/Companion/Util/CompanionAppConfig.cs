@@ -43,6 +43,9 @@ namespace Com.Evletro.Companion.Util
         // if false (default) each line will be display with there own line geoposition.
         public bool Departures_SpreadDeparturesOnStops = false;
 
+        // if true the departure page always asks for the stops near the chosen point, even when the point is a stop itself
+        public bool Departures_ForceNearbyStops = false;
+
         public CompanionNotificationServiceManager CompanionNotificationServiceManager = new CompanionNotificationServiceManager();
 
         //Companion_Notification_Profil_Internal_Version
@@ -53,6 +56,9 @@ namespace Com.Evletro.Companion.Util
 
         // PersonalAreaPage_DiruptionMessage show or hide
         public bool PersonalArea_ShowDisruptionMessage;
+
+        // shows the labels of the favourite points in the personal area in upper case
+        public bool PersonalArea_IsFavoriteOdvUppercase = false;
 
         // should the triplist show location labels
         public bool LinesPage_Show_History_Label = true;

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.I18n;
-using Com.Evletro.Common.NetworkProvider;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;

@@ -1,8 +1,6 @@
 using System;
-using Com.Evletro.Efa.Interfaces;
 using System.Collections.Concurrent;
 using Com.Evletro.Efa;
-using Com.Evletro.Companion.Models;
 
 namespace Com.Evletro.Companion.Views
 {

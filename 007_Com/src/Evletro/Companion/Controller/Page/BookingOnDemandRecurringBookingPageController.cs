@@ -5,7 +5,6 @@ using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.ViewModels;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Companion.Booking;
 using Evletro.Companion.ViewModels.Booking;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.ViewModels;
-using Evletro.Companion.ViewModels.Ticketing;
 
 namespace Evletro.Companion.Controller.Page
 {

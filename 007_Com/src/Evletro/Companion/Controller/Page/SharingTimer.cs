@@ -3,7 +3,6 @@ using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.Views;
 using Evletro.Companion.Util;
-using Evletro.Companion.Views.SubViews;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -3,7 +3,6 @@ using Com.Evletro.Common.Efa.EvletroTicketing.Data;
 using Com.Evletro.Common.Efa.EvletroTicketing.Requests;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
-using Com.Evletro.Common.Repository;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Companion.Template.Page;

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Enums;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;

@@ -5,7 +5,6 @@ using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.Log;
 using Com.Evletro.Common.Views;
 using Xamarin.Forms;
 

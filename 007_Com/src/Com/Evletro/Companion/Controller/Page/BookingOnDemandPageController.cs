@@ -10,7 +10,6 @@ using Com.Evletro.Common.ViewModels;
 using Com.Evletro.Common.Commands;
 using Evletro.Companion.EvletroProfile;
 using System.Collections.Specialized;
-using Com.Evletro.Common.Http.Error;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Common.I18n;

@@ -1,6 +1,5 @@
 using Com.Evletro.Common.Efa.Content;
 using Com.Evletro.Common.Http;
-using Com.Evletro.Common.Http.Error;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Util;

@@ -3,7 +3,6 @@ using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Efa.MobileCommunity.Basic;
 using Com.Evletro.Common.Efa.MobileCommunity.Http;
-using Com.Evletro.Companion.Controller.Http;
 
 namespace Com.Evletro.Companion.Controller.Page
 {

@@ -4,7 +4,6 @@ using Com.Evletro.Common.Http;
 using System.Collections.ObjectModel;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Http.Root;
 using Com.Evletro.Common.Efa.Http.ROP;
 using Com.Evletro.Common.Efa.Http.ServingLines;
 using Com.Evletro.Common.Efa.Http.LineStops;

@@ -1,11 +1,9 @@
 using Com.Evletro.Common.Commands;
-using Evletro.Companion.Page;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Evletro.Companion.Util;
 using Com.Evletro.Common.Efa.Http;
-using Com.Evletro.Common.Camera;
 
 namespace Com.Evletro.Companion.Controller.Page
 {

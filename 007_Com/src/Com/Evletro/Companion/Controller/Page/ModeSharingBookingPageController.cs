@@ -6,7 +6,6 @@ using static Com.Evletro.Common.ModeSharing.ModeSharingUtils;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;
-using Evletro.Companion.Page;
 using Evletro.Companion.Util;
 
 namespace Com.Evletro.Companion.Controller.Page

@@ -7,7 +7,6 @@ using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Content;
 using Com.Evletro.Common.Efa.Http;
 using Com.Evletro.Common.EventArguments;
-using Com.Evletro.Common.Finder.V30.Beans;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Navigation;

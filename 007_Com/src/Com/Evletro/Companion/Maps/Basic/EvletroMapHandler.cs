@@ -12,11 +12,9 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Http.AdditionalInformation;
 using Com.Evletro.Common.Efa.Http.Point;
 using Com.Evletro.Common.Efa.Http.StopSeq;
 using Com.Evletro.Common.Efa.MobileCommunity.Basic;
-using Com.Evletro.Common.Efa.Utils;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
@@ -33,7 +31,6 @@ using Com.Evletro.Common.UserEngagement;
 
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
-using Com.Evletro.Common.Util.Auth;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Util.Location;
 

@@ -1,17 +1,13 @@
 using System;
 using Com.Evletro.Common.Analytics;
 using Com.Evletro.Common.Efa.Content;
-using Com.Evletro.Common.Efa.Endpoint;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Analytics;
-using Com.Evletro.Common.Util.Events;
 using Com.Evletro.Common.Util.Helpers;
-using Com.Evletro.Common.Util.Interfaces;
-using Com.Evletro.Common.Util.Interfaces.ProblemManagement;
 using Com.Evletro.Common.Views.Effects;
 using Xamarin.Essentials;
 using Xamarin.Forms;

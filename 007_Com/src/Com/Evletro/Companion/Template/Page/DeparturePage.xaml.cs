@@ -26,11 +26,9 @@ using Com.Evletro.Common.Efa.Basic;
 using Evletro.Companion.Util;
 using Evletro.Companion.Template.Page;
 
-using Com.Evletro.Companion.Util.Accessibility;
 using Com.Evletro.Companion.Views;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;
-using Com.Evletro.Common.IO.Api;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Common.Views.Utils;

@@ -16,7 +16,6 @@ using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Common.Views.Utils;
 using Com.Evletro.Companion.Controller.Page;
-using Com.Evletro.Companion.Types;
 using Com.Evletro.Companion.Util;
 using Com.Evletro.Companion.Views;
 using Xamarin.Forms;

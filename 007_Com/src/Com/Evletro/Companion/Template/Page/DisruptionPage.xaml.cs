@@ -15,8 +15,6 @@ using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Common.Views.Utils;
 using Com.Evletro.Companion.Controller.Page;
-using Com.Evletro.Companion.Obj.Disruption;
-using Com.Evletro.Companion.Obj.MobileCommunity;
 using Evletro.Companion.Util;
 using Com.Evletro.Companion.ViewModels;
 using Com.Evletro.Companion.ViewModels.Disruption;

@@ -13,7 +13,6 @@ namespace Com.Evletro.Companion.Template.Page
 	using Com.Evletro.Common.Util.Basic;
 	using Com.Evletro.Common.Util.Helpers;
 	using Com.Evletro.Common.Views;
-	using Com.Evletro.Companion.Template.Views;
 	using global::Evletro.Companion.Template.Page;
 	using System;
 	using System.Collections.Generic;

@@ -11,7 +11,6 @@ using Com.Evletro.Common.Efa.EvletroTicketing.ViewModels;
 using Com.Evletro.Common.Efa.EvletroTicketing.Views;
 using Com.Evletro.Common.Efa.EvletroTicketing.Views.Products;
 using Com.Evletro.Common.Efa.Views;
-using Com.Evletro.Common.EfaWidgets.Templates;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Page;

@@ -1,25 +1,20 @@
 using System;
 using System.Collections.Generic;
-using Evletro.Common.Util;
 using System.Threading.Tasks;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Xamarin.Forms;
-using Com.Evletro.Common.InterMyFriends;
 using System.Linq;
 using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.Util.Location.Providers;
 using Com.Evletro.Common.UserEngagement;
 using Com.Evletro.Companion.Util;
-using Com.Evletro.Common.DataImport;
-using Com.Evletro.Common.DataImport.ZoomTariffZones;
 using Com.Evletro.Common.Util.Basic;
 using I18n = Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util.Analytics;
 using Com.Evletro.Common.Analytics;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Sharing;
-using Com.Evletro.Companion.Template.Page.Utils;
 
 namespace Com.Evletro.Companion.Template.Page
 {
@@ -437,9 +432,9 @@ namespace Com.Evletro.Companion.Template.Page
             }
         }
 
-        private void MasterPage_OnItemSelected(object sender, global::Evletro.Companion.Views.MasterPageItemView view)
+        private void MasterPage_OnItemSelected(object sender, MasterPageItemView view)
         {
-            AppConfig.SidebarMenuEntry entry = view.MasterPageItemViewModel.Entry;
+            AppConfig.SidebarMenuEntry entry = view.Entry;
             // Entries without a page type, such as external app or e-mail entries, skip the ticket
             // branch.
             if (entry.PageType != null && entry.PageType.Equals(typeof(TicketPage)) && Device.RuntimePlatform == Device.Android)

@@ -19,9 +19,9 @@ using Evletro.Companion.CloudMessaging;
 using Evletro.Companion.CloudMessaging.Model;
 using Evletro.Companion.Template.Page;
 using Com.Evletro.Companion.Template.Sidebar;
+using Com.Evletro.Companion.Util;
 using Com.Evletro.Companion.Efa.Views.PersonalArea;
 using Xamarin.Essentials;
-using Com.Evletro.Companion.Efa.Services.Model;
 
 namespace Com.Evletro.Companion.Template.Page
 {
@@ -101,7 +101,7 @@ namespace Com.Evletro.Companion.Template.Page
         async void MasterPageItemView_Tapped(object sender, EventArgs e)
         {
             MasterPageItemView view = (MasterPageItemView)sender;
-            Com.Evletro.Common.Util.AppConfig.SidebarMenuEntry entry = view.MasterPageItemViewModel.Entry;
+            Com.Evletro.Common.Util.AppConfig.SidebarMenuEntry entry = view.Entry;
             // The hint is awaited before any navigation, so it appears before the target page or
             // browser opens.
             await entry.ShowHintOnSelection();

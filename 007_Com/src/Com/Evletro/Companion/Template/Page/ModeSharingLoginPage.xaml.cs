@@ -1,12 +1,10 @@
 using Com.Evletro.Common.Commands;
-using Com.Evletro.Common.Controller;
 using Com.Evletro.Common.Efa.Http.ModeSharing;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.ModeSharing;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Web;
-using Com.Evletro.Common.Util.Windows;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Companion.Controller.Page;
 using Com.Evletro.Companion.Views.ModeSharing;

@@ -4,7 +4,6 @@ using Com.Evletro.Common.Util.Helpers;
 using System.Collections.Generic;
 using System;
 using Com.Evletro.Common.I18n;
-using Com.Evletro.Companion.Factories;
 using Com.Evletro.Common.ModeSharing.Basics;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Views;

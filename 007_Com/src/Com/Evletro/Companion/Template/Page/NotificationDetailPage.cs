@@ -17,7 +17,6 @@ using Xamarin.Forms;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.Views.Icons.Enum;
 
 namespace Com.Evletro.Companion.Template.Page
 {

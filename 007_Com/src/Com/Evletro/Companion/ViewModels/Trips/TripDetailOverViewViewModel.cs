@@ -4,7 +4,6 @@ using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.I18n;
-using Com.Evletro.Common.Models.Ticketing;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.ViewModels;
 using Xamarin.Forms;

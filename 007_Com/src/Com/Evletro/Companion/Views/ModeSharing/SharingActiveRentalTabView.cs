@@ -1,17 +1,10 @@
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Companion.ViewModels.ModeSharing;
-using Com.Evletro.Common.Settings;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Validator;
 using Com.Evletro.Common.Views;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
-using Com.Evletro.Common.Services;
-using Com.Evletro.Efa.ModeSharing.Core.DataAccessLayer;
-using Com.Evletro.Efa.Settings;
-using Com.Evletro.Efa.ModeSharing.Core.API.Models;
-using Com.Evletro.Efa.ModeSharing.Core.API;
 
 namespace Com.Evletro.Companion.Views.ModeSharing
 {

@@ -1,16 +1,12 @@
 using System.Collections.Generic;
 using Xamarin.Forms;
-using Com.Evletro.Common.Efa.Util;
-using Com.Evletro.Common.Efa.Location;
 using Com.Evletro.Common.Efa.Views.Disruption;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.UserEngagement;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Requests;
 using Com.Evletro.Common.Views;
-using Com.Evletro.Common.Efa.GeoElements;
 using Com.Evletro.Companion.Efa.Views.Disruption;
 using Com.Evletro.Companion.Util;
 namespace Evletro.Companion.Efa.Views.Disruption

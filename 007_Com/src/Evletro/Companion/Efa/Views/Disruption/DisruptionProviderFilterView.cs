@@ -8,7 +8,6 @@ using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.Adapters.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
 

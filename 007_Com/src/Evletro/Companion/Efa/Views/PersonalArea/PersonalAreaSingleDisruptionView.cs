@@ -1,15 +1,9 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Evletro.Companion.Efa.ViewModel;
-using Evletro.Companion.ViewComponents.Disruption.DisruptionSections;
 using Xamarin.Forms;
-using Evletro.Companion.EFA.ViewComponents.Disruption;
 using Evletro.Companion.ViewModel;
-using Evletro.Companion.ViewComponents.Disruption;
 using Evletro.Companion.View.Favoriten;
-using Evletro.Companion.ViewComponents.Favoriten;
-using Evletro.Companion.ViewComponents;
-using Evletro.Companion.ViewComponents.Fonts;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Views;

@@ -1,10 +1,7 @@
 using System;
 
-using Com.Evletro.Common.Efa.Responses.Pojos;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Companion.Controller.Event;
-using Com.Evletro.Companion.Controller.Event.EventListener;
 using Com.Evletro.Companion.Util;
 using Com.Evletro.Companion.Views;
 

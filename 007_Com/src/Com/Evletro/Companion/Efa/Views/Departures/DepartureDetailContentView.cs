@@ -11,7 +11,6 @@ using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Config;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
-using Com.Evletro.Companion.Efa.Views.Preset;
 using Com.Evletro.Companion.Efa.Views.Trips;
 using Com.Evletro.Companion.Util;
 using Evletro.Companion.Template.Page;

@@ -2,17 +2,11 @@ using System;
 
 using Xamarin.Forms;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Views.Aspect;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.Repository.Efa.Json;
-using Com.Evletro.Common.Log;
 using Com.Evletro.Companion.ViewModels.Departures;
 using Com.Evletro.Common.Util.Helpers;
-using Com.Evletro.Common.Error;
 using Com.Evletro.Common.Views;
-using Com.Evletro.Common.Storage;
-using Com.Evletro.Companion.ViewModels.Common;
 
 
 namespace Com.Evletro.Companion.Efa.Views.Departures

@@ -1,4 +1,3 @@
-using Com.Evletro.Common.i18n;
 using Com.Evletro.Common.I18n;
 using Evletro.Companion.Efa.Views.Lines;
 using Xamarin.Forms;

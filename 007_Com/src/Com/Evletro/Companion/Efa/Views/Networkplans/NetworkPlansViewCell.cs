@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Evletro.Companion.Efa.Views.Networkplans;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.i18n;
 using Com.Evletro.Common.I18n;
 
 namespace Com.Evletro.Companion.Efa.Views.Networkplans

@@ -4,7 +4,6 @@ using Com.Evletro.Common.Views;
 using Xamarin.Essentials;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.I18n;
-using Com.Evletro.Common.Resources;
 
 namespace Com.Evletro.Companion.Efa.Views.Notification
 {

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.i18n;
 using Com.Evletro.Common.I18n;
 
 namespace Com.Evletro.Companion.Efa.Views.Notification

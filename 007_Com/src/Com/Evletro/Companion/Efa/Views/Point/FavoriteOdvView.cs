@@ -5,6 +5,8 @@ using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
 using Xamarin.Forms;
+using FavoriteOdvViewModel = Com.Evletro.Companion.ViewModels.Point.FavouriteOdvViewModel;
+using FavouriteOdvListViewModel = Com.Evletro.Companion.ViewModels.Point.FavouriteOdvViewModel;
 
 namespace Com.Evletro.Companion.Efa.Views.Point
 {

@@ -5,7 +5,6 @@ using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
-using Com.Evletro.Companion.Efa.Util;
 using Xamarin.Forms;
 
 namespace Com.Evletro.Companion.Efa.Views.Point

@@ -1,7 +1,6 @@
 using System;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Views;
-using Com.Evletro.Companion.Xaml.Extensions;
 using Xamarin.Forms;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.I18n;

@@ -1,7 +1,6 @@
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views.Settings;
-using Com.Evletro.Companion.ViewModels.Settings;
 using Com.Evletro.Companion.Template.Page;
 using Com.Evletro.Common.I18n;
 using Xamarin.Forms;

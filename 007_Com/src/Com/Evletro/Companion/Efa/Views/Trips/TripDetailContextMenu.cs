@@ -12,8 +12,6 @@ using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Companion.Efa.Views.Tickets;
-using Com.Evletro.Companion.Eos.Models.Cws.TimetablePeriodLines;
-using Com.Evletro.Companion.Model.Settings;
 using Com.Evletro.Companion.Template.Page;
 using Com.Evletro.Companion.Util;
 using Newtonsoft.Json;

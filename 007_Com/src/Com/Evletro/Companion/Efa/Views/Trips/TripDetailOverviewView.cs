@@ -3,7 +3,6 @@ using System.Linq;
 
 using Xamarin.Forms;
 
-using Com.Evletro.Common.Views.CustomViews;
 using Com.Evletro.Common.Util;
 
 namespace Com.Evletro.Companion.Efa.Views.Trips

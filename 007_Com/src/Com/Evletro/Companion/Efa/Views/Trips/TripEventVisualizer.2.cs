@@ -1,9 +1,7 @@
 using System;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.Geo;
 using Com.Evletro.Common.I18n;
-using Com.Evletro.Common.Request;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;

@@ -3,7 +3,6 @@ using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Extensions;
 using I18n = Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.Commands;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
 using Xamarin.Essentials;

@@ -1,21 +1,17 @@
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.util;
 using Com.Evletro.Common.Views;
 using Evletro.Companion.Views;
 using FFImageLoading.Forms;
 using System.Collections.Generic;
 using Xamarin.Forms.Internals;
-using Com.Evletro.Companion.Views.Trips;
 using DLToolkit.Forms.Controls;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Efa.Views.Gestures;
 
 namespace Com.Evletro.Companion.Efa.Views.Trips
 {
     using Com.Evletro.Common.Efa.Views;
     using FFImageLoading.Forms;
-    using Geometry;
     using System;
     using Util;
     using Xamarin.Forms;
@@ -28,10 +24,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
     using Basic2 = Com.Evletro.Common.Util.Basic;
     using NavigationUtils = Com.Evletro.Common.Util.NavigationUtils;
 
-    using Com.Evletro.Common.Efa.Views.Trips;
-    using Com.Evletro.Common.Efa.Views.Menu;
     using Com.Evletro.Common.Efa.Content;
-    using Com.Evletro.Common.Util.Parking;
     using Com.Evletro.Common.Efa.Basic;
 
 

@@ -4,7 +4,6 @@ using Com.Evletro.Common.Efa.Content;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.EvletroEventArgs;
-using Com.Evletro.Common.TripPlan;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Xamarin.Forms;

@@ -1,7 +1,5 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Helpers;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.Helpers;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Navigation;
 using Com.Evletro.Common.Views;

@@ -1,4 +1,3 @@
-using Com.Evletro.Common.Converters;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;

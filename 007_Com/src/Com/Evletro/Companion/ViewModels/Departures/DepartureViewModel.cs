@@ -13,7 +13,6 @@ using Evletro.Companion.Util;
 using Com.Evletro.Common.Efa.MobileCommunity.Basic;
 using Com.Evletro.Common.Efa.Content;
 using Com.Evletro.Common.Commands;
-using Com.Evletro.Common.View;
 using Com.Evletro.Common.Views;
 using Evletro.Companion.Template.Page;
 using Com.Evletro.Companion.Util;
@@ -207,7 +206,7 @@ namespace Com.Evletro.Companion.ViewModels.Departures
         /// </summary>
         private void InitValues()
         {
-            if (ViewType == DepartureViewType.View)
+            if (ViewType == DepartureViewType.DepartureView)
             {
                 UpdateRelativeDepartureTime();
 
@@ -1041,7 +1040,7 @@ namespace Com.Evletro.Companion.ViewModels.Departures
                 // this follows construction.
                 return MoreViewLabel;
             }
-            else if (ViewType == DepartureViewType.View)
+            else if (ViewType == DepartureViewType.DepartureView)
             {
                 // The template holds placeholders that are replaced one by one. A placeholder with
                 // no value becomes an empty string, so no raw tokens are read out.

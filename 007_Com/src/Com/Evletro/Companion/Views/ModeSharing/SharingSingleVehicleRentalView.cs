@@ -5,7 +5,7 @@ using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
-using Com.Evletro.Companion.Template.ViewModel;
+using Com.Evletro.Companion.ViewModels.ModeSharing;
 using Xamarin.Forms;
 
 namespace Com.Evletro.Companion.Views.ModeSharing

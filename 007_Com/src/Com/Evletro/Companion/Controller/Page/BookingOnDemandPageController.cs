@@ -10,13 +10,12 @@ using Com.Evletro.Common.ViewModels;
 using Com.Evletro.Common.Commands;
 using Evletro.Companion.EvletroProfile;
 using System.Collections.Specialized;
-using Com.Evletro.Common.Http.Error;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Efa.Http.BookingOnDemand;
 using Evletro.Companion.EvletroProfile.Http;
-using Com.Evletro.Common.Util.AppConfig;
+using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Efa.Basic;
 
 namespace Com.Evletro.Companion.Controller.Page

@@ -11,7 +11,6 @@ using Com.Evletro.Common.Efa.EvletroTicketing.ViewModels;
 using Com.Evletro.Common.Efa.EvletroTicketing.Views;
 using Com.Evletro.Common.Efa.EvletroTicketing.Views.Products;
 using Com.Evletro.Common.Efa.Views;
-using Com.Evletro.Common.EfaWidgets.Templates;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Page;
@@ -21,7 +20,7 @@ using Com.Evletro.Common.ViewModels;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Common.Views.Utils;
 using Xamarin.Forms;
-using Com.Evletro.Common.I18n;
+using I18n = Com.Evletro.Common.I18n;
 using Evletro.Companion.Template.Page;
 
 namespace Com.Evletro.Companion.Template.Page

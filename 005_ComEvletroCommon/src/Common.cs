@@ -1,6 +1,3 @@
-using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Views;
-using Xamarin.Forms;
 
 namespace Com.Evletro.Common
 {

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Util;
-using Newtonsoft.Json;
 
 namespace Com.Evletro.Common.Booking
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Util;
-using Newtonsoft.Json;
 
 namespace Com.Evletro.Common.Booking
 {

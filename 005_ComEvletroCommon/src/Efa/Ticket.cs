@@ -4,7 +4,6 @@ using System.ComponentModel;
 using Newtonsoft.Json.Linq;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Extensions;
-using System.Linq;
 
 namespace Com.Evletro.Common.Efa
 {

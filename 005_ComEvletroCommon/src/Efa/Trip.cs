@@ -727,15 +727,15 @@ namespace Com.Evletro.Common.Efa
             /// <returns>
             /// The most important report out of all the trip reports.
             /// </returns>
-            public Common.Efa.MobileCommunity.Basic.Report GetMostImportantReport()
+            public Com.Evletro.Common.Efa.MobileCommunity.Basic.Report GetMostImportantReport()
             {
-                Common.Efa.MobileCommunity.Basic.Report mostImportantReport = null;
+                Com.Evletro.Common.Efa.MobileCommunity.Basic.Report mostImportantReport = null;
                 foreach (PartialTrip pt in PartialTrips)
                 {
                     // Ranking: CANCELED beats HEAVILY_DELAYED, which beats the first report found.
                     // A later CANCELED replaces an earlier one. Reports must be non-null on every
                     // leg.
-                    foreach (Common.Efa.MobileCommunity.Basic.Report report in pt.Reports)
+                    foreach (Com.Evletro.Common.Efa.MobileCommunity.Basic.Report report in pt.Reports)
                     {
                         if (mostImportantReport == null)
                         {

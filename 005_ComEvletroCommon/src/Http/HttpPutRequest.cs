@@ -3,7 +3,6 @@ using Com.Evletro.Common.Util;
 using System.Net.Http;
 using System;
 using System.Threading.Tasks;
-using System.Net;
 using System.Collections.Generic;
 using Xamarin.Forms;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Net.Cache;
 
 namespace Com.Evletro.Common.Http
 {

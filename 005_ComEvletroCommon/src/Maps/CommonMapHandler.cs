@@ -1,24 +1,7 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Dds.Value;
 using Com.Evletro.Common.EventArguments;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.Gps;
-using Com.Evletro.Common.Location.Manager.Basics;
-using Com.Evletro.Common.Location.Manager.Epic;
-using Com.Evletro.Common.Location.Manager.Indoor;
-using Com.Evletro.Common.Location.Manager.Native;
-using Com.Evletro.Common.Location.Manager.Test;
-using Com.Evletro.Common.Location.Manager.Virtual.Basics;
-using Com.Evletro.Common.Location.Manager.Virtual.Darmstadt;
-using Com.Evletro.Common.Location.Manager.Virtual.Ffm;
-using Com.Evletro.Common.Location.Manager.Virtual.Flughafen;
-using Com.Evletro.Common.Location.Manager.Virtual.Hochtaunus;
-using Com.Evletro.Common.Location.Manager.Virtual.Lahn;
-using Com.Evletro.Common.Location.Manager.Virtual.Marburg;
-using Com.Evletro.Common.Location.Manager.Virtual.Passau;
-using Com.Evletro.Common.Location.Manager.Virtual.Wiesbaden;
 using Com.Evletro.Common.Maps.Basic;
-using Com.Evletro.Common.Maps.Basic.SurroundingPoints;
 using Com.Evletro.Common.Maps.GIS;
 using Com.Evletro.Common.Maps.Skia;
 using Com.Evletro.Common.Page;
@@ -27,12 +10,14 @@ using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Util.Location;
-using Com.Evletro.Common.Util.Location.Storage;
 using Com.Evletro.Common.Views;
 using Mdv.CoordTrafo;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
+using Point = Com.Evletro.Common.Util.Basic.Point;
+using Rectangle = Com.Evletro.Common.Util.Basic.Rectangle;
+using Size = Com.Evletro.Common.Util.Basic.Size;
 
 namespace Com.Evletro.Common.Maps
 {
@@ -192,7 +177,7 @@ namespace Com.Evletro.Common.Maps
 			Util.Location.EvletroPosition lastPos = _locationManager.LastPosition;
 			if (lastPos != null)
 			{
-				MapView.UpdateCurrentPosition(lastPos);
+				MapView.UpdateCurrentPosition(lastPos, double.MaxValue);
 			}
 
 			// Handlers are attached before tracking starts so the first fix is not missed.
@@ -211,7 +196,7 @@ namespace Com.Evletro.Common.Maps
 
 		protected virtual void LocationManager_OnPositionAquired(object sender, EvletroPosition e)
 		{
-			MapView.UpdateCurrentPosition(e);
+			MapView.UpdateCurrentPosition(e, double.MaxValue);
 		}
 
 		protected virtual void lm_OnPositionAquiredOnce(object sender, EvletroPosition e)

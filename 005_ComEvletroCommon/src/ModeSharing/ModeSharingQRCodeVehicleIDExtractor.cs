@@ -1,5 +1,5 @@
 using System;
-using Com.Evletro.Common.Efa.Basic.Odv;
+using static Com.Evletro.Common.Efa.Basic.Odv;
 
 namespace Com.Evletro.Common.ModeSharing
 {

@@ -1,7 +1,5 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Method.Query.Operators;
 using Com.Evletro.Common.ModeSharing.Basics;
-using Com.Evletro.Common.Navigation.Modes;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Location;

@@ -10,7 +10,7 @@ namespace Com.Evletro.Common.Navigation
     using Com.Evletro.Common.Util.Location;
     using System;
     using System.Collections.Generic;
-    using Com.Evletro.Common.Util.Keys;
+    using static Com.Evletro.Common.Util.Keys;
 
     /// <summary>
     /// Owns one navigation run: builds the trip events, wires the observers to the policy, and
@@ -482,7 +482,7 @@ namespace Com.Evletro.Common.Navigation
             }
 
             // Only live events are recorded; during playback they come from the recording itself.
-            if (recording != null && !recording.IsPlaying && args.SourceType != ObserverType.NONE)
+            if (recording != null && !recording.IsPlaying && args.SourceType != NavigationEventSource.Unknown)
             {
                 // dispatch event to recording - observer types NONE are either ignored or not recorded
                 NavigationRecordingEvent recEvent = new NavigationRecordingEvent(recording, args);

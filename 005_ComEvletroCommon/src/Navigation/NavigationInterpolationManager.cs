@@ -1,7 +1,7 @@
 namespace Com.Evletro.Common.Navigation
 {
     using Com.Evletro.Common.Efa.Basic;
-    using Com.Evletro.Common.Util.Keys;
+    using static Com.Evletro.Common.Util.Keys;
     using Com.Evletro.Common.Util;
     using Com.Evletro.Common.Util.Helpers;
     using System;

@@ -518,7 +518,7 @@ namespace Com.Evletro.Common.Page
                 // The toolbar is refreshed in every case, including when the bottom view is
                 // cleared.
                 UpdateToolbar();
-			}, checkUIThread: false);
+			});
 		}
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Analytics;

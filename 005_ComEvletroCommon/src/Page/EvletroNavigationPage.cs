@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using Com.Evletro.Common.I18n;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace Com.Evletro.Common.Page

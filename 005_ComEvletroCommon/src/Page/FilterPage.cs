@@ -6,8 +6,6 @@ using Com.Evletro.Common.Views;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Efa.Views;
 using Xamarin.Forms;
-using Com.Evletro.Common.Efa.Util.Color;
-using Com.Evletro.Common.Defines;
 using System.Collections.ObjectModel;
 
 namespace Com.Evletro.Common.Page

@@ -7,7 +7,6 @@ using Com.Evletro.Common.Util.Basic;
 using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Profile;
-using Com.Evletro.Common.Util.Config;
 using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Page
@@ -175,12 +174,12 @@ namespace Com.Evletro.Common.Page
                 // Switch to an existing Stack
                 if (MasterDetailPage.Detail != null)
                 {
-                    ((EvletroNavigationPage) MasterDetailPage.Detail).CurrentPage.OnNavigatedFrom(NavigationMode.New);
+                    (((EvletroNavigationPage) MasterDetailPage.Detail).CurrentPage as EvletroContentPage)?.OnNavigatedFrom(NavigationMode.New);
                 }
 
                 if (bundle != null)
                 {
-                    _navigationStacks[tag].CurrentPage.Bundle = bundle;
+                    ((EvletroContentPage) _navigationStacks[tag].CurrentPage).Bundle = bundle;
                 }
                 // Setting a placeholder first forces the detail to change even when the stored
                 // stack is already shown.
@@ -189,7 +188,7 @@ namespace Com.Evletro.Common.Page
 
                 // Only the reused stack's page gets OnNavigatedTo here; a new start page relies on
                 // its own appearing events.
-                _navigationStacks[tag].CurrentPage.OnNavigatedTo(NavigationMode.New);
+                (_navigationStacks[tag].CurrentPage as EvletroContentPage)?.OnNavigatedTo(NavigationMode.New, lastPage.Value);
             }
             else
             {
@@ -199,7 +198,7 @@ namespace Com.Evletro.Common.Page
                     var lastDetailPage = (EvletroNavigationPage) MasterDetailPage.Detail;
                     if (lastDetailPage.CurrentPage != null)
                     {
-                        lastDetailPage.CurrentPage.OnNavigatedFrom(NavigationMode.New);
+                        (lastDetailPage.CurrentPage as EvletroContentPage)?.OnNavigatedFrom(NavigationMode.New);
                     }
                 }
 
@@ -308,17 +307,17 @@ namespace Com.Evletro.Common.Page
                 // Switch to an existing Stack
                 if (MasterDetailPage.Detail != null)
                 {
-                    ((EvletroNavigationPage) MasterDetailPage.Detail).CurrentPage.OnNavigatedFrom(NavigationMode.New);
+                    (((EvletroNavigationPage) MasterDetailPage.Detail).CurrentPage as EvletroContentPage)?.OnNavigatedFrom(NavigationMode.New);
                 }
 
                 if (bundle != null)
                 {
-                    _navigationStacks[tag].CurrentPage.Bundle = bundle;
+                    ((EvletroContentPage) _navigationStacks[tag].CurrentPage).Bundle = bundle;
                 }
                 MasterDetailPage.Detail = new Xamarin.Forms.Page();
                 MasterDetailPage.Detail = _navigationStacks[tag];
 
-                _navigationStacks[tag].CurrentPage.OnNavigatedTo(NavigationMode.New);
+                (_navigationStacks[tag].CurrentPage as EvletroContentPage)?.OnNavigatedTo(NavigationMode.New, lastPage.Value);
             }
             else
             {
@@ -328,7 +327,7 @@ namespace Com.Evletro.Common.Page
                     var lastDetailPage = (EvletroNavigationPage) MasterDetailPage.Detail;
                     if (lastDetailPage.CurrentPage != null)
                     {
-                        lastDetailPage.CurrentPage.OnNavigatedFrom(NavigationMode.New);
+                        (lastDetailPage.CurrentPage as EvletroContentPage)?.OnNavigatedFrom(NavigationMode.New);
                     }
                 }
 

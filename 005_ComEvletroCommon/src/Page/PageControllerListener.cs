@@ -1,6 +1,4 @@
 using Com.Evletro.Common.Commands;
-using Com.Evletro.Common.ViewModels;
-using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Page
 {

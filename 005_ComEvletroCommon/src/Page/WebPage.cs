@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
-using Com.Evletro.Common.I18n;
-using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Config;

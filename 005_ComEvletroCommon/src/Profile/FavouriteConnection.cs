@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Util;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Efa.Basic;
-using System;
 using System.Runtime.Serialization;
 
 namespace Com.Evletro.Common.Profile

@@ -1,7 +1,5 @@
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.ModeSharing.Basics;
-using Com.Evletro.Common.Navigation.Events;
-using Com.Evletro.Common.Profile;
 using System.Collections.Generic;
 using Com.Evletro.Common.Util.Location;
 

@@ -6,7 +6,6 @@ using System.Text;
 using Xamarin.Forms;
 using Com.Evletro.Common.Efa.Views.Settings;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.ModeSharing.Basics;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Analytics;
@@ -1055,7 +1054,7 @@ namespace Com.Evletro.Common.Profile
         /// fill in only the keys that are still missing, and "lineRestriction", if stored, always
         /// overwrites.
         /// </summary>
-        public void AddTripParameter(Dictionary<string, List<string>> param, string[] excludedKeys)
+        public void AddTripParameter(Dictionary<string, List<string>> param, string[] excludedKeys = null)
         {
             SaveAndOverwriteValue(param, "itOptionsActive", "1");
             SaveAndOverwriteValue(param, "ptOptionsActive", "1");

@@ -1,7 +1,6 @@
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.Storage;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -245,7 +245,7 @@ namespace Com.Evletro.Common.TripGraphic
             {
                 if (hitLayer.HitTest(_enterPoint))
                 {
-                    if (hitLayer.Type == HitLayerType.TripView)
+                    if (hitLayer.Type == HitLayerType.Trip)
                     {
                         OnTripClicked?.Invoke(this, hitLayer.Trip);
                     }

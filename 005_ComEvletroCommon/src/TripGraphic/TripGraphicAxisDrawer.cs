@@ -121,7 +121,7 @@ namespace Com.Evletro.Common.TripGraphic
 
                 _canvas.DrawLine(lineXStart, lineY, lineXEnd, lineY, _axisLinePaint);
 
-                string timeString = Common.Util.Helpers.DateTimeHelper.GetTimeString(i, true);
+                string timeString = Com.Evletro.Common.Util.Helpers.DateTimeHelper.GetTimeString(i, true);
 
                 if (!String.IsNullOrEmpty(timeString))
                 {
@@ -179,7 +179,7 @@ namespace Com.Evletro.Common.TripGraphic
 
         int GetTimeDifferenceInMinutes(long timeStamp1, long timeStamp2)
         {
-            return Common.Util.Helpers.DateTimeHelper.GetMinutes((timeStamp2 - timeStamp1));
+            return Com.Evletro.Common.Util.Helpers.DateTimeHelper.GetMinutes((timeStamp2 - timeStamp1));
         }
 
         float GetLineXStart()

@@ -1,6 +1,5 @@
 using Com.Evletro.Common.Efa.Basic;
 using SkiaSharp;
-using System;
 
 namespace Com.Evletro.Common.TripGraphic
 {

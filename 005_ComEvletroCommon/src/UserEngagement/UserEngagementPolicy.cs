@@ -1,6 +1,5 @@
 using Com.Evletro.Common.Efa.Basic;
 using System;
-using Xamarin.Forms;
 
 namespace Com.Evletro.Common.UserEngagement
 {

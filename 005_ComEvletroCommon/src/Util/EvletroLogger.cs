@@ -263,7 +263,7 @@ namespace Com.Evletro.Common.Util
 					if (!file.FileExists(logFileFolder, logFileName))
 					{
 						file.CreateFolders(logFileFolder);
-						file.CreateFile(logFileFolder, logFileName);
+						file.CreateFile(logFileFolder, logFileName, false);
 					}
 	
 					file.AppendToTextFile(logFileFolder, logFileName, logString + "\n");

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
-using static System.String;
 
 namespace Com.Evletro.Common.Util
 {

@@ -1,5 +1,4 @@
 using System.Net.Http;
-using Com.Evletro.Common.Util.Web;
 
 namespace Com.Evletro.Common.Util
 {

@@ -3,7 +3,6 @@ using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.Util.Location.Providers;
-using Com.Evletro.Common.Views;
 using Mdv.CoordTrafo;
 using Newtonsoft.Json.Linq;
 using System;

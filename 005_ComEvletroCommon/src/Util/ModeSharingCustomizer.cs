@@ -15,10 +15,10 @@ namespace Com.Evletro.Common.Util
         /// token left unfilled is removed, and the separator is emptied with it so no dangling
         /// separator remains.
         /// </summary>
-        public virtual String GetFullName(Basic.Odv odv)
+        public virtual String GetFullName(Efa.Basic.Odv odv)
         {
-            String fullNamePattern = Basic.Odv.FULL_NAME_PATTERN;
-            String fullNameSeparator = Basic.Odv.FULL_NAME_SEPARATOR;
+            String fullNamePattern = OdvNamingCustomizer.FULL_NAME_PATTERN;
+            String fullNameSeparator = OdvNamingCustomizer.FULL_NAME_SEPARATOR;
             String name = fullNamePattern;
             if (fullNamePattern.Contains("<name>"))
             {
@@ -84,7 +84,7 @@ namespace Com.Evletro.Common.Util
                     name = name.Replace("<place>", odv.CoordInfoDetail.Station.Address);
                 }
 
-                if (!odv.Type.Equals(Basic.Odv.TYPE_ODV_POSTCODE) && odv.PlaceName != null && odv.PlaceName.Length > 0 && name.Contains("<place>"))
+                if (!odv.Type.Equals(Efa.Basic.Odv.TYPE_ODV_POSTCODE) && odv.PlaceName != null && odv.PlaceName.Length > 0 && name.Contains("<place>"))
                 {
                     name = name.Replace("<place>", odv.PlaceName);
                 }
@@ -101,7 +101,7 @@ namespace Com.Evletro.Common.Util
             return name;
         }
 
-        public virtual String GetPlaceNameText(Basic.Odv odv)
+        public virtual String GetPlaceNameText(Efa.Basic.Odv odv)
         {
             // The station address, vehicle model or category is returned in place of PlaceName
             // when it is present.
@@ -133,7 +133,7 @@ namespace Com.Evletro.Common.Util
             return odv.PlaceName.Trim();
         }
 
-        public virtual String GetNameText(Basic.Odv odv)
+        public virtual String GetNameText(Efa.Basic.Odv odv)
         {
             // Unlike GetFullName, an empty provider name is still returned here; only null falls
             // back to odv.Name.

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Http.Coord;
-using Com.Evletro.Common.Efa.Http.Coord.Json;
 using Com.Evletro.Common.Efa.Http.VehicleSharing;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Profile;

@@ -1,4 +1,3 @@
-using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Util
 {

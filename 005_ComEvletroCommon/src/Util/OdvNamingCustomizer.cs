@@ -2,7 +2,6 @@ using System;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Efa.Basic;
 
-using Com.Evletro.Common.Efa.Basic.ModeSharing.VehicleSharing;
 
 namespace Com.Evletro.Common.Util
 {

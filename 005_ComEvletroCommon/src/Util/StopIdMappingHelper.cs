@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using AppConfig;
+using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Profile;
 
 namespace Com.Evletro.Common.Util
@@ -65,7 +65,7 @@ namespace Com.Evletro.Common.Util
             }
 
             var efaKey = ProfileManager.Instance.GetActiveEfaKey();
-            var defaultSubnet = AppConfig.AppConfig.Instance.EfaConfigs[efaKey].DepartureRequest_DefaultSubnet;
+            var defaultSubnet = AppConfig.Instance.EfaConfigs[efaKey].DepartureRequest_DefaultSubnet;
             if (StopIDConversion != null) { 
 
                 // This code simulates older versions to prepend the given stop_id with the efa specific service number
@@ -99,8 +99,8 @@ namespace Com.Evletro.Common.Util
                 int sn = -1;
                 if (subnet != null) {
                     int sub = -1;
-                    if (AppConfig.AppConfig.Instance.EfaConfigs[efaKey].DepartureRequest_Subnets.ContainsKey(subnet)) {
-                        sub = AppConfig.AppConfig.Instance.EfaConfigs[efaKey].DepartureRequest_Subnets[subnet];
+                    if (AppConfig.Instance.EfaConfigs[efaKey].DepartureRequest_Subnets.ContainsKey(subnet)) {
+                        sub = AppConfig.Instance.EfaConfigs[efaKey].DepartureRequest_Subnets[subnet];
                     }
 
                     if (sub > 0) {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Com.Evletro.Common.Profile;
-using Evletro.Companion.Util;
+using Com.Evletro.Common.Extensions;
 
 namespace Com.Evletro.Common.Util
 {

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Accessibility;
-using Com.Evletro.Common.I18n;
 using System;
 using System.Collections.Generic;
 using System.Threading;

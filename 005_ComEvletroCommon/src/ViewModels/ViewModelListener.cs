@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Commands;
-using Com.Evletro.Common.ViewModels;
 
 namespace Com.Evletro.Common.ViewModels
 {

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Views

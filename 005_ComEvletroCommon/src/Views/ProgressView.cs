@@ -3,7 +3,6 @@ using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Xamarin.Forms;
-using Com.Evletro.Common.Style;
 
 namespace Com.Evletro.Common.Views
 {

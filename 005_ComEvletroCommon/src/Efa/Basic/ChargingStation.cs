@@ -1,9 +1,5 @@
-using System;
 using System.Collections.Generic;
-using Com.Evletro.Common.Util;
 using System.Runtime.Serialization;
-using Newtonsoft.Json.Linq;
-using Com.Evletro.Common.I18n;
 
 namespace Com.Evletro.Common.Efa.Basic
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Com.Evletro.Common.I18n;
 
 namespace Com.Evletro.Common.Efa.Basic
 {

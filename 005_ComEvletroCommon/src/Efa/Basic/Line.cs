@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Com.Evletro.Common.Util;
 using System.Runtime.Serialization;
-using Com.Evletro.Common.I18n;
 
 namespace Com.Evletro.Common.Efa.Basic
 {

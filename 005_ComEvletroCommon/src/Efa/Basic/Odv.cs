@@ -4,13 +4,11 @@ using Com.Evletro.Common.Util;
 using Mdv.CoordTrafo;
 using Newtonsoft.Json.Linq;
 using System.Text;
-using Newtonsoft.Json;
 using System.Runtime.Serialization;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 
 namespace Com.Evletro.Common.Efa.Basic
 {

@@ -366,12 +366,12 @@ namespace Com.Evletro.Common.Efa.Basic
 		{
 			// Delay is shown as whole minutes, so times are taken as milliseconds: a delay of
 			// 150000 becomes "+2".
-			return DateTimeHelper.GetTimeString(Origin.PlannedTime, zoneAware:true) +
+			return DateTimeHelper.GetTimeString(Origin.PlannedTime) +
 				(IsRealtimeMonitored ? "+" + ((Origin.RealTime - Origin.PlannedTime) / 60000).ToString() : "") +
 				" (" + Origin.Id + ", " + Origin.FullName + ") -> " +
 				Line.Number +
 				" -> " +
-				DateTimeHelper.GetTimeString(Destination.PlannedTime, zoneAware:true) +
+				DateTimeHelper.GetTimeString(Destination.PlannedTime) +
 				(IsRealtimeMonitored ? "+" + ((Destination.RealTime - Destination.PlannedTime) / 60000).ToString() : "") +
 					" (" + Destination.Id + ", " + Destination.FullName + ")";
 		}

@@ -1,7 +1,4 @@
-using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Com.Evletro.Common.Efa.Basic
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 

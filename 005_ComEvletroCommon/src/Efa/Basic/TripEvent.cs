@@ -6,7 +6,6 @@ using System.Text;
 
 using Com.Evletro.Common.Efa.MobileCommunity.Basic;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 

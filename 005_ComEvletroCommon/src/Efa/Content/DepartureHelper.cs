@@ -7,7 +7,6 @@ using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Http.Coord;
 using Com.Evletro.Common.Efa.Http.Departure;
 using Com.Evletro.Common.Http;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Extensions;

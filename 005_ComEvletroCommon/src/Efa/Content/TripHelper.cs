@@ -10,7 +10,6 @@ namespace Com.Evletro.Common.Efa.Content
     using Com.Evletro.Common.Efa.Http.Trip;
     using Com.Evletro.Common.Extensions;
     using Com.Evletro.Common.Http;
-    using Com.Evletro.Common.I18n;
     using Com.Evletro.Common.Profile;
     using Com.Evletro.Common.Util;
 

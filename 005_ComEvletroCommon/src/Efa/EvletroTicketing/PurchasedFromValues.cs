@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using Com.Evletro.Common.Efa.EvletroTicketing.ViewModels;
 
 namespace Com.Evletro.Common.Efa.EvletroTicketing
 {

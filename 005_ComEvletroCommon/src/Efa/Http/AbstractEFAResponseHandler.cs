@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Util;
 
 namespace Com.Evletro.Common.Efa.Http

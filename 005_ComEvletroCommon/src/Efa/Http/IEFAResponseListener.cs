@@ -1,6 +1,4 @@
 using System;
-using Com.Evletro.Common.Http;
-using Com.Evletro.Common.Util.Helpers;
 
 namespace Com.Evletro.Common.Efa.Http
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;
 using Xamarin.Forms;

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.EvletroTicketing;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;

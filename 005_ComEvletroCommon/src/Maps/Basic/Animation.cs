@@ -1,4 +1,3 @@
-using Com.Evletro.Common.Util.Basic;
 using System;
 
 namespace Com.Evletro.Common.Maps.Basic {

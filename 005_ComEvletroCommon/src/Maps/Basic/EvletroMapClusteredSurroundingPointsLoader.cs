@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Com.Evletro.Common.Maps.Skia;
 using Com.Evletro.Common.Util.Basic;
 

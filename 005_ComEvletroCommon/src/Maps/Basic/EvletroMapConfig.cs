@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Storage;
-using Newtonsoft.Json;
-using SkiaSharp;
 
 namespace Com.Evletro.Common.Maps.Basic
 {

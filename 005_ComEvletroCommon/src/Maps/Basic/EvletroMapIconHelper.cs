@@ -1,6 +1,5 @@
 using System.Linq;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;
 using SkiaSharp;

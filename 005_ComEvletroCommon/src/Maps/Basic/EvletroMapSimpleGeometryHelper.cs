@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Com.Evletro.Common.Maps.Skia;
 using Com.Evletro.Common.Util.Basic;
 
 namespace Com.Evletro.Common.Maps.Basic

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Maps.Skia;
 using Com.Evletro.Common.Util.Basic;
 

@@ -3,16 +3,16 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Gis.DrawClasses;
+using static Com.Evletro.Common.Efa.Gis.DrawClasses;
 using Com.Evletro.Common.Efa.Http.Coord;
 using Com.Evletro.Common.Http;
-using Com.Evletro.Common.EvletroActions;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Tasks;
 using global::Evletro.Companion.Util;
 using SkiaSharp;
+using Point = Com.Evletro.Common.Util.Basic.Point;
 
 namespace Com.Evletro.Common.Maps.Basic
 {

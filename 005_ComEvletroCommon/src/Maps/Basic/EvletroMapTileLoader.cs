@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Com.Evletro.Common.Maps.Basic.OpenStreetMap;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Com.Evletro.Common.Efa.Gis;
-using Com.Evletro.Common.Efa.Gis.DrawClasses;
+using static Com.Evletro.Common.Efa.Gis.DrawClasses;
 using Com.Evletro.Common.Util.Basic;
+using Point = Com.Evletro.Common.Util.Basic.Point;
 
 namespace Com.Evletro.Common.Maps.Basic
 {

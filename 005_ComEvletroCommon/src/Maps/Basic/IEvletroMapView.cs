@@ -4,6 +4,9 @@ using Com.Evletro.Common.Util.Location;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using static Com.Evletro.Common.Efa.Views.MapAdditionalElementsView;
+using Point = Com.Evletro.Common.Util.Basic.Point;
+using Rectangle = Com.Evletro.Common.Util.Basic.Rectangle;
+using Size = Com.Evletro.Common.Util.Basic.Size;
 
 namespace Com.Evletro.Common.Maps.Basic
 {

@@ -1,7 +1,5 @@
-using Com.Evletro.Common.Util.Basic;
 using System;
 using System.Collections.Generic;
-using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Maps.Basic
 {

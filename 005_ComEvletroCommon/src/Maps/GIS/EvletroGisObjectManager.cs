@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Com.Evletro.Common.Maps.Basic;
-using Com.Evletro.Common.Maps.Basic.Coordinates;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Storage;

@@ -2,7 +2,6 @@ using System;
 using Com.Evletro.Common.Util.Basic;
 using System.IO;
 using System.Collections.Generic;
-using Console = System.Diagnostics.Debug;
 using Com.Evletro.Common.Maps.Basic;
 
 namespace Com.Evletro.Common.Maps.GIS

@@ -1,5 +1,4 @@
 using System;
-using Newtonsoft.Json;
 using UriBuilder = System.UriBuilder;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Com.Evletro.Common.Gis;
 
 namespace Com.Evletro.Common.Maps.GIS
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Maps.GIS;
-using Com.Evletro.Common.Util.Basic;
 using SkiaSharp;
 using static Com.Evletro.Common.Maps.GIS.EvletroGisGeometry;
 

@@ -5,13 +5,14 @@ using System.Linq;
 using System.Net.Http;
 using System.Numerics;
 using System.Threading.Tasks;
-using Com.Evletro.Common.Efa.Gis.DrawClasses;
+using static Com.Evletro.Common.Efa.Gis.DrawClasses;
 using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Maps.GIS;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Location;
 using SkiaSharp;
+using Point = Com.Evletro.Common.Util.Basic.Point;
 
 namespace Com.Evletro.Common.Maps.Skia
 {
@@ -119,7 +120,7 @@ namespace Com.Evletro.Common.Maps.Skia
 
         protected override bool ContainsPoint(double x, double y, double z, EvletroMapSettings mapSettings)
         {
-            return mapSettings.ContainsPoint(x, y);
+            return mapSettings.ContainsPoint(x, y, (int)z);
         }
 
         protected override void DrawObjects(EvletroMapDrawingContext context)
@@ -162,8 +163,8 @@ namespace Com.Evletro.Common.Maps.Skia
 
         private void DrawBackground(IEnumerable<EvletroGisObjects> gisObjects, EvletroMapDrawingContext context)
         {
-            var cx = context.RenderSize.Width / 2.0f;
-            var cy = context.RenderSize.Height / 2.0f;
+            var cx = (float) (context.RenderSize.Width / 2.0);
+            var cy = (float) (context.RenderSize.Height / 2.0);
             var adjustedScale = (float) EvletroMapGeometryHelper.LayerSpecificScale(context.Zoomlevel,
                 context.PointPixelRatio);
 
@@ -396,7 +397,7 @@ namespace Com.Evletro.Common.Maps.Skia
             var paint = info.FillPaint;
             if (paint == null) return;
 
-            if (line.Geometry.Type == EvletroGisGeometry.Types.Point)
+            if (line.Geometry.Type == EvletroGisGeometry.GeometryType.Point)
             {
                 DrawIcon(line, context);
                 return;
@@ -671,7 +672,7 @@ namespace Com.Evletro.Common.Maps.Skia
         /// </summary>
         private float WidthForWidthValue(EvletroGisStyle.LineWidthValues value, EvletroMapDrawingContext context)
         {
-            if (value.Unit == EvletroGisStyle.Units.Metre)
+            if (value.Unit == EvletroGisStyle.WidthUnit.Meter)
             {
                 value.Width = context.Geometry.MetersToPixel(value.Width);
             }

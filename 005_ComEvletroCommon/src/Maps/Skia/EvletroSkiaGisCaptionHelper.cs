@@ -28,7 +28,7 @@ namespace Com.Evletro.Common.Maps.Skia
 				_envelope = new Envelope(rect.Left, rect.Top, rect.Right, rect.Bottom);
 			}
 
-			public ref Envelope Envelope => ref _envelope;
+			public ref readonly Envelope Envelope => ref _envelope;
 		}
 
 		/// <summary>

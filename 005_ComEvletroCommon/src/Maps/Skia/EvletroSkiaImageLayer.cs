@@ -1,4 +1,3 @@
-using System;
 using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Util.Basic;
 using SkiaSharp;

@@ -1,11 +1,6 @@
 using System;
-using SkiaSharp;
-using Com.Evletro.Common.Maps.GIS;
 using System.Collections.Generic;
 using Com.Evletro.Common.Util;
-using Xamarin.Forms;
-using System.Collections.Concurrent;
-using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Maps.Basic;
 
 namespace Com.Evletro.Common.Maps.Skia

@@ -1,10 +1,7 @@
 using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Maps.GIS;
 using Com.Evletro.Common.Util.Basic;
-using System;
 using System.Collections.Generic;
-using static Com.Evletro.Common.Maps.Basic.EvletroMapSettings;
-using static Com.Evletro.Common.Maps.Skia.EvletroSkiaMapLayer;
 
 namespace Com.Evletro.Common.Maps.Skia
 {

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Efa.MobileCommunity.Basic;
-using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Util.Basic;
 using SkiaSharp;
 

@@ -8,6 +8,7 @@ using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;
 using SkiaSharp;
 using Xamarin.Forms;
+using Point = Com.Evletro.Common.Util.Basic.Point;
 
 namespace Com.Evletro.Common.Maps.Skia
 {

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Com.Evletro.Common.Util.Basic;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
-using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Maps.Skia
 {

@@ -66,7 +66,7 @@ namespace Com.Evletro.Common.Maps.Skia
                 var scale = EvletroMapGeometryHelper.LayerSpecificScale(context.Zoomlevel, context.PointPixelRatio);
                 var vpx = _bounds.Left;
                 var vpy = _bounds.Top;
-                context.Geometry.WorldToViewport(ref vpx, ref vpy, enableRepetition: false, snapSearch: false);
+                context.Geometry.WorldToViewport(ref vpx, ref vpy);
                 var m = SKMatrix.MakeIdentity();
                 // The offset corner is placed in the viewport, then rotation and scaling are
                 // applied about the view centre.

@@ -1,13 +1,9 @@
-using System;
 using System.Collections.Generic;
-using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Http.Veloc;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Maps.Skia;
-using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;
 using Xamarin.Forms;
 using Point = Com.Evletro.Common.Util.Basic.Point;

@@ -1,5 +1,5 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Basic.Odv;
+using static Com.Evletro.Common.Efa.Basic.Odv;
 
 namespace Com.Evletro.Common.ModeSharing.Basics
 {

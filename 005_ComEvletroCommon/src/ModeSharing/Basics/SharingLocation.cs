@@ -1,6 +1,4 @@
-using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
-using Com.Evletro.Common.Util.Location;
 
 namespace Com.Evletro.Common.ModeSharing.Basics
 {

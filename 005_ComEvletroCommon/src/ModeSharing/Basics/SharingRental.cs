@@ -1,6 +1,5 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Basic.Odv;
-using Com.Evletro.Common.Navigation.Utils;
+using static Com.Evletro.Common.Efa.Basic.Odv;
 using Com.Evletro.Common.Util.Location;
 using System.Linq;
 

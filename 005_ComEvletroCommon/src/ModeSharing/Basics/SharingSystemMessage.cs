@@ -1,4 +1,3 @@
-using System;
 
 namespace Com.Evletro.Common.ModeSharing.Basics
 {

@@ -1,4 +1,3 @@
-using System;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Navigation.Observer;
 

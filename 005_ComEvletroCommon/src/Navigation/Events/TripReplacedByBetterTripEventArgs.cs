@@ -4,7 +4,6 @@ using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Navigation.Observer;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Location;
-using Com.Evletro.Common.Util.Test;
 
 namespace Com.Evletro.Common.Navigation.Events
 {

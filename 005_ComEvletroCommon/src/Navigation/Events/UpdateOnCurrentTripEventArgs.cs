@@ -4,7 +4,6 @@ using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Navigation.Observer;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Location;
-using Com.Evletro.Common.Util.Test;
 
 namespace Com.Evletro.Common.Navigation.Events
 {
@@ -72,7 +71,7 @@ namespace Com.Evletro.Common.Navigation.Events
 			return base.ToString()
 				+ ": "
 				+ string.Format("{0}: {1}",
-					Util.Helpers.DateTimeHelper.GetTimeString(print.Time),
+					Com.Evletro.Common.Util.Helpers.DateTimeHelper.GetTimeString(print.Time),
 					print.ToString()
 				);
 		}

@@ -1,8 +1,5 @@
-using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Navigation.Observer;
 using Com.Evletro.Common.Navigation.Policies;
-using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.Location;
 
 namespace Com.Evletro.Common.Navigation.Events
 {

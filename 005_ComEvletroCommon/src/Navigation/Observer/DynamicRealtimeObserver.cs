@@ -358,7 +358,7 @@ namespace Com.Evletro.Common.Navigation.Observer
                 foreach (Trip t in allTrips)
                 {
                     // do not overwrite variable if this searching loop was already entered
-                    if (t.RealTimeExplanation != Trip.RealtimeExplanationType.NONE && tripBackup == null && AreEqualsIgnoringOrigin(t, referenceTrip))
+                    if (t.RealTimeExplanation >= 0 && tripBackup == null && AreEqualsIgnoringOrigin(t, referenceTrip))
                     {
                         tripBackup = t;
                         break;

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Location;
 using System.Collections.Generic;
 

@@ -7,8 +7,6 @@ using Com.Evletro.Common.Navigation.Events;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Util.Location;
-using Newtonsoft.Json;
-using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Navigation.Observer
 {
@@ -214,7 +212,7 @@ namespace Com.Evletro.Common.Navigation.Observer
             if (pt != null && !pt.IsIndividualTransport)
             {
                 // Assuming a regular effa public tranport PT has been found
-                _tripHelper.RequestTrips(pt.Origin.Copy(), pt.Destination.Copy(), pt.Origin.RealTime);
+                _tripHelper.RequestTrips(pt.Origin.Copy(), pt.Destination.Copy(), pt.Origin.RealTime, false);
 
                 return true;
             }
@@ -476,7 +474,7 @@ namespace Com.Evletro.Common.Navigation.Observer
                     calcTime = DateTimeHelper.Now();
                 }
 
-                _tripHelper.RequestTrips(org, pt.Destination.Copy(), calcTime);
+                _tripHelper.RequestTrips(org, pt.Destination.Copy(), calcTime, false);
             }
         }
 

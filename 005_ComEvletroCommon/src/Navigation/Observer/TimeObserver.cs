@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Timers;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Navigation.Events;
-using Com.Evletro.Common.Navigation.Observer;
-using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Xamarin.Forms;
 using Trip = Com.Evletro.Common.Efa.Basic.Trip;

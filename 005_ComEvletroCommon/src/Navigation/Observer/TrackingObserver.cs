@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Navigation.Views;
-using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Location;
-using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Navigation.Observer
 {

@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Navigation.Events;
 using Com.Evletro.Common.Navigation.Policies;
-using Com.Evletro.Common.Util.Helpers;
 
 namespace Com.Evletro.Common.Navigation.Observer
 {

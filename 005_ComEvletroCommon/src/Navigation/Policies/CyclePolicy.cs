@@ -1,6 +1,3 @@
-using Com.Evletro.Common.Navigation.Events;
-using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Efa.Basic;
 
 namespace Com.Evletro.Common.Navigation.Policies {
 	public partial class CyclePolicy : NavigationPolicy {

@@ -53,7 +53,7 @@ namespace Com.Evletro.Common.Navigation.Policies
             {
                 // Off-route and delay checks run only for position-driven events, so time or user
                 // input events do not re-evaluate the walk.
-                if (args.SourceType == NavigationEventSource.UnknownType || args.SourceType == NavigationEventSource.TrackingObserver)
+                if (args.SourceType == NavigationEventSource.Unknown || args.SourceType == NavigationEventSource.TrackingObserver)
                 {
                     if (Status.IsLocationAvailable)
                     {
@@ -432,7 +432,7 @@ namespace Com.Evletro.Common.Navigation.Policies
         {
             // Tracking updates are acted on directly. Updates from an unknown source are only used
             // when no tracking event has arrived within LOCATION_TIMEOUT.
-            if (args.SourceType == NavigationEventSource.TrackingObserver || (args.SourceType == NavigationEventSource.UnknownType && _eventLib.GetAge(NavigationEventSource.TrackingObserver) > LocationObserver.LOCATION_TIMEOUT))
+            if (args.SourceType == NavigationEventSource.TrackingObserver || (args.SourceType == NavigationEventSource.Unknown && _eventLib.GetAge(NavigationEventSource.TrackingObserver) > LocationObserver.LOCATION_TIMEOUT))
             {
                 // Progress to new event
                 if (args.TripEvent.CurrentAction == TripEvent.Action.ENTER_VEHICLE)

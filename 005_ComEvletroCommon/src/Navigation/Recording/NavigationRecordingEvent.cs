@@ -1,5 +1,4 @@
 using System;
-using System.Web.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

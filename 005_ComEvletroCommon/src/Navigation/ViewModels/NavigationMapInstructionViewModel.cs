@@ -3,7 +3,7 @@ using System.Windows.Input;
 using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Navigation.Util;
-using Com.Evletro.Common.Util.MainLoop;
+using static Com.Evletro.Common.Util.MainLoop;
 using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.ViewModels;
 using Com.Evletro.Common.I18n;

@@ -1,7 +1,6 @@
 using Com.Evletro.Common.Efa.Views.Geometry;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util.Helpers;
-using Com.Evletro.Common.Util.Styling;
 using Com.Evletro.Common.Views;
 using System;
 using Xamarin.Forms;

@@ -1,7 +1,5 @@
 using System;
-using Com.Evletro.Common.Navigation.Services;
 using Com.Evletro.Common.Util.Helpers;
-using Com.Evletro.Common.Util.Styling;
 using Com.Evletro.Common.Views;
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using Com.Evletro.Common.Util.Helpers;
 using Xamarin.Forms;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Navigation.ViewModels;
 
 namespace Com.Evletro.Common.Navigation.Views
@@ -22,7 +21,7 @@ namespace Com.Evletro.Common.Navigation.Views
 
             // The whole view hides when the bound IsVisible is false, whatever the two warning
             // flags say.
-            SetBinding(IsVisibleProperty, nameof(INavigationGpsViewModel.IsVisible));
+            this.SetBinding(IsVisibleProperty, nameof(INavigationGpsViewModel.IsVisible));
         }
 
         private void InitContent() {

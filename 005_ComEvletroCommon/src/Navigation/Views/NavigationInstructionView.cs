@@ -1,7 +1,5 @@
-using System;
 using System.ComponentModel;
 using System.Linq;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util.Helpers;
 using Xamarin.Forms;
 using Com.Evletro.Common.Accessibility;

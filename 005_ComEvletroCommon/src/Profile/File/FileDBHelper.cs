@@ -5,7 +5,7 @@ using Com.Evletro.Common.Profile.File.Model;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Util.Location;
-using Com.Evletro.Common.Util.MainLoop;
+using static Com.Evletro.Common.Util.MainLoop;
 using Com.Evletro.Common.Util.Storage;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using Com.Evletro.Common.Profile.File.Model;
 
 namespace Com.Evletro.Common.Profile.File
 {

@@ -1,6 +1,5 @@
 using System;
 using Com.Evletro.Common.Efa.Views;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Com.Evletro.Common.Extensions;
 
 namespace Com.Evletro.Common.Util.Basic

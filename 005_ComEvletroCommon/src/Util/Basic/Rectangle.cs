@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
-using System.Runtime.CompilerServices;
-using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Util.Basic
 {

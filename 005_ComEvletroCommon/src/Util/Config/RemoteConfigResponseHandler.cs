@@ -7,7 +7,6 @@ using Com.Evletro.Common.Feedback;
 using Com.Evletro.Common.Maps.GIS;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util.Helpers;
-using Com.Evletro.Common.Util.Profile;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -23,6 +22,7 @@ namespace Com.Evletro.Common.Util.Config
 	{
 		#region vars
 		private AppConfig.EfaConfig _currentEfa;
+		private string _currentPath => asq;
 		private string _currentEfaKey;
 		private EvletroGisObjectManagerConfiguration _currentMapGISConfiguration;
 		private Imprint _currentImprint;

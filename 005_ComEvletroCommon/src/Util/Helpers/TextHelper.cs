@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace Com.Evletro.Common.Util.Helpers

@@ -1,5 +1,4 @@
 using System;
-using Xamarin.Essentials;
 
 namespace Com.Evletro.Common.Util.Location
 {

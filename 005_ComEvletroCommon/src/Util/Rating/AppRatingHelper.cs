@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Analytics;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util.Analytics;
 using Com.Evletro.Common.Views;
 using Xamarin.Forms;

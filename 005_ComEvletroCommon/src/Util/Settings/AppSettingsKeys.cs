@@ -1,4 +1,3 @@
-using Com.Evletro.Common.Util.Settings;
 using System;
 
 namespace Com.Evletro.Common.Util.Settings

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Xamarin.Forms;
 

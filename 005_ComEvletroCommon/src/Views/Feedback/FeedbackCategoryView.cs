@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Com.Evletro.Common.Efa.Views;
-using Com.Evletro.Common.Enums;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;

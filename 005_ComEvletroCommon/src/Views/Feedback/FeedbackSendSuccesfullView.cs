@@ -2,6 +2,7 @@ using System;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
+using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;
 using Xamarin.Forms;

@@ -6,7 +6,6 @@ using System.Text;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.EventArguments;
 using Com.Evletro.Common.Feedback;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;

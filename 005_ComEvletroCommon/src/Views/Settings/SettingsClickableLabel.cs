@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Com.Evletro.Common.Efa.Views.Settings;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
-using Com.Evletro.Common.Util.Helpers;
 using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Views.Settings

@@ -4,9 +4,7 @@ using Com.Evletro.Common.Efa.Views.Settings;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util.Helpers;
 using Xamarin.Forms;
-using Xamarin.Essentials;
 using Com.Evletro.Common.Extensions;
-using System.Runtime;
 
 namespace Com.Evletro.Common.Views.Settings
 {

@@ -1,7 +1,6 @@
 using Com.Evletro.Common.Analytics;
 using Com.Evletro.Common.Efa.Views.Settings;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Analytics;

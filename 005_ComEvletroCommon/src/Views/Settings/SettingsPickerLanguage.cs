@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Com.Evletro.Common.Analytics;
 using Com.Evletro.Common.Efa.Views.Settings;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;

@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Com.Evletro.Common.Efa.Views.Settings;
-using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Xamarin.Forms;

@@ -9,6 +9,7 @@ using System.Runtime;
 
 namespace Com.Evletro.Common.Views.Utils
 {
+    using Page = Xamarin.Forms.Page;
     /// <summary>
     /// Fills a page's toolbar per platform; on iOS, items that are neither Primary nor Secondary
     /// are gathered under one "more" item.

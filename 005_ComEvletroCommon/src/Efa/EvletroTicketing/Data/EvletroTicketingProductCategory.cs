@@ -1,6 +1,5 @@
 using System;
 
-using Com.Evletro.Common.I18n;
 
 
 namespace Com.Evletro.Common.Efa.EvletroTicketing.Data

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.ObjectModel;
 

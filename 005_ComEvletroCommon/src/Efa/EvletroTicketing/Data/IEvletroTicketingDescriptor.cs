@@ -1,5 +1,3 @@
-using System;
-using Com.Evletro.Common.Efa.EvletroTicketing.Data;
 
 namespace Com.Evletro.Common.Efa.EvletroTicketing.Data
 {

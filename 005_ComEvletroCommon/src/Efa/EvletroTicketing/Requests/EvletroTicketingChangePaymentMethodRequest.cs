@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Com.Evletro.Common.Efa.EvletroTicketing.Config;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Util;

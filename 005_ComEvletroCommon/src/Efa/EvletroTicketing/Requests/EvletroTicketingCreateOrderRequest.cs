@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Com.Evletro.Common.Efa.EvletroTicketing.Database;
-using Com.Evletro.Common.Efa.EvletroTicketing.Document;
-using Com.Evletro.Common.Efa.EvletroTicketing.Models;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Util;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Com.Evletro.Common.Efa.EvletroTicketing.Database;
-using Com.Evletro.Common.Efa.EvletroTicketing.Document;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Util;
 using Newtonsoft.Json;

@@ -1,4 +1,3 @@
-using Com.Evletro.Common.Efa.EvletroTicketing.Config;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Util;

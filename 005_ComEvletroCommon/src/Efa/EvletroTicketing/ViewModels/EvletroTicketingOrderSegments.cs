@@ -1,4 +1,3 @@
-using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
 using Com.Evletro.Common.ViewModels;
 using System;

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
-using Com.Evletro.Common.Helpers.ViewModels;
 
 namespace Com.Evletro.Common.Efa.EvletroTicketing.ViewModels
 {

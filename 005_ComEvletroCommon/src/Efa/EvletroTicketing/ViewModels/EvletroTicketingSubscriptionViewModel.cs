@@ -1,7 +1,5 @@
 using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
-using Com.Evletro.Common.I18n;
-using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.ViewModels;
 using System;

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Http;
 using Com.Evletro.Common.Efa.Http.Point;
 using Com.Evletro.Common.Efa.EvletroTicketing.Args;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
@@ -9,7 +8,6 @@ using Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;
@@ -1205,7 +1203,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views
             {
                 output = new EvletroTicketingAssignedTicketIdCustomOptionView(customOption, _ticketingManager.GetUserData(false, false), valueChangedHandler);
             }
-            else if (customOption.Type == EvletroTicketingCustomOptionType.Text)
+            else if (customOption.Type == EvletroTicketingCustomOptionType.Freetext)
             {
                 if (customOption.Name.Equals("originStop", StringComparison.OrdinalIgnoreCase) ||
                     customOption.Name.Equals("jp_originStop", StringComparison.OrdinalIgnoreCase))

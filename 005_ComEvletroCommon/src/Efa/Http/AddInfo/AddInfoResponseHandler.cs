@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Efa.Http;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util.Helpers;
 using System.Globalization;
 using System.IO;

@@ -11,6 +11,7 @@ using Com.Evletro.Common.Util;
 using Newtonsoft.Json.Linq;
 
 namespace Com.Evletro.Common.Efa.Http.BookingOnDemand{
+    using Trip = Com.Evletro.Common.Efa.Basic.Trip;
     public class BookingOnDemandAvailabilityRequest : HttpPostRequest{
         public Line Line{ get; private set; }
         public Trip Trip{ get; private set; }

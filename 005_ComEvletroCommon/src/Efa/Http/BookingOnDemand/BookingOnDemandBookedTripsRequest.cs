@@ -10,6 +10,8 @@ using Com.Evletro.Common.Util;
 using Newtonsoft.Json.Linq;
 
 namespace Com.Evletro.Common.Efa.Http.BookingOnDemand{
+    using Trip = Com.Evletro.Common.Efa.Basic.Trip;
+
     public class BookingOnDemandBookedTripsRequest : HttpGetRequest{
         private string _token;
         private string _tokenType;

@@ -11,6 +11,7 @@ using System;
 
 namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
 {
+    using Trip = Com.Evletro.Common.Efa.Basic.Trip;
     public class BookingOnDemandBookingJourneyRequest : HttpPostRequest
     {
         public const string KEY_RESERVATION_CODE = "KEY_RESERVATION_CODE";

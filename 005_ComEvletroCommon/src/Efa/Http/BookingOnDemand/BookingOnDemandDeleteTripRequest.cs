@@ -6,8 +6,6 @@ using System.Text;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Util;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
 {

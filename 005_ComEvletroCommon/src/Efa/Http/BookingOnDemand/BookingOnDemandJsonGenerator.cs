@@ -5,6 +5,7 @@ using Com.Evletro.Common.Util;
 
 namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
 {
+    using Trip = Com.Evletro.Common.Efa.Basic.Trip;
     using Newtonsoft.Json.Linq;
     /// <summary>
     /// Builds the JSON fragments the booking service expects. All times are written with

@@ -8,6 +8,7 @@ using System.Globalization;
 
 namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
 {
+    using Trip = Com.Evletro.Common.Efa.Basic.Trip;
     /// <summary>
     /// Parses trip JSON from the booking service into Trip, PartialTrip and Odv objects, copying
     /// reservation details of each leg into the leg's GenericAttributes under the KEY_ constants

@@ -10,6 +10,7 @@ using System.Text;
 
 namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
 {
+    using Trip = Com.Evletro.Common.Efa.Basic.Trip;
     /// <summary>
     /// Sends a reservation request for a trip and, on "BOOKING_OK", builds BookedTrip for the given
     /// line.

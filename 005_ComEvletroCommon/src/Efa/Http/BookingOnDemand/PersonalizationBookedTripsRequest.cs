@@ -12,6 +12,8 @@ using System.Globalization;
 
 namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
 {
+    using Trip = Com.Evletro.Common.Efa.Basic.Trip;
+
     /// <summary>
     /// Loads the user's booked trips from the online profile and turns each non-XML trip property
     /// into one BookedTrip per reservable leg.

@@ -4,7 +4,6 @@ using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Newtonsoft.Json.Linq;
 using System;
-using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;

@@ -16,6 +16,7 @@ using static Com.Evletro.Common.Efa.Basic.Odv;
 
 namespace Com.Evletro.Common.Efa.Http.Coord
 {
+	using Point = Com.Evletro.Common.Util.Basic.Point;
 	/// <summary>
 	/// Parses the places-near-a-position answer and appends each accepted place to the list passed
 	/// in, which this class shares rather than copies.

@@ -4,8 +4,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Com.Evletro.Common.Maps;
-using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Newtonsoft.Json.Linq;

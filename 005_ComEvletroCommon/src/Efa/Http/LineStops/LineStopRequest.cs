@@ -3,7 +3,6 @@ using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.Util.Basic;
 
 namespace Com.Evletro.Common.Efa.Http.LineStops
 {

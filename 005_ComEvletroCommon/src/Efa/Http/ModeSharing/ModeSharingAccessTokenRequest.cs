@@ -1,5 +1,4 @@
 using System.Net.Http;
-using System.Text;
 using System;
 using System.IO;
 using Com.Evletro.Common.Util;
@@ -7,7 +6,6 @@ using System.Web;
 using Newtonsoft.Json.Linq;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.ModeSharing;
-using Newtonsoft.Json;
 
 namespace Com.Evletro.Common.Efa.Http.ModeSharing {
 

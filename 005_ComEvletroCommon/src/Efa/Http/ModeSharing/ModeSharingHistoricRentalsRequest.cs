@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using Com.Evletro.Common.Util;
 using Newtonsoft.Json;
 using Com.Evletro.Common.Util.Helpers;
-using Com.Evletro.Common.Maps.API.Base;
 using System.Net.Http;
 
 namespace Com.Evletro.Common.Efa.Http.ModeSharing {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Text;
-using Com.Evletro.Common.Efa.Basic.Odv;
+using static Com.Evletro.Common.Efa.Basic.Odv;
 using Com.Evletro.Common.ModeSharing;
 using Com.Evletro.Common.Util;
 using Newtonsoft.Json.Linq;

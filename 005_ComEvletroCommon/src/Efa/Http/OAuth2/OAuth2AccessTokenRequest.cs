@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Text;
-using System.Web;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
-using System;
 
 namespace Com.Evletro.Common.Efa.Http.Point
 {

@@ -1,4 +1,3 @@
-using System;
 namespace Com.Evletro.Common.Efa.Http.Timetable
 {
     public class TimetableResponseHandler : AbstractEFAResponseHandler

@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 
 namespace Com.Evletro.Common.Efa.Http.VehicleSharing {
+  using Point = Com.Evletro.Common.Util.Basic.Point;
   /// <summary>
   /// Fetches sharing operators and their operating areas for one vehicle type and groups the areas
   /// under one ModeSharer per operator id.

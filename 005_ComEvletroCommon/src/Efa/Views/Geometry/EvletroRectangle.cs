@@ -1,7 +1,6 @@
 namespace Com.Evletro.Common.Efa.Views.Geometry
 {
     using System.ComponentModel;
-    using Com.Evletro.Common.Util;
     using Xamarin.Forms;
 
     /// <summary>

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Maps.GIS;
 using Com.Evletro.Common.Util.Helpers;
 using System;
 using System.Collections.Generic;

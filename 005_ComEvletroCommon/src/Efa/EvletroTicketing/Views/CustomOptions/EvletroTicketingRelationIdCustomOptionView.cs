@@ -4,10 +4,8 @@ using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Views;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions

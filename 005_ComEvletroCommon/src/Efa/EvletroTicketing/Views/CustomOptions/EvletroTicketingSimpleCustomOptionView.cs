@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Views;
 using Xamarin.Forms;
 

@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;
 using Xamarin.Forms;

@@ -1,12 +1,9 @@
-using System;
 using System.Text;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Views;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
-using Com.Evletro.Common.I18n;
-using Com.Evletro.Common.Util;
-using Xamarin.Forms;
 
 namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
 {

@@ -1,6 +1,7 @@
 using System;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
 using Xamarin.Forms;
+using static Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions.AbstractEvletroTicketingCustomOptionView;
 
 namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
 {

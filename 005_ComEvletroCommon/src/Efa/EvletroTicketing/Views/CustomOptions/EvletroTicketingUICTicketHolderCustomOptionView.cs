@@ -4,7 +4,6 @@ using System.Linq;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
 using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;

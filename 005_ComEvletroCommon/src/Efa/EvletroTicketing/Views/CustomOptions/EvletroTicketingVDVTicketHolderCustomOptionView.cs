@@ -28,7 +28,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
         /// </summary>
         protected SortedDictionary<string, string> _genderSpinnerValues;
         protected EvletroEntry _ticketHolderName;
-        protected Common.Efa.Views.ClickableLabel _birthdateLabel;
+        protected Com.Evletro.Common.Efa.Views.ClickableLabel _birthdateLabel;
         protected DateTime? _currentBirthDate;
 
         public EvletroTicketingVDVTicketHolderCustomOptionView(EvletroTicketingCustomOption customOption,
@@ -438,7 +438,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
                 // The automation name is read here, before the text is assigned below.
                 birthdateLabel.SetAutomationProperties($"TicketingProductPage.OptionsLayout.{_customOption.Name}.Label.BirthdateSelect", birthdateLabel.Text);
 
-                _birthdateLabel = new Common.Efa.Views.ClickableLabel(birthdateLabel, false)
+                _birthdateLabel = new Com.Evletro.Common.Efa.Views.ClickableLabel(birthdateLabel, false)
                 { 
                     IsVisible = false, 
                     Margin = EvletroThickness.Thickness(12, 5, 0, 5) 

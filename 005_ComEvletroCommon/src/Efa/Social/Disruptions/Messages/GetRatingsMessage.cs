@@ -4,9 +4,7 @@ namespace Com.Evletro.Common.Efa.Social.Disruptions.Messages
     using System.Text;
     using Basic;
     using Com.Evletro.Common.Efa.MobileCommunity.Basic;
-    using Com.Evletro.Common.Util;
     using Newtonsoft.Json;
-    using Newtonsoft.Json.Linq;
 
     /// <summary>
     /// Builds the request JSON for listing the ratings of a report, and reads the reply.

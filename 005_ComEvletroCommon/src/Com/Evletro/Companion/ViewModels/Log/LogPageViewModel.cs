@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.ViewModels;
-using Xamarin.Forms;
 
 namespace Com.Evletro.Companion.ViewModels.Log
 {

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+
+namespace Com.Evletro.Common.Commands
+{
+    /// <summary>
+    /// A request from a view or view model to its controller: an action plus named values.
+    /// </summary>
+    public class EvletroCommand
+    {
+        private readonly Dictionary<EvletroCommandParameter, object> _parameters = new Dictionary<EvletroCommandParameter, object>();
+
+        public EvletroCommandAction CommandAction { get; private set; }
+
+        public EvletroCommand(EvletroCommandAction commandAction)
+        {
+            CommandAction = commandAction;
+        }
+
+        /// <summary>
+        /// Setting a parameter again replaces its value.
+        /// </summary>
+        public void SetParameter(EvletroCommandParameter parameter, object value)
+        {
+            _parameters[parameter] = value;
+        }
+
+        public bool HasParameter(EvletroCommandParameter parameter)
+        {
+            return _parameters.ContainsKey(parameter);
+        }
+
+        /// <summary>
+        /// Null when the parameter was not set.
+        /// </summary>
+        public object GetParameter(EvletroCommandParameter parameter)
+        {
+            _parameters.TryGetValue(parameter, out object value);
+            return value;
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using Xamarin.Forms;
+
+namespace Com.Evletro.Common.Extensions
+{
+    /// <summary>
+    /// Sets the ids and texts that UI tests and screen readers read from a view.
+    /// </summary>
+    public static class AccessibilityExtension
+    {
+        /// <summary>
+        /// A null argument leaves the matching property as it is. Returns the element, so it can be
+        /// chained onto an initializer.
+        /// </summary>
+        public static T SetAutomationProperties<T>(this T element, string accessibilityId = null, string accessibilityLabel = null, string helpText = null) where T : Element
+        {
+            if (element == null)
+            {
+                return element;
+            }
+            if (accessibilityId != null)
+            {
+                element.AutomationId = accessibilityId;
+            }
+            if (accessibilityLabel != null)
+            {
+                AutomationProperties.SetName(element, accessibilityLabel);
+            }
+            if (helpText != null)
+            {
+                AutomationProperties.SetHelpText(element, helpText);
+            }
+            return element;
+        }
+    }
+}

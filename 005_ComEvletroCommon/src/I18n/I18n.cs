@@ -60,7 +60,15 @@ namespace Com.Evletro.Common.I18n
             {
                 if (_locale == null)
                 {
-                    _locale = DependencyService.Get<ILocale>();
+                    try
+                    {
+                        _locale = DependencyService.Get<ILocale>();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // Forms is not started yet (no platform services): there are no texts,
+                        // so keys are returned as they are until it is.
+                    }
                 }
                 return _locale;
             }

@@ -119,7 +119,17 @@ namespace Com.Evletro.Common.Util
         public TicketingCustomizer Ticketing_Customizer = new TicketingCustomizer();
         public SettingsPageCustomizer SettingsPageCustomizer = new SettingsPageCustomizer();
         public ITicketingManager TicketingManager;
-        public AppRatingHelper AppRatingHelper = new AppRatingHelper();
+        private AppRatingHelper _appRatingHelper;
+
+        /// <summary>
+        /// Made on first use: the helper reads its saved state from the ProfileManager, which
+        /// may be set up after the config.
+        /// </summary>
+        public AppRatingHelper AppRatingHelper
+        {
+            get { return _appRatingHelper ?? (_appRatingHelper = new AppRatingHelper()); }
+            set { _appRatingHelper = value; }
+        }
         public BeaconResolver LEBeacon_BeaconResolver;
         public long LEBeacon_VisibilityTimeout = 10000;
         #endregion

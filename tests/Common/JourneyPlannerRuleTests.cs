@@ -1,0 +1,64 @@
+using System.Linq;
+using Com.Evletro.Common.Efa.Basic;
+using Com.Evletro.Common.Efa.Http.Departure;
+using Com.Evletro.Common.Efa.Http.Point;
+using Com.Evletro.Common.Util;
+using Xunit;
+using static Tests.Common.JourneyPlannerParserTests;
+
+namespace Tests.Common
+{
+    /// <summary>
+    /// Rules the stop search and the departure monitor rest on.
+    /// </summary>
+    public class JourneyPlannerRuleTests
+    {
+        public JourneyPlannerRuleTests()
+        {
+            if (AppConfig.Instance == null)
+            {
+                AppConfig.Init(new TestConfig());
+            }
+        }
+
+        [Fact]
+        public void UnknownPointsTakeThePlaceNameAndNamelessPointsAreDropped()
+        {
+            var request = new StopFinderRequest("x", new RecordingListener());
+            Feed(request, "<efa><sf>"
+                + "<p><n>UNKNOWN_POINT</n><ty>loc</ty><r><id>7</id><pc>Musterstadt</pc></r></p>"
+                + "<p><ty>any</ty><r><id>8</id></r></p>"
+                + "</sf></efa>");
+
+            Odv place = Assert.Single(request.PossibleMatches);
+            Assert.Equal("Musterstadt", place.Name);
+        }
+
+        [Fact]
+        public void DelayOverMidnightCountsFromThePlannedDay()
+        {
+            var request = new DepartureRequest(new Odv(), new RecordingListener());
+            Feed(request, "<efa><dps><dp><n>Nordpark</n><u>departure</u><realtime>1</realtime>"
+                + "<r><id>1</id></r><st><da>20240105</da><t>2358</t><rda>20240106</rda><rt>0003</rt></st>"
+                + "<m><n>Bus 7</n><nu>7</nu><ty>5</ty></m></dp></dps></efa>");
+
+            Departure departure = request.DepartureList.Single();
+            Assert.Equal(5 * 60000, departure.RealtimeDepartureTime - departure.PlannedDepartureTime);
+        }
+
+        [Fact]
+        public void ArrivalsWithoutRealtimeKeepThePlannedTime()
+        {
+            var request = new DepartureRequest(new Odv(), new RecordingListener());
+            Feed(request, "<efa><dps><dp><n>Nordpark</n><u>arrival</u><realtime>0</realtime>"
+                + "<r><id>1</id></r><st><da>20240105</da><t>1200</t></st>"
+                + "<m><n>Bus 7</n><nu>7</nu><ty>5</ty></m><from>Südpark</from></dp></dps></efa>");
+
+            Departure arrival = request.DepartureList.Single();
+            Assert.True(arrival.IsArrival);
+            Assert.False(arrival.IsRealtimeMonitored);
+            Assert.Equal("Südpark", arrival.FromText);
+            Assert.Equal(arrival.PlannedDepartureTime, arrival.RealtimeDepartureTime);
+        }
+    }
+}

@@ -23,6 +23,9 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
     ///                "validityMinutesWeekend", "numCredits", "configurableOptions": {key: value},
     ///                "requiredCustomOptions", "optionalCustomOptions"}]}
     /// Children take the parent's custom options when they have none of their own.
+    /// The short form the stand-in shop sends is read too: "category" as a plain name, one
+    /// option key in "configurable_option" with each child's value in "configurable_option_value",
+    /// and prices as strings ("2.90").
     /// </summary>
     public class EvletroTicketingListProductsRequest : AbstractEvletroTicketingRequest
     {
@@ -109,6 +112,12 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
                 }
             }
 
+            string singleOptionKey = (string)json["configurable_option"];
+            if (singleOptionKey != null && !configurableOptions.Any(option => option.Key == singleOptionKey))
+            {
+                configurableOptions.Add(new EvletroTicketingConfigurableOption(singleOptionKey, singleOptionKey));
+            }
+
             EvletroTicketingCreditProductInfo credit = null;
             if (json["credit"] is JObject creditJson)
             {
@@ -127,6 +136,10 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
                         values[property.Name] = new EvletroTicketingConfigurableOption(property.Name, label, (string)property.Value);
                     }
                 }
+                if (singleOptionKey != null && child["configurable_option_value"] != null && !values.ContainsKey(singleOptionKey))
+                {
+                    values[singleOptionKey] = new EvletroTicketingConfigurableOption(singleOptionKey, singleOptionKey, (string)child["configurable_option_value"]);
+                }
                 List<EvletroTicketingCustomOption> childRequired = child["requiredCustomOptions"] != null ? ParseCustomOptions(child["requiredCustomOptions"]) : required;
                 List<EvletroTicketingCustomOption> childOptional = child["optionalCustomOptions"] != null ? ParseCustomOptions(child["optionalCustomOptions"]) : optional;
                 children.Add(new EvletroTicketingChildProduct(
@@ -141,6 +154,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
             }
 
             JObject category = json["category"] as JObject;
+            string categoryName = category != null ? (string)category["name"] : (string)json["category"];
             EvletroTicketingParentProduct parent = new EvletroTicketingParentProduct(
                 (string)json["sku"], (string)json["efaId"], (string)json["name"], (string)json["shortDescription"], (string)json["description"],
                 (float?)json["price"] ?? 0, (string)json["provider"],
@@ -148,7 +162,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
                 (bool?)json["subscription"] ?? false, (bool?)json["fakeCatalogProduct"] ?? false,
                 null, ParseValidityPeriod(json),
                 optional, required, configurableOptions, descriptors,
-                new EvletroTicketingProductCategory((string)category?["name"] ?? "", (string)category?["description"]),
+                new EvletroTicketingProductCategory(categoryName ?? "", (string)category?["description"]),
                 children, credit,
                 ParseDate(json["validFrom"]), ParseDate(json["validUntil"]), (string)json["validityFormat"],
                 (int?)json["aboTicket"] ?? 0);

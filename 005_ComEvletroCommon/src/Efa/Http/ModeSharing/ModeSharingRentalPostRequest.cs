@@ -12,8 +12,9 @@ namespace Com.Evletro.Common.Efa.Http.ModeSharing
     /// <summary>
     /// Base of the rental requests to the sharing operator's booking service: posts JSON with the
     /// user's access token to BookingBaseUrl and reads the service's rental objects and system
-    /// messages. A rental object is {"code", "lockCode", "startingTime", "endingTime" (ms since
-    /// 1970), "paused", "origin"/"destination": {"id", "name", "coordinates": [x, y]},
+    /// messages. A rental object is {"code", "lockCode", "startingTime", "endingTime" (date text
+    /// yyyy-MM-ddTHH:mm:ss, or milliseconds on the app's tick scale), "isPaused",
+    /// "origin"/"destination": {"id", "name", "coordinates": [x, y]},
     /// "vehicle": {"id", "operatorId", "operatorName"}, "costs": {"currency", "price"}}; a system
     /// message is {"systemMessage": {"type", "module", "code", "message"}}.
     /// </summary>
@@ -87,9 +88,9 @@ namespace Com.Evletro.Common.Efa.Http.ModeSharing
             {
                 Code = (string)json["code"],
                 LockCode = (string)json["lockCode"],
-                StartingTime = (long?)json["startingTime"] ?? 0,
-                EndingTime = (long?)json["endingTime"] ?? 0,
-                IsPaused = (bool?)json["paused"] ?? false,
+                StartingTime = ParseTime(json["startingTime"]),
+                EndingTime = ParseTime(json["endingTime"]),
+                IsPaused = (bool?)json["isPaused"] ?? (bool?)json["paused"] ?? false,
                 Origin = ParseLocation(json["origin"] as JObject),
                 Destination = ParseLocation(json["destination"] as JObject)
             };
@@ -107,6 +108,28 @@ namespace Com.Evletro.Common.Efa.Http.ModeSharing
                 rental.Costs = new SharingCosts { Currency = (string)costs["currency"], Price = (double?)costs["price"] ?? -1 };
             }
             return rental;
+        }
+
+        /// <summary>
+        /// A time as milliseconds on the tick scale (as the app keeps times), from a number of
+        /// milliseconds or a date text such as "2024-01-05T09:00:00"; 0 when there is none.
+        /// </summary>
+        private static long ParseTime(JToken token)
+        {
+            if (token == null || token.Type == JTokenType.Null)
+            {
+                return 0;
+            }
+            if (token.Type == JTokenType.Integer)
+            {
+                return (long)token;
+            }
+            if (token.Type == JTokenType.Date)
+            {
+                return ((DateTime)token).Ticks / TimeSpan.TicksPerMillisecond;
+            }
+            return DateTime.TryParse((string)token, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime time)
+                ? time.Ticks / TimeSpan.TicksPerMillisecond : 0;
         }
 
         private static SharingLocation ParseLocation(JObject json)

@@ -87,6 +87,11 @@ namespace Com.Evletro.Common.Util
         public Dictionary<string, string> CustomRemoteParameters = new Dictionary<string, string>();
         public string MobileCommunity_BaseUrl;
         public string ModeSharingRequest_BaseUrl;
+        /// <summary>
+        /// Maps the MOT numbers of an older line data set (stored favourites and history) to the
+        /// current ones; null when no translation is needed.
+        /// </summary>
+        public Dictionary<int, int> MotTranslationTable;
         public string ModeSharingRequest_AdditionalParameters;
         public string NetOperator_LineUrl;
         public string NetOperator_TariffUrl;
@@ -132,6 +137,10 @@ namespace Com.Evletro.Common.Util
         }
         public BeaconResolver LEBeacon_BeaconResolver;
         public long LEBeacon_VisibilityTimeout = 10000;
+        /// <summary>
+        /// How long one beacon scan runs, in milliseconds.
+        /// </summary>
+        public long LEBeacon_ScanTimeout = 5000;
         #endregion
 
         #region Analytics and user engagement

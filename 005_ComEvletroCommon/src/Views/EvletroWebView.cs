@@ -12,9 +12,27 @@ namespace Com.Evletro.Common.Views
     {
         public event EventHandler CanNavigateChanged;
 
+        /// <summary>
+        /// The address first loaded, to come back to when a navigation is turned away.
+        /// </summary>
+        public string InitUrl { get; set; }
+
         public EvletroWebView()
         {
             PropertyChanged += OnPropertyChanged;
+            Navigating += (sender, e) => OnNavigating(sender, e);
+        }
+
+        /// <summary>
+        /// Called before each navigation; subclasses may cancel it. The first address loaded is
+        /// kept as InitUrl.
+        /// </summary>
+        public virtual void OnNavigating(object sender, WebNavigatingEventArgs e)
+        {
+            if (InitUrl == null)
+            {
+                InitUrl = e.Url;
+            }
         }
 
         /// <summary>

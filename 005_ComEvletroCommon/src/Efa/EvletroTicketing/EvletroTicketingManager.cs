@@ -13,7 +13,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing
     /// Access to the ticket shop for the views: the user's data and credits, read with the
     /// access token of the signed-in user, and the shop's date formats and clock.
     /// </summary>
-    public class EvletroTicketingManager
+    public partial class EvletroTicketingManager
     {
         private const string TOKEN_KEY = "EvletroTicketing_Token";
 

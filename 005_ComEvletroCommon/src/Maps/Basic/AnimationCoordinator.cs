@@ -62,6 +62,24 @@ namespace Com.Evletro.Common.Maps.Basic
             }
         }
 
+        /// <summary>
+        /// Stops the animation where it is, cancelable or not; its Finished action does not run.
+        /// </summary>
+        public void RemoveAnimation(Animation animation)
+        {
+            if (animation == null)
+            {
+                return;
+            }
+            lock (_animations)
+            {
+                if (_animations.Contains(animation))
+                {
+                    animation.Remove = true;
+                }
+            }
+        }
+
         private bool RunFrame()
         {
             long now = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;

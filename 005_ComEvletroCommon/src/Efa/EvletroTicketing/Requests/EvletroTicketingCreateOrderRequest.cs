@@ -3,19 +3,26 @@ using Com.Evletro.Common.Efa.EvletroTicketing.Database;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Util;
+using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 
 namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
 {
     /// <summary>
-    /// Posts an order with a bearer token and judges success purely by status code; the response
-    /// body is logged but never read.
+    /// Posts an order with a bearer token and judges success by status code. The body is Body
+    /// (e.g. {"sku", "items": [...], "purchasedFrom"}); the answer is kept in Answer, e.g.
+    /// {"id", "paid"} or, when the payment needs the user's confirmation (PSD2),
+    /// {"pspUrl", "pspData"}.
     /// </summary>
     public class EvletroTicketingCreateOrderRequest : AbstractEvletroTicketingRequest
     {
         private readonly string _token;
 
         protected override string LogTag => "EvletroTicketingCreateOrderRequest";
+
+        public JObject Body { get; set; }
+
+        public JToken Answer { get; private set; }
 
         public EvletroTicketingCreateOrderRequest(string token)
         {
@@ -62,13 +69,11 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
         }
 
         /// <summary>
-        /// The POST body sent with the order is built here and is currently an empty string.
+        /// The order as JSON; empty without a Body.
         /// </summary>
         private string GetPostData()
         {
-            string result = "";
-
-            return result;
+            return Body?.ToString(Newtonsoft.Json.Formatting.None) ?? "";
         }
 
         protected override string GenerateUrl()
@@ -103,6 +108,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
                 // A status of 0 is accepted as success alongside 200.
                 if (this.HttpStatusCode == 0 || this.HttpStatusCode == 200)
                 {
+                    Answer = string.IsNullOrWhiteSpace(responseString) ? null : JToken.Parse(responseString);
                     RequestFinished();
                     return;
                 }

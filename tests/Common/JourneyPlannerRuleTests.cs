@@ -2,6 +2,7 @@ using System.Linq;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Http.Departure;
 using Com.Evletro.Common.Efa.Http.Point;
+using Com.Evletro.Common.Efa.Http.Trip;
 using Com.Evletro.Common.Util;
 using Xunit;
 using static Tests.Common.JourneyPlannerParserTests;
@@ -59,6 +60,25 @@ namespace Tests.Common
             Assert.False(arrival.IsRealtimeMonitored);
             Assert.Equal("Südpark", arrival.FromText);
             Assert.Equal(arrival.PlannedDepartureTime, arrival.RealtimeDepartureTime);
+        }
+            [Fact]
+        public void LegPointsWithoutUsageAreOriginThenDestinationAndWalksAreIndividual()
+        {
+            var request = new TripRequest(new Odv(), new Odv(), new RecordingListener());
+            Feed(request, "<efa><ts><tp><ls>"
+                + "<l><ps><p><n>Start</n><r><id>1</id></r><st><da>20240105</da><t>0900</t></st></p>"
+                + "<p><n>Hauptbahnhof</n><r><id>2</id></r><st><da>20240105</da><t>0905</t></st></p></ps>"
+                + "<m><n>Fußweg</n><ty>100</ty><co>100</co></m></l>"
+                + "<l><ps><p><n>Hauptbahnhof</n><u>departure</u><r><id>2</id></r><st><da>20240105</da><t>0907</t></st></p>"
+                + "<p><n>Nordpark</n><u>arrival</u><r><id>3</id></r><st><da>20240105</da><t>0920</t></st></p></ps>"
+                + "<m><n>Tram 1</n><nu>1</nu><ty>4</ty><co>4</co></m></l>"
+                + "</ls></tp></ts></efa>");
+
+            var legs = Assert.Single(request.Trips).PartialTrips;
+            Assert.Equal(new[] { "Start", "Hauptbahnhof" }, new[] { legs[0].Origin.Name, legs[0].Destination.Name });
+            Assert.True(legs[0].IsIndividualTransport);
+            Assert.True(legs[1].IsPublicTransport);
+            Assert.Equal("Nordpark", legs[1].Destination.Name);
         }
     }
 }

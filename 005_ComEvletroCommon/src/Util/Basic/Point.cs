@@ -30,6 +30,14 @@ namespace Com.Evletro.Common.Util.Basic
         }
 
         /// <summary>
+        /// (-1, -1), the mark of a coordinate that is not known (e.g. of an odv without one).
+        /// </summary>
+        public bool IsMinus1
+        {
+            get { return X == -1 && Y == -1; }
+        }
+
+        /// <summary>
         /// Length of the vector from the origin to this point.
         /// </summary>
         public double Length

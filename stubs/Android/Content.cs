@@ -408,10 +408,22 @@ namespace Android.Content.Res
 			DisplayMetrics = metrics ?? DisplayMetrics;
 		}
 
+		static List<Type> resourceClasses;
+
+		/// <summary>The generated Resource classes of the app's assemblies (all those beside the program,
+		/// as an APK holds them) and Android's own.</summary>
 		static IEnumerable<Type> ResourceClasses(string package)
-			=> AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-				.SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
-				.Where(t => t.Name == "Resource" && !t.IsNested && (package == "android") == (t.Namespace == "Android"));
+		{
+			if (resourceClasses == null)
+			{
+				foreach (var file in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+					try { Assembly.Load(AssemblyName.GetAssemblyName(file)); } catch (System.Exception) { }
+				resourceClasses = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+					.SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+					.Where(t => t.Name == "Resource" && !t.IsNested).ToList();
+			}
+			return resourceClasses.Where(t => (package == "android") == (t.Namespace == "Android"));
+		}
 
 		/// <summary>The id of "type/name" (or "package:type/name"); 0 when there is none.</summary>
 		public int GetIdentifier(string name, string defType, string defPackage)

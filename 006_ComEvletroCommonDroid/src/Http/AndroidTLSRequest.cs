@@ -150,30 +150,30 @@ namespace Com.Evletro.Common.Droid.Http
             }
             catch (Java.Net.MalformedURLException e)
             {
-                EvletroHttpStatusCode = EvletroHttpStatus.EvletroHttpFailedOther;
+                EvletroHttpStatusCode = EvletroHttpStatus.InternalClientError;
                 EvletroLogger.e(e);
             }
             catch (Java.Net.SocketTimeoutException)
             {
-                EvletroHttpStatusCode = EvletroHttpStatus.EvletroHttpNetworkNotAvailable;
+                EvletroHttpStatusCode = EvletroHttpStatus.NoNetworkAvailable;
             }
             catch (Java.Net.SocketException se)
             {
-                EvletroHttpStatusCode = EvletroHttpStatus.EvletroHttpNetworkNotResponding;
+                EvletroHttpStatusCode = EvletroHttpStatus.Timeout;
                 EvletroLogger.e(se);
             }
             catch (Java.Net.UnknownHostException)
             {
-                EvletroHttpStatusCode = EvletroHttpStatus.EvletroHTTPStatusCodeNoServerResponse;
+                EvletroHttpStatusCode = EvletroHttpStatus.Timeout;
             }
             catch (IOException ie)
             {
-                EvletroHttpStatusCode = EvletroHttpStatus.EvletroHttpFailedOther;
+                EvletroHttpStatusCode = EvletroHttpStatus.InternalClientError;
                 EvletroLogger.e(ie);
             }
             catch (Exception e)
             {
-                EvletroHttpStatusCode = EvletroHttpStatus.EvletroHttpFailedOther;
+                EvletroHttpStatusCode = EvletroHttpStatus.InternalClientError;
                 EvletroLogger.e(e);
             }
         }
@@ -181,7 +181,7 @@ namespace Com.Evletro.Common.Droid.Http
         private void Reset()
         {
             _isAborting = false;
-            EvletroHttpStatusCode = EvletroHttpStatus.None;
+            EvletroHttpStatusCode = EvletroHttpStatus.NotDefined;
             HttpStatusCode = 0;
             InputStream = null;
             LastServerContact = DateTime.Now.Ticks / 10000;

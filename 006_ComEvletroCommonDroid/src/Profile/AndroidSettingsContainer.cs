@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Android.Content;
-using Com.Evletro.Common.Hafas.Basic;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;

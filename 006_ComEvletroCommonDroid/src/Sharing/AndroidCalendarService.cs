@@ -2,8 +2,6 @@ using System;
 using Android.Content;
 using Android.Provider;
 using Com.Evletro.Common.Extensions;
-using Com.Evletro.Common.Native;
-using Com.Evletro.Common.Push;
 using Com.Evletro.Common.Sharing;
 using Xamarin.Forms;
 

@@ -583,7 +583,7 @@ namespace Com.Evletro.Companion.Droid.Widget
         {
         }
 
-        public void OnDepartureError(EvletroHttpStatus evletroHttpStatusCode, int httpStatusCode, ErrorAssistantParameters parameters = null)
+        public void OnDepartureError(EvletroHttpStatus evletroHttpStatusCode, int httpStatusCode, ErrorAssistantParameters parameters = default)
         {
             HandleError(evletroHttpStatusCode);
         }

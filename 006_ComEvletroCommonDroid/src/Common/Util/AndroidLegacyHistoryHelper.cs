@@ -212,7 +212,7 @@ namespace Com.Evletro.Common.Droid.Common.Util
                     {
                         Odv odv = (Odv)currentConnectionOdvList[i];
 
-                        ViaPoint viaPoint = new ViaPoint(odv);
+                        ViaPoint viaPoint = new ViaPoint(odv, -1, 0);
 
                         // DwellTime and Mot are moved from the raw attributes into typed fields. A
                         // value that is not an integer is logged and left in the attributes.

@@ -4,6 +4,7 @@ using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Util.Location;
+using Com.Evletro.Common.Util.Location.Providers;
 using Com.Evletro.Common.Util.Location.Beacon;
 
 using Android.Bluetooth;
@@ -201,7 +202,7 @@ namespace Com.Evletro.Common.Droid.Util.Location
 
         public LocationErrorType IsLocationEnabled()
         {
-            return LocationErrorType.None;
+            return LocationErrorType.Ok;
         }
 
         #endregion

@@ -1,6 +1,7 @@
 using Android.Locations;
 using Android.OS;
 using Com.Evletro.Common.Util.Location;
+using Com.Evletro.Common.Util.Location.Providers;
 using System;
 using AndroidAppLocation = Android.Locations.Location;
 using AppLocation = Com.Evletro.Common.Util.Location.EvletroPosition;
@@ -83,7 +84,7 @@ namespace Com.Evletro.Common.Droid.Util.Location
                     EvletroLogger.v("Network Provider is not enabled");
                 }
 
-                if (accuracy == EvletroDesiredAccuracy.High)
+                if (accuracy == EvletroDesiredAccuracy.FINE)
                 {
                     if (locationManager.IsProviderEnabled(LocationManager.GpsProvider) && appHasLocationPermission)
                     {
@@ -99,7 +100,7 @@ namespace Com.Evletro.Common.Droid.Util.Location
                 // NotAuthorized even if providers are also off.
                 if (!appHasLocationPermission)
                 {
-                    AppLocation pos = new AppLocation() { PositionError = EvletroPositionError.NotAuthorized };
+                    AppLocation pos = new AppLocation() { PositionError = EvletroPositionError.LOCATION_DISABLED_APP };
                     if (OnPositionError != null)
                     {
                         OnPositionError(this, pos);
@@ -107,7 +108,7 @@ namespace Com.Evletro.Common.Droid.Util.Location
                 }
                 else if (!isProviderEnabled)
                 {
-                    AppLocation pos = new AppLocation() { PositionError = EvletroPositionError.PositioningOff };
+                    AppLocation pos = new AppLocation() { PositionError = EvletroPositionError.LOCATION_DISABLED_SYSTEM };
                     if (OnPositionError != null)
                     {
                         OnPositionError(this, pos);
@@ -189,7 +190,7 @@ namespace Com.Evletro.Common.Droid.Util.Location
                 Latitude = location.Latitude,
                 Longitude = location.Longitude,
                 AccuracyInMeters = location.Accuracy,
-                PositionSource = "gps".Equals(location.Provider) ? EvletroPostionSource.GPS : EvletroPostionSource.Network,
+                PositionSource = "gps".Equals(location.Provider) ? EvletroPostionSource.FINE : EvletroPostionSource.COARSE,
             };
 
             if (OnPositionAquired != null)
@@ -230,13 +231,13 @@ namespace Com.Evletro.Common.Droid.Util.Location
             // https://developer.android.com/training/location/check-location-settings.html
             Activity activity = Forms.Context as Activity;
             bool permissionsOk = true;
-            LocationErrorType locationErrorType = LocationErrorType.NoError;
+            LocationErrorType locationErrorType = LocationErrorType.Ok;
             if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.M)
             {
                 if (ContextCompat.CheckSelfPermission(activity, Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
                 {
                     permissionsOk = false;
-                    locationErrorType = LocationErrorType.PermissionDisabled;
+                    locationErrorType = LocationErrorType.LocationDisabledInApp;
                 }
                 else
                 {
@@ -245,7 +246,7 @@ namespace Com.Evletro.Common.Droid.Util.Location
             }
             if (!permissionsOk)
             {
-                locationErrorType = LocationErrorType.PermissionDisabled;
+                locationErrorType = LocationErrorType.LocationDisabledInApp;
             }
             else
             {
@@ -253,7 +254,7 @@ namespace Com.Evletro.Common.Droid.Util.Location
                 int mode = Settings.Secure.GetInt(activity.ContentResolver, Settings.Secure.LocationMode, (int)SecurityLocationMode.Off);
                 if (mode == (int)SecurityLocationMode.Off)
                 {
-                    locationErrorType = LocationErrorType.PositioningOff;
+                    locationErrorType = LocationErrorType.LocationDisabledInSystem;
                 }
             }
             return locationErrorType;

@@ -15,7 +15,7 @@ namespace Com.Evletro.Common.Droid.Util.Storage
 
         public AndroidFile()
         {
-            FileStorageType = FileStorageType.Home;
+            FileStorageType = FileStorageType.Internal;
         }
 
         public string GetRootPath()
@@ -25,12 +25,12 @@ namespace Com.Evletro.Common.Droid.Util.Storage
                 //ExternalStoragePublicDataDir is not accessible in Android 10
                 return Application.Context.GetExternalFilesDir("").AbsolutePath + "/" + Xamarin.Forms.Forms.Context.ApplicationContext.PackageName;
             }
-            else if (FileStorageType == FileStorageType.ExternalPublic)
+            else if (FileStorageType == FileStorageType.ExternalFiles)
             {
                 //ExternalStoragePublicDataDir is not accessible in Android 10
                 return Application.Context.GetExternalFilesDir(null).AbsolutePath;
             }
-            else if (FileStorageType == FileStorageType.Home)
+            else if (FileStorageType == FileStorageType.Internal)
             {
                 return Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }

@@ -14,7 +14,7 @@ namespace Com.Evletro.Common.Droid.Util.Web
         {
             var str = new StringBuilder(string.Empty);
 
-            if (folderType == RootFolderType.Assets)
+            if (folderType == RootFolderType.INSTALL_FOLDER)
             {
                 str.Append(@"file:///android_asset/");
 
@@ -27,7 +27,7 @@ namespace Com.Evletro.Common.Droid.Util.Web
 
                 str.Append(filename);
             }
-            else if (folderType == RootFolderType.Home)
+            else if (folderType == RootFolderType.LOCAL_FOLDER)
             {
                 str.Append("file://");
                 // The Home root is the app's Personal folder, the same root that AndroidFile uses
@@ -50,13 +50,13 @@ namespace Com.Evletro.Common.Droid.Util.Web
 
         public string GetBaseURL(RootFolderType folderType)
         {
-            if (folderType == RootFolderType.Assets)
+            if (folderType == RootFolderType.INSTALL_FOLDER)
             {
                 // No file scheme is used here, unlike Get; an unknown folder type gives an empty
                 // string.
                 return "/android_asset/";
             }
-            else if (folderType == RootFolderType.Home)
+            else if (folderType == RootFolderType.LOCAL_FOLDER)
             {
                 return Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }

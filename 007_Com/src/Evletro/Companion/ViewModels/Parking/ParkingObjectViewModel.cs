@@ -78,7 +78,7 @@ namespace Evletro.Companion.ViewModels.Parking
 
         public event EventHandler FavouriteStatusChanged;
 
-        public static ParkingObjectViewModel CreateInstance(Odv odv, EvletroPosition currentPosition)
+        public static ParkingObjectViewModel CreateInstance(Odv odv, EvletroPosition currentPosition = null)
         {
             return (ParkingObjectViewModel) Activator.CreateInstance(TEMPLATE_TYPE, odv, currentPosition);
         }

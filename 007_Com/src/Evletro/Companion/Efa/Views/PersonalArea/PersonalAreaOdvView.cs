@@ -1,6 +1,5 @@
 using System;
-using Evletro.Companion.Efa.ViewModel;
-using Evletro.Companion.ViewModel;
+using PersonalAreaOdvViewModel = Com.Evletro.Companion.ViewModels.PersonalAreaManagement.PersonalAreaManagementOdvViewModel;
 using Xamarin.Forms;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;

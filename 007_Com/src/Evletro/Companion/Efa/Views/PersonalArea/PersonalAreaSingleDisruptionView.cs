@@ -1,9 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using Evletro.Companion.Efa.ViewModel;
 using Xamarin.Forms;
-using Evletro.Companion.ViewModel;
-using Evletro.Companion.View.Favoriten;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Views;

@@ -10,6 +10,8 @@ using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
+using Slider = Xamarin.Forms.Slider;
 using Com.Evletro.Common.Util;
 
 namespace Evletro.Companion.Template.Page

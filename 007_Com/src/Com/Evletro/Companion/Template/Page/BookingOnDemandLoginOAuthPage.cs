@@ -13,7 +13,6 @@ using Com.Evletro.Common.Booking;
 
 namespace Com.Evletro.Companion.Template.Page
 {
-    [XamlFilePath("Template/Page/BookingOnDemandLoginOAuthPage.xaml")]
     public partial class BookingOnDemandLoginOAuthPage : EvletroAnchorPage
     {
         private Common.Efa.Http.ModeSharing.ModeSharingUserInfoRequest _userInfoRequest;

@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Com.Evletro.Companion.Template.Page
 {
-	[XamlFilePath("Template/Page/SettingsDetailPage.xaml")]
 	public partial class SettingsDetailPage : EvletroContentPage
 	{
 		/// <summary>

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Com.Evletro.Companion.Template.Page
 {
-    [XamlFilePath("Template/Page/TestPage.xaml")]
     public partial class TestPage : EvletroContentPage
     {
         public TestPage()

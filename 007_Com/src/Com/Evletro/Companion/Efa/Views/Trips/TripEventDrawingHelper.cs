@@ -1,6 +1,7 @@
 using Com.Evletro.Common.Efa.Views.Geometry;
 
 using Xamarin.Forms;
+using Point = Xamarin.Forms.Point;
 
 namespace Com.Evletro.Companion.Efa.Views.Trips
 {

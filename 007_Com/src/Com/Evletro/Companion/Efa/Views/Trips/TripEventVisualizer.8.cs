@@ -8,7 +8,6 @@ using Com.Evletro.Common.Views;
 using Com.Evletro.Companion.Efa.Views;
 using SkiaSharp;
 using Xamarin.Forms;
-using Point = Mdv.CoordTrafo.Model.Point;
 
 namespace Com.Evletro.Companion.Efa.Views.Trips
 {

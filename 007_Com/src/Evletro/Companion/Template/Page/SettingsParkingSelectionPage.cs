@@ -9,6 +9,7 @@ using Evletro.Companion.Controller.Page;
 using Evletro.Companion.Util;
 using Evletro.Companion.ViewModels.Parking;
 using Evletro.Companion.Views;
+using Evletro.Companion.Views.Settings;
 using Xamarin.Forms;
 
 namespace Evletro.Companion.Template.Page

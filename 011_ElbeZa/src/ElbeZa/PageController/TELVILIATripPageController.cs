@@ -7,7 +7,6 @@ using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Companion.Controller.Page;
-using Com.Evletro.Companion.View.Page;
 using Com.Evletro.Companion.Template.Page;
 using Xamarin.Forms;
 
@@ -212,7 +211,7 @@ namespace ElbeZa.PageController
                             parameters.ActionLabels = new List<string>();
                             Action goToDatePicker = async () =>
                             {
-                                await NavigationManager.Instance.PushAsync(new DateTimePickerPage(DateTimePickerPage.Purpose.DEPART), false);
+                                await NavigationManager.Instance.PushAsync(new DateTimePickerPage(DateTimePickerPage.Purpose.Trips), false);
                             };
                             parameters.Actions.Add(goToDatePicker);
                             parameters.ActionLabels.Add(I18n.Get("InvalidDate_GoToDatePicker", null));
@@ -248,7 +247,7 @@ namespace ElbeZa.PageController
 
             // Cancelling the progress view aborts the request of every category controller.
             ShowPleaseWait(
-                progressViewCancelledHandler: (obj) =>
+                (obj) =>
                 {
                     foreach (TripCategoryController tripCategoryController in _tripCategoryControllerList)
                     {

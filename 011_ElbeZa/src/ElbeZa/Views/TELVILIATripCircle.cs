@@ -46,12 +46,12 @@ namespace ElbeZa.Views
         {
             // The inputs are created here rather than in the constructor, so OriginPointInput and
             // DestinationPointInput stay unset until FrameLayout has been called.
-            OriginPointInput = new TELVILIAOdvInputView(OdvInputView.OdvInputType.OriginPoint);
+            OriginPointInput = new TELVILIAOdvInputView(OdvInputView.OdvInputType.Origin);
             OriginPointInput.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
             OriginPointInput.SetAutomationProperties("View.OriginInput");
             OriginPointInput.OnClick += OriginInput_OnClick;
 
-            DestinationPointInput = new TELVILIAOdvInputView(OdvInputView.OdvInputType.DestinationPoint);
+            DestinationPointInput = new TELVILIAOdvInputView(OdvInputView.OdvInputType.Destination);
             DestinationPointInput.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
             DestinationPointInput.SetAutomationProperties("View.DestinationPointInput");
 

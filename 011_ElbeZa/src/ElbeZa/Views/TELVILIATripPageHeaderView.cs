@@ -35,12 +35,12 @@ namespace ElbeZa.Views {
 		protected override void Init()
 		{
 
-			if (_tripType.Equals(TripPageHeaderView.TripPageType.DEPARTURE))
+			if (_tripType.Equals(TripPageHeaderView.TripPageType.TripPage))
 			{
 				//init UI stuff for departure page
 				InitViewForTripPage();
 			}
-			else if (_tripType.Equals(TripPageHeaderView.TripPageType.RESULT))
+			else if (_tripType.Equals(TripPageHeaderView.TripPageType.TripResultPage))
 			{
 				//init UI stuff for trip results page
 				InitViewForTripResultPage();
@@ -91,8 +91,8 @@ namespace ElbeZa.Views {
 		private void InitViewForTripResultPage()
 		{
 			StackLayout innerStackLayout = new StackLayout ();
-			OriginPointInput = new OdvInputView (OdvInputView.OdvInputType.ORIGIN);
-			DestinationPointInput = new OdvInputView (OdvInputView.OdvInputType.DESTINATION);
+			OriginPointInput = new OdvInputView (OdvInputView.OdvInputType.Origin);
+			DestinationPointInput = new OdvInputView (OdvInputView.OdvInputType.Destination);
 			TELVILIATripResultFavouriteConnectionView origDestFavView = new TELVILIATripResultFavouriteConnectionView (OriginPointInput, DestinationPointInput);
 			View dv = GetDateTimeView();
 			innerStackLayout.Children.Add (GetHorizontalSeparatorPrimary ());
@@ -133,7 +133,7 @@ namespace ElbeZa.Views {
 
 			TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer ();
 			tapGestureRecognizer.Tapped += (s, e) => {
-				Navigation.PushAsync (new DateTimePickerPage (DateTimePickerPage.Purpose.TRIP) { IsDepArrChoiceEnabled = true });
+				Navigation.PushAsync (new DateTimePickerPage (DateTimePickerPage.Purpose.Trips) { IsDepArrChoiceEnabled = true });
 			};
 			dt.GestureRecognizers.Add (tapGestureRecognizer);
 			return dt;

@@ -46,7 +46,7 @@ namespace Com.Evletro.Companion.Views
 		/// </summary>
 		public static DeparturePageHeaderView CreateInstance(
 		  DeparturePageType departurePageType,
-		  bool enableDepartureFilterLayout)
+		  bool enableDepartureFilterLayout = false)
 		{
 			return (DeparturePageHeaderView)Activator.CreateInstance(
 			  TEMPLATE_TYPE,

@@ -126,8 +126,8 @@ namespace Evletro.Companion.Tutorials.Views
 
             // These bindings fire the property-changed callbacks, which is what makes the arrows
             // appear where another page exists.
-            SetBinding(TotalItemsProperty, "TotalItems");
-            SetBinding(IndexProperty, "Index");
+            this.SetBinding(TotalItemsProperty, "TotalItems");
+            this.SetBinding(IndexProperty, "Index");
 
             // Init must run after the grids exist, because it fills _upperGrid and _lowerGrid.
             Init();

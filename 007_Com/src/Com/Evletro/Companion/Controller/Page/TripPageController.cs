@@ -1559,7 +1559,7 @@ namespace Com.Evletro.Companion.Controller.Page
             CurrentDateTimeSetting = (DateTimeSetting)GlobalDataManager.Instance.GetGlobalValue("DateTimeSetting");
         }
 
-        internal void UpdateLastTrip(Odv origin, Odv destination, List<ViaPoint> vias, bool viasCanBeSaved)
+        internal void UpdateLastTrip(Odv origin, Odv destination, List<ViaPoint> vias = null, bool viasCanBeSaved = true)
         {
             // Same-place connections, connections with tagged endpoints, and connections with
             // tagged vias are never stored. Favourites are not added to recent trips again.

@@ -36,7 +36,7 @@ namespace Com.Evletro.Companion.Template.Page
         /// <summary>
         /// Initializes a new instance of the <see cref="T:Com.Evletro.Companion.Template.Page.ModeSharingBookingPage"/> class.
         /// </summary>
-        public ModeSharingBookingPage(Common.Efa.Basic.Odv.Vehicle vehicle, Common.Efa.Basic.Odv odv, bool isVehicleCheckNecessary = true)
+        public ModeSharingBookingPage(Common.Efa.Basic.Odv.Vehicle vehicle, Common.Efa.Basic.Odv odv = null, bool isVehicleCheckNecessary = true)
         {
             _analyticsPageName = "ModeSharingBookingPage";
             Title = I18n.I18n.Get("Title_ModeSharingBookingPage");

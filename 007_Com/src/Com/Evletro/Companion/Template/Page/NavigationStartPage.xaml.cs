@@ -969,7 +969,7 @@ namespace Com.Evletro.Companion.Template.Page
 			// A trip whose realtime departure is already past starts only after the user confirms.
 			if (trip.RealtimeDepartureStamp < DateTimeHelper.Now())
 			{
-				if (!await App.Current.MainPage.DisplayAlert(I18n.I18n.Get("Information"), I18n.I18n.Get("Navigation_StartWithAlreadyStartedTrip"), I18n.I18n.Get("Yes"), I18n.I18n.Get("No")))
+				if (!await Application.Current.MainPage.DisplayAlert(I18n.I18n.Get("Information"), I18n.I18n.Get("Navigation_StartWithAlreadyStartedTrip"), I18n.I18n.Get("Yes"), I18n.I18n.Get("No")))
 				{
 					canStartImmediately = false;
 				}
@@ -984,7 +984,7 @@ namespace Com.Evletro.Companion.Template.Page
 				var position = EvletroLocationManager.LastDeterminedPosition;
 				if (trip.Origin.DistanceTo(position.GetAsCoordinateType(trip.Origin.MapName)) > 250)
 				{
-					if (!await App.Current.MainPage.DisplayAlert(I18n.I18n.Get("Information"), I18n.I18n.Get("Navigation_ShouldDetermineCurrentLocation"), I18n.I18n.Get("Yes"), I18n.I18n.Get("No")))
+					if (!await Application.Current.MainPage.DisplayAlert(I18n.I18n.Get("Information"), I18n.I18n.Get("Navigation_ShouldDetermineCurrentLocation"), I18n.I18n.Get("Yes"), I18n.I18n.Get("No")))
 					{
 						canStartImmediately = false;
 						_pageController.Origin = null;

@@ -103,7 +103,7 @@ namespace Com.Evletro.Companion.Views.ModeSharing
         /// <summary>
         /// A null list leaves the view unchanged, even when error parameters are given.
         /// </summary>
-        public void Update(List<SharingActiveRentalViewModel> viewModels, ErrorAssistantParameters? errorParameters)
+        public void Update(List<SharingActiveRentalViewModel> viewModels, ErrorAssistantParameters? errorParameters = null)
         {
             if (viewModels != null)
             {

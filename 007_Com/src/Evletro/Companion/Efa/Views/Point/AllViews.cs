@@ -250,7 +250,7 @@ namespace Evletro.Companion.Efa.Views.Point
         /// </summary>
         public event EventHandler<Odv> OpAreaDisplayChanged;
 
-        public static new OdvMapDetailView CreateInstance(Odv odv, Command closeCommand)
+        public static new OdvMapDetailView CreateInstance(Odv odv, Command closeCommand = null)
         {
             // The explicit null passes the layer argument, so the reflected call matches the
             // three-parameter constructor.

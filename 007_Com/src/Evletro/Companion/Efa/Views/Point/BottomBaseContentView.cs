@@ -340,7 +340,8 @@ namespace Evletro.Companion.Efa.Views.Point
             POI,
             PARKOBJECT,
             MODESHARER,
-            DEPARTURE
+            DEPARTURE,
+            Station
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Evletro.Companion.Efa.Views.Tickets
             this.RowDefinitions.Add(new RowDefinition {Height = GridLength.Auto});
             this.RowDefinitions.Add(new RowDefinition {Height = GridLength.Auto});
 
-            SetBinding(IsVisibleProperty, "NetOperatorViewVisibility");
+            this.SetBinding(IsVisibleProperty, "NetOperatorViewVisibility");
         }
 
         protected virtual void InitContent()

@@ -60,7 +60,7 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
         {
             // ViewType follows the binding context's ViewTypeString. Every rebuild of the layout
             // is driven through this binding.
-            SetBinding(ViewTypeProperty, "ViewTypeString");
+            this.SetBinding(ViewTypeProperty, "ViewTypeString");
             SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
             AccessibilityExtension.SetAccessibilityNameBinding(this, "AccessibilityName");
 

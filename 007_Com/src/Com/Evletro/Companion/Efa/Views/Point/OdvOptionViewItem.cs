@@ -29,7 +29,7 @@ namespace Com.Evletro.Companion.Efa.Views.Point
         public static Type TEMPLATE_TYPE = typeof(OdvOptionViewItem);
 
 
-        public static OdvOptionViewItem CreateInstance(string tag, ICommand[] commands)
+        public static OdvOptionViewItem CreateInstance(string tag, params ICommand[] commands)
         {
             return (OdvOptionViewItem)Activator.CreateInstance(TEMPLATE_TYPE, tag, commands);
         }

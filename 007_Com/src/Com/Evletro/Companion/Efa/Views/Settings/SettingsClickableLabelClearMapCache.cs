@@ -13,7 +13,7 @@ namespace Com.Evletro.Companion.Efa.Views.Settings
         private string _confirmKey;
         private string _cancelKey;
 
-        public SettingsClickableLabelClearMapCache() : base("Settings_ClearMapeCache_Label_Title")
+        public SettingsClickableLabelClearMapCache() : base("Settings_ClearMapeCache_Label_Title", "")
         {
             Key = "clearMapCache";
             _titleKey = "Settings_ClearMapeCache_Label_Title";

@@ -75,7 +75,7 @@ namespace Com.Evletro.Companion.Efa.Views.Tickets
             Children.Add(GetNamePriceView(), 0, 0);
             Children.Add(GetPurchaseView(), 1, 0);
             // The whole row hides when the view model's IsVisible is false.
-            SetBinding(VisualElement.IsVisibleProperty, "IsVisible");
+            this.SetBinding(VisualElement.IsVisibleProperty, "IsVisible");
         }
 
         protected virtual View GetNamePriceView()

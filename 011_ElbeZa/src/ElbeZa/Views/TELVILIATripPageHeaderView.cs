@@ -129,7 +129,7 @@ namespace ElbeZa.Views {
 
 			// The accessibility text is built once here, so later changes to the date or the
 			// caption are not part of it.
-			dt.SetAutomationProperties (labelText: _departures.Text + " " + _dateTime.Text);
+			dt.SetAutomationProperties (accessibilityLabel: _departures.Text + " " + _dateTime.Text);
 
 			TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer ();
 			tapGestureRecognizer.Tapped += (s, e) => {

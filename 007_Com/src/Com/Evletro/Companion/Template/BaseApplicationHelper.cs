@@ -7,7 +7,6 @@ using Com.Evletro.Common.Util.Config;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Util.Storage;
 using Xamarin.Forms;
-using Com.Evletro.Common.Image;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Maps;
 using Com.Evletro.Common.Efa.Basic;
@@ -25,7 +24,6 @@ using Evletro.Companion.CloudMessaging;
 using System.Threading.Tasks;
 using System;
 using Com.Evletro.Common.Sharing;
-using Com.Evletro.Common.Task;
 
 namespace Com.Evletro.Companion.Template
 {

@@ -449,7 +449,7 @@ namespace Com.Evletro.Companion.Views
 
 				var filterImage = new Image
 				{
-					Source = ImageHelper.GetImageSource("toolbar_filter", utilizeTint: true),
+					Source = ImageHelper.GetImageSource("toolbar_filter"),
 					VerticalOptions = LayoutOptions.Center,
 					HeightRequest = 30,
 					WidthRequest = 30,

@@ -95,8 +95,8 @@ namespace Com.Evletro.Companion.Views
         {
             _navigationView.RowDefinitions.Add(new RowDefinition() {Height = GridLength.Auto});
 
-            _backButton.Source = ImageHelper.GetImageSource("direction_left", isLozalizable: true);
-            _forwardButton.Source = ImageHelper.GetImageSource("direction_right", isLozalizable: true);
+            _backButton.Source = ImageHelper.GetImageSource("direction_left");
+            _forwardButton.Source = ImageHelper.GetImageSource("direction_right");
 
             _navigationView.Children.Add(_backButton, 0, 0);
             _navigationView.Children.Add(_forwardButton, 1, 0);

@@ -402,7 +402,7 @@ namespace Evletro.Companion.Template.Page
             await NavigationManager.Instance.PushAsync(new EvletroTicketingProductPage
             {
               PredefinedProductData = productData
-            }, removeFromStack: false);
+            });
           }
           else if (productData != null && productData.ChildProduct.IsFakeCatalogProduct)
           {

@@ -480,7 +480,7 @@ namespace Com.Evletro.Companion.Controller.Page
                         OdvHistory.Add(historyOdv);
                     }
                 }
-            }, alwaysSwitchThread: false);
+            });
         }
 
         //Based on app config, adds history odv to OdvHistory if condition fullfilled

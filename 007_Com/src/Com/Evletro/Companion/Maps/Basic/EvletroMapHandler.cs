@@ -365,7 +365,7 @@ namespace Com.Evletro.Companion.Maps.Basic {
             if ( checkLocationServiceStatus == LocationErrorType.NoError ) {
                 // Centers at once, with a 400 ms animation, before following takes over for later
                 // fixes.
-                CenterToCurrentPosition( animated: true, animationInMilliSecs: 400 );
+                CenterToCurrentPosition( true, 400 );
                 _currentLocationFollower.Start();
             }
             else if ( checkLocationServiceStatus == LocationErrorType.GPSDisabled || checkLocationServiceStatus == LocationErrorType.AppPermissionMissing ) {

@@ -1005,7 +1005,7 @@ namespace Com.Evletro.Companion.Template.Page
 	        var avatarView = new NavigationAvatarView(parameters);
 	        avatarView.SettingsClicked += (s, e) =>
 	        {
-		        NavigationManager.Instance.PushAsync(new NavigationSettingsPage(), isModal: false, addToHistory: false);
+		        NavigationManager.Instance.PushAsync(new NavigationSettingsPage());
 	        };
 
 	        var dialogParams = new DialogParameters

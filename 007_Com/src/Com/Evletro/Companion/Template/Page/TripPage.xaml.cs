@@ -12,7 +12,6 @@ using Com.Evletro.Common.Views;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Companion.Controller.Page;
 using Com.Evletro.Companion.Maps.Basic;
-using Com.Evletro.Companion.Task;
 using Com.Evletro.Companion.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -365,7 +364,7 @@ namespace Com.Evletro.Companion.Template.Page
                 // centres on that point. For example, origin plus destination gives 2 points and
                 // fit-all, while only an origin gives 1 point and centring. With no points,
                 // nothing is drawn.
-                _odvMapLayers.AddRange(_mapHandler.DisplayOdvs(odvs, centerPointsProperly:true, zoomToFitAllPoints:odvs.Count > 1, adjustMapZoomToCenter:odvs.Count == 1));
+                _odvMapLayers.AddRange(_mapHandler.DisplayOdvs(odvs, true, odvs.Count > 1, odvs.Count == 1));
             }
         }
 
@@ -689,7 +688,7 @@ namespace Com.Evletro.Companion.Template.Page
             {
                 if (TripHelper.IsOdvSelectionViable(TripPageController.CurrentOrigin, TripPageController.CurrentDestination, TripPageController.CurrentVias))
                 {
-                    NavigationManager.Instance.PushAsync(TripResultPage.CreateInstance(), animated: false);
+                    NavigationManager.Instance.PushAsync(TripResultPage.CreateInstance());
                     return true;
                 }
                 else 
@@ -938,7 +937,7 @@ namespace Com.Evletro.Companion.Template.Page
                         if (maederLocked == false)
                         {
                             maederLocked = true;
-                            await NavigationManager.Instance.PushAsync(new SettingsPage(), animated: false);
+                            await NavigationManager.Instance.PushAsync(new SettingsPage());
                             maederLocked = false;
                         }
                     }, ToolbarItemOrder.Primary);

@@ -225,7 +225,7 @@ namespace Com.Evletro.Companion.Efa.Views.Disruption
                 _underlineBoxView.SetAutomationProperties("DisruptionDateTimeFilter.View.Underline");
                 _underlineBoxView.HeightRequest = 1.5;
                 _underlineBoxView.BackgroundColor = underlineColor.Value;
-                outerGrid.Children.Add(_underlineBoxView, column: 0, row: 1);
+                outerGrid.Children.Add(_underlineBoxView, 0, 1);
             }
 
             SetColors();
@@ -236,7 +236,7 @@ namespace Com.Evletro.Companion.Efa.Views.Disruption
             tapRecognizer.Command = ChangeCommand;
             _outerContentView.GestureRecognizers.Add(tapRecognizer);
 
-            outerGrid.Children.Add(_label, column: 0, row: 0);
+            outerGrid.Children.Add(_label, 0, 0);
 
             _outerContentView.Content = outerGrid;
 

@@ -88,7 +88,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 			};
 			_hintLabel.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
 			// The label's text is still unset at this point; the handlers set it later.
-			_hintLabel.SetAutomationProperties(properties: _hintLabel.Text);
+			_hintLabel.SetAutomationProperties(accessibilityLabel: _hintLabel.Text);
 		}
 
 		protected virtual void InitDisruptionDetailView()
@@ -112,7 +112,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 				TextColor = (Color)Application.Current.Resources["PersonalAreaPrimaryTextColor"]
 			};
 			titleLabel.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
-			titleLabel.SetAutomationProperties(properties: titleLabel.Text);
+			titleLabel.SetAutomationProperties(accessibilityLabel: titleLabel.Text);
 
 			return titleLabel;
 		}
@@ -246,7 +246,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 				view.BindingContext = viewModel;
 				_disruptionDetailWrapper.Children.Add(view, 0, i);
 				view?.AddToAccessibilityTree();
-				view?.SetAutomationProperties(properties: viewModel.GetAccessibilityText());
+				view?.SetAutomationProperties(accessibilityLabel: viewModel.GetAccessibilityText());
             }
 
 			if (favouriteLineWithDisruption.Count > AppConfig.Instance.PersonalArea_MaxNumberOfLinesWithDisruptions)
@@ -264,7 +264,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 				_wrapperLayout.Children.Add(moreInfoLabel, 0, 3);
 				moreInfoLabel.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
 				// Screen readers announce the hint with the button role appended after a comma.
-				moreInfoLabel.SetAutomationProperties(properties: moreInfoLabel.Text + "," + I18n.I18n.Get("Accessibility_Role_Button"));
+				moreInfoLabel.SetAutomationProperties(accessibilityLabel: moreInfoLabel.Text + "," + I18n.I18n.Get("Accessibility_Role_Button"));
             }
 		}
 

@@ -85,9 +85,9 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 			var headerView = GetPersonalAreaHeader();
             var pullHandlerView = GetPullhandlerView();
 
-            Children.Add(headerView, row: 0, column: 0);
+            Children.Add(headerView, 0, 0);
             Children.Add(_personalAreaDetailLayout, 0, 1);
-			Children.Add(pullHandlerView, row: 2, column: 0);
+			Children.Add(pullHandlerView, 0, 2);
 		}
 
 		/// <summary>

@@ -84,7 +84,7 @@ namespace ElbeZa.Views {
 			// A new controller is created on every call, so only the latest one is kept in the
 			// property.
 			TripPageController = TripPageController.CreateInstance ();
-            ((PageController)TripPageController).HidePleaseWait();
+            ((Com.Evletro.Common.Page.PageController)TripPageController).HidePleaseWait();
 			UpdateAccesibilityText ();
 		}
 
@@ -188,7 +188,7 @@ namespace ElbeZa.Views {
 				Source = ImageHelper.GetImageSource("telvilia_circle_settings", true),
 			}; image.SetAutomationProperties ("VRRTRipPageHeaderView.Image.ChangedSettings");
 
-			ChangedSettingsView = new TELVILIAChangedSettingsView
+			_changedSettingsView = new TELVILIAChangedSettingsView
 			{
 				IgnoreEfaSettings = false,
 				TextColor = Color.Black,

@@ -1,17 +1,14 @@
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Views;
 using Evletro.Companion.Views;
-using FFImageLoading.Forms;
 using System.Collections.Generic;
 using Xamarin.Forms.Internals;
-using DLToolkit.Forms.Controls;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 
 namespace Com.Evletro.Companion.Efa.Views.Trips
 {
     using Com.Evletro.Common.Efa.Views;
-    using FFImageLoading.Forms;
     using System;
     using Util;
     using Xamarin.Forms;

@@ -22,5 +22,10 @@ namespace Evletro.Companion.Template.Page
             this._selectionList = selectionList;
             this._showSearchBar = showSearchBar;
         }
+
+        protected override View CreatePageLayout()
+        {
+            return new StackLayout();
+        }
     }
 }

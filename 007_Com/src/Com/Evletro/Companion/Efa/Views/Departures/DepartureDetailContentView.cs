@@ -15,6 +15,7 @@ using Com.Evletro.Companion.Efa.Views.Trips;
 using Com.Evletro.Companion.Util;
 using Evletro.Companion.Template.Page;
 using Xamarin.Forms;
+using MobileCommunity = Com.Evletro.Common.Efa.MobileCommunity;
 
 namespace Com.Evletro.Companion.Efa.Views.Departures
 {

@@ -1,10 +1,11 @@
 using Com.Evletro.Common.Efa.Views.Geometry;
 
 using Xamarin.Forms;
-using Point = Xamarin.Forms.Point;
 
 namespace Com.Evletro.Companion.Efa.Views.Trips
 {
+    using Point = Xamarin.Forms.Point;
+
     /// <summary>
     /// Builds the route-line graphic for one trip event, using sizes and colours from the
     /// application resources. Every coordinate is in the cell's own space, with the line centred

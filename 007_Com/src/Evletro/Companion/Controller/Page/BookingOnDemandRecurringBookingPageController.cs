@@ -5,6 +5,7 @@ using Com.Evletro.Common.Http;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.ViewModels;
 using Com.Evletro.Common.Util;
+using Evletro.Companion.Booking;
 using Evletro.Companion.ViewModels.Booking;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using Com.Evletro.Common.Page;
+using Com.Evletro.Common.Util;
 using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.Util.Location.Providers;

@@ -8,6 +8,7 @@ using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
+using Com.Evletro.Common.Util;
 using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Util.Location;
 using Com.Evletro.Common.Views;

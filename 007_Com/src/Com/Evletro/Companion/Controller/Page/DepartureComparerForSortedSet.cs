@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Companion.ViewModels.Departures;
+using Config = Com.Evletro.Common.Util.Config;
 
 namespace Com.Evletro.Companion.Controller.Page
 {

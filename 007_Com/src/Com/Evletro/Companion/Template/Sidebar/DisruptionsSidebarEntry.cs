@@ -1,3 +1,4 @@
+using Com.Evletro.Common.Util;
 using static Com.Evletro.Common.Util.AppConfig;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;

@@ -7,6 +7,7 @@ using Com.Evletro.Common.Extensions;
 using Com.Evletro.Companion.ViewModels.Departures;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
+using Config = Com.Evletro.Common.Util.Config;
 
 
 namespace Com.Evletro.Companion.Efa.Views.Departures

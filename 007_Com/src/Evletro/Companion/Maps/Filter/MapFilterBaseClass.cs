@@ -30,7 +30,7 @@ namespace Evletro.Companion.Maps.Filter
 
         protected string IconName { get; set; } = "";
 
-        public event EventHandler<(String key, bool newValue)> MapFilterStateChanged;
+        public event EventHandler<(String key, bool isActive)> MapFilterStateChanged;
 
         /// <summary>
         /// Sends Key along with the new state, so one handler can serve several filters.

@@ -327,7 +327,7 @@ namespace Com.Evletro.Companion.Template.Page
             // The display mode is reapplied on every navigation. Screen-reader users always get
             // the list, everyone else gets the saved TripOverViewMode setting.
             TripDisplayModePullHandlerView_OnTripModeSelected(this,
-            DependencyService.Get<IAccessibilityUtils>().IsActivated() ? "LIST" : ProfileManager.Instance.GetAppSetting("TripOverViewMode"));
+            DependencyService.Get<IAccessibilityUtils>().IsActivated() ? "LIST" : ProfileManager.Instance.GetAppSetting("TripOverViewMode") as string);
             EvletroLogger.v("TripResultPage OnNavigatedTo" + mode.ToString());
         }
 

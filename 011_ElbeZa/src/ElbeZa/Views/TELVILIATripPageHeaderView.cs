@@ -35,12 +35,12 @@ namespace ElbeZa.Views {
 		protected override void Init()
 		{
 
-			if (_tripType.Equals(TripPageHeaderView.TripPageType.DEPARTURE))
+			if (_tripType.Equals(TripPageHeaderView.TripPageType.TripPage))
 			{
 				//init UI stuff for departure page
 				InitViewForTripPage();
 			}
-			else if (_tripType.Equals(TripPageHeaderView.TripPageType.RESULT))
+			else if (_tripType.Equals(TripPageHeaderView.TripPageType.TripResultPage))
 			{
 				//init UI stuff for trip results page
 				InitViewForTripResultPage();
@@ -84,15 +84,15 @@ namespace ElbeZa.Views {
 			// A new controller is created on every call, so only the latest one is kept in the
 			// property.
 			TripPageController = TripPageController.CreateInstance ();
-            ((PageController)TripPageController).HidePleaseWait();
+            ((Com.Evletro.Common.Page.PageController)TripPageController).HidePleaseWait();
 			UpdateAccesibilityText ();
 		}
 
 		private void InitViewForTripResultPage()
 		{
 			StackLayout innerStackLayout = new StackLayout ();
-			OriginPointInput = new OdvInputView (OdvInputView.OdvInputType.ORIGIN);
-			DestinationPointInput = new OdvInputView (OdvInputView.OdvInputType.DESTINATION);
+			OriginPointInput = new OdvInputView (OdvInputView.OdvInputType.Origin);
+			DestinationPointInput = new OdvInputView (OdvInputView.OdvInputType.Destination);
 			TELVILIATripResultFavouriteConnectionView origDestFavView = new TELVILIATripResultFavouriteConnectionView (OriginPointInput, DestinationPointInput);
 			View dv = GetDateTimeView();
 			innerStackLayout.Children.Add (GetHorizontalSeparatorPrimary ());
@@ -129,11 +129,11 @@ namespace ElbeZa.Views {
 
 			// The accessibility text is built once here, so later changes to the date or the
 			// caption are not part of it.
-			dt.SetAutomationProperties (labelText: _departures.Text + " " + _dateTime.Text);
+			dt.SetAutomationProperties (accessibilityLabel: _departures.Text + " " + _dateTime.Text);
 
 			TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer ();
 			tapGestureRecognizer.Tapped += (s, e) => {
-				Navigation.PushAsync (new DateTimePickerPage (DateTimePickerPage.Purpose.TRIP) { IsDepArrChoiceEnabled = true });
+				Navigation.PushAsync (new DateTimePickerPage (DateTimePickerPage.Purpose.Trips) { IsDepArrChoiceEnabled = true });
 			};
 			dt.GestureRecognizers.Add (tapGestureRecognizer);
 			return dt;
@@ -188,7 +188,7 @@ namespace ElbeZa.Views {
 				Source = ImageHelper.GetImageSource("telvilia_circle_settings", true),
 			}; image.SetAutomationProperties ("VRRTRipPageHeaderView.Image.ChangedSettings");
 
-			ChangedSettingsView = new TELVILIAChangedSettingsView
+			_changedSettingsView = new TELVILIAChangedSettingsView
 			{
 				IgnoreEfaSettings = false,
 				TextColor = Color.Black,

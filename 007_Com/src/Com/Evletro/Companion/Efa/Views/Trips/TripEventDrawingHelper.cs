@@ -4,6 +4,8 @@ using Xamarin.Forms;
 
 namespace Com.Evletro.Companion.Efa.Views.Trips
 {
+    using Point = Xamarin.Forms.Point;
+
     /// <summary>
     /// Builds the route-line graphic for one trip event, using sizes and colours from the
     /// application resources. Every coordinate is in the cell's own space, with the line centred

@@ -7,6 +7,7 @@ using Com.Evletro.Common.Extensions;
 using Com.Evletro.Companion.ViewModels.Departures;
 using Com.Evletro.Common.Util.Helpers;
 using Com.Evletro.Common.Views;
+using Config = Com.Evletro.Common.Util.Config;
 
 
 namespace Com.Evletro.Companion.Efa.Views.Departures
@@ -60,7 +61,7 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
         {
             // ViewType follows the binding context's ViewTypeString. Every rebuild of the layout
             // is driven through this binding.
-            SetBinding(ViewTypeProperty, "ViewTypeString");
+            this.SetBinding(ViewTypeProperty, "ViewTypeString");
             SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
             AccessibilityExtension.SetAccessibilityNameBinding(this, "AccessibilityName");
 

@@ -1,5 +1,6 @@
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Navigation;
+using Com.Evletro.Common.Navigation.Policies;
 using Com.Evletro.Common.Navigation.Views;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Location;

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using Android.App;
+using Com.Evletro.Common.Droid.I18n;
+using Com.Evletro.Common.Droid.Profile;
+using Xunit;
+
+namespace Tests.Android
+{
+    /// <summary>
+    /// The Android services the shared code gets through DependencyService, run on the device stand-in.
+    /// </summary>
+    public class PlatformServiceTests
+    {
+        [Fact]
+        public void TranslationsComeFromTheAppAssetsAndMissingTextComesBackAsItsKey()
+        {
+            ContextImpl.Instance.AssetsDir = Path.Combine(AppContext.BaseDirectory, "Android", "Assets");
+            var locale = new AndroidLocale();
+
+            locale.LoadTranslationFiles("en");
+
+            Assert.Equal("It's the companion title", locale.GetString("AndroidTest_Title"));
+            Assert.Equal("Touch to go on", locale.GetString("AndroidTest_Hint"));
+            Assert.Equal("AndroidTest_Missing", locale.GetString("AndroidTest_Missing"));
+        }
+
+        [Fact]
+        public void SettingsAreKeptPerContainerAndOnlyOverwrittenWhenAsked()
+        {
+            ContextImpl.Instance.DataRoot = Path.Combine(Path.GetTempPath(), "evletro-tests-" + Guid.NewGuid().ToString("N"));
+            var app = new AndroidSettingsContainer();
+            app.InitContainer();
+            var efa = new AndroidSettingsContainer { ContainerName = "efa_prefs" };
+            efa.InitContainer();
+
+            app.AddSetting("AndroidTest_Key", "first", false);
+            app.AddSetting("AndroidTest_Key", "second", false);
+            efa.AddSetting("AndroidTest_Key", "efa", true);
+
+            Assert.Equal("first", app.GetSetting("AndroidTest_Key", null));
+            Assert.Equal("efa", efa.GetSetting("AndroidTest_Key", null));
+            app.RemoveSetting("AndroidTest_Key");
+            Assert.Equal("none", app.GetSetting("AndroidTest_Key", "none"));
+        }
+    }
+}

@@ -28,7 +28,7 @@ namespace Tests.Android
         [Fact]
         public void SettingsAreKeptPerContainerAndOnlyOverwrittenWhenAsked()
         {
-            ContextImpl.Instance.DataRoot = Path.Combine(Path.GetTempPath(), "evletro-tests-" + Guid.NewGuid().ToString("N"));
+            ContextImpl.Instance.DataRoot = Directory.CreateTempSubdirectory("evletro-android-").FullName;
             var app = new AndroidSettingsContainer();
             app.InitContainer();
             var efa = new AndroidSettingsContainer { ContainerName = "efa_prefs" };
@@ -42,6 +42,7 @@ namespace Tests.Android
             Assert.Equal("efa", efa.GetSetting("AndroidTest_Key", null));
             app.RemoveSetting("AndroidTest_Key");
             Assert.Equal("none", app.GetSetting("AndroidTest_Key", "none"));
+            Directory.Delete(ContextImpl.Instance.DataRoot, true);
         }
     }
 }

@@ -8,6 +8,7 @@ using Com.Evletro.Companion.Droid;
 using Com.Evletro.Companion.Util;
 using Com.Evletro.Common.Droid;
 using Com.Evletro.Common.Efa.Basic;
+using Com.Evletro.Common.Efa.Realtime;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;

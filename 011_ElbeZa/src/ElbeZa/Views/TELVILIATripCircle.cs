@@ -8,7 +8,6 @@ using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Analytics;
 using Com.Evletro.Common.Analytics;
-using MCSearch = Com.Evletro.Common.Search.Search;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Views;

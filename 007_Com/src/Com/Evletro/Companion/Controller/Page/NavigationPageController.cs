@@ -1192,7 +1192,7 @@ namespace Com.Evletro.Companion.Controller.Page
 
 
         #region DepartureHelper
-        public void OnDepartureError(EvletroHttpStatus evletroHttpStatusCode, int httpStatusCode, ErrorAssistantParameters parameters = null)
+        public void OnDepartureError(EvletroHttpStatus evletroHttpStatusCode, int httpStatusCode, ErrorAssistantParameters parameters = default)
         {
             HidePleaseWait();
 

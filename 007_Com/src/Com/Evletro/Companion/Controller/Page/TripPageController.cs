@@ -16,6 +16,7 @@ using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Analytics;
 using Com.Evletro.Common.Util.Helpers;
+using static Com.Evletro.Common.Util.MainLoop;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Companion.ViewModels.Point;
 using Com.Evletro.Companion.ViewModels.Trips;

@@ -95,7 +95,7 @@ namespace Com.Evletro.Companion.Maps.Basic {
 
             var mapButtonView = GetMapButtonView();
             if ( mapButtonView != null ) {
-                MapView.UpdateAdditionalElementsView( mapButtonView );
+                MapView.UpdateAdditionalElementsView( mapButtonView, MapAdditionalElementsView.AdditionalElementType.Center );
             }
 
             // Community reports are shown and refreshed only when a community base URL is

@@ -5,7 +5,6 @@ using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.View.List.Item;
 using Com.Evletro.Common.ViewModels;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Views;

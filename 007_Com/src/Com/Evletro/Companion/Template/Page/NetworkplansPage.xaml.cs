@@ -7,7 +7,6 @@ using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util.Config;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Common.View.List.Item.Input;
 using Com.Evletro.Common.ViewModels;
 using Com.Evletro.Common.Analytics;
 using Com.Evletro.Common.Util.Analytics;

@@ -1,5 +1,4 @@
 using Com.Evletro.Common.Efa.Basic;
-using Com.Evletro.Common.Util.Style;
 using System;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;

@@ -2,7 +2,6 @@ using System;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Views;
 using Xamarin.Forms;
-using Com.Evletro.Common.Util.Style;
 
 namespace Evletro.Companion.Efa.Views.Booking
 {

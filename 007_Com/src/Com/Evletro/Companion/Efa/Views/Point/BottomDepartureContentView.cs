@@ -90,7 +90,7 @@ namespace Com.Evletro.Companion.Efa.Views.Point
             });
         }
 
-        public void OnDepartureError(EvletroHttpStatus evletroHttpStatusCode, int httpStatusCode, ErrorAssistantParameters parameters = null)
+        public void OnDepartureError(EvletroHttpStatus evletroHttpStatusCode, int httpStatusCode, ErrorAssistantParameters parameters = default)
         {
         }
 

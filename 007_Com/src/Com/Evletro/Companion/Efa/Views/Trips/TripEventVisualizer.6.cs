@@ -19,7 +19,6 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
     using I18n = Com.Evletro.Common.I18n.I18n;
     using Geometry = Com.Evletro.Common.Efa.Views.Geometry;
     using Basic2 = Com.Evletro.Common.Util.Basic;
-    using NavigationUtils = Com.Evletro.Common.Util.NavigationUtils;
 
     using Com.Evletro.Common.Efa.Content;
     using Com.Evletro.Common.Efa.Basic;

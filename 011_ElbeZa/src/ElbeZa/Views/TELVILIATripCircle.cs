@@ -441,7 +441,7 @@ namespace ElbeZa.Views
                 // OriginCurrentPosition is only set to true when the location service reports no
                 // error. It is never reset to false here.
                 var errorType = _locationManager.CheckLocationServiceStatus();
-                if (errorType == LocationErrorType.NoError)
+                if (errorType == LocationErrorType.Ok)
                 {
                     OriginCurrentPosition = true;
                 }

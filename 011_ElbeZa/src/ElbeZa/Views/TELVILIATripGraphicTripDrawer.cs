@@ -167,7 +167,7 @@ namespace ElbeZa.Views {
 			SKRect rect = DrawTextWithBackground (ticketInfo, centerX, bottomY, _geometryHelper.TripPaddingHorizontal, 50, 5, 5, _ticketInfoPaint, _ticketInfoBackgroundPaint);
 			DrawTextWithBackground (duration, centerX, bottomY + rect.Height, _geometryHelper.TripPaddingHorizontal, 50, 5, 5, _tripTimeLabelPaint, _textBackgroundPaint);
 			TripGraphicHitLayer layer = new TripGraphicHitLayer (_currentTrip, rect);
-			layer.Type = HitLayerType.Tickets;
+			layer.Type = HitLayerType.TicketView;
 			HitLayers.Add (layer);
 		}
 

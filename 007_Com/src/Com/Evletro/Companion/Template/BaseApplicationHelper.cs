@@ -136,7 +136,7 @@ namespace Com.Evletro.Companion.Template
         {
             GlobalDataManager.Instance.ApplicationResources = Application.Current.Resources;
             GlobalDataManager.Instance.SaveAndOverwriteGlobalValue("StartupAssembly", AssemblyName);
-            Lifecycle.Setup(Lifecycle.RunningMode.MAIN_APP);
+            Lifecycle.Setup(Lifecycle.RunningMode.Foreground);
             VersionTracking.Track();
 
             InitSettings();

@@ -48,6 +48,16 @@ namespace Evletro.Companion.CloudMessaging.Http
         /// <summary>
         /// The profile cannot be deleted.
         /// </summary>
-        CannotDeleteProfile
+        CannotDeleteProfile,
+
+        /// <summary>
+        /// The notification could not be enabled.
+        /// </summary>
+        CannotEnableNotification,
+
+        /// <summary>
+        /// The notification could not be disabled.
+        /// </summary>
+        CannotDisableNotification
     }
 }

@@ -65,7 +65,7 @@ namespace Evletro.Companion.Controller.Page
             // added.
             if (!_locationManager.IsRunning)
             {
-                _locationManager.GetLocationOnce(EvletroDesiredAccuracy.BEST_PERFORMANCE, TimeSpan.FromSeconds(30));
+                _locationManager.GetLocationOnce(EvletroDesiredAccuracy.FINE, TimeSpan.FromSeconds(30));
             }
         }
 
@@ -76,7 +76,7 @@ namespace Evletro.Companion.Controller.Page
                 _locationManager = new EvletroLocationManager(new OfficialAndLEBeaconLocationProvider());
             }
 
-            _locationManager.GetLocationOnce(EvletroDesiredAccuracy.BEST_PERFORMANCE, TimeSpan.FromSeconds(20));
+            _locationManager.GetLocationOnce(EvletroDesiredAccuracy.FINE, TimeSpan.FromSeconds(20));
         }
 
 
@@ -109,7 +109,7 @@ namespace Evletro.Companion.Controller.Page
                 EvletroCommand cmd = new EvletroCommand(EvletroCommandAction.PASS_MESSAGE);
                 // Only GPSDisabledInAppOnly maps to the app-level message. Every other error type
                 // is reported as disabled at system level.
-                cmd.SetParameter(EvletroCommandParameter.MESSAGE, locationErrorType == LocationErrorType.GPSDisabledInAppOnly ? LOCATION_DISABLED_APP : LOCATION_DISABLED_SYSTEM);
+                cmd.SetParameter(EvletroCommandParameter.MESSAGE, locationErrorType == LocationErrorType.LocationDisabledInApp ? LOCATION_DISABLED_APP : LOCATION_DISABLED_SYSTEM);
                 ControllerListener.OnCommandTriggered(this, cmd);
             }
         }

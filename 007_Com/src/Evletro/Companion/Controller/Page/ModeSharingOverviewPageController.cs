@@ -355,7 +355,7 @@ namespace Evletro.Companion.Controller.Page
                 var cmdReportFailed = new EvletroCommand(EvletroCommandAction.MODESHARING_PAUSE_RENTAL_FAILED);
                 // The same rule applies here as for pausing: no system message but no success flag
                 // becomes a general error.
-                cmdReportFailed.SetParameter(EvletroCommandParameter.MODE_SHARING_ERROR, new ModeSharingPauseRentalRequest.ModeSharingErrorArgs(ModeSharingUtils.ModeSharingError.GENERAL_ERROR));
+                cmdReportFailed.SetParameter(EvletroCommandParameter.MODE_SHARING_ERROR, new ModeSharingPauseRentalRequest.ModeSharingErrorArgs(ModeSharingUtils.ModeSharingError.Unknown));
                 ControllerListener?.OnCommandTriggered(this, cmdReportFailed);
             };
 
@@ -414,7 +414,7 @@ namespace Evletro.Companion.Controller.Page
                 }
 
                 var cmdReportFailed = new EvletroCommand(EvletroCommandAction.MODESHARING_UNPAUSE_RENTAL_FAILED);
-                cmdReportFailed.SetParameter(EvletroCommandParameter.MODE_SHARING_ERROR, new ModeSharingUnpauseRentalRequest.ModeSharingErrorArgs(ModeSharingUtils.ModeSharingError.GENERAL_ERROR));
+                cmdReportFailed.SetParameter(EvletroCommandParameter.MODE_SHARING_ERROR, new ModeSharingUnpauseRentalRequest.ModeSharingErrorArgs(ModeSharingUtils.ModeSharingError.Unknown));
                 ControllerListener?.OnCommandTriggered(this, cmdReportFailed);
             };
 
@@ -475,7 +475,7 @@ namespace Evletro.Companion.Controller.Page
                 }
 
                 var cmdReportFailed = new EvletroCommand(EvletroCommandAction.MODESHARING_OPEN_RENTAL_FAILED);
-                cmdReportFailed.SetParameter(EvletroCommandParameter.MODE_SHARING_ERROR, new ModeSharingOpenRentalRequest.ModeSharingErrorArgs(ModeSharingUtils.ModeSharingError.GENERAL_ERROR));
+                cmdReportFailed.SetParameter(EvletroCommandParameter.MODE_SHARING_ERROR, new ModeSharingOpenRentalRequest.ModeSharingErrorArgs(ModeSharingUtils.ModeSharingError.Unknown));
                 ControllerListener?.OnCommandTriggered(this, cmdReportFailed);
             };
 

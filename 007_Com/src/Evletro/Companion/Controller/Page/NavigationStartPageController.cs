@@ -68,10 +68,10 @@ namespace Evletro.Companion.Controller.Page
             {
                 MainThreadHelper.InvokeOnMainThread(async () =>
                 {
-                    bool answer = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(I18n.Get("Information"), I18n.Get(locationErrorType == LocationErrorType.APP_PERMISSION ? "Error_CurrentPosition_AppPermission" : "Error_CurrentPosition_Disabled"), I18n.Get("SwitchToGPSSettings"), I18n.Get("SwitchToGPSSettingsConfirm"));
+                    bool answer = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(I18n.Get("Information"), I18n.Get(locationErrorType == LocationErrorType.LocationDisabledInApp ? "Error_CurrentPosition_AppPermission" : "Error_CurrentPosition_Disabled"), I18n.Get("SwitchToGPSSettings"), I18n.Get("SwitchToGPSSettingsConfirm"));
                     if (answer)
                     {
-                        if (locationErrorType == LocationErrorType.APP_PERMISSION)
+                        if (locationErrorType == LocationErrorType.LocationDisabledInApp)
                         {
                             DependencyService.Get<IPermissionManager>().OpenPermissionSettings();
                         }
@@ -148,7 +148,7 @@ namespace Evletro.Companion.Controller.Page
 
             // Only permission and disabled-service errors lead to an alert; other errors are
             // logged and passed on as a command.
-            if (args.LocationErrorType == LocationErrorType.APP_PERMISSION || args.LocationErrorType == LocationErrorType.LOCATION_SERVICES_DISABLED)
+            if (args.LocationErrorType == LocationErrorType.LocationDisabledInApp || args.LocationErrorType == LocationErrorType.LocationDisabledInSystem)
             {
                 HandleGPSDisabled(args.LocationErrorType);
             }

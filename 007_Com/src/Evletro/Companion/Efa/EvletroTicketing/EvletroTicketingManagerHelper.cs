@@ -85,7 +85,7 @@ namespace Evletro.Companion.Efa.EvletroTicketing
                         EvletroTicketExtension extension = new EvletroTicketExtension();
                         EvletroTicketingProductData productData = new EvletroTicketingProductData
                         {
-                            PurchaseSource = new PurchasedFromValues?(PurchasedFromValues.EFA)
+                            PurchaseSource = new PurchasedFromValues?(PurchasedFromValues.Journeyplanner)
                         };
                         extension.ProductData = productData;
                         ticket.TicketExtension = extension;

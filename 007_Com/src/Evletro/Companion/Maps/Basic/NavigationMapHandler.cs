@@ -167,13 +167,13 @@ namespace Evletro.Companion.Maps.Basic
                                            overrideTripEvent == null ? TurnInstructionUpdateModus.System : TurnInstructionUpdateModus.User);
             }
             // situation 02: enter the vehicle
-            else if (tmpTripEvent.CurrentAction == TripEvent.Action.Enter)
+            else if (tmpTripEvent.CurrentAction == TripEvent.Action.ENTER_VEHICLE)
             {
                 CenterToEnterVehicle();
             }
             // situation 04: exiting a vehicle
-            else if (tmpTripEvent.CurrentAction == TripEvent.Action.Exit ||
-                     tmpTripEvent.ParentEvent?.CurrentAction == TripEvent.Action.Exit)
+            else if (tmpTripEvent.CurrentAction == TripEvent.Action.EXIT_VEHICLE ||
+                     tmpTripEvent.ParentEvent?.CurrentAction == TripEvent.Action.EXIT_VEHICLE)
             {
                 // A negative index means the event belongs to no partial trip, so there is no
                 // vehicle route to frame.
@@ -242,7 +242,7 @@ namespace Evletro.Companion.Maps.Basic
             }
 
             if (!TripEvent.IsExitEvent(_currentTripEvent) &&
-                        _currentTripEvent.CurrentAction != TripEvent.Action.Interchange)
+                        _currentTripEvent.CurrentAction != TripEvent.Action.WALK_ARRIVE)
             {
                 RestoreViewport(true);
             }
@@ -281,8 +281,8 @@ namespace Evletro.Companion.Maps.Basic
                                                  CurrentMapConfig.ZoomlevelInterchangeIndoor;
                 // This reads _currentTripEvent, not the event the viewport was computed for, so a
                 // null current event throws here whenever zoomLevel is null.
-                if ((_currentTripEvent.CurrentAction == TripEvent.Action.Exit) ||
-                    (_currentTripEvent.CurrentAction == TripEvent.Action.Interchange))
+                if ((_currentTripEvent.CurrentAction == TripEvent.Action.EXIT_VEHICLE) ||
+                    (_currentTripEvent.CurrentAction == TripEvent.Action.WALK_ARRIVE))
                     zoomLevel -= 3;
 
                 if (zoomLevel < CurrentMapConfig.EvletroMapSettings.MinZoom)
@@ -830,8 +830,8 @@ namespace Evletro.Companion.Maps.Basic
         private bool IsWalkAction(TripEvent tripEvent)
         {
             if (tripEvent == null) return false;
-            if (TripEvent.Action.Walk.Equals(tripEvent?.ParentEvent?.CurrentAction)
-                || TripEvent.Action.Walk.Equals(tripEvent?.CurrentAction)) return true;
+            if (TripEvent.Action.WALK.Equals(tripEvent?.ParentEvent?.CurrentAction)
+                || TripEvent.Action.WALK.Equals(tripEvent?.CurrentAction)) return true;
 
             return false;
         }

@@ -358,7 +358,7 @@ namespace Evletro.Companion.Template.Page
             Com.Evletro.Common.Util.EvletroLogger.v("DepartureFilterPage OnNavigatedFrom" + mode);
             // Only leaving by going back keeps the choice here. Any other navigation mode applies
             // nothing. Confirm applies the filters itself before it pops the page.
-            if(mode == NavigationMode.BackNavigation)
+            if(mode == NavigationMode.Back)
             {
                 _DepartureFilterPageController.AddLineFilter();
                 _DepartureFilterPageController.AddPlatformFilter();

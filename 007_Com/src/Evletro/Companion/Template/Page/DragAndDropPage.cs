@@ -341,7 +341,7 @@ namespace Evletro.Companion.Template.Page
 			base.OnNavigatedTo(mode,previousPageType);
 			// Returning from another page, for example after adding or editing a point, reloads
 			// the slots that page may have changed in the profile.
-			if (mode.Equals(NavigationMode.PreFenster))
+			if (mode.Equals(NavigationMode.Back))
 			{
 				DraggableOdvs = ProfileManager.Instance.GetDraggableFavouriteOdvs();
 				OnDataUpdated?.Invoke(this, EventArgs.Empty);

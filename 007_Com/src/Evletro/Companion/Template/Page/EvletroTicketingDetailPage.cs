@@ -170,7 +170,7 @@ namespace Evletro.Companion.Template.Page
       qrGestureRecognizer.Tapped += async (sender, e) =>
       {
         var result = _qrcode.Flip();
-        if (result == ScaledImage.FlipAnimationResult.ANIMATIONS_DISABLED)
+        if (result == ScaledImage.FlipAnimationResult.AnimationDisabled)
         {
           await DisplayAlert(I18n.Get("Information"), I18n.Get("EvletroTicketing_Hint_AnimationsDisabled"), I18n.Get("Ok"));
         }
@@ -498,7 +498,7 @@ namespace Evletro.Companion.Template.Page
       });
       // Content is built only on forward navigation. Coming back keeps the old labels, and only
       // UpdateContent runs again through Resume.
-      if (mode == NavigationMode.FORWARD)
+      if (mode == NavigationMode.New)
       {
         FillContent();
       }
@@ -909,7 +909,7 @@ namespace Evletro.Companion.Template.Page
         }
         // The code is shown only while the ticket is valid; UpdateContent rechecks this on every
         // resume.
-        _qrcode.IsVisible = Order.GetValidity() == EvletroTicketingPurchasedTicket.TicketValidity.VALID;
+        _qrcode.IsVisible = Order.GetValidity() == EvletroTicketingPurchasedTicket.TicketValidity.Valid;
         int counter = 0;
         if (_fixedConditions != null)
         {
@@ -1014,11 +1014,11 @@ namespace Evletro.Companion.Template.Page
     {
       if (Order != null)
       {
-        _qrcode.IsVisible = Order.GetValidity() == EvletroTicketingPurchasedTicket.TicketValidity.VALID;
+        _qrcode.IsVisible = Order.GetValidity() == EvletroTicketingPurchasedTicket.TicketValidity.Valid;
 
         if (!AppConfig.Instance.EvletroTicketingConfig.Enable_TransferableTIckets || Order.Barcode == null ||
             (Order.DeviceID == null || "EMPTY".Equals(Order.DeviceID)
-        || Order.GetValidity() != EvletroTicketingPurchasedTicket.TicketValidity.VALID))
+        || Order.GetValidity() != EvletroTicketingPurchasedTicket.TicketValidity.Valid))
         {
           if (_releaseTicketButton != null)
           {

@@ -133,7 +133,7 @@ namespace Evletro.Companion.Template.Page
         {
             base.OnNavigatedTo(mode, previousPageType);
 
-            if (mode == NavigationMode.Return)
+            if (mode == NavigationMode.Back)
             {
                 if (GlobalDataManager.Instance.HasGlobalValue(StopFinderPageController.USAGETYPE_ORIGIN))
                 {

@@ -461,7 +461,7 @@ namespace Com.Evletro.Companion.Controller.Page
 					Actions = new List<Action>()
 				};
 
-				if (evletroHttpStatusCode == EvletroHttpStatus.HTTP_NO_CONNECTION)
+				if (evletroHttpStatusCode == EvletroHttpStatus.NoNetworkAvailable)
 				{
 					errorAssistantParams.ActionLabels = new List<string>();
 					errorAssistantParams.Actions = new List<Action>();
@@ -470,7 +470,7 @@ namespace Com.Evletro.Companion.Controller.Page
 					errorAssistantParams.Header = I18n.Get("Error_NoConnectionToServer_Header");
 					errorAssistantParams.Description = I18n.Get("Error_NoConnectionToServer_Description");
 				}
-				else if (evletroHttpStatusCode == EvletroHttpStatus.HTTP_4xx || evletroHttpStatusCode == EvletroHttpStatus.PARSE_ERROR)
+				else if (evletroHttpStatusCode == EvletroHttpStatus.Http4xx || evletroHttpStatusCode == EvletroHttpStatus.ParsingError)
 				{
 					errorAssistantParams.ActionLabels = new List<string>();
 					errorAssistantParams.Actions = new List<Action>();
@@ -479,7 +479,7 @@ namespace Com.Evletro.Companion.Controller.Page
 					errorAssistantParams.ActionLabels.Add(I18n.Get("Retry"));
 					errorAssistantParams.Actions.Add(ReRequestDepartures());
 				}
-				else if (evletroHttpStatusCode == EvletroHttpStatus.HTTP_5xx)
+				else if (evletroHttpStatusCode == EvletroHttpStatus.Http5xx)
 				{
 					errorAssistantParams.ActionLabels = new List<string>();
 					errorAssistantParams.Actions = new List<Action>();
@@ -488,11 +488,11 @@ namespace Com.Evletro.Companion.Controller.Page
 					errorAssistantParams.ActionLabels.Add(I18n.Get("Retry"));
 					errorAssistantParams.Actions.Add(ReRequestDepartures());
 				}
-				else if (evletroHttpStatusCode == EvletroHttpStatus.HTTP_CUSTOM_ERROR) // Custom
+				else if (evletroHttpStatusCode == EvletroHttpStatus.OdvCorrupt) // Custom
 				{
 					errorAssistantParams = parameters;
 				}
-				else if (evletroHttpStatusCode == EvletroHttpStatus.HTTP_InvalidDate)
+				else if (evletroHttpStatusCode == EvletroHttpStatus.InvalidDate)
 				{
 					errorAssistantParams.DontHideErrorAssistantOnClick = true;
 					errorAssistantParams.Header = I18n.Get("Error_NoDepartures_Header");
@@ -1463,7 +1463,7 @@ namespace Com.Evletro.Companion.Controller.Page
                     Actions = new List<Action>()
                 };
 
-                if (code == EvletroHttpStatus.HTTP_NO_CONNECTION)
+                if (code == EvletroHttpStatus.NoNetworkAvailable)
                 {
                     errorAssistantParams.ActionLabels = new List<string>();
                     errorAssistantParams.Actions = new List<Action>();
@@ -1473,7 +1473,7 @@ namespace Com.Evletro.Companion.Controller.Page
                     errorAssistantParams.Header = I18n.Get("Error_NoConnectionToServer_Header");
                     errorAssistantParams.Description = I18n.Get("Error_NoConnectionToServer_Description");
                 }
-                else if (code == EvletroHttpStatus.HTTP_4xx || code == EvletroHttpStatus.PARSE_ERROR)
+                else if (code == EvletroHttpStatus.Http4xx || code == EvletroHttpStatus.ParsingError)
                 {
                     errorAssistantParams.ActionLabels = new List<string>();
                     errorAssistantParams.Actions = new List<Action>();
@@ -1482,7 +1482,7 @@ namespace Com.Evletro.Companion.Controller.Page
                     errorAssistantParams.ActionLabels.Add(I18n.Get("Retry"));
                     errorAssistantParams.Actions.Add(() => StartStopFinderRequestWithContact(_currentContactOdv));
                 }
-                else if (code == EvletroHttpStatus.HTTP_5xx)
+                else if (code == EvletroHttpStatus.Http5xx)
                 {
                     errorAssistantParams.ActionLabels = new List<string>();
                     errorAssistantParams.Actions = new List<Action>();

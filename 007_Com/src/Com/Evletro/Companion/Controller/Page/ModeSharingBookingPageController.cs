@@ -136,7 +136,7 @@ namespace Com.Evletro.Companion.Controller.Page
                         // provider-rejected error, not with the state.
                         var command = new EvletroCommand(EvletroCommandAction.MODESHARING_STATE_DENIED);
                         command.SetParameter(EvletroCommandParameter.MODE_SHARING_ERROR,
-                            new ModeSharingRentalPostRequest.ModeSharingErrorArgs(ModeSharingError.PROVIDER_REJECTED_REQUEST));
+                            new ModeSharingRentalPostRequest.ModeSharingErrorArgs(ModeSharingError.BikeTypeRestriction));
                         ControllerListener.OnCommandTriggered(this, command);
                     }
                 }

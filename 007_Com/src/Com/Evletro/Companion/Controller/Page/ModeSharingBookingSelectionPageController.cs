@@ -78,15 +78,15 @@ namespace Com.Evletro.Companion.Controller.Page
 
         public string GetErrorMessageKey(EvletroHttpStatus evletroHttpStatus)
         {
-            if (evletroHttpStatus == EvletroHttpStatus.NO_NETWORK)
+            if (evletroHttpStatus == EvletroHttpStatus.NoNetworkAvailable)
             {
                 return NO_NETWORK;
             }
             // Only these statuses count as no server connection; every other status, including
             // ones meaning success, falls back to an unknown problem.
-            if (evletroHttpStatus == EvletroHttpStatus.UNKNOWN_HTTP_HOST ||
-                evletroHttpStatus == EvletroHttpStatus.UNSUPPORTED_PROTOCOL ||
-                evletroHttpStatus == EvletroHttpStatus.LENGHT_REQUIRED)
+            if (evletroHttpStatus == EvletroHttpStatus.Timeout ||
+                evletroHttpStatus == EvletroHttpStatus.InternalClientError ||
+                evletroHttpStatus == EvletroHttpStatus.Http4xx)
             {
                 return NO_SERVER_CONNECTION;
             }

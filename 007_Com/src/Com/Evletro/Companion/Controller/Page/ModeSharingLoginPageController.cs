@@ -88,9 +88,9 @@ namespace Com.Evletro.Companion.Controller.Page
                 {
                     HidePleaseWait();
                     var command = new EvletroCommand(EvletroCommandAction.MODESHARING_TOKEN_ACCESS_FAILED);
-                    // Incomplete token parameters are reported with the rental-already-exists
+                    // Incomplete token parameters are reported with the incomplete-token-information
                     // error code.
-                    command.SetParameter(EvletroCommandParameter.MODE_SHARING_ERROR, new ModeSharingRentalPostRequest.ModeSharingErrorArgs(ModeSharingUtils.ModeSharingError.RENTAL_ALREADY_EXISTS));
+                    command.SetParameter(EvletroCommandParameter.MODE_SHARING_ERROR, new ModeSharingRentalPostRequest.ModeSharingErrorArgs(ModeSharingUtils.ModeSharingError.Token_Information_Not_Complete));
                     ControllerListener.OnCommandTriggered(this, command);
                 }
 

@@ -225,7 +225,7 @@ namespace Com.Evletro.Companion.Controller.Page
             // This is the "did you enter at all" question. It is asked only for an undetermined
             // exit whose scheduled time is still ahead. Once that time has passed, the standard
             // completion question is used.
-            if (args.Reason.Equals(ManualConfirmationReason.UNDETERMINED_EXIT) && DateTimeHelper.Now() < tripEvent.Time)
+            if (args.Reason.Equals(ManualConfirmationReason.PT_MISSED_EXIT) && DateTimeHelper.Now() < tripEvent.Time)
             {
                 HandleDidYouEnterAtAllManualConfirmation(args);
             }
@@ -355,7 +355,7 @@ namespace Com.Evletro.Companion.Controller.Page
             TripEvent newTripEvent = args.NewTripEvent;
 
             // The start of a walk gets no approaching prompt.
-            if (newTripEvent.CurrentAction.Equals(TripEvent.Action.WALKING_START))
+            if (newTripEvent.CurrentAction.Equals(TripEvent.Action.WALK))
             {
                 return;
             }
@@ -481,11 +481,11 @@ namespace Com.Evletro.Companion.Controller.Page
             // trip starts from the vehicle.
             if (TripEvent.IsExitEvent(_currentTripEvent))
             {
-                startType = NavigationStartType.FROM_VEHICLE;
+                startType = NavigationStartType.INSIDE_FIRST_VEHICLE;
             }
             else
             {
-                startType = NavigationStartType.BETTER_ROUTE;
+                startType = NavigationStartType.DEFAULT;
             }
 
             // The dialog only informs the passenger. The switch to the better trip happens at
@@ -584,7 +584,7 @@ namespace Com.Evletro.Companion.Controller.Page
                     actionList = new List<NavigationAvatarAction>() { buttonStayedInTheVehicle, buttonOtherPlace };
                 }
             }
-            else if (tripEvent.CurrentAction.Equals(TripEvent.Action.WALKING_END))
+            else if (tripEvent.CurrentAction.Equals(TripEvent.Action.WALK_ARRIVE))
             {
                 var buttonOtherPlace = new NavigationAvatarAction();
                 buttonOtherPlace.Label = I18n.Get("Navigation_Confirmation_Other_Place_Option");
@@ -603,7 +603,7 @@ namespace Com.Evletro.Companion.Controller.Page
 
             if (actionList.Count > 0)
             {
-                ShowDialog(dialogText, actionList, NavigationEventSeverity.High, NavigationAvatarView.ActionViewOrientation.Vertical);
+                ShowDialog(dialogText, actionList, NavigationEventSeverity.CriticalChange, NavigationAvatarView.ActionViewOrientation.Vertical);
             }
         }
 
@@ -616,7 +616,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 return actionList;
             }
 
-            if (TripEvent.Action.WALKING_END.Equals(tripEvent.CurrentAction))
+            if (TripEvent.Action.WALK_ARRIVE.Equals(tripEvent.CurrentAction))
             {
                 var buttonWalkEnded = new NavigationAvatarAction();
                 buttonWalkEnded.Label = NavigationUITextHelper.GetUserFinishedFootwalkText(tripEvent);
@@ -732,7 +732,7 @@ namespace Com.Evletro.Companion.Controller.Page
             {
                 _locationManager.OnPositionError += OnPositionErrorForNewTrip;
                 _locationManager.OnPositionAquired += OnPositionAquiredForNewTrip;
-                _locationManager.GetLocationOnce(EvletroDesiredAccuracy.High, TimeSpan.FromMilliseconds(30000d));
+                _locationManager.GetLocationOnce(EvletroDesiredAccuracy.FINE, TimeSpan.FromMilliseconds(30000d));
                 // Backup timeout matching the 30000 ms request. If no position comes by then, all
                 // handlers are removed and guidance ends. Cancelling the token raises inside
                 // Task.Delay, so the steps after it do not run.
@@ -782,23 +782,23 @@ namespace Com.Evletro.Companion.Controller.Page
         {
             HidePleaseWait();
 
-            if (e.LocationErrorType.Equals(LocationErrorType.NO_GPS) || e.LocationErrorType.Equals(LocationErrorType.GPS_DISABLED))
+            if (e.LocationErrorType.Equals(LocationErrorType.ProviderError) || e.LocationErrorType.Equals(LocationErrorType.LocationDisabledInSystem))
             {
                 ShowDialogAndCancelNavigation(I18n.Get("Navigation_Error_NoGPS"));
             }
-            else if (e.LocationErrorType.Equals(LocationErrorType.REQUEST_TIMEOUT))
+            else if (e.LocationErrorType.Equals(LocationErrorType.Timeout))
             {
                 ShowDialogAndCancelNavigation(I18n.Get("Navigation_Error_GPSTimeout"));
             }
-            else if (e.EvletroHttpStatus.Equals(EvletroHttpStatus.UNKNOWN_HOST))
+            else if (e.EvletroHttpStatus.Equals(EvletroHttpStatus.NoNetworkAvailable))
             {
                 ShowDialogAndCancelNavigation(I18n.Get("Navigation_Error_NoNetwork"));
             }
-            else if (e.LocationErrorType.Equals(LocationErrorType.RESOLVING_ERROR))
+            else if (e.LocationErrorType.Equals(LocationErrorType.OdvResolvingError))
             {
                 ShowDialogAndCancelNavigation(I18n.Get("Navigation_Error_OdvResolving"));
             }
-            else if (!e.EvletroHttpStatus.Equals(EvletroHttpStatus.OK))
+            else if (!e.EvletroHttpStatus.Equals(EvletroHttpStatus.NotDefined))
             {
                 ShowDialogAndCancelNavigation(I18n.Get("Navigation_Error_Server"));
             }
@@ -1111,8 +1111,8 @@ namespace Com.Evletro.Companion.Controller.Page
         {
             if (tripEvent == null) return false;
 
-            if (TripEvent.Action.VEHICLE_ENTER.Equals(tripEvent.CurrentAction) ||
-                    TripEvent.Action.BASE_IMPLICIT.Equals(tripEvent.CurrentAction))
+            if (TripEvent.Action.ENTER_VEHICLE.Equals(tripEvent.CurrentAction) ||
+                    TripEvent.Action.ENTER_DRIVING.Equals(tripEvent.CurrentAction))
             {
                 return true;
             }
@@ -1124,8 +1124,8 @@ namespace Com.Evletro.Companion.Controller.Page
         {
             if (tripEvent == null) return false;
 
-            if (TripEvent.Action.VEHICLE_LEAVE.Equals(tripEvent.CurrentAction) ||
-                    TripEvent.Action.BASE_EXIT.Equals(tripEvent.CurrentAction))
+            if (TripEvent.Action.EXIT_VEHICLE.Equals(tripEvent.CurrentAction) ||
+                    TripEvent.Action.EXIT_DRIVING.Equals(tripEvent.CurrentAction))
             {
                 return true;
             }
@@ -1150,7 +1150,7 @@ namespace Com.Evletro.Companion.Controller.Page
 
                 EvletroLogger.d("Navigation: OnTripError");
 
-                if (tripError.EvletroHttpStatusCode.Equals(EvletroHttpStatus.UNKNOWN_HOST))
+                if (tripError.EvletroHttpStatusCode.Equals(EvletroHttpStatus.NoNetworkAvailable))
                 {
                     ShowDialogAndCancelNavigation(I18n.Get("Navigation_Error_NoNetwork"));
                 }
@@ -1175,11 +1175,11 @@ namespace Com.Evletro.Companion.Controller.Page
                     Trip trip = _tripHelper.Trips[0];
                     if (_currentTripRequestType.Equals(TripRequestType.Default))
                     {
-                        RestartWithNewTrip(trip, NavigationStartType.BETTER_ROUTE);
+                        RestartWithNewTrip(trip, NavigationStartType.DEFAULT);
                     }
                     else if (_currentTripRequestType.Equals(TripRequestType.FromVehicle))
                     {
-                        RestartWithNewTrip(trip, NavigationStartType.FROM_VEHICLE);
+                        RestartWithNewTrip(trip, NavigationStartType.INSIDE_FIRST_VEHICLE);
                     }
                 }
                 else
@@ -1198,7 +1198,7 @@ namespace Com.Evletro.Companion.Controller.Page
 
             EvletroLogger.d("Navigation: OnDepartureError");
 
-            if (evletroHttpStatusCode.Equals(EvletroHttpStatus.UNKNOWN_HOST))
+            if (evletroHttpStatusCode.Equals(EvletroHttpStatus.NoNetworkAvailable))
             {
                 ShowDialogAndCancelNavigation(I18n.Get("Navigation_Error_NoNetwork"));
             }

@@ -118,11 +118,11 @@ namespace Com.Evletro.Companion.Controller.Page
             EvletroLogger.w("Position error: " + args);
 
             HidePleaseWait();
-            if (args.LocationErrorType == LocationErrorType.HttpError)
+            if (args.LocationErrorType == LocationErrorType.OdvResolvingError)
             {
                 // An HTTP error with OK status means the request succeeded but found no stops or
                 // places near the position.
-                if (args.EvletroHttpStatus == EvletroHttpStatus.OkStatus)
+                if (args.EvletroHttpStatus == EvletroHttpStatus.NotDefined)
                 {
                     //ok & odvs empty
                     if (ControllerListener != null)
@@ -140,7 +140,7 @@ namespace Com.Evletro.Companion.Controller.Page
                     ControllerListener.OnCommandTriggered(this, sendCmd);
                 }
             }
-            else if (args.LocationErrorType == LocationErrorType.GeoError)
+            else if (args.LocationErrorType == LocationErrorType.ProviderError)
             {
                 if (ControllerListener != null)
                 {
@@ -149,7 +149,7 @@ namespace Com.Evletro.Companion.Controller.Page
                     ControllerListener.OnCommandTriggered(this, sendCmd);
                 }
             }
-            else if (args.LocationErrorType == LocationErrorType.NoAppPermission || args.LocationErrorType == LocationErrorType.Disabled)
+            else if (args.LocationErrorType == LocationErrorType.LocationDisabledInApp || args.LocationErrorType == LocationErrorType.LocationDisabledInSystem)
             {
                 HandleGPSDisabled(args.LocationErrorType);
             }
@@ -175,11 +175,11 @@ namespace Com.Evletro.Companion.Controller.Page
                 MainThreadHelper.InvokeOnMainThread(async () =>
                 {
                     if (await Application.Current.MainPage.DisplayAlert(I18n.Get("Information"),
-                    I18n.Get(locationErrorType == LocationErrorType.NoAppPermission ? "Error_CurrentPosition_AppPermission" : "Error_CurrentPosition_Disabled"),
+                    I18n.Get(locationErrorType == LocationErrorType.LocationDisabledInApp ? "Error_CurrentPosition_AppPermission" : "Error_CurrentPosition_Disabled"),
                     I18n.Get("SwitchToGPSSettings"),
                     I18n.Get("SwitchToGPSSettingsConfirm")))
                     {
-                        if (locationErrorType == LocationErrorType.NoAppPermission)
+                        if (locationErrorType == LocationErrorType.LocationDisabledInApp)
                         {
                             DependencyService.Get<IPermissionManager>(DependencyFetchTarget.GlobalInstance).OpenPermissionSettings();
                         }
@@ -273,7 +273,7 @@ namespace Com.Evletro.Companion.Controller.Page
             if (_locationManager == null)
             {
                 _locationManager = new EvletroLocationManager(new OfficialAndLEBeaconLocationProvider());
-                _locationManager.StartLocationTracking(EvletroDesiredAccuracy.Low);
+                _locationManager.StartLocationTracking(EvletroDesiredAccuracy.COARSE);
                 _locationManager.OnPositionAquired += LocationManager_OnPositionAquired;
                 _locationManager.OnPositionError += LocationManager_OnPositionError;
                 _locationManager.OnPositionResolved += ResolveCurrentPostion_OnPositionResolved;
@@ -312,7 +312,7 @@ namespace Com.Evletro.Companion.Controller.Page
                     // that single error, and a successful fix clears the flag in
                     // LocationManager_OnPositionAquired.
                     _ignoreNextError = true;
-                    _locationManager.GetLocationOnce(desiredAccuracy: EvletroDesiredAccuracy.Low, timeout: TimeSpan.FromSeconds(30));
+                    _locationManager.GetLocationOnce(desiredAccuracy: EvletroDesiredAccuracy.COARSE, timeout: TimeSpan.FromSeconds(30));
                 }
             }
 
@@ -632,7 +632,7 @@ namespace Com.Evletro.Companion.Controller.Page
             if (_locationManager == null)
             {
                 _locationManager = new EvletroLocationManager(new OfficialAndLEBeaconLocationProvider());
-                _locationManager.StartLocationTracking(EvletroDesiredAccuracy.Low);
+                _locationManager.StartLocationTracking(EvletroDesiredAccuracy.COARSE);
                 _locationManager.OnPositionAquired += LocationManager_OnPositionAquired;
                 _locationManager.OnPositionError += LocationManager_OnPositionError;
                 _locationManager.OnPositionResolved += ResolveCurrentPostion_OnPositionResolved;

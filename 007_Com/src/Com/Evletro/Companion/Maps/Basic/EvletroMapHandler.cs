@@ -362,13 +362,13 @@ namespace Com.Evletro.Companion.Maps.Basic {
             // are ignored here.
             LocationErrorType checkLocationServiceStatus = _locationManager.CheckLocationServiceStatus();
 
-            if ( checkLocationServiceStatus == LocationErrorType.NoError ) {
+            if ( checkLocationServiceStatus == LocationErrorType.Ok ) {
                 // Centers at once, with a 400 ms animation, before following takes over for later
                 // fixes.
                 CenterToCurrentPosition( true, 400 );
                 _currentLocationFollower.Start();
             }
-            else if ( checkLocationServiceStatus == LocationErrorType.GPSDisabled || checkLocationServiceStatus == LocationErrorType.AppPermissionMissing ) {
+            else if ( checkLocationServiceStatus == LocationErrorType.LocationDisabledInSystem || checkLocationServiceStatus == LocationErrorType.LocationDisabledInApp ) {
                 HandleGPSDisabled( checkLocationServiceStatus, forceShowError: true );
             }
         }
@@ -387,10 +387,10 @@ namespace Com.Evletro.Companion.Maps.Basic {
             if ( Device.RuntimePlatform == Device.Android ) {
                 MainThreadHelper.InvokeOnMainThread( async () => {
                     if ( await Application.Current.MainPage.DisplayAlert( I18n.Get( "Information" ),
-                                                                          I18n.Get( locationErrorType == LocationErrorType.AppPermissionMissing ?
+                                                                          I18n.Get( locationErrorType == LocationErrorType.LocationDisabledInApp ?
                                                                                         "Error_CurrentPosition_AppPermission" : "Error_CurrentPosition_Disabled" ),
                                                                           I18n.Get( "SwitchToGPSSettings" ), I18n.Get( "SwitchToGPSSettingsConfirm" ) ) ) {
-                        if ( locationErrorType == LocationErrorType.AppPermissionMissing ) {
+                        if ( locationErrorType == LocationErrorType.LocationDisabledInApp ) {
                             DependencyService.Get<IPermissionManager>().OpenPermissionSettings();
                         }
                         else {
@@ -756,7 +756,7 @@ namespace Com.Evletro.Companion.Maps.Basic {
                         if ( evletroGisGeometry.Type == EvletroGisGeometry.GeometryType.Polygon ) {
                             layer = new EvletroSkiaPolygonLayer( ( (Common.Maps.GIS.Polygon) evletroGisGeometry).Points );
                         }
-                        else if ( evletroGisGeometry.Type == EvletroGisGeometry.GeometryType.Multipolygon ) {
+                        else if ( evletroGisGeometry.Type == EvletroGisGeometry.GeometryType.MultiPolygon ) {
                             layer = new EvletroSkiaPolygonLayer( ( (MultiPolygon) evletroGisGeometry).Polygons );
                         }
 

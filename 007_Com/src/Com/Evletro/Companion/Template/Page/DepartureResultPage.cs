@@ -153,12 +153,12 @@ namespace Com.Evletro.Companion.Template.Page
 
             // Both the key and a non-null value are required. A registered null footer adds no
             // row.
-            if (AppConfig.Instance.Footers.ContainsKey(FooterLocation.ResultPage) &&
-                AppConfig.Instance.Footers[FooterLocation.ResultPage] != null)
+            if (AppConfig.Instance.Footers.ContainsKey(FooterLocation.DepartureResultPage) &&
+                AppConfig.Instance.Footers[FooterLocation.DepartureResultPage] != null)
             {
                 _rootLayout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-                _rootLayout.Children.Add(AppConfig.Instance.Footers[FooterLocation.ResultPage].GetView(), 0, 3);
+                _rootLayout.Children.Add(AppConfig.Instance.Footers[FooterLocation.DepartureResultPage].GetView(), 0, 3);
             }
 
             return _rootLayout;

@@ -133,7 +133,7 @@ namespace Com.Evletro.Companion.Template.Page
 
             if (!_locationManager.IsRunning)
             {
-                _locationManager.GetLocationOnce(EvletroDesiredAccuracy.High, TimeSpan.FromSeconds(11));
+                _locationManager.GetLocationOnce(EvletroDesiredAccuracy.FINE, TimeSpan.FromSeconds(11));
             }
         }
 
@@ -200,7 +200,7 @@ namespace Com.Evletro.Companion.Template.Page
         private void RefreshBrowserContent()
         {
             HtmlWebViewSource source = new HtmlWebViewSource();
-            source.BaseUrl = DependencyService.Get<IEvletroLocalWebViewSource>(DependencyFetchTarget.NewInstance).Get(RootFolderType.Custom, null, new string[] { "WebViewSource", "Images" });
+            source.BaseUrl = DependencyService.Get<IEvletroLocalWebViewSource>(DependencyFetchTarget.NewInstance).Get(RootFolderType.INSTALL_FOLDER, null, new string[] { "WebViewSource", "Images" });
 
             string backgroundSize = " background-size: 13px 23px";
             string fontFamily = "Helvetica";

@@ -331,7 +331,7 @@ namespace Com.Evletro.Companion.Template.Page
             // Only back navigation reloads, so that changes made on pushed pages such as search,
             // detail or create show up. While an AddInfo request is running, only the indicator is
             // shown.
-            if (mode.Equals(NavigationMode.BACK))
+            if (mode.Equals(NavigationMode.Back))
             {
                 if (AddInfoManager.Instance.IsAddInfoRequestRunning)
                 {

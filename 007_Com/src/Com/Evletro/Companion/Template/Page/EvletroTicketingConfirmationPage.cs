@@ -943,7 +943,7 @@ namespace Com.Evletro.Companion.Template.Page
 			// On restore, the cart comes from the bundle, and the server clock is synced before
 			// the ticket rows and credit state are drawn, because a "-1" validFrom resolves to the
 			// server time.
-			if(mode == NavigationMode.Restore && Bundle != null)
+			if(mode == NavigationMode.Back && Bundle != null)
 			{
 				if (ACTION_LOGIN.Equals(Bundle.GetValue<string>("Action")))
 				{
@@ -1491,7 +1491,7 @@ namespace Com.Evletro.Companion.Template.Page
 
         private void TicketingManager_OnTicketingError(object sender, EvletroTicketingError error)
 		{
-			if (error.ProcessType == EvletroTicketingError.Process.AUTH)
+			if (error.ProcessType == EvletroTicketingError.Process.SignIn)
 			{
 				MainThreadHelper.CheckedInvokeOnMainThread(() =>
 				{
@@ -1501,7 +1501,7 @@ namespace Com.Evletro.Companion.Template.Page
 					}
 				});
 			}
-			else if (error.ProcessType == EvletroTicketingError.Process.PURCHASE)
+			else if (error.ProcessType == EvletroTicketingError.Process.Purchase)
 			{
 				MainThreadHelper.InvokeOnMainThread(() =>
 				{
@@ -1511,7 +1511,7 @@ namespace Com.Evletro.Companion.Template.Page
 						I18n.Get("Ok"));
 				});
 			}
-			else if (error.ProcessType == EvletroTicketingError.Process.QUERY_USERDATA && error.ErrorType != EvletroTicketingError.ErrorTypes.TICKETLIMIT)
+			else if (error.ProcessType == EvletroTicketingError.Process.GetUserData && error.ErrorType != EvletroTicketingError.ErrorTypes.TICKETLIMIT)
 			{
 				MainThreadHelper.InvokeOnMainThread(() =>
 				{

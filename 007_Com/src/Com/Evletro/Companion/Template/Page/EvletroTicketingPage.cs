@@ -235,7 +235,7 @@ namespace Com.Evletro.Companion.Template.Page
             // Returning from the ticket opened through "ShowTicket": go to orders and skip the tab
             // logic below. The flag stays set, so every later back navigation to this page lands
             // on orders too.
-            if (mode == NavigationMode.BACK && _forceSwitchToOrdersOnBackNavigation)
+            if (mode == NavigationMode.Back && _forceSwitchToOrdersOnBackNavigation)
             {
                 SwitchToOrders();
                 return;
@@ -272,7 +272,7 @@ namespace Com.Evletro.Companion.Template.Page
                 } else if ("ProductTab".Equals(selectedTab, StringComparison.OrdinalIgnoreCase) && _tabView.CurrentTab != 0)
                 {
                     SwitchToProducts();
-                } else if (!(mode == NavigationMode.BACK && selectedTab == null && previousPageType.Equals(typeof(EvletroTicketingDetailPage))))
+                } else if (!(mode == NavigationMode.Back && selectedTab == null && previousPageType.Equals(typeof(EvletroTicketingDetailPage))))
                 {
                     // in this case we want to update the lists because we've retrieved one
                     // ticket which might have changed. But we don't want to re-open the
@@ -494,7 +494,7 @@ namespace Com.Evletro.Companion.Template.Page
                     // preset value that the user may change.
                     EvletroTicketingProductData predefinedData = new EvletroTicketingProductData
                     {
-                        PurchaseSource = PurchasedFromValues.PURCHASED_FROM_OVERVIEW
+                        PurchaseSource = PurchasedFromValues.List
                     };
 
                     var childProduct = (EvletroTicketingChildProduct)creditProduct;
@@ -647,10 +647,10 @@ namespace Com.Evletro.Companion.Template.Page
         {
             foreach (var order in orders)
             {
-                if (order.Barcode != null && order.GetValidity() == EvletroTicketingPurchasedTicket.TicketValidity.TICKET_VALIDITY_VALID)
+                if (order.Barcode != null && order.GetValidity() == EvletroTicketingPurchasedTicket.TicketValidity.Valid)
                 {
                     _segments.AddToSegment("EvletroTicketing_Orders_ActiveOrders", order);
-                } else if (order.Barcode != null && order.GetValidity() == EvletroTicketingPurchasedTicket.TicketValidity.TICKET_VALIDITY_FUTURE)
+                } else if (order.Barcode != null && order.GetValidity() == EvletroTicketingPurchasedTicket.TicketValidity.Future)
                 {
                     _segments.AddToSegment("EvletroTicketing_Orders_FutureOrders", order);
                 } else
@@ -706,7 +706,7 @@ namespace Com.Evletro.Companion.Template.Page
                 return;
             }
 
-            if (error.ProcessType == EvletroTicketingError.Process.PROCESS_SIGNIN)
+            if (error.ProcessType == EvletroTicketingError.Process.SignIn)
             {
                 // Sign-in errors appear only in the open login dialog. With no dialog they are
                 // dropped.
@@ -715,7 +715,7 @@ namespace Com.Evletro.Companion.Template.Page
                     _loginPage.SetDialogState(0, error.GetMessage());
                 }
                 return;
-            } else if (error.ProcessType == EvletroTicketingError.Process.PROCESS_LOAD_PRODUCTLIST)
+            } else if (error.ProcessType == EvletroTicketingError.Process.ListProducts)
             {
                 MainThreadHelper.InvokeOnMainThread(() =>
                 {
@@ -738,7 +738,7 @@ namespace Com.Evletro.Companion.Template.Page
                     errorLabel.Focus();
                 });
             }
-            else if (error.ProcessType == EvletroTicketingError.Process.PROCESS_LOAD_ORDERS)
+            else if (error.ProcessType == EvletroTicketingError.Process.ListOrders)
             {
                 MainThreadHelper.InvokeOnMainThread(() =>
                 {
@@ -750,7 +750,7 @@ namespace Com.Evletro.Companion.Template.Page
                     // With nothing listed, or when signed out, the message goes into the inline
                     // hint. Otherwise the existing orders stay and an alert is shown, but only
                     // while the orders tab is active.
-                    if (_segments == null || _segments.CountOfOrders == 0 || error.ErrorType == EvletroTicketingError.ErrorTypes.NotLoggedInError)
+                    if (_segments == null || _segments.CountOfOrders == 0 || error.ErrorType == EvletroTicketingError.ErrorTypes.Authorization)
                     {
                         _ordersHintText.Text = error.GetMessage();
                         _ordersHintText.IsVisible = true;
@@ -764,7 +764,7 @@ namespace Com.Evletro.Companion.Template.Page
                     _isOrderListRefreshing = false;
                 });
             }
-            else if (error.ProcessType == EvletroTicketingError.Process.PROCESS_SEND_DOWNLOADER_KEY)
+            else if (error.ProcessType == EvletroTicketingError.Process.TicketRetrieve)
             {
                 EvletroTicketingOrderViewModel viewModel = null;
                 if (error.Data != null)
@@ -938,7 +938,7 @@ namespace Com.Evletro.Companion.Template.Page
                     TicketingManager_OnTicketingError(this,
                         new EvletroTicketingError(EvletroTicketingError.ErrorTypes.Unknown)
                         {
-                            ProcessType = EvletroTicketingError.Process.PROCESS_LOAD_PRODUCTLIST,
+                            ProcessType = EvletroTicketingError.Process.ListProducts,
                             MessageOverride = I18n.I18n.Get("EvletroTicketing_Error_ListProducts")
                         });
                 }
@@ -1149,7 +1149,7 @@ namespace Com.Evletro.Companion.Template.Page
             } else if (EvletroCommandAction.DOWNLOAD.Equals(cmd.CommandAction))
             {
                 EvletroTicketingPurchasedTicket ticket = (EvletroTicketingPurchasedTicket)cmd.GetParameter(EvletroCommandParameter.TICKETS);
-                // The result arrives through OnTicketRetrieved, or a PROCESS_SEND_DOWNLOADER_KEY
+                // The result arrives through OnTicketRetrieved, or a TicketRetrieve
                 // error.
                 _ticketingManager.RetrieveTicket(ticket);
             }

@@ -27,7 +27,7 @@ namespace Com.Evletro.Companion.Template.Page
         /// </summary>
         private bool _isErrorDialogOpened;
 
-        public PurchasedFromValues? PurchaseSource { get; set; } = PurchasedFromValues.DEFAULT;
+        public PurchasedFromValues? PurchaseSource { get; set; } = PurchasedFromValues.List;
 
         public EvletroTicketingParentProduct Product { get; set; }
 
@@ -58,7 +58,7 @@ namespace Com.Evletro.Companion.Template.Page
             base.OnNavigatedTo(mode, previousPageType);
             Title = I18n.I18n.Get("EvletroTicketing_Product_Title");
 
-            if (NavigationMode.FORWARD.Equals(mode))
+            if (NavigationMode.New.Equals(mode))
             {
                 ShowProduct();
             }

@@ -324,7 +324,7 @@ namespace Com.Evletro.Companion.Template.Page
                                 IEvletroLocalWebViewSource localWebVievSource = DependencyService.Get<IEvletroLocalWebViewSource>(DependencyFetchTarget.NewInstance);
                                 // Worked out on every platform, although iOS sets its own
                                 // HtmlWebViewSource below.
-                                _infoPageSource = localWebVievSource.Get(RootFolderType.CACHE, filename, new String[] { "imprint", imprint.Language });
+                                _infoPageSource = localWebVievSource.Get(RootFolderType.LOCAL_FOLDER, filename, new String[] { "imprint", imprint.Language });
 
                                 //on iOS we support relative links within the html file
                                 //in combination with a html file we have to read the content and
@@ -345,7 +345,7 @@ namespace Com.Evletro.Companion.Template.Page
                                     HtmlWebViewSource source = new HtmlWebViewSource();
                                     // Example: a cache base URL plus "/imprint/de", so relative
                                     // links in the HTML resolve next to the file.
-                                    source.BaseUrl = localWebVievSource.GetBaseURL(RootFolderType.CACHE) +
+                                    source.BaseUrl = localWebVievSource.GetBaseURL(RootFolderType.LOCAL_FOLDER) +
                                                         "/imprint/" + imprint.Language;
                                     source.Html = htmlData;
                                     ImprintViewer.Source = source;
@@ -390,7 +390,7 @@ namespace Com.Evletro.Companion.Template.Page
 				}
 
 				IEvletroLocalWebViewSource localWebVievSource = DependencyService.Get<IEvletroLocalWebViewSource>(DependencyFetchTarget.NewInstance);
-				_infoPageSource = localWebVievSource.Get(RootFolderType.APP, "imprint.html", new String[] { "imprint/" + lang });
+				_infoPageSource = localWebVievSource.Get(RootFolderType.INSTALL_FOLDER, "imprint.html", new String[] { "imprint/" + lang });
 
 				//on iOS we support relative links within the html file
 				//in combination with a html file we have to read the content and
@@ -409,7 +409,7 @@ namespace Com.Evletro.Companion.Template.Page
                     htmlData = "<meta name='viewport' content='width=device-width, initial-scale=1.0, maximum-scale=1.0, minimum-scale=1.0, user-scalable=no'>" + htmlData;
 
                     HtmlWebViewSource source = new HtmlWebViewSource();
-                    source.BaseUrl = localWebVievSource.GetBaseURL(RootFolderType.APP) + 
+                    source.BaseUrl = localWebVievSource.GetBaseURL(RootFolderType.INSTALL_FOLDER) + 
                                         "/imprint/" + lang;
                     source.Html = htmlData;
                     ImprintViewer.Source = source;

@@ -180,7 +180,7 @@ namespace Com.Evletro.Companion.Template.Page
 
             // Going back leaves this page for good, so the timer is disposed; any other navigation
             // may return here, so it is only stopped and OnNavigatedTo restarts it.
-            if (mode == NavigationMode.GO_BACK)
+            if (mode == NavigationMode.Back)
             {
                 DestroyVelocTimer();
             }
@@ -206,7 +206,7 @@ namespace Com.Evletro.Companion.Template.Page
 
             // Only a return by going back restarts polling here; on first arrival the timer does
             // not exist yet and is created once the stop sequence arrives.
-            if (mode == NavigationMode.GO_BACK)
+            if (mode == NavigationMode.Back)
             {
                 ResumeVelocTimer();
             }

@@ -65,7 +65,7 @@ namespace Com.Evletro.Companion.Template.Page
         {
             IFile fileUtil = DependencyService.Get<IFile>();
             // Set before resolving the path, so the log file path is taken from FILES storage.
-            fileUtil.FileStorageType = FileStorageType.FILES;
+            fileUtil.FileStorageType = FileStorageType.External;
             string filepath = fileUtil.GetAbsoluteFilePath(EvletroLogger.logFileFolder, EvletroLogger.logFileName);
 
             // The current log file is always the first attachment. A path added twice to the

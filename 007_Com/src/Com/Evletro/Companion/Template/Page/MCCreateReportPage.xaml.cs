@@ -328,12 +328,12 @@ namespace Com.Evletro.Companion.Template.Page
         {
             Dictionary<ReportType, string[]> disruptionsByType = AppConfig.Instance.MobileCommunity_AllowedContentValues;
             if (disruptionsByType != null && 
-                disruptionsByType.ContainsKey(ReportType.Disruption))
+                disruptionsByType.ContainsKey(ReportType.DISRUPTION))
             {
                 // Only the first string for ReportType.Disruption is read, as a
                 // semicolon-separated list. For example, "A;B" gives two report types, in that
                 // order.
-                string[] disruptions = disruptionsByType[ReportType.Disruption][0].Split(';');
+                string[] disruptions = disruptionsByType[ReportType.DISRUPTION][0].Split(';');
                 if(disruptions.Length > 0)
                 {
                     foreach (string disruption in disruptions)

@@ -79,7 +79,7 @@ namespace Com.Evletro.Companion.Template.Page
             {
                 // The check runs on both start and resume, so a requirement that appears while the
                 // app is in the background is also enforced.
-                if (VersionRequirementsManager.Instance.CurrentDialogMode != DialogMode.NONE)
+                if (VersionRequirementsManager.Instance.CurrentDialogMode != DialogMode.None)
                 {
                     HandleVersionVerificationDialog();
                 }
@@ -88,7 +88,7 @@ namespace Com.Evletro.Companion.Template.Page
             // Subscribe to OnAppResume to check version requirements on every app resume.
             MessagingCenter.Subscribe<Application>(this, "OnAppResume", (sender) =>
             {
-                if (VersionRequirementsManager.Instance.CurrentDialogMode != DialogMode.NONE)
+                if (VersionRequirementsManager.Instance.CurrentDialogMode != DialogMode.None)
                 {
                     HandleVersionVerificationDialog();
                 }
@@ -102,7 +102,7 @@ namespace Com.Evletro.Companion.Template.Page
                 // The alert is awaited, so a HARD requirement closes the app only after the user
                 // confirms.
                 await this.DisplayAlert(I18n.I18n.Get("Hint"), I18n.I18n.Get("VersionRequirementDialog_Description"), I18n.I18n.Get("Confirm"));
-                if (VersionRequirementsManager.Instance.CurrentDialogMode == DialogMode.HARD)
+                if (VersionRequirementsManager.Instance.CurrentDialogMode == DialogMode.Denied)
                 {
                     var closer = DependencyService.Get<ICloseApplication>();
                     if (closer != null)
@@ -110,7 +110,7 @@ namespace Com.Evletro.Companion.Template.Page
                         closer.CloseApplication();
                     }
                 }
-                else if (VersionRequirementsManager.Instance.CurrentDialogMode == DialogMode.MESSAGE)
+                else if (VersionRequirementsManager.Instance.CurrentDialogMode == DialogMode.Once)
                 {
                     //Mark hint dialog as shown
                     VersionRequirementsManager.Instance.SetHintShown(true);
@@ -233,7 +233,7 @@ namespace Com.Evletro.Companion.Template.Page
                     // A single location fix is requested with a 20 second limit. The result is not
                     // read here.
                     EvletroLocationManager locationManager = new EvletroLocationManager(new OfficialAndLEBeaconLocationProvider());
-                    locationManager.GetLocationOnce(EvletroDesiredAccuracy.Default, TimeSpan.FromSeconds(20));
+                    locationManager.GetLocationOnce(EvletroDesiredAccuracy.COARSE, TimeSpan.FromSeconds(20));
                 }
             });
         }

@@ -1139,14 +1139,14 @@ namespace Com.Evletro.Companion.Template.Page
         /// </summary>
         public void TriggerLocationError(MobileCommunityHelper.MobileCommunityLocationError locationError)
         {
-            if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.LOCATIONSERVICE_ERROR))
+            if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.NoLocation))
             {
                 MainThreadHelper.InvokeOnMainThread(() =>
                 {
                     Application.Current.MainPage.DisplayAlert(I18n.Get("Information"), I18n.Get("MobileCommunity_NoLocation"), I18n.Get("Confirm"));
                 });
             }
-            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.LOCATIONSERVICE_TOO_UNPRECISE))
+            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.NotNearby))
             {
                 MainThreadHelper.InvokeOnMainThread(() =>
                 {
@@ -1154,7 +1154,7 @@ namespace Com.Evletro.Companion.Template.Page
 
                 });
             }
-            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.LOCATIONSERVICE_NOT_PRECISE))
+            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.LowAccuracy))
             {
                 MainThreadHelper.InvokeOnMainThread(() =>
                 {
@@ -1409,7 +1409,7 @@ namespace Com.Evletro.Companion.Template.Page
             base.OnNavigatedTo(mode, previousPageType);
 
             // If the bottom view was closed before navigating, restore it.
-            if (mode == NavigationMode.BACK && _bottomHeaderView != null)
+            if (mode == NavigationMode.Back && _bottomHeaderView != null)
             {
                 SetBottomView(new BottomViewParameters()
                 {

@@ -161,19 +161,19 @@ namespace Com.Evletro.Companion.Template.Page
             if (cmd.HasParameter(EvletroCommandParameter.MODE_SHARING_ERROR))
             {
                 var error = (ModeSharingRentalPostRequest.ModeSharingErrorArgs)cmd.GetParameter(EvletroCommandParameter.MODE_SHARING_ERROR);
-                if (error.Error.Equals(ModeSharingUtils.ModeSharingError.NETWORK_ERROR))
+                if (error.Error.Equals(ModeSharingUtils.ModeSharingError.NoNetwork))
                 {
                     var message = I18n.I18n.Get("ModeSharing_ErrorTemplate_NoNetwork");
                     message = message.Replace("-error-", I18n.I18n.Get("ModeSharing_Error_StartRental"));
                     SetSnackbar(message, EvletroSnackbar.SnackbarDuration.LENGTH_LONG);
                 }
-                else if (error.Error.Equals(ModeSharingUtils.ModeSharingError.SERVER_NOT_AVAILABLE))
+                else if (error.Error.Equals(ModeSharingUtils.ModeSharingError.Server_Not_Available))
                 {
                     var message = I18n.I18n.Get("ModeSharing_ErrorTemplate_ServerNotAvailable");
                     message = message.Replace("-error-", I18n.I18n.Get("ModeSharing_Error_StartRental"));
                     SetSnackbar(message, EvletroSnackbar.SnackbarDuration.LENGTH_LONG);
                 }
-                else if (error.Error.Equals(ModeSharingUtils.ModeSharingError.USER_INVALID))
+                else if (error.Error.Equals(ModeSharingUtils.ModeSharingError.User_Invalid))
                 {
                     var message = I18n.I18n.Get("ModeSharing_ErrorTemplate_User_Invalid");
                     message = message.Replace("-error-", I18n.I18n.Get("ModeSharing_Error_StartRental"));
@@ -212,13 +212,13 @@ namespace Com.Evletro.Companion.Template.Page
             if (cmd.HasParameter(EvletroCommandParameter.MODE_SHARING_ERROR))
             {
                 var error = (ModeSharingRentalPostRequest.ModeSharingErrorArgs)cmd.GetParameter(EvletroCommandParameter.MODE_SHARING_ERROR);
-                if (error.Error.Equals(ModeSharingUtils.ModeSharingError.NETWORK_ERROR))
+                if (error.Error.Equals(ModeSharingUtils.ModeSharingError.NoNetwork))
                 {
                     var message = I18n.I18n.Get("ModeSharing_ErrorTemplate_NoNetwork");
                     message = message.Replace("-error-", I18n.I18n.Get("ModeSharing_Error_GetState"));
                     ShowAlertAndPopAsync(message);
                 }
-                else if (error.Error.Equals(ModeSharingUtils.ModeSharingError.SERVER_NOT_AVAILABLE))
+                else if (error.Error.Equals(ModeSharingUtils.ModeSharingError.Server_Not_Available))
                 {
                     var message = I18n.I18n.Get("ModeSharing_ErrorTemplate_ServerNotAvailable");
                     message = message.Replace("-error-", I18n.I18n.Get("ModeSharing_Error_GetState"));
@@ -257,7 +257,7 @@ namespace Com.Evletro.Companion.Template.Page
             else if (cmd.HasParameter(EvletroCommandParameter.MODE_SHARING_ERROR))
             {
                 var error = (ModeSharingRentalPostRequest.ModeSharingErrorArgs)cmd.GetParameter(EvletroCommandParameter.MODE_SHARING_ERROR);
-                if (error.Error.Equals(ModeSharingUtils.ModeSharingError.TICKET_MISMATCH))
+                if (error.Error.Equals(ModeSharingUtils.ModeSharingError.BikeTypeRestriction))
                 {
                     ShowAlertAndPopAsync(I18n.I18n.Get("ModeSharing_VehicleState_BikeTypeRestriction"));
                 }
@@ -270,7 +270,7 @@ namespace Com.Evletro.Companion.Template.Page
             }
             else
             {
-                var locas = "ModeSharing_VehicleState_" + ModeSharingStateRequest.VehicleState.Denied.ToString();
+                var locas = "ModeSharing_VehicleState_" + ModeSharingStateRequest.VehicleState.Unknown.ToString();
                 ShowAlertAndPopAsync(I18n.I18n.Get(locas));
             }
         }

@@ -232,22 +232,22 @@ namespace Com.Evletro.Companion.Template.Page
             if (cmd.HasParameter(EvletroCommandParameter.MODE_SHARING_ERROR))
             {
                 var error = (ModeSharingRentalPostRequest.ModeSharingErrorArgs)cmd.GetParameter(EvletroCommandParameter.MODE_SHARING_ERROR);
-                if (error.Error.Equals(ModeSharingUtils.ModeSharingError.UNAUTHORIZED_ERROR) ||
-                    error.Error.Equals(ModeSharingUtils.ModeSharingError.CONTRACT_ACCOUNT_NOT_ASSIGNED))
+                if (error.Error.Equals(ModeSharingUtils.ModeSharingError.Token_Invalid_Grant) ||
+                    error.Error.Equals(ModeSharingUtils.ModeSharingError.User_Invalid))
                 {
                     String errorTemplate = I18n.Get("ModeSharing_ErrorTemplate_InvalidGrant");
                     errorTemplate = errorTemplate.Replace("-error-", I18n.Get("ModeSharing_Error_GetAccessToken"));
 
                     ShowAlertAndPopAsync(errorTemplate);
                 }
-                else if (error.Error.Equals(ModeSharingUtils.ModeSharingError.NO_INTERNET))
+                else if (error.Error.Equals(ModeSharingUtils.ModeSharingError.NoNetwork))
                 {
                     String errorTemplate = I18n.Get("ModeSharing_ErrorTemplate_NoNetwork");
                     errorTemplate = errorTemplate.Replace("-error-", I18n.Get("ModeSharing_Error_GetAccessToken"));
 
                     ShowAlertAndPopAsync(errorTemplate);
                 }
-                else if (error.Error.Equals(ModeSharingUtils.ModeSharingError.GENERIC_ERROR))
+                else if (error.Error.Equals(ModeSharingUtils.ModeSharingError.Server_Not_Available))
                 {
                     String errorTemplate = I18n.Get("ModeSharing_ErrorTemplate_ServerNotAvailable");
                     errorTemplate = errorTemplate.Replace("-error-", I18n.Get("ModeSharing_Error_GetAccessToken"));

@@ -415,11 +415,11 @@ namespace Com.Evletro.Companion.Template.Page
             if (cmd.HasParameter(EvletroCommandParameter.MODE_SHARING_ERROR))
             {
                 ModeSharingRentalPostRequest.ModeSharingErrorArgs error = (ModeSharingRentalPostRequest.ModeSharingErrorArgs)cmd.GetParameter(EvletroCommandParameter.MODE_SHARING_ERROR);
-                if (error.Error.Equals(ModeSharingError.ErrorNetworkConnectionNotAvailable))
+                if (error.Error.Equals(ModeSharingError.NoNetwork))
                 {
                     description = I18n.Get("ModeSharing_ErrorTemplate_NoNetwork").Replace("-error-", I18n.Get("ModeSharing_Error_RefreshActiveRental")); 
                 }
-                else if (error.Error.Equals(ModeSharingError.ErrorServerNotAvailable))
+                else if (error.Error.Equals(ModeSharingError.Server_Not_Available))
                 {
                     description = I18n.Get("ModeSharing_ErrorTemplate_ServerNotAvailable").Replace("-error-", I18n.Get("ModeSharing_Error_RefreshActiveRental"));
                 }
@@ -461,13 +461,13 @@ namespace Com.Evletro.Companion.Template.Page
             if (cmd.HasParameter(EvletroCommandParameter.MODE_SHARING_ERROR))
             {
                 ModeSharingRentalPostRequest.ModeSharingErrorArgs e = (ModeSharingRentalPostRequest.ModeSharingErrorArgs)cmd.GetParameter(EvletroCommandParameter.MODE_SHARING_ERROR);
-                if (e.Error.Equals(ModeSharingError.ErrorNetworkConnectionNotAvailable))
+                if (e.Error.Equals(ModeSharingError.NoNetwork))
                 {
                     string message = I18n.Get("ModeSharing_ErrorTemplate_NoNetwork");
                     message = message.Replace("-error-", error);
                     SetSnackbar(message, EvletroSnackbar.SnackbarDuration.Long, null, null);
                 }
-                else if (e.Error.Equals(ModeSharingError.ErrorServerNotAvailable))
+                else if (e.Error.Equals(ModeSharingError.Server_Not_Available))
                 {
                     string message = I18n.Get("ModeSharing_ErrorTemplate_ServerNotAvailable");
                     message = message.Replace("-error-", error); 

@@ -177,8 +177,8 @@ namespace Com.Evletro.Companion.Template.Page
 	        {
 	            Text = text,
 	            Actions = actions,
-                Severity = NavigationEventSeverity.manuelAction,
-	            ActionOrientation = NavigationAvatarView.ActionViewOrientation.VERTICAL,
+                Severity = NavigationEventSeverity.CriticalChange,
+	            ActionOrientation = NavigationAvatarView.ActionViewOrientation.Vertical,
 	            IsManualOpenedByUser = true
 	        };
 
@@ -256,22 +256,22 @@ namespace Com.Evletro.Companion.Template.Page
 	            if (e is NavigationDebugMenu.NavigationDebugArgs debugArgs)
 	            {
 	                var type = debugArgs.Type;
-	                if (type.Equals(NavigationDebugMenu.DebugType.FORCE_NEXTEVENT))
+	                if (type.Equals(NavigationDebugMenu.DebugType.ForceNextTripEvent))
 	                {
 	                    _navigationPageController.ForceNextTripEvent();
 	                }
 	                else
-	                if (type.Equals(NavigationDebugMenu.DebugType.FORCE_NEXTCHILDEVENT))
+	                if (type.Equals(NavigationDebugMenu.DebugType.ForceNextChildEvent))
 	                {
 	                    _navigationPageController.ForceNextChildTripEvent();
 	                }
 
-	                if (type.Equals(NavigationDebugMenu.DebugType.FORCE_PREVIOUSEVENT))
+	                if (type.Equals(NavigationDebugMenu.DebugType.ForcePreviousTripEvent))
 	                {
 	                    _navigationPageController.ForcePreviousTripEvent();
 	                }
 	                else
-	                if (type.Equals(NavigationDebugMenu.DebugType.FORCE_PREVIOUSCHILDEVENT))
+	                if (type.Equals(NavigationDebugMenu.DebugType.ForcePreviousChildEvent))
 	                {
 	                    _navigationPageController.ForcePreviousChildTripEvent();
 	                }
@@ -515,11 +515,11 @@ namespace Com.Evletro.Companion.Template.Page
 		        if (tripEvent.CurrentAction.Equals(TripEvent.Action.INSIDE_VEHICLE) && childIndex == 0)
 		        {
 			        var prefixText = NavigationUITextHelper.GetApproachingTripEventText(tripEvent, -99);
-			        InitiateTextToSpeech(prefixText, NavigationEventSeverity.manuelAction);
+			        InitiateTextToSpeech(prefixText, NavigationEventSeverity.CriticalChange);
 		        }
 
 		        var textToSpeechText = NavigationUITextHelper.GetApproachingTripEventText(tripEvent, childIndex);
-		        InitiateTextToSpeech(textToSpeechText, NavigationEventSeverity.manuelAction);
+		        InitiateTextToSpeech(textToSpeechText, NavigationEventSeverity.CriticalChange);
 	        }
 
 	        MainThreadHelper.InvokeOnMainThread(() =>
@@ -577,8 +577,8 @@ namespace Com.Evletro.Companion.Template.Page
 			        {
 				        Text = reachedText,
 				        Actions = actionList,
-				        Severity = NavigationEventSeverity.manuelAction,
-				        ActionOrientation = NavigationAvatarView.ActionViewOrientation.VERTICAL,
+				        Severity = NavigationEventSeverity.CriticalChange,
+				        ActionOrientation = NavigationAvatarView.ActionViewOrientation.Vertical,
 			        };
 			        ShowDialog(navigationAvatarViewParms);
                 }
@@ -600,7 +600,7 @@ namespace Com.Evletro.Companion.Template.Page
                     {
                         Text = reachedText,
                         Actions = actionList,
-                        Severity = NavigationEventSeverity.manuelAction,
+                        Severity = NavigationEventSeverity.CriticalChange,
                     };
 
                     ShowDialog(parameters);
@@ -741,12 +741,12 @@ namespace Com.Evletro.Companion.Template.Page
 
 	        // When returning from a rerouting page, the page consumes the result that page left in
 	        // global data.
-	        if (mode.Equals(NavigationMode.BACK) && typeof(StopFinderPage).Equals(previousPageType))
+	        if (mode.Equals(NavigationMode.Back) && typeof(StopFinderPage).Equals(previousPageType))
 	        {
 		        HandleNavigatedBackFromStopFinder();
 	        }
 	        else
-	        if (mode.Equals(NavigationMode.BACK) && typeof(NavigationUserInputPage).Equals(previousPageType))
+	        if (mode.Equals(NavigationMode.Back) && typeof(NavigationUserInputPage).Equals(previousPageType))
 	        {
 		        HandleNavigatedBackFromUserInput();
 	        }
@@ -782,7 +782,7 @@ namespace Com.Evletro.Companion.Template.Page
 
 	        // Only BACK means the page is gone for good. In that case the background processes are
 	        // stopped and the sleep subscription is released.
-	        if (NavigationMode.BACK.Equals(mode))
+	        if (NavigationMode.Back.Equals(mode))
             {
 	            EvletroLogger.d("Navigation: Navigation page left using BACK button");
 	            StopNavigationProcesses();
@@ -893,8 +893,8 @@ namespace Com.Evletro.Companion.Template.Page
 	        {
 		        Text = startDialog,
 		        Actions = actionList,
-		        Severity = NavigationEventSeverity.manuelAction,
-		        ActionOrientation = NavigationAvatarView.ActionViewOrientation.VERTICAL
+		        Severity = NavigationEventSeverity.CriticalChange,
+		        ActionOrientation = NavigationAvatarView.ActionViewOrientation.Vertical
 	        };
 
 	        ShowDialog(parameters, enableVibration: false, isUndestructible: true);
@@ -966,7 +966,7 @@ namespace Com.Evletro.Companion.Template.Page
 	        if (_instructionViewModel == null || _instructionViewModel.CurrentTripEvent == null)
 		        return false;
 
-	        if (TripEvent.Action.NAVIGATION_FINISHED.Equals(_instructionViewModel.CurrentTripEvent.CurrentAction))
+	        if (TripEvent.Action.REACHED_DESTINATION.Equals(_instructionViewModel.CurrentTripEvent.CurrentAction))
 		        return false;
 
 	        return true;
@@ -1014,7 +1014,7 @@ namespace Com.Evletro.Companion.Template.Page
 		        AutoClose = autoClose,
 		        TextToSpeech = parameters.Text,
 		        EnableVibration = enableVibration,
-                ForceUpdate = parameters.Severity.Equals(NavigationEventSeverity.manuelAction),
+                ForceUpdate = parameters.Severity.Equals(NavigationEventSeverity.CriticalChange),
 		        IsUndestructible = isUndestructible,
                 IsManualOpenedByUser = parameters.IsManualOpenedByUser
             };
@@ -1027,9 +1027,9 @@ namespace Com.Evletro.Companion.Template.Page
         private bool IsSeveritySuitable(NavigationEventSeverity severity)
         {
 	        // With no setting stored, every severity passes.
-	        if (!ProfileManager.Instance.HasAppSetting(ProfileManager.SETTING_NAVIGATION_INFORMATION_SEVERITY))
+	        if (!ProfileManager.Instance.HasAppSetting(Keys.AppSettingsKeys.NavigationInformationSeverity))
 		        return true;
-	        var userSetting = (string)ProfileManager.Instance.GetAppSetting(ProfileManager.SETTING_NAVIGATION_INFORMATION_SEVERITY);
+	        var userSetting = (string)ProfileManager.Instance.GetAppSetting(Keys.AppSettingsKeys.NavigationInformationSeverity);
 	        if (severity >= SettingsHelper.TranslateSeverityToEnum(userSetting))
 		        return true;
 	        return false;

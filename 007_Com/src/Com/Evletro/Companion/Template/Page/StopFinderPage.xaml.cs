@@ -786,7 +786,7 @@ namespace Com.Evletro.Companion.Template.Page
 
             // A via point is committed when leaving forward as well as from Done, so edits made
             // before moving on are not lost.
-            if (mode == NavigationMode.Forward && StopFinderPageController.USAGETYPE_VIA.Equals(PointType))
+            if (mode == NavigationMode.New && StopFinderPageController.USAGETYPE_VIA.Equals(PointType))
             {
                 _stopfinderPageController.UpdateViaPoint();
             }

@@ -556,7 +556,7 @@ namespace Com.Evletro.Companion.Template.Page
             // setting is then stored so the next return compares against it.
             if (!AppConfig.Instance.TripCalculation_StartAutomatically)
             {
-                if (mode == NavigationMode.Pop && previousPageType.Equals(typeof(DateTimePickerPage))
+                if (mode == NavigationMode.Back && previousPageType.Equals(typeof(DateTimePickerPage))
                     && TripPageController.CurrentDateTimeSetting != GlobalDataManager.Instance.GetGlobalValue("DateTimeSetting")
                     && AppConfig.Instance.DateTimePicker_ShowSearchLabel
                     && TripPageController.CurrentOrigin != null

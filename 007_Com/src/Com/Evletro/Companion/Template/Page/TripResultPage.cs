@@ -167,9 +167,9 @@ namespace Com.Evletro.Companion.Template.Page
             _rootLayout.Children.Add(_errorAssistentLayout);
             _rootLayout.Children.Add(_tripListViewArea);
 
-            if (AppConfig.Instance.Footers.ContainsKey(FooterLocation.TRIP_LIST) && AppConfig.Instance.Footers[FooterLocation.TRIP_LIST] != null)
+            if (AppConfig.Instance.Footers.ContainsKey(FooterLocation.TripResultPage) && AppConfig.Instance.Footers[FooterLocation.TripResultPage] != null)
             {
-                _tripListFooter = AppConfig.Instance.Footers[FooterLocation.TRIP_LIST].GetView();
+                _tripListFooter = AppConfig.Instance.Footers[FooterLocation.TripResultPage].GetView();
                 _rootLayout.Children.Add(_tripListFooter);
             }
 
@@ -232,11 +232,11 @@ namespace Com.Evletro.Companion.Template.Page
 
             // Backward navigation always recalculates, without the change checks used for normal
             // navigation.
-            if (mode == NavigationMode.BACKWARDS)
+            if (mode == NavigationMode.Back)
             {
                 TryToCalculateTrip();
             }
-            else if (mode == NavigationMode.NORMAL)
+            else if (mode == NavigationMode.New)
             {
                 if (AppConfig.Instance.UseUserTrackingAnalyticsEvents)
                 {
@@ -302,7 +302,7 @@ namespace Com.Evletro.Companion.Template.Page
 
                 if (_tripGraphic != null)
                 {
-                    _tripGraphic.UpdateTrips(TripPageController.GetActiveTripList(), SkiaTripGraphic.UpdateTripMode.UPDATE);
+                    _tripGraphic.UpdateTrips(TripPageController.GetActiveTripList(), SkiaTripGraphic.UpdateTripMode.Redraw);
                 }
 
                 // Coming back from the details page in list mode, the source is cleared and
@@ -336,7 +336,7 @@ namespace Com.Evletro.Companion.Template.Page
             base.OnNavigatedFrom(mode);
             TripPageController.Pause();
 
-            if (mode == NavigationMode.NORMAL)
+            if (mode == NavigationMode.New)
             {
                 // Starting the automatic new trip is skipped once after Continue Journey has
                 // cleared the flag. The flag is reset here so only that one navigation is
@@ -395,7 +395,7 @@ namespace Com.Evletro.Companion.Template.Page
                         _tripListView.ItemsSource = TripPageController.ActiveTripResults.ObservableCollection;
                         if (_tripGraphic != null)
                         {
-                            _tripGraphic.UpdateTrips(TripPageController.GetActiveTripList(), cmd.CommandAction.Equals(EvletroCommandAction.TRIP_CATEGORY_CHANGED) ? SkiaTripGraphic.UpdateTripMode.RESET : SkiaTripGraphic.UpdateTripMode.UPDATE);
+                            _tripGraphic.UpdateTrips(TripPageController.GetActiveTripList(), cmd.CommandAction.Equals(EvletroCommandAction.TRIP_CATEGORY_CHANGED) ? SkiaTripGraphic.UpdateTripMode.Initial : SkiaTripGraphic.UpdateTripMode.Redraw);
                         }
 
                         // The delay runs on a pool thread so the UI thread is not blocked. The
@@ -581,14 +581,14 @@ namespace Com.Evletro.Companion.Template.Page
                         // The tab's calculation mode picks the graphic's scroll direction: earlier
                         // and first scroll earlier, later and last scroll later, anything else
                         // simply updates.
-                        SkiaTripGraphic.UpdateTripMode mode = SkiaTripGraphic.UpdateTripMode.UPDATE;
+                        SkiaTripGraphic.UpdateTripMode mode = SkiaTripGraphic.UpdateTripMode.Redraw;
                         if (TripPageController.TripCalculationMode.Equals("earlier") || TripPageController.TripCalculationMode.Equals("first"))
                         {
-                            mode = SkiaTripGraphic.UpdateTripMode.SCROLL_EARLIER;
+                            mode = SkiaTripGraphic.UpdateTripMode.Earlier;
                         }
                         else if (TripPageController.TripCalculationMode.Equals("later") || TripPageController.TripCalculationMode.Equals("last"))
                         {
-                            mode = SkiaTripGraphic.UpdateTripMode.SCROLL_LATER;
+                            mode = SkiaTripGraphic.UpdateTripMode.Later;
                         }
 
                         _tripGraphic.UpdateTrips(TripPageController.GetActiveTripList(), mode);

@@ -201,7 +201,7 @@ namespace Com.Evletro.Companion.Template.Page
             base.OnNavigatedTo(mode, previousPageType);
             // INIT runs once on first arrival: it syncs tickets for the list, or hands the first
             // ticket straight to the ticketing manager.
-            if (mode == NavigationMode.INIT)
+            if (mode == NavigationMode.New)
             {
                 if (!AppConfig.Instance.Ticket_DirectlyPurchaseTicket)
                 {
@@ -212,7 +212,7 @@ namespace Com.Evletro.Companion.Template.Page
                     AppConfig.Instance.TicketingManager.ShowProduct(Trip.Tickets[0], Trip);
                 }
             }
-            else if (mode == NavigationMode.RESUME)
+            else if (mode == NavigationMode.Back)
             {
                 if (AppConfig.Instance.Ticket_DirectlyPurchaseTicket)
                 {
@@ -226,7 +226,7 @@ namespace Com.Evletro.Companion.Template.Page
             base.OnNavigatedFrom(mode);
             // Leaving on INIT in direct mode drops this page from the stack, so back navigation
             // skips the wait page.
-            if (mode == NavigationMode.INIT && AppConfig.Instance.Ticket_DirectlyPurchaseTicket)
+            if (mode == NavigationMode.New && AppConfig.Instance.Ticket_DirectlyPurchaseTicket)
             {
                 Navigation.RemovePage(this);
             }

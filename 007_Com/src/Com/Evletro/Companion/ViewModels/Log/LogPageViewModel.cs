@@ -71,7 +71,7 @@ namespace Com.Evletro.Companion.ViewModels.Log
                 EvletroLogger.LogLevelFile = logLevel;
                 // LogText is re-read only when logging is switched to None. Other levels leave the
                 // shown text as it is.
-                if (logLevel == EvletroLogger.EvletroLogLevel.None)
+                if (logLevel == EvletroLogger.EvletroLogLevel.LOG_LEVEL_NONE)
                 {
                     OnPropertyChanged("LogText");
                 }
@@ -128,7 +128,7 @@ namespace Com.Evletro.Companion.ViewModels.Log
                 }
                 i++;
             }
-            return EvletroLogger.EvletroLogLevel.None;
+            return EvletroLogger.EvletroLogLevel.LOG_LEVEL_NONE;
         }
     }
 }

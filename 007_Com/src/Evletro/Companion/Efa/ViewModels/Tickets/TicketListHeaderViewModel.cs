@@ -100,7 +100,7 @@ namespace Evletro.Companion.Efa.ViewModels.Tickets
 				formattedString.Spans.Add(
 					new Span
 					{
-                        Text = AppConfig.Instance.Trips_RealtimeDisplayConfig.TimeDisplayType == TimeDisplayType.Planned ? DateTimeHelper.GetTimeString(this._trip.PlannedDepartureStamp, true) : DateTimeHelper.GetTimeString(this._trip.RealtimeDepartureStamp, true),
+                        Text = AppConfig.Instance.Trips_RealtimeDisplayConfig.TimeDisplayType == TimeDisplayType.PlannedTime ? DateTimeHelper.GetTimeString(this._trip.PlannedDepartureStamp, true) : DateTimeHelper.GetTimeString(this._trip.RealtimeDepartureStamp, true),
                         FontSize = (double)Application.Current.Resources["FontSizeMedium"],
 						ForegroundColor = Color.Black
                     });
@@ -133,7 +133,7 @@ namespace Evletro.Companion.Efa.ViewModels.Tickets
 				formattedString.Spans.Add(
 					new Span
 					{
-                        Text = AppConfig.Instance.Trips_RealtimeDisplayConfig.TimeDisplayType == TimeDisplayType.Planned ? DateTimeHelper.GetTimeString(this._trip.PlannedArrivalStamp, true) : DateTimeHelper.GetTimeString(this._trip.RealtimeArrivalStamp, true),
+                        Text = AppConfig.Instance.Trips_RealtimeDisplayConfig.TimeDisplayType == TimeDisplayType.PlannedTime ? DateTimeHelper.GetTimeString(this._trip.PlannedArrivalStamp, true) : DateTimeHelper.GetTimeString(this._trip.RealtimeArrivalStamp, true),
                         FontSize = (double)Application.Current.Resources["FontSizeMedium"],
 						ForegroundColor = Color.Black
 					});

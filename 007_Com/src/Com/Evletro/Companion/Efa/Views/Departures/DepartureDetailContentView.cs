@@ -528,12 +528,12 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
                 // takes the time slot.
                 View timeLabel = new Label();
                 if (AppConfig.Instance.Departures_RealtimeDisplayConfig.TimeDisplayType
-                    .Equals(TimeDisplayType.plannedTime))
+                    .Equals(TimeDisplayType.PlannedTime))
                 {
                     timeLabel = GetPlannedTimeView();
                 }
                 else if (AppConfig.Instance.Departures_RealtimeDisplayConfig.TimeDisplayType
-                    .Equals(TimeDisplayType.realTime))
+                    .Equals(TimeDisplayType.Realtime))
                 {
                     timeLabel = GetRealTimeView(minutes, realtimeCustomizer);
                 }

@@ -295,19 +295,19 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
         /// </summary>
         public void TriggerLocationError(MobileCommunityHelper.MobileCommunityLocationError locationError)
         {
-            if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.NO_CURRENT_POSITION))
+            if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.NoLocation))
             {
                 MainThreadHelper.InvokeOnMainThread(() => {
                     Application.Current.MainPage.DisplayAlert(I18n.I18n.Get("Information"), I18n.I18n.Get("MobileCommunity_NoLocation"), I18n.I18n.Get("Confirm"));
                 });
             }
-            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.NO_CURRENT_POSITION_NEAR_STOP))
+            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.NotNearby))
             {
                 MainThreadHelper.InvokeOnMainThread(() => {
                     Application.Current.MainPage.DisplayAlert(I18n.I18n.Get("Information"), I18n.I18n.Get("MobileCommunity_NotNearbyLocation"), I18n.I18n.Get("Confirm"));
                 });
             }
-            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.NOT_LOCALIZED_TOO_OFT))
+            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.LowAccuracy))
             {
                 MainThreadHelper.InvokeOnMainThread(() => {
                     NavigationManager.Instance.CurrentPage.SetSnackbar(I18n.I18n.Get("Error_CurrentPosition_Unprecise"), EvletroSnackbar.SnackbarDuration.Long, null, null);

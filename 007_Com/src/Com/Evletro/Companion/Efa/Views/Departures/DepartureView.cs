@@ -442,7 +442,7 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
 
             // Only RealTime and PlannedTime bind the time text. Any other display type leaves the
             // label without text.
-            if (AppConfig.Instance.Departures_RealtimeDisplayConfig.TimeDisplayType.Equals(Config.TimeDisplayType.RealTime))
+            if (AppConfig.Instance.Departures_RealtimeDisplayConfig.TimeDisplayType.Equals(Config.TimeDisplayType.Realtime))
             {
                 timeLabel.SetBinding(Label.TextProperty, "RealtimeDepartureTime");
             }

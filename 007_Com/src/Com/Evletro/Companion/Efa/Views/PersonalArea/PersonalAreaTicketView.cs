@@ -117,7 +117,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
                     EvletroTicketingPurchasedTicket newestTicket = null;
                     foreach (var ticket in _ticketingManager.GetPurchasedTickets())
                     {
-                        if (ticket.GetValidity() == EvletroTicketingPurchasedTicket.TicketValidity.VALID)
+                        if (ticket.GetValidity() == EvletroTicketingPurchasedTicket.TicketValidity.Valid)
                         {
                             // Only valid tickets are kept, and the latest TransactionDateTime
                             // wins. On equal times the first one in the list stays, because the

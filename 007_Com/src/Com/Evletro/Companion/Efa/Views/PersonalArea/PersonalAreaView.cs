@@ -577,7 +577,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 			_lm.OnPositionError += LocationManager_OnPositionError;
 			if (!_lm.IsRunning)
 			{
-                _lm.GetLocationOnce(Common.Util.Location.EvletroDesiredAccuracy.BestForNavigation, TimeSpan.FromSeconds(11));
+                _lm.GetLocationOnce(Common.Util.Location.EvletroDesiredAccuracy.FINE, TimeSpan.FromSeconds(11));
 			}
 		}
 
@@ -621,7 +621,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 		{
             PersonalAreaOdv.EvletroOdvShowType showType;
 
-            if (args.LocationErrorType == LocationErrorType.SERVICE_DISABLED || args.LocationErrorType == LocationErrorType.DISABLED)
+            if (args.LocationErrorType == LocationErrorType.LocationDisabledInSystem || args.LocationErrorType == LocationErrorType.LocationDisabledInApp)
             {
                 showType = PersonalAreaOdv.EvletroOdvShowType.ShowGpsDisabled;
             }

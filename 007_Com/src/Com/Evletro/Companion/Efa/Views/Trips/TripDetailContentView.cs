@@ -406,9 +406,9 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
         {
             if (tripEventToUpdate.ParentEvent != null)
             {
-                if (tripEventToUpdate.ParentEvent.CurrentAction.Equals(TripEvent.Action.ENTER_STATION) 
+                if (tripEventToUpdate.ParentEvent.CurrentAction.Equals(TripEvent.Action.ENTER) 
                     || tripEventToUpdate.ParentEvent.CurrentAction.Equals(TripEvent.Action.ENTER)
-                    || tripEventToUpdate.ParentEvent.CurrentAction.Equals(TripEvent.Action.INDIVIDUAL_TRANSPORT_PARKING))
+                    || tripEventToUpdate.ParentEvent.CurrentAction.Equals(TripEvent.Action.PARK))
                 {
                     TripEvent parentEvent = tripEventToUpdate.ParentEvent;
                     TripEventToViewAssignment assignment = GetAssignment(parentEvent);
@@ -448,7 +448,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
         private TripEvent GetTripEventToUpdate(TripEvent tripEvent, int childEventIndex)
         {
             TripEvent tripEventToUpdate = tripEvent;
-            if (tripEvent.CurrentAction.Equals(TripEvent.Action.LEAVE_STATION) || tripEvent.CurrentAction.Equals(TripEvent.Action.LEAVE)) {
+            if (tripEvent.CurrentAction.Equals(TripEvent.Action.LEAVE) || tripEvent.CurrentAction.Equals(TripEvent.Action.LEAVE)) {
                 if (childEventIndex >= 0)
                 {
                     // If no earlier ENTER or ENTER_STATION exists, GetCorrespondingEnterTripEvent
@@ -466,7 +466,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                     }
                 }
             }
-            else if (tripEvent.CurrentAction.Equals(TripEvent.Action.INDIVIDUAL_TRANSPORT_PARKING))
+            else if (tripEvent.CurrentAction.Equals(TripEvent.Action.PARK))
             {
                 if (childEventIndex >= 0)
                 {
@@ -519,8 +519,8 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
         private TripEvent GetCorrespondingEnterTripEvent(TripEvent tripEvent)
         {
             TripEvent correspondingEvent = null;
-            if (tripEvent.CurrentAction.Equals(TripEvent.Action.LEAVE_STATION)) {
-                correspondingEvent = GetPreviousTripEventWithAction(tripEvent, TripEvent.Action.ENTER_STATION);
+            if (tripEvent.CurrentAction.Equals(TripEvent.Action.LEAVE)) {
+                correspondingEvent = GetPreviousTripEventWithAction(tripEvent, TripEvent.Action.ENTER);
             }
             else if (tripEvent.CurrentAction.Equals(TripEvent.Action.LEAVE))
             {

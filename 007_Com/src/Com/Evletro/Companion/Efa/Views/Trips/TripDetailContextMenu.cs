@@ -547,7 +547,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
         public void TriggerLocationError(MobileCommunityHelper.MobileCommunityLocationError locationError)
         {
-            if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.LOCATION_DISABLED))
+            if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.NoLocation))
             {
                 // The location callbacks can arrive off the UI thread, so alerts are marshalled to
                 // the main thread.
@@ -558,7 +558,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                                   I18n.Get("Confirm"));
                 });
             }
-            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.NOT_NEARBY))
+            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.NotNearby))
             {
                 MainThreadHelper.InvokeOnMainThread(() =>
                 { // on main thread
@@ -567,7 +567,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                                   I18n.Get("Confirm"));
                 });
             }
-            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.POSITION_INACCURATE))
+            else if (locationError.Equals(MobileCommunityHelper.MobileCommunityLocationError.LowAccuracy))
             {
                 MainThreadHelper.InvokeOnMainThread(() =>
                 { // on main thread

@@ -409,7 +409,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             if (
                 AppConfig.Instance.Trips_RealtimeDisplayConfig.TimeDisplayType.Equals(TimeDisplayType.Realtime)
                 || (
-                    _tripEvent.CurrentAction.Equals(TripEvent.Action.CHECKIN) && _tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.CHANGE)
+                    _tripEvent.CurrentAction.Equals(TripEvent.Action.CHECKIN) && _tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.WALK)
                     || (_tripEvent.IsBikeOrCar() && LastPTHasRealtime(_tripEvent))
                 )
             )
@@ -581,7 +581,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 && _tripEvent.Predecessor != null)
             {
                 // A CHANGE action on the predecessor is treated as a walk.
-                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.CHANGE)) // WALK
+                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.WALK)) // WALK
                 {
                     return true;
                 }

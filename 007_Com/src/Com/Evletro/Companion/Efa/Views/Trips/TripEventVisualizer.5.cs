@@ -162,7 +162,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
         /// </summary>
         private string getCollapseString()
         {
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.TRIP_WALK))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK))
             {
                 return I18n.I18n.Get("Accessibility_DoubleTapToCollapseHints");
             }
@@ -171,7 +171,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
         private string getExtendString()
         {
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.TRIP_WALK))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK))
             {
                 return I18n.I18n.Get("Accessibility_DoubleTapToCollapseHints");
             }
@@ -191,17 +191,17 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 return false;
             }
             // No WaitingDuration at JourneyEnd if last event walk
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.TRIP_WALK))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK))
             {
                 // A walk into the journey end has nothing to wait for, so no waiting time is
                 // shown.
-                if (_tripEvent.Successor.CurrentAction.Equals(TripEvent.Action.TRIP_END))
+                if (_tripEvent.Successor.CurrentAction.Equals(TripEvent.Action.REACHED_DESTINATION))
                 {
                     return false;
                 }
             }
             // Show waiting duration only if trip event is a leg walk 
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.TRIP_WALK))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK))
             {
                 // Check for minute  times (not -1) 
                 if (_tripEvent.Duration != -1)
@@ -243,7 +243,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
             Label descriptionLabel;
 
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.TRIP_WALK))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK))
             {
                 string durationString = DateTimeHelper.GetDurationStringFromDuration(_tripEvent.Duration);
 

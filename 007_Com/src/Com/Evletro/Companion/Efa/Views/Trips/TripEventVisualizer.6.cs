@@ -407,7 +407,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 // Gehen sie X 
                 instructionString += I18n.Get("TripDetail_" + _tripEvent.ActionName) + " ";
 
-                if (_tripEvent.CurrentAction.Equals(Basic.TripEvent.Action.STRAIGHT_AHEAD))
+                if (_tripEvent.CurrentAction.Equals(Basic.TripEvent.Action.STRAIGHT))
                 {
 
                     // Gehen sie X Geradeaus Richtung X

@@ -23,13 +23,13 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
         {
             // A Continue event returns before any assignment, so _tripEventType and
             // AccordingTripEvents keep whatever they held before.
-            if (_tripEvent.CurrentAction == TripEvent.Action.Continue)
+            if (_tripEvent.CurrentAction == TripEvent.Action.CONTINUE)
             {
                 return;
             }
 
             // FORWARD ENTERVEHICLE
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.ENTERVEHICLE))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.ENTER_VEHICLE))
             {
                 _tripEventType = TripEventType.EnterVehicle;
                 AccordingTripEvents.Add(_tripEvent);
@@ -37,7 +37,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             }
 
             // FORWARD PASSTHROUGH AND STOP
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.PASSTHROUGH))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.PASS_THROUGH_STOP))
             {
                 _tripEventType = TripEventType.PassThroughStopVehicle;
                 AccordingTripEvents.Add(_tripEvent);
@@ -50,7 +50,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             {
                 // Both walk-start blocks run before the exit-vehicle block, so a WALK only reaches
                 // ExitVehicleAndWalk when its predecessor is neither DENWEG nor WALK.
-                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.DENWEG))
+                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.STARTING_AT))
                 {
                     _tripEventType = TripEventType.StartWalk;
                     AccordingTripEvents.Add(_tripEvent);
@@ -75,12 +75,12 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
 
             // EXIT VEHICLE AND INTERCHANGE
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK) || _tripEvent.CurrentAction.Equals(TripEvent.Action.INTERCHANGE))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK) || _tripEvent.CurrentAction.Equals(TripEvent.Action.WALK_ARRIVE))
             {
                 if (_tripEvent.Predecessor != null)
                 {
                     // A DRIVEVEHICLE predecessor counts the same as EXITVEHICLE here.
-                    if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.EXITVEHICLE) || _tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.DRIVEVEHICLE))
+                    if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.EXIT_VEHICLE) || _tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.EXIT_DRIVING))
                     {
                         _tripEventType = TripEventType.ExitVehicleAndWalk;
                         AccordingTripEvents.Add(_tripEvent);
@@ -93,13 +93,13 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
 
             // EXIT VEHICLE FOLLOWED AND ENTER VEHICLE FOLLOWED BY INTERCHANGE
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.EXITVEHICLE) || _tripEvent.CurrentAction.Equals(TripEvent.Action.DRIVEVEHICLE))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.EXIT_VEHICLE) || _tripEvent.CurrentAction.Equals(TripEvent.Action.EXIT_DRIVING))
             {
                 if (_tripEvent.Successor != null)
                 {
                     // The exit event is the one recorded; the following ENTERVEHICLE or
                     // CHANGEVEHICLE is classified on its own pass.
-                    if (_tripEvent.Successor.CurrentAction.Equals(TripEvent.Action.ENTERVEHICLE) || _tripEvent.Successor.CurrentAction.Equals(TripEvent.Action.CHANGEVEHICLE))
+                    if (_tripEvent.Successor.CurrentAction.Equals(TripEvent.Action.ENTER_VEHICLE) || _tripEvent.Successor.CurrentAction.Equals(TripEvent.Action.ENTER_DRIVING))
                     {
                         _tripEventType = TripEventType.ExitVehicleAndInterchange;
                         AccordingTripEvents.Add(_tripEvent);
@@ -125,7 +125,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             // DRIVE INSTRUCTION
             if (_walkInstructions.Contains(_tripEvent.ActionName) && _tripEvent.ParentEvent != null)
             {
-                if (_tripEvent.ParentEvent.CurrentAction.Equals(TripEvent.Action.CHANGEVEHICLE))
+                if (_tripEvent.ParentEvent.CurrentAction.Equals(TripEvent.Action.ENTER_DRIVING))
                 {
                     _tripEventType = TripEventType.TurnInstructionDriving;
                     AccordingTripEvents.Add(_tripEvent);
@@ -154,7 +154,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             // EXIT VEHICLE AND REACHES DESTINATION
             if (_tripEvent.CurrentAction.Equals(TripEvent.Action.ARRIVE) && _tripEvent.Predecessor != null)
             {
-                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.EXITVEHICLE) || _tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.DRIVEVEHICLE))
+                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.EXIT_VEHICLE) || _tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.EXIT_DRIVING))
                 {
                     _tripEventType = TripEventType.ExitVehicleAndReachedDestination;
                     AccordingTripEvents.Add(_tripEvent);
@@ -164,7 +164,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             }
 
             // CONNECION INFO
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.CONNECTION_INFO_1))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.CONNECTION_INFO_97))
             {
                 // CONNECTION_INFO_1 needs no predecessor. CONNECTION_INFO_2 is only classified
                 // when it directly follows EXITVEHICLE; DRIVEVEHICLE does not count here.
@@ -172,9 +172,9 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 AccordingTripEvents.Add(_tripEvent);
                 return;
             }
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.CONNECTION_INFO_2) && _tripEvent.Predecessor != null)
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.CONNECTION_INFO_98) && _tripEvent.Predecessor != null)
             {
-                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.EXITVEHICLE))
+                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.EXIT_VEHICLE))
                 {
                     _tripEventType = TripEventType.ConnectionInfo98;
                     AccordingTripEvents.Add(_tripEvent);
@@ -184,7 +184,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             }
 
             // BACKWARD ENTERVEHICLE
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.CHANGEVEHICLE))
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.ENTER_DRIVING))
             {
                 // CHANGEVEHICLE reaches this point whatever its neighbours are, so it always
                 // becomes EnterDriving.

@@ -62,10 +62,10 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             // An individual-transport enter or exit directly before a public enter or exit, or any
             // 98 event, gets mot type 100. Successor is dereferenced without a null check, so this
             // path expects one to exist.
-            if ((_tripEvent.CurrentAction.Equals(TripEvent.Action.exit_indivmot) ||
-                _tripEvent.CurrentAction.Equals(TripEvent.Action.enter_indivmot)) &&
-                (_tripEvent.Successor.CurrentAction.Equals(TripEvent.Action.enter_public) ||
-                _tripEvent.Successor.CurrentAction.Equals(TripEvent.Action.exit_public)) ||
+            if ((_tripEvent.CurrentAction.Equals(TripEvent.Action.EXIT_DRIVING) ||
+                _tripEvent.CurrentAction.Equals(TripEvent.Action.ENTER_DRIVING)) &&
+                (_tripEvent.Successor.CurrentAction.Equals(TripEvent.Action.ENTER_VEHICLE) ||
+                _tripEvent.Successor.CurrentAction.Equals(TripEvent.Action.EXIT_VEHICLE)) ||
                 _tripEventType.Equals(TripEventType.ConnectionInfo98))
             {
                 motType = 100;
@@ -259,8 +259,8 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
         {
             // Individual-transport enter and exit events never count as expandable, even when they
             // have child events. A null ChildEvents list counts as no children.
-            if (!_tripEvent.CurrentAction.Equals(TripEvent.Action.exit_indivmot) &&
-                !_tripEvent.CurrentAction.Equals(TripEvent.Action.enter_indivmot))
+            if (!_tripEvent.CurrentAction.Equals(TripEvent.Action.EXIT_DRIVING) &&
+                !_tripEvent.CurrentAction.Equals(TripEvent.Action.ENTER_DRIVING))
             {
                 if (_tripEvent.ChildEvents?.Count > 0)
                 {

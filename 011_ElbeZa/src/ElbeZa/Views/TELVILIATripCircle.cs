@@ -8,7 +8,6 @@ using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Analytics;
 using Com.Evletro.Common.Analytics;
-using MCSearch = Com.Evletro.Common.Search.Search;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Views;
@@ -442,7 +441,7 @@ namespace ElbeZa.Views
                 // OriginCurrentPosition is only set to true when the location service reports no
                 // error. It is never reset to false here.
                 var errorType = _locationManager.CheckLocationServiceStatus();
-                if (errorType == LocationErrorType.NoError)
+                if (errorType == LocationErrorType.Ok)
                 {
                     OriginCurrentPosition = true;
                 }

@@ -19,7 +19,6 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
     using I18n = Com.Evletro.Common.I18n.I18n;
     using Geometry = Com.Evletro.Common.Efa.Views.Geometry;
     using Basic2 = Com.Evletro.Common.Util.Basic;
-    using NavigationUtils = Com.Evletro.Common.Util.NavigationUtils;
 
     using Com.Evletro.Common.Efa.Content;
     using Com.Evletro.Common.Efa.Basic;
@@ -408,7 +407,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 // Gehen sie X 
                 instructionString += I18n.Get("TripDetail_" + _tripEvent.ActionName) + " ";
 
-                if (_tripEvent.CurrentAction.Equals(Basic.TripEvent.Action.STRAIGHT_AHEAD))
+                if (_tripEvent.CurrentAction.Equals(Basic.TripEvent.Action.STRAIGHT))
                 {
 
                     // Gehen sie X Geradeaus Richtung X

@@ -502,6 +502,16 @@ namespace Android.App
 		}
 	}
 
+	/// <summary>The manifest entry of an activity; the launcher starts the one with MainLauncher.</summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ActivityAttribute : Attribute
+	{
+		public bool MainLauncher { get; set; }
+		public string Label { get; set; }
+		public string Theme { get; set; }
+		public Android.Content.PM.LaunchMode LaunchMode { get; set; }
+	}
+
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class IntentFilterAttribute : Attribute
 	{

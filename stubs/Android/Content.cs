@@ -143,6 +143,7 @@ namespace Android.Content
 		public const string ActionView = "android.intent.action.VIEW";
 		public const string ActionChooser = "android.intent.action.CHOOSER";
 		public const string CategoryHome = "android.intent.category.HOME";
+		public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 		public const string ExtraEmail = "android.intent.extra.EMAIL";
 		public const string ExtraIntent = "android.intent.extra.INTENT";
 		public const string ExtraStream = "android.intent.extra.STREAM";
@@ -314,6 +315,8 @@ namespace Android.Content.PM
 
 	[Flags]
 	public enum PackageInfoFlags { None = 0 }
+
+	public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 
 	public class ApplicationInfo : Java.Lang.Object { }
 
@@ -531,7 +534,18 @@ namespace Android.OS
 		public System.Threading.Thread Thread { get; private set; }
 		internal bool IsCurrent => Thread == null || Thread == System.Threading.Thread.CurrentThread;
 
-		public static void PrepareMainLooper() => MainLooper.Thread = System.Threading.Thread.CurrentThread;
+		/// <summary>Makes the calling thread the main thread; awaits on it continue on it, as on Android.</summary>
+		public static void PrepareMainLooper()
+		{
+			MainLooper.Thread = System.Threading.Thread.CurrentThread;
+			System.Threading.SynchronizationContext.SetSynchronizationContext(new MainContext());
+		}
+
+		sealed class MainContext : System.Threading.SynchronizationContext
+		{
+			public override void Post(System.Threading.SendOrPostCallback d, object state) => MainLooper.Post(() => d(state));
+			public override System.Threading.SynchronizationContext CreateCopy() => this;
+		}
 		public static Looper MyLooper() => MainLooper.IsCurrent ? MainLooper : null;
 
 		internal void Post(Action action)

@@ -1,0 +1,144 @@
+// Stand-in for the Android device and its launcher: makes this thread the main thread, starts the
+// app's launcher activity (the one whose [Activity] says MainLauncher, as the manifest would) through
+// stubs/Android with a launcher intent, runs its lifecycle and the main thread's queue, and passes the
+// user's touches and keys on: a tap on a numbered element of the screen, typed text, the back key, the
+// side menu, and quitting (the activity finishes: pause, stop, destroy).
+using System;
+using System.Linq;
+using System.Reflection;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Xamarin.Forms;
+
+namespace Evletro.Stubs.Host
+{
+    public sealed class Phone
+    {
+        /// <summary>The app's package: the assembly that holds the launcher activity.</summary>
+        public const string AppAssembly = "ElbeZa.Droid";
+
+        public Phone()
+        {
+            Looper.PrepareMainLooper();
+            Dialogs = new Dialogs();
+            Screen = new Screen(Dialogs);
+        }
+
+        public Dialogs Dialogs { get; }
+        public Screen Screen { get; }
+        public Activity Activity => Instrumentation.ResumedActivity ?? Instrumentation.Activities.LastOrDefault();
+        /// <summary>What a main-thread task threw since the last look; Android would end the app.</summary>
+        public Exception Crash { get; private set; }
+
+        public static Type FindLauncher(string assembly = AppAssembly)
+        {
+            return Assembly.Load(new AssemblyName(assembly)).GetTypes()
+                .FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+                ?? throw new InvalidOperationException(assembly + " has no activity with MainLauncher = true");
+        }
+
+        /// <summary>A tap on the app's icon: the launcher activity is created, started and resumed.</summary>
+        public Activity Launch(string assembly = AppAssembly)
+        {
+            var intent = new Intent(ContextImpl.Instance, FindLauncher(assembly))
+                .SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).AddFlags(ActivityFlags.NewTask);
+            var activity = Instrumentation.StartActivitySync(intent);
+            Pump();
+            return activity;
+        }
+
+        /// <summary>Runs the main thread's queue until it stays empty for idleMilliseconds.</summary>
+        public void Pump(int idleMilliseconds = 50)
+        {
+            while (true)
+            {
+                try
+                {
+                    Looper.RunPending(idleMilliseconds);
+                    return;
+                }
+                catch (Exception e)
+                {
+                    Crash = e;
+                    Console.WriteLine("[crash] " + e);
+                }
+            }
+        }
+
+        /// <summary>Pumps until the condition holds or the time is up; says whether it holds.</summary>
+        public bool WaitFor(Func<bool> condition, int milliseconds = 10000)
+        {
+            var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (true)
+            {
+                Pump(20);
+                if (condition())
+                    return true;
+                if (DateTime.UtcNow > end)
+                    return false;
+            }
+        }
+
+        public void Tap(int number) => Screen.At(number).Tap();
+        public void Type(int number, string text) => Screen.At(number).Type(text);
+
+        /// <summary>The back key: an open dialog is cancelled, else the activity in front handles it.</summary>
+        public void Back()
+        {
+            if (!Dialogs.Cancel())
+                Activity?.OnBackPressed();
+        }
+
+        /// <summary>Opens the side menu (the master of the master-detail page on screen).</summary>
+        public bool Menu()
+        {
+            var page = Xamarin.Forms.Application.Current?.MainPage;
+            while (page is NavigationPage navigation)
+                page = navigation.CurrentPage;
+            if (!(page is FlyoutPage flyout))
+                return false;
+            flyout.IsPresented = true;
+            return true;
+        }
+
+        public void Quit()
+        {
+            foreach (var activity in Instrumentation.Activities.Reverse())
+                activity.Finish();
+            Pump();
+        }
+
+        /// <summary>One typed command; false for quit.</summary>
+        public bool Execute(string line)
+        {
+            var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+                return true;
+            int number = 0;
+            bool numbered = parts.Length > 1 && int.TryParse(parts[1], out number);
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "tap" when numbered:
+                    Tap(number);
+                    break;
+                case "type" when numbered:
+                    Type(number, parts.Length > 2 ? parts[2] : "");
+                    break;
+                case "back":
+                    Back();
+                    break;
+                case "menu":
+                    if (!Menu())
+                        Console.WriteLine("(this page has no side menu)");
+                    break;
+                case "quit":
+                    return false;
+                default:
+                    Console.WriteLine("commands: tap N | type N text | back | menu | quit");
+                    break;
+            }
+            return true;
+        }
+    }
+}

@@ -1,0 +1,432 @@
+// Stand-in for the phone's display and touch screen: reads what the Forms page tree shows (the open
+// dialog, else the top modal page, else the page the master-detail, navigation and tabbed pages have
+// in front) and writes it as text: the title, then the visible labels, entries, buttons, switches,
+// pickers, list rows and toolbar items, numbered. Pages that come on screen get Appearing and pages
+// that leave it Disappearing, as the platform's page renderers send them. A tap goes to the element and
+// up its parents to the first that takes it, through the control's own path: a button's click, a tap
+// gesture, a list row's tap, a toolbar item's command, a switch's toggle, a picker's choice dialog.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Evletro.Stubs.Host
+{
+    public sealed class Screen
+    {
+        public sealed class Item
+        {
+            internal Item(string text, Action tap, Action<string> type = null) { Text = text; TapAction = tap; TypeAction = type; }
+            public string Text { get; }
+            internal Action TapAction { get; }
+            internal Action<string> TypeAction { get; }
+            public void Tap() => TapAction?.Invoke();
+            public void Type(string text)
+            {
+                if (TypeAction == null)
+                    Console.WriteLine("(no text can be typed there)");
+                else
+                    TypeAction(text);
+            }
+        }
+
+        readonly Dialogs dialogs;
+        readonly List<Item> items = new List<Item>();
+        List<Page> attached = new List<Page>();
+
+        public Screen(Dialogs dialogs) { this.dialogs = dialogs; }
+
+        /// <summary>The page in front (under any dialog).</summary>
+        public Page Page { get; private set; }
+        public string Title { get; private set; }
+        public IReadOnlyList<Item> Items => items;
+
+        public Item At(int number)
+        {
+            if (number >= 1 && number <= items.Count)
+                return items[number - 1];
+            return new Item(null, () => Console.WriteLine("(there is no element " + number + ")"));
+        }
+
+        /// <summary>Looks at the screen: updates what is attached and returns it as text.</summary>
+        public string Render()
+        {
+            items.Clear();
+            var root = Application.Current?.MainPage;
+            var modal = root?.Navigation.ModalStack.LastOrDefault();
+            var top = modal ?? root;
+            var now = new List<Page>();
+            if (top != null)
+                Attach(top, now);
+            foreach (var gone in attached.Where(p => !now.Contains(p)).Reverse())
+            {
+                if (gone is FlyoutPage flyout)
+                    ((IFlyoutPageController)flyout).BackButtonPressed -= CloseDrawer;
+                gone.SendDisappearing();
+            }
+            foreach (var come in now.Where(p => !attached.Contains(p)))
+            {
+                if (come is FlyoutPage flyout)
+                    ((IFlyoutPageController)flyout).BackButtonPressed += CloseDrawer;
+                Enable(come);
+                come.SendAppearing();
+            }
+            attached = now;
+            var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+            var drawer = new Rectangle(0, 0, Math.Min(screen.Width - 56, 320), screen.Height);
+            foreach (var page in attached)
+            {
+                Enable(page);
+                if (page is FlyoutPage flyout)
+                {
+                    ((IFlyoutPageController)flyout).FlyoutBounds = drawer;
+                    ((IFlyoutPageController)flyout).DetailBounds = screen;
+                }
+                var bounds = page.Parent is FlyoutPage parent && parent.Flyout == page ? drawer : screen;
+                if (page.Bounds != bounds)
+                    page.Layout(bounds);
+            }
+
+            Page = top == null ? null : Shown(top);
+            var text = new StringBuilder();
+            if (dialogs.Current != null)
+            {
+                Title = dialogs.Current.Title;
+                text.AppendLine("== " + Title + " ==");
+                if (!string.IsNullOrEmpty(dialogs.Current.Message))
+                    text.AppendLine(dialogs.Current.Message);
+                items.AddRange(dialogs.Current.Choices);
+            }
+            else if (Page == null)
+            {
+                Title = null;
+                text.AppendLine("== (nothing on screen) ==");
+            }
+            else
+            {
+                Title = string.IsNullOrEmpty(Page.Title) ? Page.GetType().Name : Page.Title;
+                text.AppendLine("== " + Title + " ==  [" + Page.GetType().Name + "]");
+                Walk(Page);
+                for (Element e = Page; e != null; e = e.Parent)
+                    if (e is Page page)
+                        foreach (var tool in page.ToolbarItems)
+                            AddToolbarItem(tool);
+            }
+            for (int i = 0; i < items.Count; i++)
+                text.AppendLine((i + 1).ToString(CultureInfo.InvariantCulture).PadLeft(3) + "  " + items[i].Text);
+            return text.ToString();
+        }
+
+        /// <summary>The pages whose renderers are on screen: containers, their shown children, masters.</summary>
+        /// <summary>The back key closes an open side menu, as the drawer of Android's flyout page does.</summary>
+        static void CloseDrawer(object sender, BackButtonPressedEventArgs e)
+        {
+            var flyout = (FlyoutPage)sender;
+            if (flyout.IsPresented && ((IFlyoutPageController)flyout).CanChangeIsPresented)
+            {
+                flyout.IsPresented = false;
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>What creating the element's renderer does: it and all it holds are live on the
+        /// platform (they measure, and a page's pending alerts go out).</summary>
+        static void Enable(Element element)
+        {
+            if (element is VisualElement visual)
+                visual.IsPlatformEnabled = true;
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                if (!(child is Page))
+                    Enable(child);
+        }
+
+        static void Attach(Page page, List<Page> list)
+        {
+            list.Add(page);
+            switch (page)
+            {
+                case FlyoutPage flyout:
+                    if (flyout.Flyout != null) Attach(flyout.Flyout, list);
+                    if (flyout.Detail != null) Attach(flyout.Detail, list);
+                    break;
+                case NavigationPage navigation when navigation.CurrentPage != null:
+                    Attach(navigation.CurrentPage, list);
+                    break;
+                case MultiPage<Page> multi when multi.CurrentPage != null:
+                    Attach(multi.CurrentPage, list);
+                    break;
+            }
+        }
+
+        static Page Shown(Page page)
+        {
+            switch (page)
+            {
+                case FlyoutPage flyout:
+                    var inFront = flyout.IsPresented ? flyout.Flyout : flyout.Detail;
+                    return inFront == null ? page : Shown(inFront);
+                case NavigationPage navigation when navigation.CurrentPage != null:
+                    return Shown(navigation.CurrentPage);
+                case MultiPage<Page> multi when multi.CurrentPage != null:
+                    return Shown(multi.CurrentPage);
+                default:
+                    return page;
+            }
+        }
+
+        void Add(string text, Action tap, Action<string> type = null) => items.Add(new Item(text, tap, type));
+
+        void AddToolbarItem(ToolbarItem tool)
+        {
+            var name = !string.IsNullOrEmpty(tool.Text) ? tool.Text : Describe(tool.IconImageSource) ?? "icon";
+            Add("[toolbar: " + name + "]" + (tool.IsEnabled ? "" : " (disabled)"), () =>
+            {
+                if (tool.IsEnabled)
+                    ((IMenuItemController)tool).Activate();
+            });
+        }
+
+        /// <summary>Lists the element and what it holds; says whether anything was listed.</summary>
+        bool Walk(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return false;
+            int before = items.Count;
+            switch (element)
+            {
+                case Label label:
+                    var text = label.FormattedText?.ToString() ?? label.Text;
+                    if (!string.IsNullOrWhiteSpace(text))
+                        Add(text.Trim(), () => TapAt(label));
+                    break;
+                case Entry entry:
+                    Add("[entry: " + Shows(entry.Text, entry.Placeholder) + "]", () => Focus(entry), typed =>
+                    {
+                        Focus(entry);
+                        entry.Text = typed;
+                        entry.SendCompleted();
+                        Unfocus(entry);
+                    });
+                    break;
+                case Editor editor:
+                    Add("[text box: " + Shows(editor.Text, editor.Placeholder) + "]", () => Focus(editor), typed =>
+                    {
+                        Focus(editor);
+                        editor.Text = typed;
+                        editor.SendCompleted();
+                        Unfocus(editor);
+                    });
+                    break;
+                case SearchBar search:
+                    Add("[search: " + Shows(search.Text, search.Placeholder) + "]", () => Focus(search), typed =>
+                    {
+                        Focus(search);
+                        search.Text = typed;
+                        search.OnSearchButtonPressed();
+                    });
+                    break;
+                case Button button:
+                    Add("[" + (string.IsNullOrEmpty(button.Text) ? Describe(button.ImageSource) ?? "button" : button.Text) + "]" + Disabled(button), () => TapAt(button));
+                    break;
+                case ImageButton imageButton:
+                    Add("[" + (Describe(imageButton.Source) ?? "image button") + "]" + Disabled(imageButton), () => TapAt(imageButton));
+                    break;
+                case Switch toggle:
+                    Add("[switch: " + (toggle.IsToggled ? "on" : "off") + "]" + Disabled(toggle), () => TapAt(toggle));
+                    break;
+                case CheckBox check:
+                    Add("[" + (check.IsChecked ? "x" : " ") + "]" + Disabled(check), () => TapAt(check));
+                    break;
+                case Picker picker:
+                    Add("[picker" + (string.IsNullOrEmpty(picker.Title) ? "" : " " + picker.Title) + ": "
+                        + (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "-") + "]" + Disabled(picker),
+                        () => TapAt(picker));
+                    break;
+                case DatePicker date:
+                    Add("[date: " + date.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "]" + Disabled(date), () => TapAt(date),
+                        typed => date.Date = DateTime.Parse(typed, CultureInfo.InvariantCulture));
+                    break;
+                case TimePicker time:
+                    Add("[time: " + time.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture) + "]" + Disabled(time), () => TapAt(time),
+                        typed => time.Time = TimeSpan.Parse(typed, CultureInfo.InvariantCulture));
+                    break;
+                case Slider slider:
+                    Add("[slider: " + slider.Value.ToString(CultureInfo.InvariantCulture) + "]" + Disabled(slider), () => TapAt(slider),
+                        typed => slider.Value = double.Parse(typed, CultureInfo.InvariantCulture));
+                    break;
+                case ListView list:
+                    WalkList(list);
+                    break;
+                case Image image:
+                    if (Tappable(image) != null)
+                        Add("[" + (Describe(image.Source) ?? "image") + "]", () => TapAt(image));
+                    break;
+                default:
+                    foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                        Walk(child);
+                    break;
+            }
+            if (items.Count == before && element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                Add("[" + (AutomationProperties.GetName(view) ?? view.AutomationId ?? view.GetType().Name) + "]", () => TapAt(view));
+            return items.Count > before;
+        }
+
+        void WalkList(ListView list)
+        {
+            if (list.Header is Element header)
+                Walk(header);
+            var rows = list.TemplatedItems;
+            if (list.IsGroupingEnabled)
+            {
+                for (int g = 0; g < rows.Count; g++)
+                {
+                    var heading = CellText(rows[g]);
+                    if (heading.Length > 0)
+                        Add("-- " + heading + " --", null);
+                    var group = ((ITemplatedItemsList<Cell>)rows).GetGroup(g);
+                    for (int i = 0; i < group.Count; i++)
+                    {
+                        int groupIndex = g, index = i;
+                        var cell = group[i];
+                        Enable(cell);
+                        Add("row: " + CellText(cell), () => TapRow(list, cell, () => list.NotifyRowTapped(groupIndex, index, cell)));
+                    }
+                }
+            }
+            else
+            {
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    int index = i;
+                    var cell = rows[i];
+                    Enable(cell);
+                    Add("row: " + CellText(cell), () => TapRow(list, cell, () => list.NotifyRowTapped(index, cell)));
+                }
+            }
+            if (list.Footer is Element footer)
+                Walk(footer);
+        }
+
+        /// <summary>A row's view that takes taps itself gets the tap; else the list's row tap runs.</summary>
+        void TapRow(ListView list, Cell cell, Action rowTapped)
+        {
+            if (!list.IsEnabled || !cell.IsEnabled)
+                return;
+            if (cell is ViewCell viewCell && viewCell.View != null && viewCell.View.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                TapAt(viewCell.View);
+            else
+                rowTapped();
+        }
+
+        static string CellText(Cell cell)
+        {
+            switch (cell)
+            {
+                case TextCell text:
+                    return string.Join(" | ", new[] { text.Text, text.Detail }.Where(t => !string.IsNullOrEmpty(t)));
+                case SwitchCell toggle:
+                    return toggle.Text + " [" + (toggle.On ? "on" : "off") + "]";
+                case EntryCell entry:
+                    return entry.Label + " [" + entry.Text + "]";
+                case ViewCell view when view.View != null:
+                    return string.Join(" | ", Texts(view.View));
+                default:
+                    return "";
+            }
+        }
+
+        static IEnumerable<string> Texts(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                yield break;
+            var own = element switch
+            {
+                Label label => label.FormattedText?.ToString() ?? label.Text,
+                Button button => button.Text,
+                Entry entry => entry.Text,
+                _ => null,
+            };
+            if (!string.IsNullOrWhiteSpace(own))
+                yield return own.Trim();
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                foreach (var text in Texts(child))
+                    yield return text;
+        }
+
+        /// <summary>The element or its nearest parent that takes a tap.</summary>
+        static VisualElement Tappable(Element element)
+        {
+            for (var e = element; e != null && !(e is Page); e = e.Parent)
+            {
+                if (e is Button || e is ImageButton || e is Switch || e is CheckBox || e is Picker || e is DatePicker || e is TimePicker || e is RadioButton)
+                    return (VisualElement)e;
+                if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.NumberOfTapsRequired <= 1))
+                    return view;
+            }
+            return null;
+        }
+
+        /// <summary>A finger on the element: the first element from it upwards that takes taps gets it.</summary>
+        void TapAt(Element element)
+        {
+            var target = Tappable(element);
+            if (target == null || !target.IsEnabled)
+                return;
+            switch (target)
+            {
+                case Button button:
+                    button.SendPressed();
+                    button.SendReleased();
+                    button.SendClicked();
+                    break;
+                case ImageButton imageButton:
+                    imageButton.SendPressed();
+                    imageButton.SendReleased();
+                    imageButton.SendClicked();
+                    break;
+                case Switch toggle:
+                    toggle.IsToggled = !toggle.IsToggled;
+                    break;
+                case CheckBox check:
+                    check.IsChecked = !check.IsChecked;
+                    break;
+                case RadioButton radio:
+                    radio.IsChecked = true;
+                    break;
+                case Picker picker:
+                    Focus(picker);
+                    dialogs.Open(new Dialogs.Dialog(picker.Title ?? "", null,
+                        picker.Items.Select((name, i) => (name, (Action)(() => picker.SelectedIndex = i))).ToList(), () => Unfocus(picker)));
+                    break;
+                case DatePicker _:
+                case TimePicker _:
+                    Focus(target);
+                    Console.WriteLine("(type the value: type N yyyy-mm-dd or hh:mm)");
+                    Unfocus(target);
+                    break;
+                default:
+                    foreach (var tap in ((View)target).GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList())
+                        tap.SendTapped((View)target);
+                    break;
+            }
+        }
+
+        static void Focus(VisualElement element) => ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+        static void Unfocus(VisualElement element) => ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+
+        static string Shows(string text, string placeholder) => !string.IsNullOrEmpty(text) ? text : "(" + placeholder + ")";
+        static string Disabled(VisualElement element) => element.IsEnabled ? "" : " (disabled)";
+
+        static string Describe(ImageSource source) => source switch
+        {
+            FileImageSource file => file.File,
+            UriImageSource uri => uri.Uri?.ToString(),
+            FontImageSource font => font.Glyph,
+            _ => null,
+        };
+    }
+}

@@ -1,10 +1,11 @@
 // Stand-in for the phone's display and touch screen: reads what the Forms page tree shows (the open
 // dialog, else the top modal page, else the page the master-detail, navigation and tabbed pages have
-// in front) and writes it as text: the title, then the visible labels, entries, buttons, switches,
-// pickers, list rows and toolbar items, numbered. Pages that come on screen get Appearing and pages
-// that leave it Disappearing, as the platform's page renderers send them. A tap goes to the element and
-// up its parents to the first that takes it, through the control's own path: a button's click, a tap
-// gesture, a list row's tap, a toolbar item's command, a switch's toggle, a picker's choice dialog.
+// in front, with the Forms views the activity lays over it) and writes it as text: the title, then
+// the visible labels, entries, buttons, switches, pickers, list rows and toolbar items, numbered.
+// Pages that come on screen get Appearing and pages that leave it Disappearing, as the platform's
+// page renderers send them. A tap goes to the element and up its parents to the first that takes
+// it, through the control's own path: a button's click, a tap gesture, a list row's tap, a toolbar
+// item's command, a switch's toggle, a picker's choice dialog.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -96,7 +97,7 @@ namespace Evletro.Stubs.Host
             if (dialogs.Current != null)
             {
                 Title = dialogs.Current.Title;
-                text.AppendLine("== " + Title + " ==");
+                text.AppendLine("== " + Title + " ==  [dialog" + (Page == null ? "" : " over " + Page.GetType().Name) + "]");
                 if (!string.IsNullOrEmpty(dialogs.Current.Message))
                     text.AppendLine(dialogs.Current.Message);
                 items.AddRange(dialogs.Current.Choices);
@@ -111,6 +112,14 @@ namespace Evletro.Stubs.Host
                 Title = string.IsNullOrEmpty(Page.Title) ? Page.GetType().Name : Page.Title;
                 text.AppendLine("== " + Title + " ==  [" + Page.GetType().Name + "]");
                 Walk(Page);
+                // The Forms views the activity lays over its page: their renderers in the window.
+                if (Android.App.Instrumentation.ResumedActivity?.Window.DecorView is Android.Views.ViewGroup decor)
+                    for (int i = 0; i < decor.ChildCount; i++)
+                        if (decor.GetChildAt(i) is Xamarin.Forms.Platform.Android.IVisualElementRenderer overlay && overlay.Element != null)
+                        {
+                            Enable(overlay.Element);
+                            Walk(overlay.Element);
+                        }
                 for (Element e = Page; e != null; e = e.Parent)
                     if (e is Page page)
                         foreach (var tool in page.ToolbarItems)

@@ -62,6 +62,14 @@ namespace Evletro.Stubs.Servers
 
         Account Caller(Request r) => IsKnownToken(r.Authorization) ? _tokens[r.Authorization] : null;
 
+        /// <summary>A new access token for a user signed in elsewhere (the ticket shop).</summary>
+        public string Issue(string user)
+        {
+            var token = Guid.NewGuid().ToString("N");
+            _tokens[token] = new Account { Name = user, Id = 4000 + Interlocked.Increment(ref _counter) };
+            return token;
+        }
+
         public bool IsKnownToken(string token) => token != null && !token.StartsWith("refresh:") && _tokens.ContainsKey(token);
 
         public bool IsRented(string vehicleId)
@@ -296,7 +304,7 @@ namespace Evletro.Stubs.Servers
                 ["origin"] = new JsonObject { ["id"] = station?.Id ?? x.Vehicle.Id, ["name"] = station?.Name ?? x.Vehicle.Model, ["coordinates"] = new JsonArray(lon, lat) },
                 ["destination"] = null,
                 ["vehicle"] = new JsonObject { ["id"] = x.Vehicle.Id, ["operatorId"] = op.Id, ["operatorName"] = op.Name },
-                ["costs"] = new JsonObject { ["currency"] = "EUR", ["price"] = (minutes * 0.1).ToString("0.00", CultureInfo.InvariantCulture) },
+                ["costs"] = new JsonObject { ["currency"] = "EUR", ["price"] = Math.Round(minutes * 0.1, 2) },
             };
         }
 

@@ -50,6 +50,7 @@ namespace Evletro.Stubs.Servers
                 case "XML_OPAREA_REQUEST": return Reply.Json(OperatingAreas(q));
                 case "VELOC": return Reply.Json(Vehicles(q));
                 case "RJSON_TRANSFORM_REQUEST": return _server.Accounts.Transform(r);
+                case "XML_STAT_REQUEST": return Reply.Xml(Envelope().ToString());
             }
             if (name == null && r.After("ttb") != null)
                 return Reply.Bytes(TimetablePdf(r), "application/pdf");
@@ -478,10 +479,16 @@ namespace Evletro.Stubs.Servers
             bool Inside(double lon, double lat, double radius) =>
                 (!hasCentre || Network.Distance(cx, cy, lon, lat) <= radius)
                 && (!hasBox || (lon >= Math.Min(left, right) && lon <= Math.Max(left, right) && lat >= Math.Min(top, bottom) && lat <= Math.Max(top, bottom)));
-            var refId = q["SharingRefId"] ?? q["foreignKey"] ?? q["ForeignKey"];
+            var refId = q["SharingRefId"] ?? q["foreignKey"] ?? q["ForeignKey"] ?? q["foreignKey_po"];
+            // A park object is named by its id, or by a point (stop, coordinate) it lies beside.
+            var namePo = q["name_po"];
+            if (namePo != null && N.Parking.Any(p => p.Id == namePo))
+                refId = refId ?? namePo;
+            else if (namePo != null && N.Resolve(namePo, q["type_po"]) is Location po && !hasCentre)
+                (hasCentre, cx, cy) = (true, po.Lon, po.Lat);
             if (parkingOnly || q.Flag("parkingMacro") || q.Flag("parkingCoordMacro") || types.ContainsValue("GIS_POINT"))
                 foreach (var p in N.Parking.Where(p => refId == null || p.Id == refId))
-                    if (Inside(p.Lon, p.Lat, 5000))
+                    if (Inside(p.Lon, p.Lat, namePo != null && refId == null ? 500 : 5000))
                         items.Add((p.Lon, p.Lat, w => ParkingItem(w, p)));
             foreach (var (key, type) in types)
             {

@@ -1,7 +1,8 @@
 // Stand-in for the ticket shop's REST service (protocol.md §7) under
-// /ticketing/rest/<vu>/<version>/evletro/<op>: product list, tariff zones, user data, credit,
-// payment data, orders. Payment never goes through: every order stays unpaid (no ticket) and the
-// payment state stays inactive unless a test sets PaymentAccepted itself.
+// /ticketing/rest/<vu>/<version>/: sign-in token, and under evletro/ the product list, tariff zones,
+// user data, credit, payment data, orders, ticket binding and subscriptions. Payment never goes
+// through: every order stays unpaid (a payment page that never confirms, no ticket) and the payment
+// state stays inactive unless a test sets PaymentAccepted itself.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,7 +16,7 @@ namespace Evletro.Stubs.Servers
     {
         class Order
         {
-            public string Id, Token, Sku, Name;
+            public string Id, Token, Sku, Name, Device;
             public double Price;
             public DateTime Created;
             public bool Paid;
@@ -45,13 +46,26 @@ namespace Evletro.Stubs.Servers
 
         public Reply Handle(Request r)
         {
-            int i = Array.FindIndex(r.Segments, s => s.Equals("evletro", StringComparison.OrdinalIgnoreCase));
-            if (i < 0)
-                return Reply.Text("<html><body><p>" + string.Join("/", r.Segments.Skip(1)) + "</p></body></html>", "text/html; charset=utf-8");
-            var op = i + 1 < r.Segments.Length ? r.Segments[i + 1].ToLowerInvariant() : "";
+            int i = Array.FindIndex(r.Segments, s => s.Equals("rest", StringComparison.OrdinalIgnoreCase));
+            if (i < 0 || i + 3 >= r.Segments.Length)
+                return Reply.Text("<html><body><p>" + (r.After("payment") != null ? "Die Zahlung ist hier nicht möglich." : string.Join("/", r.Segments.Skip(1)))
+                    + "</p></body></html>", "text/html; charset=utf-8");
+            var op = string.Join("/", r.Segments.Skip(i + 3)).ToLowerInvariant();
+            if (op.StartsWith("evletro/"))
+                op = op.Substring(8);
             var inv = CultureInfo.InvariantCulture;
+            JsonNode body;
+            try { body = r.Body.Length > 0 ? JsonNode.Parse(r.Body) : null; } catch (Exception) { body = null; }
             switch (op)
             {
+                case "integration/customer/token":
+                {
+                    // Sign-in stand-in: any user with a password gets a token.
+                    var user = body?["username"]?.ToString();
+                    if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(body?["password"]?.ToString()))
+                        return Reply.Text("{\"message\":\"invalid credentials\"}", "application/json", 401);
+                    return Reply.Json(JsonValue.Create(_server.Accounts.Issue(user)));
+                }
                 case "listproducts":
                 {
                     var efaId = r.Query["efaId"];
@@ -108,19 +122,48 @@ namespace Evletro.Stubs.Servers
                         return Reply.Json(new JsonArray("payment", r.BaseUrl + "ticketing/payment/unavailable"));
                     case "createorder":
                     {
-                        var body = r.Body.Length > 0 ? JsonNode.Parse(r.Body) : null;
-                        var sku = body?["sku"]?.ToString() ?? Children().First().sku;
-                        var child = Children().FirstOrDefault(c => c.sku == sku);
-                        if (child.sku == null)
-                            return Reply.Json(new JsonObject { ["message"] = "unknown product " + sku });
-                        var order = new Order
+                        var items = body?["items"] as JsonArray ?? new JsonArray(new JsonObject { ["sku"] = body?["sku"]?.ToString() ?? Children().First().sku, ["qty"] = 1 });
+                        var created = new List<Order>();
+                        foreach (var item in items)
                         {
-                            Id = "O" + Interlocked.Increment(ref _counter), Token = token, Sku = sku, Name = child.name, Price = child.adult,
-                            Created = DateTime.UtcNow, Paid = PaymentAccepted,
-                        };
-                        _orders.Add(order);
-                        return Reply.Json(new JsonObject { ["id"] = order.Id, ["paid"] = order.Paid });
+                            var sku = item?["sku"]?.ToString();
+                            var child = Children().FirstOrDefault(c => c.sku == sku);
+                            if (child.sku == null)
+                                return Reply.Json(new JsonObject { ["message"] = "unknown product " + sku, ["code"] = 1 });
+                            int qty = int.TryParse(item?["qty"]?.ToString(), out var q) ? Math.Max(1, q) : 1;
+                            for (int n = 0; n < qty; n++)
+                                created.Add(new Order
+                                {
+                                    Id = "O" + Interlocked.Increment(ref _counter), Token = token, Sku = sku, Name = child.name, Price = child.adult,
+                                    Created = DateTime.UtcNow, Paid = PaymentAccepted,
+                                });
+                        }
+                        _orders.AddRange(created);
+                        var answer = new JsonObject { ["id"] = created.Last().Id, ["paid"] = PaymentAccepted };
+                        // Unpaid: the payment provider must confirm first, and its page never does.
+                        if (!PaymentAccepted)
+                        {
+                            answer["pspUrl"] = r.BaseUrl + "ticketing/payment/" + created.Last().Id;
+                            answer["pspData"] = created.Last().Id;
+                        }
+                        return Reply.Json(answer);
                     }
+                    case "retrieveticket":
+                    case "releaseticket":
+                    {
+                        var order = _orders.FirstOrDefault(o => o.Token == token && o.Paid && "T" + o.Id.Substring(1) == body?["ticketId"]?.ToString());
+                        if (order == null)
+                            return Reply.Json(new JsonObject { ["message"] = "unknown ticket", ["code"] = 2 });
+                        if (op == "retrieveticket" && order.Device != null && order.Device != body?["deviceId"]?.ToString())
+                            return Reply.Json(new JsonObject { ["message"] = "ticket is bound to another device", ["code"] = 3 });
+                        order.Device = op == "retrieveticket" ? body?["deviceId"]?.ToString() : null;
+                        return Reply.Json(new JsonObject { ["ticketId"] = "T" + order.Id.Substring(1), ["deviceId"] = order.Device });
+                    }
+                    case "listsubscriptions":
+                        return Reply.Json(new JsonArray());
+                    case "cancelsubscription":
+                    case "subscriptionstatus":
+                        return Reply.Json(new JsonObject { ["aboId"] = body?["aboId"]?.ToString() ?? r.Query["aboId"], ["active"] = false, ["message"] = "no such subscription" });
                     case "listorders":
                     {
                         var list = _orders.Where(o => o.Token == token).OrderByDescending(o => o.Created).Take(r.Query.Int("limit", int.MaxValue));
@@ -131,6 +174,7 @@ namespace Evletro.Stubs.Servers
                             {
                                 ["name"] = o.Name, ["sku"] = o.Sku, ["efaId"] = o.Sku.Split('-')[0], ["provider"] = N.Lines[0].OperatorCode,
                                 ["price"] = o.Price.ToString("0.00", inv),
+                                ["device_id"] = o.Device,
                                 ["additionalData"] = o.Paid ? new JsonArray(new JsonObject { ["label"] = "ticketId", ["value"] = "T" + o.Id.Substring(1) }) : new JsonArray(),
                             }),
                         }).ToArray()));

@@ -55,6 +55,7 @@ namespace Evletro.Stubs.Servers
                 ["static"] = Maps.HandleStatic,
             };
             _listener.Prefixes.Add(BaseUrl);
+            _listener.Prefixes.Add("http://localhost:" + Port + "/");
         }
 
         static int FreePort()

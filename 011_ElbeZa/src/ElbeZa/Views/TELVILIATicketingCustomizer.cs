@@ -193,7 +193,7 @@ namespace ElbeZa.Views
                 grid.RowDefinitions.Add(new RowDefinition {Height = GridLength.Star});
                 var img = new Xamarin.Forms.Image
                 {
-                    Source = OccupancyHelper.GetEFAOccupancyIconName(trip.GetHighestEFAOccupancy()),
+                    Source = OccupancyHelper.Instance.GetEFAOccupancyIconName(trip.GetHighestEFAOccupancy()),
                     HorizontalOptions = LayoutOptions.Center
                 };
                 grid.Children.Add(img, 0, 1);

@@ -131,7 +131,7 @@ namespace Com.Evletro.Companion.Commands
 		{
 			// The via key holds a list; saving a new one-item list replaces any earlier via points
 			// instead of adding to them.
-			ViaPoint viaPoint = new ViaPoint(_odv);
+			ViaPoint viaPoint = new ViaPoint(_odv, -1, 0);
 			List<ViaPoint> viaPoints = new List<ViaPoint>() {viaPoint};
 			GlobalDataManager.Instance.SaveAndOverwriteGlobalValue(StopFinderPageController.USAGETYPE_VIA, viaPoints);
 

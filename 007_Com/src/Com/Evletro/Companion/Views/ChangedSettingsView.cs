@@ -11,6 +11,7 @@ using System.Dynamic;
 using System.Text;
 using Xamarin.Forms;
 using Com.Evletro.Common.Efa.Views;
+using EvletroEventArgs = Com.Evletro.Common.EvletroEventArgs;
 
 namespace Com.Evletro.Companion.Views
 {

@@ -11,6 +11,7 @@ using Com.Evletro.Common.Views;
 using Com.Evletro.Companion.Template.Page;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using EvletroEventArgs = Com.Evletro.Common.EvletroEventArgs;
 
 namespace Com.Evletro.Companion.Views
 {

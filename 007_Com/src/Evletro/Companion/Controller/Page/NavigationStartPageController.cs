@@ -107,7 +107,7 @@ namespace Evletro.Companion.Controller.Page
             _locationManager.OnPositionError += LocationManager_OnPositionError;
             _locationManager.OnPositionAquired += LocationManager_OnPositionAquired;
             _locationManager.OnPositionResolved += LocationManager_OnPositionResolved;
-            _locationManager.StartLocationTracking();
+            _locationManager.StartLocationTracking(EvletroDesiredAccuracy.FINE);
         }
 
         public void StopLocationTracking()

@@ -240,12 +240,12 @@ namespace Evletro.Companion.Template.Page
 				MainThreadHelper.InvokeOnMainThread(async () =>
 				{
 					bool accepted = await Application.Current.MainPage.DisplayAlert(I18n.Get("Information"),  
-						LocationErrorType == LocationErrorType.AppPermission ? I18n.Get("Error_CurrentPosition_AppPermission") : I18n.Get("Error_CurrentPosition_Disabled"), 
+						LocationErrorType == LocationErrorType.LocationDisabledInApp ? I18n.Get("Error_CurrentPosition_AppPermission") : I18n.Get("Error_CurrentPosition_Disabled"), 
 						I18n.Get("SwitchToGPSSettings"), 
 						I18n.Get("SwitchToGPSSettingsConfirm"));
 					if (accepted)
 					{
-						if (LocationErrorType == LocationErrorType.AppPermission)
+						if (LocationErrorType == LocationErrorType.LocationDisabledInApp)
 						{
 							DependencyService.Get<IPermissionManager>().OpenPermissionSettings();
 						}
@@ -413,7 +413,7 @@ namespace Evletro.Companion.Template.Page
 
 				// Only an app-permission message leads the GPS dialog to the app permission
 				// settings. Any other message leads to the system location settings.
-				LocationErrorType = DragAndDropPageController.LOCATION_DISABLED_APP.Equals(message) ? LocationErrorType.AppPermission : LocationErrorType.Other;
+				LocationErrorType = DragAndDropPageController.LOCATION_DISABLED_APP.Equals(message) ? LocationErrorType.LocationDisabledInApp : LocationErrorType.LocationDisabledInSystem;
 			}
 		}
 	}

@@ -839,11 +839,11 @@ namespace Com.Evletro.Companion.Controller.Page
         {
             if (AppConfig.Instance.EnableNavigationAsAService)
             {
-                _navigationControllerInterface?.Stop();
+                _navigationControllerInterface?.Stop(true);
             }
             else
             {
-                _navigationController?.Stop();
+                _navigationController?.Stop(true);
             }
         }
 

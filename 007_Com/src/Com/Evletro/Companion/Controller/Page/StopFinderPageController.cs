@@ -312,7 +312,7 @@ namespace Com.Evletro.Companion.Controller.Page
                     // that single error, and a successful fix clears the flag in
                     // LocationManager_OnPositionAquired.
                     _ignoreNextError = true;
-                    _locationManager.GetLocationOnce(desiredAccuracy: EvletroDesiredAccuracy.COARSE, timeout: TimeSpan.FromSeconds(30));
+                    _locationManager.GetLocationOnce(accuracy: EvletroDesiredAccuracy.COARSE, timeout: TimeSpan.FromSeconds(30));
                 }
             }
 

@@ -1302,7 +1302,7 @@ namespace Com.Evletro.Companion.Template.Page
                                 List<ViaPoint> vias = new List<ViaPoint>();
                                 foreach(int index in Trip.ViaIndices)
                                 {
-                                    vias.Add(new ViaPoint(Trip.PartialTrips[index].Origin));
+                                    vias.Add(new ViaPoint(Trip.PartialTrips[index].Origin, -1, 0));
                                 }
                                 GlobalDataManager.Instance.SaveAndOverwriteGlobalValue(NavigationKeys.NavigationVias, vias);
                             }

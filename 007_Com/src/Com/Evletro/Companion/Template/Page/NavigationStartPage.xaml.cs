@@ -586,7 +586,7 @@ namespace Com.Evletro.Companion.Template.Page
 			return view;
 		}
 
-		private EvletroButton GetButtonView(string iconName, string text, EventHandler tapped)
+		private EvletroButton GetButtonView(string iconName, string text, EventHandler<EventArgs> tapped)
 		{	
 			var grid = new Grid()
 			{
@@ -824,7 +824,7 @@ namespace Com.Evletro.Companion.Template.Page
 		/// </summary>
 		protected void NavigationQuit_Tapped(object sender, EventArgs e)
 		{
-			var observer = TrackingObserver.CreateInstance(_pageController.Destination, null, null);
+			var observer = TrackingObserver.CreateInstance(_pageController.Destination, null, null, null);
 			observer.Start(false);
 			observer.Stop(true, true);
 

@@ -528,7 +528,7 @@ namespace Com.Evletro.Companion.Template.Page
                     // The Bundle carries at most one via, which is wrapped into a single-item
                     // list.
                     var via = new List<ViaPoint>();
-                    via.Add(new ViaPoint((Odv)Bundle.GetObject("Via", null)));
+                    via.Add(new ViaPoint((Odv)Bundle.GetObject("Via", null), -1, 0));
                     SetVias(via);
                 }
                 if (Bundle.HasValue("DateTimeSetting"))

@@ -16,6 +16,7 @@ using Com.Evletro.Companion.Util;
 using Evletro.Companion.Template.Page;
 using Xamarin.Forms;
 using MobileCommunity = Com.Evletro.Common.Efa.MobileCommunity;
+using EvletroEventArgs = Com.Evletro.Common.EvletroEventArgs;
 
 namespace Com.Evletro.Companion.Efa.Views.Departures
 {

@@ -91,7 +91,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
         {
             Image motIcon = new Image
             {
-                Source = ImageHelper.GetLineImageSource(_tripEvent.Line.Number, null, GetMotTypeForTripVisualisation()),
+                Source = ImageHelper.GetLineImageSource(_tripEvent.Line.Number, null, GetMotTypeForTripVisualisation(), null),
                 HeightRequest = 20,
                 Aspect = Aspect.AspectFit,
                 HorizontalOptions = LayoutOptions.Center,

@@ -203,10 +203,12 @@ namespace Xamarin.Forms.Platform.Android
 		protected override void OnNewIntent(Intent intent) => base.OnNewIntent(intent);
 		protected override void OnActivityResult(int requestCode, Result resultCode, Intent data) => base.OnActivityResult(requestCode, resultCode, data);
 
-		/// <summary>The page handles the back button first (a pop, a closed menu); else the activity ends.</summary>
+		/// <summary>The page in front (the top modal page, else the main page) handles the back button
+		/// first (a pop, a closed menu); else the activity ends.</summary>
 		public override void OnBackPressed()
 		{
-			if (application?.MainPage?.SendBackButtonPressed() == true)
+			var front = application?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? application?.MainPage;
+			if (front?.SendBackButtonPressed() == true)
 				return;
 			base.OnBackPressed();
 		}

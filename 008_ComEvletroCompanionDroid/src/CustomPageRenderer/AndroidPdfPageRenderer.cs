@@ -49,11 +49,11 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 
 			// Url loading downloads first; LocalFile resolves the stored path and opens it
 			// directly. A null FileUri or any other loading type leaves the page open.
-			if (_rootPage.FileUri != null && _rootPage.LoadingType == PdfPage.PdfLoadingType.Url)
+			if (_rootPage.FileUri != null && _rootPage.LoadingType == PdfPage.PdfLoadingType.Web)
 			{
 				DownloadPdfFromUrl(_rootPage.FileUri);
 			}
-			else if (_rootPage.FileUri != null && _rootPage.LoadingType == PdfPage.PdfLoadingType.LocalFile)
+			else if (_rootPage.FileUri != null && _rootPage.LoadingType == PdfPage.PdfLoadingType.Storage)
 			{
 				IFile evletroFileClass = DependencyService.Get<IFile>(DependencyFetchTarget.NewInstance);
 				OpenFile(evletroFileClass.GetAbsoluteFilePath(_rootPage.FileUri));

@@ -121,23 +121,23 @@ namespace Com.Evletro.Companion.Droid.Widget
                 
             // A server error other than "no stops found" leaves the message empty, so an empty
             // info text is shown.
-            if (args.LocationErrorType == LocationErrorType.ServerError)
+            if (args.LocationErrorType == LocationErrorType.OdvResolvingError)
             {
-                if (args.EvletroHttpStatus == EvletroHttpStatus.HTTP_STATUS_NO_ODVS_FOUND)
+                if (args.EvletroHttpStatus == EvletroHttpStatus.NotDefined)
                 {
                     additionalMessage = I18n.Get("Error_CurrentPosition_NoOdvsFound");
                 }
             }
 
-            else if (args.LocationErrorType == LocationErrorType.LocationServicesNotAvailable)
+            else if (args.LocationErrorType == LocationErrorType.ProviderError)
             {
                 additionalMessage = I18n.Get("Error_CurrentPosition");
             }
-            else if (args.LocationErrorType == LocationErrorType.LocationServicesPermissionNotGranted ||
-                     args.LocationErrorType == LocationErrorType.LocationServicesNotEnabled)
+            else if (args.LocationErrorType == LocationErrorType.LocationDisabledInApp ||
+                     args.LocationErrorType == LocationErrorType.LocationDisabledInSystem)
             {
                 additionalMessage = I18n.Get(args.LocationErrorType == 
-                                             LocationErrorType.LocationServicesPermissionNotGranted ? 
+                                             LocationErrorType.LocationDisabledInApp ? 
                                                  "Error_CurrentPosition_AppPermission" : 
                                                  "Error_CurrentPosition_Disabled");
             }

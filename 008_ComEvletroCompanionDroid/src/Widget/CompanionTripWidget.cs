@@ -436,15 +436,15 @@ namespace Com.Evletro.Companion.Droid.Widget
         protected void HandleError(EvletroHttpStatus evletroHttpStatusCode, int appWidgetId)
         {
             string text;
-            if (evletroHttpStatusCode == EvletroHttpStatus.NoConnection)
+            if (evletroHttpStatusCode == EvletroHttpStatus.NoNetworkAvailable)
             {
                 text = I18n.Get("Error_NoConnectionToServer_Header");
             }
-            else if (EvletroHttpStatus.Request4xx == evletroHttpStatusCode || evletroHttpStatusCode == EvletroHttpStatus.RequestError)
+            else if (EvletroHttpStatus.Http4xx == evletroHttpStatusCode || evletroHttpStatusCode == EvletroHttpStatus.Timeout)
             {
                 text = I18n.Get("Error_Http4xx_Header");
             }
-            else if (evletroHttpStatusCode == EvletroHttpStatus.RequestError500)
+            else if (evletroHttpStatusCode == EvletroHttpStatus.Http5xx)
             {
                 text = I18n.Get("Error_Http5xx_Header");
             }

@@ -4,6 +4,7 @@ using Android.Appwidget;
 using Android.Content;
 using Android.Widget;
 using Com.Evletro.Common.Efa.Basic;
+using Com.Evletro.Common.Efa.Realtime;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Config;
@@ -86,7 +87,7 @@ namespace Com.Evletro.Companion.Droid.Widget
                 remoteViews.SetTextViewText (Resource.Id.departure_list_item_departure_delay_time, "Ausf.");
 				Color delayColor = (Color)Application.Current.Resources["RealtimeDelayColor"];
                 remoteViews.SetTextColor(Resource.Id.departure_list_item_departure_delay_time, delayColor.ToAndroid());
-            } else if (AppConfig.Instance.Trips_RealtimeDisplayConfig.TimeDisplayType.Equals (TimeDisplayType.Differential)) {
+            } else if (AppConfig.Instance.Trips_RealtimeDisplayConfig.TimeDisplayType.Equals (TimeDisplayType.Realtime)) {
                 remoteViews.SetTextViewText (Resource.Id.departure_list_item_departure_time, DateTimeHelper.GetTimeString (departure.RealtimeDepartureTime, true));
             } else {
                 remoteViews.SetTextViewText (Resource.Id.departure_list_item_departure_time, DateTimeHelper.GetTimeString (departure.PlannedDepartureTime, true));

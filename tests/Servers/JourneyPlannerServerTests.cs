@@ -55,6 +55,7 @@ namespace Tests.Servers
     /// <summary>
     /// Stop search, departures and trips through the app's request classes against the stand-in.
     /// </summary>
+    [Collection("Planner server")]
     public class JourneyPlannerServerTests : IClassFixture<PlannerServer>
     {
         class Listener : IHttpListener

@@ -7,7 +7,7 @@ namespace Com.Evletro.Common.Commands
     /// </summary>
     public class EvletroCommand
     {
-        private readonly Dictionary<EvletroCommandParameter, object> _parameters = new Dictionary<EvletroCommandParameter, object>();
+        private readonly Dictionary<object, object> _parameters = new Dictionary<object, object>();
 
         public EvletroCommandAction CommandAction { get; private set; }
 
@@ -33,6 +33,25 @@ namespace Com.Evletro.Common.Commands
         /// Null when the parameter was not set.
         /// </summary>
         public object GetParameter(EvletroCommandParameter parameter)
+        {
+            _parameters.TryGetValue(parameter, out object value);
+            return value;
+        }
+
+        /// <summary>
+        /// An action can be a key as well, e.g. SHOW_SNACKBAR for the snackbar's message.
+        /// </summary>
+        public void SetParameter(EvletroCommandAction parameter, object value)
+        {
+            _parameters[parameter] = value;
+        }
+
+        public bool HasParameter(EvletroCommandAction parameter)
+        {
+            return _parameters.ContainsKey(parameter);
+        }
+
+        public object GetParameter(EvletroCommandAction parameter)
         {
             _parameters.TryGetValue(parameter, out object value);
             return value;

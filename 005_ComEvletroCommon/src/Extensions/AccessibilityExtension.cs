@@ -31,5 +31,13 @@ namespace Com.Evletro.Common.Extensions
             }
             return element;
         }
+
+        /// <summary>
+        /// Binds the element's accessibility name to a property of its binding context.
+        /// </summary>
+        public static void SetAccessibilityNameBinding(this BindableObject element, string path = "AccessibilityName")
+        {
+            element.SetBinding(AutomationProperties.NameProperty, path);
+        }
     }
 }

@@ -112,24 +112,28 @@ namespace Com.Evletro.Common.I18n
         }
 
         /// <summary>
-        /// The text of the key in the current language; language picks the set of remote
-        /// overrides to look in (null = current language).
+        /// The text of the key in the current language, with each placeholder of replacements
+        /// (e.g. "-stop-") replaced by its value.
         /// </summary>
-        public static string Get(string key, string language = null)
+        public static string Get(string key, Dictionary<string, string> replacements = null)
         {
             if (key == null)
             {
                 return null;
             }
-            if (_dynamicOverrides.TryGetValue(language ?? LANGUAGE, out Dictionary<string, string> texts) && texts.TryGetValue(key, out string text))
+            string text;
+            if (!(_dynamicOverrides.TryGetValue(LANGUAGE, out Dictionary<string, string> texts) && texts.TryGetValue(key, out text)))
             {
-                return text;
+                text = Locale == null ? key : Locale.GetString(key);
             }
-            if (Locale == null)
+            if (replacements != null && text != null)
             {
-                return key;
+                foreach (KeyValuePair<string, string> replacement in replacements)
+                {
+                    text = text.Replace(replacement.Key, replacement.Value ?? "");
+                }
             }
-            return Locale.GetString(key);
+            return text;
         }
 
         public static bool Has(string key)

@@ -135,7 +135,7 @@ namespace Com.Evletro.Common.Page
         /// </summary>
         /// <param name="message">The snackbar message</param>
         /// <param name="duration">The display duration</param>
-        public override void SetSnackbar(string message, EvletroSnackbar.SnackbarDuration duration, string snackBarActionText = null, Action snackBarAction = null)
+        public override void SetSnackbar(string message, EvletroSnackbar.SnackbarDuration duration = EvletroSnackbar.SnackbarDuration.Short, string snackBarActionText = null, Action snackBarAction = null)
 		{
 			// Only one snackbar exists at a time; the previous one is taken out of the layout
 			// before the new one is added.

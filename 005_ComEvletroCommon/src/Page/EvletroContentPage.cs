@@ -70,7 +70,7 @@ namespace Com.Evletro.Common.Page
 		/// Shows SnackBar
 		/// </summary>
 		/// <param name="message">The SnackBar message</param>
-		public virtual void SetSnackbar(string message, EvletroSnackbar.SnackbarDuration duration, string snackBarActionText = null, Action snackBarAction = null)
+		public virtual void SetSnackbar(string message, EvletroSnackbar.SnackbarDuration duration = EvletroSnackbar.SnackbarDuration.Short, string snackBarActionText = null, Action snackBarAction = null)
 		{
 		}
 

@@ -105,6 +105,8 @@ namespace Com.Evletro.Common.Util
         public EvletroTicketingConfiguration EvletroTicketingConfig;
         public string[] Ticketing_Backends;
         public FeedbackConfig FeedbackConfig;
+        public OpenUriHelper OpenUriHelper = new OpenUriHelper();
+        public Dictionary<FooterLocation, Footer> Footers = new Dictionary<FooterLocation, Footer>();
         public List<Imprint> Imprints;
         public List<NetworkPlan> NetworkPlans;
         public List<EvletroGisObjectManagerConfiguration> Map_Remote_GISConfigurations;
@@ -314,6 +316,7 @@ namespace Com.Evletro.Common.Util
         public string TripCalculation_PartialTripTripTicketKey;
         public bool TripRequest_StoreLastAndFirstTrips;
         public MultimodalViewMode Trips_MultimodalViewMode = MultimodalViewMode.SEPERATED;
+        public Efa.Content.TripCategoryControllerFactory TripCategoryControllerFactory = new Efa.Content.TripCategoryControllerFactory();
         public string[] TripOverview_ViewModes = new string[0];
         public bool TripOverview_HideNotifications;
         public bool Trips_ShowHistoryPullHandlerView;
@@ -382,6 +385,7 @@ namespace Com.Evletro.Common.Util
         public int[] DisruptionDateTimeFilterMin = new int[] { 0 };
         public int[] DisruptionDateTimeFilterMax = new int[] { 7 };
         public DisruptionDetailLineDescription DisruptionDetailPage_LineDescriptionField = DisruptionDetailLineDescription.Name;
+        public bool Disruptions_Enabled = true;
         public bool Disruptions_Fragment_ShowProviderChoice;
         public bool Disruptions_HideNotifyIcon;
         public bool Disruptions_ShowLongLineName;

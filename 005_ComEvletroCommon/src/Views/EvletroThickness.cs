@@ -5,6 +5,9 @@ namespace Com.Evletro.Common.Views
 {
     public static class EvletroThickness
     {
+        public const double PADDING_8 = 8;
+        public const double PADDING_16 = 16;
+
         public static Thickness Thickness(double uniformSize)
         {
             return new Thickness(uniformSize);
@@ -19,7 +22,7 @@ namespace Com.Evletro.Common.Views
         /// In right-to-left layouts, left and right swap so left means the leading edge, e.g.
         /// (8,0,16,0) becomes (16,0,8,0).
         /// </summary>
-        public static Thickness Thickness(double left, double top, double right, double bottom)
+        public static Thickness Thickness(double left = 0, double top = 0, double right = 0, double bottom = 0)
         {
             return new Thickness(
                 AppConfig.Instance.Layout_RTL ? right : left,   // assertNotRTL

@@ -23,7 +23,9 @@ namespace Com.Evletro.Common.Efa.Basic
             ExtraStop, // Haltestelle wird zusätzlich (außerplanma?ig) angefahren
             NoCallAtStop, // Haltestelle wird (planma?ig) nicht angefahren
             ArrivalCancelled, // Ankunft an der Haltestelle entfällt
-            DepartureCancelled // Fahrt ab der Haltestelle entfällt
+            DepartureCancelled, // Fahrt ab der Haltestelle entfällt
+            RealtimeStatus_Unknown,
+            Monitored
         };
 
         public static string RealtimeStatusKey(RealtimeStatus s)
@@ -42,6 +44,10 @@ namespace Com.Evletro.Common.Efa.Basic
                     return "NO_CALL_AT_STOP";
                 case RealtimeStatus.TripCancelled:
                     return "TRIP_CANCELLED";
+                case RealtimeStatus.RealtimeStatus_Unknown:
+                    return "UNKNOWN";
+                case RealtimeStatus.Monitored:
+                    return "MONITORED";
                 default:
                     return null;
             }
@@ -65,6 +71,10 @@ namespace Com.Evletro.Common.Efa.Basic
                 return RealtimeStatus.ExtraTrip;
             if (RealtimeStatusKey(RealtimeStatus.TripCancelled).Equals(s))
                 return RealtimeStatus.TripCancelled;
+            if (RealtimeStatusKey(RealtimeStatus.RealtimeStatus_Unknown).Equals(s))
+                return RealtimeStatus.RealtimeStatus_Unknown;
+            if (RealtimeStatusKey(RealtimeStatus.Monitored).Equals(s))
+                return RealtimeStatus.Monitored;
             return null;
         }
         #endregion

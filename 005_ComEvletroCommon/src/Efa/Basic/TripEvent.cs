@@ -1762,7 +1762,17 @@ namespace Com.Evletro.Common.Efa.Basic
 			PARK,
             FOLLOW,
             LEAVE,
-            ENTER
+            ENTER,
+            STOP_LOCATION_SPECIFIED,
+            MODE_CHANGE,
+            INSIDE_VEHICLE,
+            BORDERSTOP,
+            CHECKIN,
+            SEGMENT,
+            PARK_AND_RIDE_START,
+            PARK_AND_RIDE_END,
+            VALIDATE_TICKET,
+            enter_wait
         }
 
         /// <summary>

@@ -2372,6 +2372,20 @@ namespace Com.Evletro.Common.Efa.Content
         }
 
         /// <summary>
+        /// Names of the codes a TripError carries, as the brand's trip page reads them; the same
+        /// codes Companion's NetworkEvletroHttpStatusCode names.
+        /// </summary>
+        public static class EvletroHttpStatusCode
+        {
+            public const EvletroHttpStatus NO_CONNECTION_ERROR = EvletroHttpStatus.NoNetworkAvailable;
+            public const EvletroHttpStatus REQUEST_ERROR = EvletroHttpStatus.ParsingError;
+            public const EvletroHttpStatus BAD_REQUEST = EvletroHttpStatus.Http4xx;
+            public const EvletroHttpStatus SERVER_ERROR = EvletroHttpStatus.Http5xx;
+            public const EvletroHttpStatus ERROR_ASSISTANT_REQUESTED = EvletroHttpStatus.OdvCorrupt;
+            public const EvletroHttpStatus INVALID_DATE_ERROR = EvletroHttpStatus.InvalidDate;
+        }
+
+        /// <summary>
         /// An error sent to the listener. HttpStatusCode is 0 for errors that do not come from
         /// HTTP, and ErrorAssistantParameters is set only for unrepairable stops.
         /// </summary>

@@ -20,7 +20,11 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing
             InternalServerError,
             TicketSaving,
             TokenSaving,
-            NoRelationId
+            NoRelationId,
+            NO_PRODUCTS_FOUND,
+            RefreshBarcodeTimeError,
+            TICKETLIMIT,
+            TICKET_NOT_AVAILABLE
         }
 
         /// <summary>
@@ -41,7 +45,9 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing
             TicketRelease,
             TicketRetrieve,
             UnsubscribeContract,
-            GetUserContractsRequest
+            GetUserContractsRequest,
+            PROCESS_GET_TICKET_FOR_LOCALCHECKOUT,
+            PROCESS_ADD_TO_SHOPPING_CART
         }
 
         private readonly EvletroTicketingError.ErrorTypes _errorType;

@@ -34,7 +34,7 @@ namespace Com.Evletro.Common.Util.Basic
             return defaultValue;
         }
 
-		public T GetValue<T>(String key, T defaultValue)
+		public T GetValue<T>(String key, T defaultValue = default(T))
 		{
 			var obj = GetObject(key, defaultValue);
 			try

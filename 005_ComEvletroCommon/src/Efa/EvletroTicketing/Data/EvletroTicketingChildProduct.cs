@@ -31,6 +31,14 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Data
         /// </summary>
         public int ValidityMinutesWeekend { get; private set; }
 
+        /// <summary>
+        /// Time of day ("HH:mm") the ticket is always valid from, whenever it is bought; null when
+        /// it is valid from the chosen time. The weekend one holds on Saturdays, Sundays and holidays.
+        /// </summary>
+        public string FixedValidFrom { get; internal set; }
+
+        public string FixedValidFromWeekend { get; internal set; }
+
         public bool IsFakeCatalogProduct
         {
             get { return ParentProduct != null && ParentProduct.IsFakeCatalogProduct; }

@@ -150,7 +150,11 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
                     ParseDate(child["validFrom"] ?? json["validFrom"]), ParseDate(child["validUntil"] ?? json["validUntil"]),
                     (string)json["validityFormat"], ParseValidityPeriod(json),
                     values, null,
-                    (int?)child["numCredits"] ?? 0, (int?)child["validityMinutes"] ?? 0, (int?)child["validityMinutesWeekend"] ?? 0));
+                    (int?)child["numCredits"] ?? 0, (int?)child["validityMinutes"] ?? 0, (int?)child["validityMinutesWeekend"] ?? 0)
+                {
+                    FixedValidFrom = (string)child["fixedValidFrom"],
+                    FixedValidFromWeekend = (string)child["fixedValidFromWeekend"]
+                });
             }
 
             JObject category = json["category"] as JObject;

@@ -16,6 +16,8 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Basic
 
         DAMAGE,
 
-        OCCUPANCY
+        OCCUPANCY,
+
+        TaxiStand
     }
 }

@@ -162,7 +162,7 @@ namespace Evletro.Companion.Efa.EvletroTicketing
 
                 // The departure stamp is in milliseconds and multiplied into ticks, read as a time
                 // in the ticketing system's zone and converted to UTC before formatting.
-                if (AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_AllowVariableValidFrom || (childProduct.ParentProduct.ValidityLimit?.MaxValueIntoFuture > 0))
+                if (AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_AllowVariableValidFrom || (childProduct.ParentProduct.ValidityLimit?.MaxDaysInFuture > 0))
                     return TimeZoneInfo.ConvertTimeToUtc(new DateTime(trip.PlannedDepartureStamp * TimeSpan.TicksPerMillisecond), AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_SystemTimeZone).ToString(EvletroTicketingManager.GetTicketingSystemDateTimeFormat());
             }
 

@@ -779,7 +779,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 // GetOrAdd keeps the first state recorded for a controller. A second callback for
                 // the same controller in one round does not overwrite an earlier error with
                 // success. The round count is also not increased by that second callback.
-                _tripCategoryRequestStates.GetOrAdd(tripCategoryController, null);
+                _tripCategoryRequestStates.GetOrAdd(tripCategoryController, (TripHelper.TripError)null);
                 DateTimeSetting dateTimeSetting = (DateTimeSetting)GlobalDataManager.Instance.GetGlobalValue("DateTimeSetting");
 
                 // The counts are taken before and after the add, under the active category key.

@@ -1,0 +1,57 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Com.Evletro.Common.Efa.Basic;
+using Com.Evletro.Common.Efa.Content;
+using Com.Evletro.Common.Util;
+using Tests.Servers;
+using Xunit;
+
+namespace Tests.Companion
+{
+    /// <summary>
+    /// The trip page's search: each trip category of the factory asks the journey planner (the
+    /// server stand-in) and reports the trips of each request with its key.
+    /// </summary>
+    [Collection("Planner server")]
+    public class TripCategoryTests : IClassFixture<PlannerServer>
+    {
+        static Odv Stop(string id) => new Odv { StatelessID = id, Type = Odv.TYPE_ODV_STOP };
+
+        static long Tomorrow(int hour, int minute) => DateTime.Today.AddDays(1).AddHours(hour).AddMinutes(minute).Ticks / TimeSpan.TicksPerMillisecond;
+
+        /// <summary>Runs the request and waits for the category's next result.</summary>
+        static TripCategoryController.TripResult Next(TripCategoryController category, Action request)
+        {
+            var result = new TaskCompletionSource<TripCategoryController.TripResult>(TaskCreationOptions.RunContinuationsAsynchronously);
+            EventHandler<TripCategoryController.TripResult> success = (s, r) => result.TrySetResult(r);
+            EventHandler<TripHelper.TripError> error = (s, e) => result.TrySetException(new Exception("trip error " + e.EvletroHttpStatusCode));
+            category.OnTripRequestSuccess += success;
+            category.OnTripRequestError += error;
+            request();
+            Assert.True(result.Task.Wait(30000), "no answer");
+            category.OnTripRequestSuccess -= success;
+            category.OnTripRequestError -= error;
+            return result.Task.Result;
+        }
+
+        [Fact]
+        public void PublicTransportCategoryFindsTripsAndPagesToLaterOnes()
+        {
+            TripCategoryController category = Assert.Single(AppConfig.Instance.TripCategoryControllerFactory.GetTripCategoryControllerList());
+            Assert.Equal("PublicTransport", category.Key);
+
+            var first = Next(category, () => category.RequestTrips(Stop("1000006"), Stop("1000011"), null, Tomorrow(8, 0), false, null));
+
+            Assert.NotEmpty(first.Trips);
+            Assert.All(first.Trips, t => Assert.Equal("PublicTransport", t.TripCategoryKey));
+            Assert.All(first.Trips, t => Assert.Equal(new[] { "1", "RB 30" }, t.PartialTrips.Select(l => l.Line.Number)));
+
+            var later = Next(category, () => category.RequestLaterTrips(2, null, category.Key));
+
+            Assert.NotEmpty(later.Trips);
+            long lastShown = first.Trips.Max(t => t.PartialTrips[0].Origin.PlannedTime);
+            Assert.All(later.Trips, t => Assert.True(t.PartialTrips[0].Origin.PlannedTime > lastShown));
+        }
+    }
+}

@@ -17,7 +17,8 @@ namespace Com.Evletro.Common.Extensions
             {
                 return element;
             }
-            if (accessibilityId != null)
+            // Forms lets the id be set only once; views that refresh their texts call this again.
+            if (accessibilityId != null && element.AutomationId == null)
             {
                 element.AutomationId = accessibilityId;
             }

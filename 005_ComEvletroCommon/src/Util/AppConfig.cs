@@ -317,7 +317,7 @@ namespace Com.Evletro.Common.Util
         public bool TripRequest_StoreLastAndFirstTrips;
         public MultimodalViewMode Trips_MultimodalViewMode = MultimodalViewMode.SEPERATED;
         public Efa.Content.TripCategoryControllerFactory TripCategoryControllerFactory = new Efa.Content.TripCategoryControllerFactory();
-        public string[] TripOverview_ViewModes = new string[0];
+        public string[] TripOverview_ViewModes = new string[] { "LIST" };
         public bool TripOverview_HideNotifications;
         public bool Trips_ShowHistoryPullHandlerView;
         public bool Trips_ShowSettingsInToolbar;
@@ -348,7 +348,7 @@ namespace Com.Evletro.Common.Util
         public bool TripDetails_ShowRefreshButton;
         public bool TripDetails_ShowNavigationButton;
         public TicketInfoLocation TripDetails_TicketInfoLocation = TicketInfoLocation.TOP;
-        public string TripDetailView_PriorityThreshold;
+        public string TripDetailView_PriorityThreshold = "high";
         public bool Workaround_EqualsForEfa_CompareBusPointAndStop;
         #endregion
 

@@ -285,9 +285,10 @@ namespace Com.Evletro.Companion.Template.Page
             _departurePageController.Resume();
             EvletroLogger.v("DepartureResultPage OnNavigatedTo" + mode.ToString());
 
-            // A stop is (re)loaded when coming back, or when arriving new from the stop finder or
-            // the filter page. Any other new arrival keeps the current results, apart from the
-            // settings check below.
+            // A stop is (re)loaded when coming back, when arriving new from the stop finder or
+            // the filter page, or when a new page has no stop yet (it takes the shared departure
+            // point). Any other new arrival keeps the current results, apart from the settings
+            // check below.
             if (
                 mode == NavigationMode.Back ||
                 (
@@ -295,7 +296,8 @@ namespace Com.Evletro.Companion.Template.Page
                         &&
                         (
                             typeof(StopFinderPage).Equals(previousPageType) ||
-                            typeof(global::Evletro.Companion.Template.Page.DepartureFilterPage).Equals(previousPageType)
+                            typeof(global::Evletro.Companion.Template.Page.DepartureFilterPage).Equals(previousPageType) ||
+                            _departurePageController.CurrentOrigin == null
                         )
                 )
             )

@@ -281,9 +281,10 @@ namespace Com.Evletro.Companion.Template.Page
                     _tripPageHeaderView.ReInit();
                 }
 
+                // A new page that shows no trips yet calculates them for the stops it was given.
                 if (forceOverview == false)
                 {
-                    if (HasOdvInformationChanged() || DidExcludedLineChange())
+                    if (HasOdvInformationChanged() || DidExcludedLineChange() || TripPageController.ActiveTripResults == null)
                     {
                         // The excluded line is copied from the global store only when a value
                         // exists. A cleared value leaves the controller's line unchanged.

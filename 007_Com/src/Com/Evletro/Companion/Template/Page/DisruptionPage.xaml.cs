@@ -328,10 +328,10 @@ namespace Com.Evletro.Companion.Template.Page
         public override void OnNavigatedTo(NavigationMode mode, Type previousPageType)
         {
             base.OnNavigatedTo(mode, previousPageType);
-            // Only back navigation reloads, so that changes made on pushed pages such as search,
-            // detail or create show up. While an AddInfo request is running, only the indicator is
-            // shown.
-            if (mode.Equals(NavigationMode.Back))
+            // Back navigation reloads, so that changes made on pushed pages such as search,
+            // detail or create show up; a page that shows no list yet loads it too. While an
+            // AddInfo request is running, only the indicator is shown.
+            if (mode.Equals(NavigationMode.Back) || _listView.ItemsSource == null)
             {
                 if (AddInfoManager.Instance.IsAddInfoRequestRunning)
                 {

@@ -394,6 +394,7 @@ namespace Com.Evletro.Companion.Template
                     remoteImprintmanager.TryUpdateImprintList(AppConfig.Instance.Imprints);
                 }
 
+                AppConfig.Instance.NetworkPlans = remoteConfig.NetworkPlans;
                 NetworkplanManager.Instance.LoadFromDefinition();
                 NetworkplanManager.Instance.InitNetworkPlans(AppConfig.Instance.NetworkPlans);
 

@@ -282,7 +282,7 @@ namespace Com.Evletro.Common.Util
         #endregion
 
         #region Departures
-        public DeparturesRealtimeDisplayConfig Departures_RealtimeDisplayConfig;
+        public DeparturesRealtimeDisplayConfig Departures_RealtimeDisplayConfig = new DeparturesRealtimeDisplayConfig { ShowCancellationHint = true };
         public bool Departures_EnablePlatformFilter;
         public bool Departures_EnableLineFilter;
         public bool Departures_LineFilter_UseServingLinesRequest;

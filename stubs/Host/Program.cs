@@ -31,6 +31,11 @@ namespace Evletro.Stubs.Host
                 phone.Quit();
                 return 0;
             }
+            catch (Exception e)
+            {
+                Console.WriteLine("[crash] " + e);
+                return 1;
+            }
             finally
             {
                 server?.Dispose();

@@ -6,6 +6,7 @@ using Com.Evletro.Common.Maps.Skia;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Companion.Template.Sidebar;
 using Com.Evletro.Companion.Util;
+using ElbeZa.Views;
 
 namespace Com.Evletro.ElbeZa
 {
@@ -32,6 +33,7 @@ namespace Com.Evletro.ElbeZa
                 new EvletroMapConfig("base", Map_Name, new Point(13.74, 51.07), 13, 16, 14, 16, server + "/maps/settings.json", new EvletroSkiaMapTileBackend(), null)
             };
 
+            Ticketing_Customizer = new TELVILIATicketingCustomizer();
             Lines_Section_Enabled = true;
 
             SidebarMenu_Entries = new SidebarMenuEntry[]

@@ -1,6 +1,14 @@
+using Com.Evletro.Common.Profile;
+using Com.Evletro.Common.Profile.File;
 using Com.Evletro.Common.Template;
+using Com.Evletro.Common.TripGraphic;
+using Com.Evletro.Companion.Controller.Page;
 using Com.Evletro.Companion.Util;
+using Com.Evletro.Companion.Views;
 using Com.Evletro.ElbeZa;
+using ElbeZa.PageController;
+using ElbeZa.Views;
+using Evletro.Companion.Efa.Views.Point;
 using Xamarin.Forms;
 
 namespace Com.Evletro.Companion.Template
@@ -16,11 +24,13 @@ namespace Com.Evletro.Companion.Template
 
         public App()
         {
-            CompanionAppConfig.Init(new ElbeZaAppConfig());
-
-            // The brand dictionary comes last, so its values win over the shared ones.
+            // The styles come first: the config's settings build views that use them. The brand
+            // dictionary comes last, so its values win over the shared ones.
             Resources.MergedDictionaries.Add(new Com.Evletro.Companion.Resources.Styles_XF());
             Resources.MergedDictionaries.Add(new Com.Evletro.ElbeZa.Resources.Styles_XF());
+
+            CompanionAppConfig.Init(new ElbeZaAppConfig());
+            ProfileManager.Init(new FileProfileManager(true));
 
             _helper = new BaseApplicationHelper(this);
             _helper.AssemblyName = GetType().Assembly.GetName().Name;
@@ -57,6 +67,14 @@ namespace Com.Evletro.Companion.Template
         /// </summary>
         public void SetCustomizedControls()
         {
+            TripPageController.TEMPLATE_TYPE = typeof(TELVILIATripPageController);
+            TripPageHeaderView.TEMPLATE_TYPE = typeof(TELVILIATripPageHeaderView);
+            DateTimeButton.TEMPLATE_TYPE = typeof(TELVILIADateTimeButton);
+            Page.MasterPageItemView.TEMPLATE_TYPE = typeof(TELVILIAMasterPageItemView);
+            OdvMapDetailView.TEMPLATE_TYPE = typeof(TELVILIAOdvMapDetailView);
+            BottomParkObjContentView.TEMPLATE_TYPE = typeof(TELVILIABottomParkObjContentView);
+            TripGraphicHelper.TEMPLATE_TYPE = typeof(TELVILIATripGraphicHelper);
+            TripGraphicTripDrawer.TEMPLATE_TYPE = typeof(TELVILIATripGraphicTripDrawer);
         }
 
         public void OverridePages()

@@ -187,7 +187,7 @@ namespace Evletro.Stubs.Host
             }
         }
 
-        void Add(string text, Action tap, Action<string> type = null) => items.Add(new Item(text, tap, type));
+        void Add(string text, Action tap, Action<string> type = null) => items.Add(new Item(text.Replace("\n", " / "), tap, type));
 
         void AddToolbarItem(ToolbarItem tool)
         {
@@ -269,6 +269,9 @@ namespace Evletro.Stubs.Host
                     break;
                 case ListView list:
                     WalkList(list);
+                    break;
+                case WebView web:
+                    Add("[web page: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? html.BaseUrl ?? "html" : "-") + "]", () => TapAt(web));
                     break;
                 case Image image:
                     if (Tappable(image) != null)

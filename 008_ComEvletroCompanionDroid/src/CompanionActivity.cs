@@ -17,7 +17,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Essentials;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
-using Com.Evletro.Companion.Util.Notification;
 using System.Collections.Generic;
 using Android;
 using Android.Widget;
@@ -153,7 +152,7 @@ namespace Com.Evletro.Companion.Droid
                         // The trips section is selected and the menu closed before the detail page
                         // is pushed on top.
                         NavigationManager.Instance.PushAsync(
-                            MapDetailPage.CreateInstance(trip), false, false
+                            MapDetailPage.CreateInstance(trip, null), false, false
                         );
                     }
                 }

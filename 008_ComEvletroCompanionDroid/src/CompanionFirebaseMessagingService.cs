@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Graphics;
 using AndroidX.Core.App;
 using Com.Evletro.Common.Util;
-using Com.Evletro.Companion.Util.FileAccess;
 using Com.Evletro.Companion.Util;
 using LifecycleState = Com.Evletro.Common.Util.Lifecycle;
 using Firebase;
@@ -15,7 +14,6 @@ using Android.App.Job;
 using Android.OS;
 using Com.Evletro.Common.Profile;
 using Evletro.Companion.Efa.Views.Notification;
-using Evletro.Companion.Efa.Model.Efa;
 using Evletro.Companion.CloudMessaging;
 
 

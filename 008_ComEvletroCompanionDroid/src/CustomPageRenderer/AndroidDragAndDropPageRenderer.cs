@@ -65,7 +65,7 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 				{
 					//if we don't check this we get app crashes on first navigation to this page
 					appLocationPermission = false;
-					_rootPage.LocationErrorType = LocationErrorType.GpsNotWorking;
+					_rootPage.LocationErrorType = LocationErrorType.LocationDisabledInApp;
 				}
 				else
 				{

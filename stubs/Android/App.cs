@@ -249,6 +249,8 @@ namespace Android.App
 			if (front != null && front.State == Activity.LifecycleState.Resumed)
 				front.PerformPause();
 			activity.PerformCreate(null);
+			if (activity.IsFinishing)
+				return activity;
 			activity.PerformStart();
 			activity.PerformResume();
 			if (front != null && front != activity && front.State == Activity.LifecycleState.Paused)

@@ -21,5 +21,13 @@ namespace Com.Evletro.Common.Extensions
         {
             return date.Date == other.Date;
         }
+
+        /// <summary>
+        /// Milliseconds since 1970-01-01 UTC, as Android's calendar expects.
+        /// </summary>
+        public static long GetUnixTimeStamp(this DateTime date)
+        {
+            return new DateTimeOffset(date).ToUnixTimeMilliseconds();
+        }
     }
 }

@@ -6,13 +6,7 @@ namespace Com.Evletro.Common.Util.Location.Providers
     /// Positions from Bluetooth LE beacons, implemented by the platform part; used only when a
     /// beacon resolver is configured.
     /// </summary>
-    public interface ILEBeaconLocationProvider
+    public interface ILEBeaconLocationProvider : IEvletroLocationProvider
     {
-        event EventHandler<EvletroPosition> OnPositionAquired;
-        event EventHandler<EvletroPosition> OnPositionError;
-        void Cancel();
-        void GetLocationOnce(EvletroDesiredAccuracy accuracy);
-        void StartLocationTracking(EvletroDesiredAccuracy accuracy);
-        void StopLocationTracking();
     }
 }

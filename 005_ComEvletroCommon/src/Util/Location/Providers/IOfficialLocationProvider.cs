@@ -6,14 +6,7 @@ namespace Com.Evletro.Common.Util.Location.Providers
     /// <summary>
     /// The platform's own location service (GPS and network), implemented by the platform part.
     /// </summary>
-    public interface IOfficialLocationProvider
+    public interface IOfficialLocationProvider : IEvletroLocationProvider
     {
-        event EventHandler<EvletroPosition> OnPositionAquired;
-        event EventHandler<EvletroPosition> OnPositionError;
-        void Cancel();
-        void GetLocationOnce(EvletroDesiredAccuracy accuracy);
-        void StartLocationTracking(EvletroDesiredAccuracy accuracy);
-        void StopLocationTracking();
-        LocationErrorType IsLocationEnabled();
     }
 }

@@ -83,6 +83,9 @@ namespace Com.Evletro.Companion.Util
 
         public List<Tutorial> Tutorials = null;
 
+        // permissions the brand asks for at start beside location
+        public List<EvletroPermission> Additional_Permissions = null;
+
         public CompanionAppConfig()
         {
             // most configuration must be done here (in our in main constructor) that pages based onl predefined values. 

@@ -18,6 +18,8 @@ using Com.Evletro.Common.Droid.Util;
 using Com.Evletro.Common.Droid.Util.Location;
 using Com.Evletro.Common.Droid.Util.Storage;
 using Com.Evletro.Common.Droid.Util.Web;
+using Com.Evletro.Common.Droid.ViewRenderer;
+using Com.Evletro.Common.Droid.ViewRenderers;
 using Com.Evletro.Common.Droid.Views;
 using Com.Evletro.Common.Droid.Views.Effects;
 using Com.Evletro.Common.Http;
@@ -34,12 +36,30 @@ using Com.Evletro.Common.Util.Storage;
 using Com.Evletro.Common.Util.Web;
 using Com.Evletro.Common.Views;
 using Com.Evletro.Companion.Droid;
+using Com.Evletro.Companion.Droid.CustomPageRenderer;
+using Com.Evletro.Companion.Droid.CustomViewRenderer;
 using Com.Evletro.Companion.Droid.Navigation;
 using Com.Evletro.Companion.Droid.Widget;
 using Com.Evletro.Companion.Template;
+using Com.Evletro.Companion.Template.Page;
+using Evletro.Companion.Template.Page;
+using Evletro.Companion.Views;
 using Evletro.Companion.Widget;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(MainPage), typeof(AndroidMainPageRenderer))]
+[assembly: ExportRenderer(typeof(PdfPage), typeof(AndroidPdfPageRenderer))]
+[assembly: ExportRenderer(typeof(DragAndDropPage), typeof(AndroidDragAndDropPageRenderer))]
+[assembly: ExportRenderer(typeof(CameraView), typeof(AndroidCameraViewRenderer))]
+[assembly: ExportRenderer(typeof(CustomSwipeGrid), typeof(AndroidSwipeGridRenderer))]
+[assembly: ExportRenderer(typeof(EvletroEntry), typeof(AndroidEvletroEntryRenderer))]
+[assembly: ExportRenderer(typeof(EvletroListView), typeof(AndroidEvletroListViewRenderer))]
+[assembly: ExportRenderer(typeof(EvletroWebView), typeof(AndroidEvletroWebViewRenderer))]
+[assembly: ExportRenderer(typeof(EvletroTicketingWebView), typeof(AndroidEvletroTicketingWebViewRenderer))]
+[assembly: ExportRenderer(typeof(EvletroUnscaleableLabel), typeof(AndroidEvletroUnscaleableLabelRenderer))]
+[assembly: ExportRenderer(typeof(ScaledImage), typeof(AndroidScaledImageRenderer))]
+[assembly: ExportRenderer(typeof(Switch), typeof(AndroidSwitchRenderer))]
+[assembly: ExportRenderer(typeof(ActivityIndicator), typeof(CustomActivityIndicatorRenderer))]
 [assembly: ResolutionGroupName("Evletro")]
 [assembly: ExportEffect(typeof(AndroidEntryEffect), "EntryEffect")]
 [assembly: ExportEffect(typeof(AndroidLabelEffect), "LabelEffect")]
@@ -50,7 +70,8 @@ namespace ElbeZa.Droid
 {
     /// <summary>
     /// The launcher activity of the ElbeZa app: starts Xamarin.Forms on this activity, registers
-    /// the Android services of the shared code and loads the app.
+    /// the Android services of the shared code and loads the app. The renderers and effects of the
+    /// Android parts that no file exports are exported above.
     /// </summary>
     [Activity(Label = "ElbeZa", MainLauncher = true, LaunchMode = LaunchMode.SingleTop)]
     public class MainActivity : CompanionActivity

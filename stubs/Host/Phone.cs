@@ -28,20 +28,18 @@ namespace Evletro.Stubs.Host
         public Dialogs Dialogs { get; }
         public Screen Screen { get; }
         public Activity Activity => Instrumentation.ResumedActivity ?? Instrumentation.Activities.LastOrDefault();
-        /// <summary>What a main-thread task threw since the last look; Android would end the app.</summary>
-        public Exception Crash { get; private set; }
 
-        public static Type FindLauncher(string assembly = AppAssembly)
+        public static Type FindLauncher()
         {
-            return Assembly.Load(new AssemblyName(assembly)).GetTypes()
+            return Assembly.Load(new AssemblyName(AppAssembly)).GetTypes()
                 .FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
-                ?? throw new InvalidOperationException(assembly + " has no activity with MainLauncher = true");
+                ?? throw new InvalidOperationException(AppAssembly + " has no activity with MainLauncher = true");
         }
 
         /// <summary>A tap on the app's icon: the launcher activity is created, started and resumed.</summary>
-        public Activity Launch(string assembly = AppAssembly)
+        public Activity Launch()
         {
-            var intent = new Intent(ContextImpl.Instance, FindLauncher(assembly))
+            var intent = new Intent(ContextImpl.Instance, FindLauncher())
                 .SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).AddFlags(ActivityFlags.NewTask);
             var activity = Instrumentation.StartActivitySync(intent);
             Pump();
@@ -60,23 +58,9 @@ namespace Evletro.Stubs.Host
                 }
                 catch (Exception e)
                 {
-                    Crash = e;
+                    // Android would end the app here; the device says so and goes on.
                     Console.WriteLine("[crash] " + e);
                 }
-            }
-        }
-
-        /// <summary>Pumps until the condition holds or the time is up; says whether it holds.</summary>
-        public bool WaitFor(Func<bool> condition, int milliseconds = 10000)
-        {
-            var end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            while (true)
-            {
-                Pump(20);
-                if (condition())
-                    return true;
-                if (DateTime.UtcNow > end)
-                    return false;
             }
         }
 

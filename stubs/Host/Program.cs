@@ -26,7 +26,7 @@ namespace Evletro.Stubs.Host
             try
             {
                 var phone = new Phone();
-                phone.Launch(args.Length > 0 ? args[0] : Phone.AppAssembly);
+                phone.Launch();
                 Run(phone);
                 phone.Quit();
                 return 0;

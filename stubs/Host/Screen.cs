@@ -7,13 +7,11 @@
 // it, through the control's own path: a button's click, a tap gesture, a list row's tap, a toolbar
 // item's command, a switch's toggle, a picker's choice dialog.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 
 namespace Evletro.Stubs.Host
 {
@@ -43,8 +41,6 @@ namespace Evletro.Stubs.Host
 
         /// <summary>The page in front (under any dialog).</summary>
         public Page Page { get; private set; }
-        public string Title { get; private set; }
-        public IReadOnlyList<Item> Items => items;
 
         public Item At(int number)
         {
@@ -96,21 +92,18 @@ namespace Evletro.Stubs.Host
             var text = new StringBuilder();
             if (dialogs.Current != null)
             {
-                Title = dialogs.Current.Title;
-                text.AppendLine("== " + Title + " ==  [dialog" + (Page == null ? "" : " over " + Page.GetType().Name) + "]");
+                text.AppendLine("== " + dialogs.Current.Title + " ==  [dialog" + (Page == null ? "" : " over " + Page.GetType().Name) + "]");
                 if (!string.IsNullOrEmpty(dialogs.Current.Message))
                     text.AppendLine(dialogs.Current.Message);
                 items.AddRange(dialogs.Current.Choices);
             }
             else if (Page == null)
             {
-                Title = null;
                 text.AppendLine("== (nothing on screen) ==");
             }
             else
             {
-                Title = string.IsNullOrEmpty(Page.Title) ? Page.GetType().Name : Page.Title;
-                text.AppendLine("== " + Title + " ==  [" + Page.GetType().Name + "]");
+                text.AppendLine("== " + (string.IsNullOrEmpty(Page.Title) ? Page.GetType().Name : Page.Title) + " ==  [" + Page.GetType().Name + "]");
                 Walk(Page);
                 // The Forms views the activity lays over its page: their renderers in the window.
                 if (Android.App.Instrumentation.ResumedActivity?.Window.DecorView is Android.Views.ViewGroup decor)

@@ -20,6 +20,10 @@ namespace Evletro.Stubs.Host
 
         public Phone()
         {
+            // On Android the personal folder is the app's files folder; .NET on Linux takes it
+            // from XDG_DOCUMENTS_DIR.
+            var files = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(ContextImpl.Instance.DataDir, "files"));
+            System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files.FullName);
             Looper.PrepareMainLooper();
             Dialogs = new Dialogs();
             Screen = new Screen(Dialogs);

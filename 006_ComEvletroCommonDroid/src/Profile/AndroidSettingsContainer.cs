@@ -27,7 +27,7 @@ namespace Com.Evletro.Common.Droid.Profile
             if (overwrite || !_prefs.Contains(key))
             {
                 ISharedPreferencesEditor editor = _prefs.Edit();
-                editor.PutString(key, value.ToString());
+                editor.PutString(key, value);
                 editor.Commit();
             }
         }

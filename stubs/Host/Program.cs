@@ -26,10 +26,15 @@ namespace Evletro.Stubs.Host
             try
             {
                 var phone = new Phone();
-                phone.Launch(args.Length > 0 ? args[0] : Phone.AppAssembly);
+                phone.Launch();
                 Run(phone);
                 phone.Quit();
                 return 0;
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("[crash] " + e);
+                return 1;
             }
             finally
             {

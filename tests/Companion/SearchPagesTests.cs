@@ -1,0 +1,46 @@
+using Xunit;
+using static Tests.Start.StartTests;
+
+namespace Tests.Companion
+{
+    /// <summary>
+    /// The search pages as a user goes through them on the started app: a stop or a connection
+    /// chosen in the stop finder opens the result page, which shows what the planner stand-in
+    /// answers. Empty commands give the app time to get its answers.
+    /// </summary>
+    public class SearchPagesTests
+    {
+        [Fact]
+        public void ChosenStopOpensItsDepartures()
+        {
+            string screen = RunHost("tap 2", "type 1 Hauptbahnhof", "", "", "tap 4", "", "", "quit");
+
+            string results = screen.Substring(screen.LastIndexOf("[DepartureResultPage]"));
+            Assert.Contains("-- Hauptbahnhof, Elbstadt --", results);
+            Assert.Contains("| RB 30 | - Elbtal Bahn | Departure_DirectionLabel_Departure Flughafen |", results);
+            Assert.DoesNotContain("[crash]", screen);
+        }
+
+        [Fact]
+        public void ChosenOriginAndDestinationOpenTheirTrips()
+        {
+            string screen = RunHost("menu", "tap 13", "tap 3", "type 1 Südpark", "", "", "tap 4",
+                "tap 6", "type 1 Flughafen", "", "", "tap 4", "", "", "quit");
+
+            string results = screen.Substring(screen.LastIndexOf("[TripResultPage]"));
+            Assert.Contains("Südpark, Elbstadt", results);
+            Assert.Contains("| 1 | RB 30 |", results);
+            Assert.DoesNotContain("[crash]", screen);
+        }
+
+        [Fact]
+        public void DisruptionPageListsTheNoticesWhenFirstShown()
+        {
+            string screen = RunHost("menu", "tap 19", "", "", "quit");
+
+            string page = screen.Substring(screen.LastIndexOf("[DisruptionPage]"));
+            Assert.Contains("| RB 30", page);
+            Assert.Contains("| 62", page);
+        }
+    }
+}

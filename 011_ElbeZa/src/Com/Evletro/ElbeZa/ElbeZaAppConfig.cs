@@ -33,6 +33,12 @@ namespace Com.Evletro.ElbeZa
                 new EvletroMapConfig("base", Map_Name, new Point(13.74, 51.07), 13, 16, 14, 16, server + "/maps/settings.json", new EvletroSkiaMapTileBackend(), null)
             };
 
+            Ticketing_Backends = new[] { "EvletroTicketing" };
+            EvletroTicketingConfig = new EvletroTicketingConfiguration
+            {
+                EvletroTicketing_BaseUrl = server + "/ticketing",
+                EvletroTicketing_VU_System = "elbeza"
+            };
             Ticketing_Customizer = new TELVILIATicketingCustomizer();
             Lines_Section_Enabled = true;
 
@@ -42,6 +48,7 @@ namespace Com.Evletro.ElbeZa
                 new TripsSidebarEntry(),
                 new InteractiveMapSidebarEntry(),
                 new DisruptionsSidebarEntry(),
+                new EvletroTicketingSidebarEntry(),
                 new LinesSidebarEntry(),
                 new NetworkplansSidebarEntry(),
                 new SettingsSidebarEntry(),

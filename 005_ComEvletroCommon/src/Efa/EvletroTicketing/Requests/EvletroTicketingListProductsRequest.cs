@@ -118,7 +118,9 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
                 configurableOptions.Add(new EvletroTicketingConfigurableOption(singleOptionKey, singleOptionKey));
             }
 
-            EvletroTicketingCreditProductInfo credit = null;
+            // Products without credits carry an empty credit info (no charge sku): the product
+            // view reads its charge sku for every product.
+            EvletroTicketingCreditProductInfo credit = new EvletroTicketingCreditProductInfo(null, 0);
             if (json["credit"] is JObject creditJson)
             {
                 credit = new EvletroTicketingCreditProductInfo((string)creditJson["chargeSku"], (int?)creditJson["creditsToAdd"] ?? 0);

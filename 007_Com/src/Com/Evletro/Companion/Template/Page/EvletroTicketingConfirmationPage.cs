@@ -940,10 +940,10 @@ namespace Com.Evletro.Companion.Template.Page
 
 			bool updateCreditInfo = true;
 
-			// On restore, the cart comes from the bundle, and the server clock is synced before
-			// the ticket rows and credit state are drawn, because a "-1" validFrom resolves to the
-			// server time.
-			if(mode == NavigationMode.Back && Bundle != null)
+			// The cart comes from the bundle (when the page is opened and on restore), and the
+			// server clock is synced before the ticket rows and credit state are drawn, because a
+			// "-1" validFrom resolves to the server time.
+			if(Bundle != null)
 			{
 				if (ACTION_LOGIN.Equals(Bundle.GetValue<string>("Action")))
 				{

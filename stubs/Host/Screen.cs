@@ -137,10 +137,16 @@ namespace Evletro.Stubs.Host
 
         /// <summary>What creating the element's renderer does: it and all it holds are live on the
         /// platform (they measure, and a page's pending alerts go out).</summary>
-        static void Enable(Element element)
+        void Enable(Element element)
         {
             if (element is VisualElement visual)
                 visual.IsPlatformEnabled = true;
+            // A picker asked for the focus (Focus()) opens its choice dialog, as its renderer does.
+            if (element is Picker picker)
+            {
+                picker.FocusChangeRequested -= PickerFocusRequested;
+                picker.FocusChangeRequested += PickerFocusRequested;
+            }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                 if (!(child is Page))
                     Enable(child);
@@ -403,9 +409,7 @@ namespace Evletro.Stubs.Host
                     radio.IsChecked = true;
                     break;
                 case Picker picker:
-                    Focus(picker);
-                    dialogs.Open(new Dialogs.Dialog(picker.Title ?? "", null,
-                        picker.Items.Select((name, i) => (name, (Action)(() => picker.SelectedIndex = i))).ToList(), () => Unfocus(picker)));
+                    OpenChoices(picker);
                     break;
                 case DatePicker _:
                 case TimePicker _:
@@ -418,6 +422,22 @@ namespace Evletro.Stubs.Host
                         tap.SendTapped((View)target);
                     break;
             }
+        }
+
+        void PickerFocusRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            if (e.Focus)
+            {
+                OpenChoices((Picker)sender);
+                e.Result = true;
+            }
+        }
+
+        void OpenChoices(Picker picker)
+        {
+            Focus(picker);
+            dialogs.Open(new Dialogs.Dialog(picker.Title ?? "", null,
+                picker.Items.Select((name, i) => (name, (Action)(() => picker.SelectedIndex = i))).ToList(), () => Unfocus(picker)));
         }
 
         static void Focus(VisualElement element) => ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);

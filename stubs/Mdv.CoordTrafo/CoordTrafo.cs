@@ -2,7 +2,8 @@
 // callers and the standard Mercator definition). Map systems, coordinates given as { x, y }:
 // - "WGS84" and "WGS84[DD.ddddd]": decimal degrees, x = longitude, y = latitude;
 // - "MRCV": spherical Mercator in metres on a sphere of radius 6378137 m, x to the east and y to the
-//   south (y = -R ln tan(pi/4 + lat/2)), as the map layers draw y downwards.
+//   south from the map's northern edge (y = R (pi - ln tan(pi/4 + lat/2))), as the map layers draw
+//   y downwards and vehicle positions take no minus sign.
 // Transform(map, in, out) converts from the map system to WGS84, Transform(in, map, out) from WGS84
 // to the map system.
 using System;
@@ -84,7 +85,7 @@ namespace Mdv.CoordTrafo
                     return true;
                 case MRCV:
                     lon = x / EarthRadius * 180.0 / Math.PI;
-                    lat = (2.0 * Math.Atan(Math.Exp(-y / EarthRadius)) - Math.PI / 2.0) * 180.0 / Math.PI;
+                    lat = (2.0 * Math.Atan(Math.Exp(Math.PI - y / EarthRadius)) - Math.PI / 2.0) * 180.0 / Math.PI;
                     return true;
                 default:
                     return Fail("unknown map " + (map ?? "(null)"));
@@ -102,7 +103,7 @@ namespace Mdv.CoordTrafo
                     return true;
                 case MRCV:
                     x = EarthRadius * lon * Math.PI / 180.0;
-                    y = -EarthRadius * Math.Log(Math.Tan(Math.PI / 4.0 + lat * Math.PI / 360.0));
+                    y = EarthRadius * (Math.PI - Math.Log(Math.Tan(Math.PI / 4.0 + lat * Math.PI / 360.0)));
                     return true;
                 default:
                     return Fail("unknown map " + (map ?? "(null)"));

@@ -26,6 +26,7 @@ namespace Evletro.Stubs.Servers
         {
             var name = r.Segments.FirstOrDefault(s => s.StartsWith("XML_", StringComparison.Ordinal) || s == "VELOC" || s == "RJSON_TRANSFORM_REQUEST");
             var q = r.Query;
+            Network.OutputMap = q["coordOutputFormat"];
             switch (name)
             {
                 case "XML_STOPFINDER_REQUEST": return Reply.Xml(StopFinder(q));
@@ -444,6 +445,8 @@ namespace Evletro.Stubs.Servers
                 return null;
             double.TryParse(coord[0]?.ToString(), NumberStyles.Float, Network.Inv, out var lon);
             double.TryParse(coord[1]?.ToString(), NumberStyles.Float, Network.Inv, out var lat);
+            // Beyond degrees the app's coordinates are in its map system (MRCV).
+            (lon, lat) = Network.ToWgs84(Math.Abs(lon) > 180 || Math.Abs(lat) > 90 ? "MRCV" : null, lon, lat);
             return new Location { Name = p["name"]?.ToString(), Type = "coord", Lon = lon, Lat = lat };
         }
 
@@ -518,7 +521,7 @@ namespace Evletro.Stubs.Servers
                 SharingItems(q, refId, Inside, items);
             int max = q.Int("max", q.Int("maxObjectNum", 100));
             var ordered = hasCentre ? items.OrderBy(i => Network.Distance(cx, cy, i.lon, i.lat)).ToList() : items;
-            x.O("ci").O("request").O("c").L("mapName", "WGS84[DD.ddddd]").C().C().O("pis");
+            x.O("ci").O("request").O("c").L("mapName", Network.OutputMapName).C().C().O("pis");
             foreach (var item in ordered.Take(max))
                 item.write(x);
             return x.C().C().ToString();

@@ -83,11 +83,16 @@ namespace Evletro.Stubs.Servers
             var sf = (q["vehSF"] ?? "ALL").ToUpperInvariant();
             double minLon = Math.Round(N.Stops.Min(s => s.Lon) - 0.01, 5), maxLon = Math.Round(N.Stops.Max(s => s.Lon) + 0.01, 5);
             double minLat = Math.Round(N.Stops.Min(s => s.Lat) - 0.01, 5), maxLat = Math.Round(N.Stops.Max(s => s.Lat) + 0.01, 5);
+            JsonNode Corner(double lon, double lat)
+            {
+                var (x, y) = Network.FromWgs84(Network.OutputMap, lon, lat);
+                return new JsonArray(Math.Round(x, 5), Math.Round(y, 5));
+            }
             JsonNode Box() => new JsonObject
             {
                 ["type"] = "Polygon",
                 ["coordinates"] = new JsonArray(new JsonArray(
-                    new JsonArray(minLon, minLat), new JsonArray(maxLon, minLat), new JsonArray(maxLon, maxLat), new JsonArray(minLon, maxLat), new JsonArray(minLon, minLat)))
+                    Corner(minLon, minLat), Corner(maxLon, minLat), Corner(maxLon, maxLat), Corner(minLon, maxLat), Corner(minLon, minLat)))
             };
             var areas = new JsonArray();
             foreach (var op in N.SharingOperators.Where(o => sf == "ALL" || o.VehicleType == sf))
@@ -116,9 +121,12 @@ namespace Evletro.Stubs.Servers
             int minDelay = q.Int("MinDelaySeconds", int.MinValue);
             double Coordinate(string key, double fallback) => double.TryParse(q[key] ?? "", NumberStyles.Float, Network.Inv, out var v) ? v : fallback;
             double minX = Coordinate("MinX", -180), maxX = Coordinate("MaxX", 180), minY = Coordinate("MinY", -90), maxY = Coordinate("MaxY", 90);
-            // Values beyond degrees are map coordinates in metres (MRCV, y to the south).
+            // Values beyond degrees are map coordinates in metres (MRCV, y to the south), and so
+            // are the positions answered.
+            string map = null;
             if (new[] { minX, maxX, minY, maxY }.Any(v => Math.Abs(v) > 180))
             {
+                map = "MRCV";
                 var (ax, ay) = Network.ToWgs84("MRCV", minX, minY);
                 var (bx, by) = Network.ToWgs84("MRCV", maxX, maxY);
                 (minX, maxX, minY, maxY) = (Math.Min(ax, bx), Math.Max(ax, bx), Math.Min(ay, by), Math.Max(ay, by));
@@ -147,6 +155,8 @@ namespace Evletro.Stubs.Servers
                 if (lon < minX || lon > maxX || lat < minY || lat > maxY)
                     continue;
                 var next = run.Stops[Math.Min(cur + 1, run.Stops.Length - 1)];
+                (lon, lat) = Network.FromWgs84(map, lon, lat);
+                (plon, plat) = Network.FromWgs84(map, plon, plat);
                 result.Add(new JsonObject
                 {
                     ["ID"] = run.Line.Number + "-" + run.Code, ["JourneyIdentifier"] = run.Code.ToString(Network.Inv),

@@ -59,16 +59,21 @@ namespace Evletro.Stubs.Servers
             return null;
         }
 
-        /// <summary>Map settings in WGS84: one base layer of blank tiles served by /maps/tiles.</summary>
+        /// <summary>
+        /// Map settings in MRCV (metres, y to the south, as the app's map layers and vehicle
+        /// positions take them): one base layer of blank tiles served by /maps/tiles, in the
+        /// usual grid of 256-pixel tiles from the map's north-west corner.
+        /// </summary>
         JsonNode Settings(string baseUrl)
         {
-            var scales = new JsonArray(Enumerable.Range(0, 19).Select(z => (JsonNode)(360.0 / 256 / Math.Pow(2, z))).ToArray());
+            const double half = 20037508.342789244;
+            var scales = new JsonArray(Enumerable.Range(0, 19).Select(z => (JsonNode)(2 * half / 256 / Math.Pow(2, z))).ToArray());
             return new JsonObject
             {
                 ["caption"] = N.Place.Name,
                 ["crs"] = new JsonObject
                 {
-                    ["code"] = "WGS84[DD.ddddd]", ["transform"] = new JsonArray(1, 0, 0, 1),
+                    ["code"] = "MRCV", ["transform"] = new JsonArray(1, 0, 0, 1),
                     ["baseCrs"] = new JsonObject { ["code"] = "WGS84[DD.ddddd]", ["transform"] = new JsonArray(1, 0, 0, 1), ["projDef"] = "+proj=longlat +datum=WGS84 +no_defs", ["calcLenType"] = "sphere" },
                     ["scales"] = scales,
                 },
@@ -78,8 +83,8 @@ namespace Evletro.Stubs.Servers
                     ["subLayer"] = new JsonArray(new JsonObject
                     {
                         ["url"] = new JsonArray(baseUrl + "maps/tiles/{z}/{x}/{y}.png"), ["subdomains"] = new JsonArray(),
-                        ["tileSize"] = new JsonArray(256, 256), ["tilingOrigin"] = new JsonArray(new JsonArray(90, -180)),
-                        ["minZoom"] = 0, ["maxZoom"] = 18, ["bounds"] = new JsonArray(new JsonArray(new JsonArray(-90, -180), new JsonArray(90, 180))),
+                        ["tileSize"] = new JsonArray(256, 256), ["tilingOrigin"] = new JsonArray(new JsonArray(0, -half)),
+                        ["minZoom"] = 0, ["maxZoom"] = 18, ["bounds"] = new JsonArray(new JsonArray(new JsonArray(0, -half), new JsonArray(2 * half, half))),
                     }),
                 }),
             };
@@ -89,8 +94,10 @@ namespace Evletro.Stubs.Servers
         JsonNode ZoneFeature(Zone zone)
         {
             var stops = N.Stops.Where(s => s.Zone == zone.Id).ToList();
-            double l = Math.Round(stops.Min(s => s.Lon) - 0.005, 5), r = Math.Round(stops.Max(s => s.Lon) + 0.005, 5);
-            double b = Math.Round(stops.Min(s => s.Lat) - 0.005, 5), t = Math.Round(stops.Max(s => s.Lat) + 0.005, 5);
+            // In the map system of the settings (MRCV): b is the southern edge, the larger y.
+            var (l, b) = Network.FromWgs84("MRCV", stops.Min(s => s.Lon) - 0.005, stops.Min(s => s.Lat) - 0.005);
+            var (r, t) = Network.FromWgs84("MRCV", stops.Max(s => s.Lon) + 0.005, stops.Max(s => s.Lat) + 0.005);
+            (l, b, r, t) = (Math.Round(l), Math.Round(b), Math.Round(r), Math.Round(t));
             return new JsonObject
             {
                 ["geometry"] = new JsonObject { ["type"] = "Polygon", ["coordinates"] = new JsonArray(new JsonArray(

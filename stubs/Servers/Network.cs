@@ -263,19 +263,47 @@ namespace Evletro.Stubs.Servers
         /// <summary>Walking minutes for a straight-line distance (paths are a fifth longer than the line).</summary>
         public int WalkMinutes(double metres, double speed = 0) => (int)Math.Ceiling(metres * 1.2 / (speed > 0 ? speed : WalkMetresPerMinute));
 
+        const double R = 6378137.0;
+
+        /// <summary>
+        /// The map system the answer being written gives its coordinates in (the request's
+        /// coordOutputFormat): MRCV, else WGS84 degrees.
+        /// </summary>
+        [ThreadStatic]
+        public static string OutputMap;
+
+        static bool IsMrcv(string map) => map != null && map.StartsWith("MRCV", StringComparison.OrdinalIgnoreCase);
+
         /// <summary>
         /// A coordinate of the given map system in WGS84 degrees: MRCV (spherical Mercator in
-        /// metres, y to the south) is converted, anything else is taken as WGS84.
+        /// metres, y to the south from the map's northern edge) is converted, anything else is
+        /// taken as WGS84.
         /// </summary>
         public static (double lon, double lat) ToWgs84(string map, double x, double y)
         {
-            const double R = 6378137.0;
-            if (map == null || !map.StartsWith("MRCV", StringComparison.OrdinalIgnoreCase))
+            if (!IsMrcv(map))
                 return (x, y);
-            return (x / R * 180 / Math.PI, (2 * Math.Atan(Math.Exp(-y / R)) - Math.PI / 2) * 180 / Math.PI);
+            return (x / R * 180 / Math.PI, (2 * Math.Atan(Math.Exp(Math.PI - y / R)) - Math.PI / 2) * 180 / Math.PI);
         }
 
-        public static string Coord(double lon, double lat) => lon.ToString("0.00000", Inv) + "," + lat.ToString("0.00000", Inv);
+        /// <summary>A WGS84 coordinate in the given map system (see ToWgs84).</summary>
+        public static (double x, double y) FromWgs84(string map, double lon, double lat)
+        {
+            if (!IsMrcv(map))
+                return (lon, lat);
+            return (R * lon * Math.PI / 180, R * (Math.PI - Math.Log(Math.Tan(Math.PI / 4 + lat * Math.PI / 360))));
+        }
+
+        /// <summary>The name of the output map system as coordinate answers state it.</summary>
+        public static string OutputMapName => IsMrcv(OutputMap) ? "MRCV" : "WGS84[DD.ddddd]";
+
+        /// <summary>A WGS84 point as "x,y" in the output map system.</summary>
+        public static string Coord(double lon, double lat)
+        {
+            var (x, y) = FromWgs84(OutputMap, lon, lat);
+            var format = IsMrcv(OutputMap) ? "0.##" : "0.00000";
+            return x.ToString(format, Inv) + "," + y.ToString(format, Inv);
+        }
 
         public static string Polyline(IEnumerable<Stop> stops) => string.Join(" ", stops.Select(s => Coord(s.Lon, s.Lat)));
 

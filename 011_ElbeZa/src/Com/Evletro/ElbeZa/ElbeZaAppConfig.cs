@@ -1,12 +1,19 @@
 using System;
 using System.Collections.Generic;
+using Com.Evletro.Common.Booking;
+using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Maps;
 using Com.Evletro.Common.Maps.Basic;
+using Com.Evletro.Common.Maps.Filter;
 using Com.Evletro.Common.Maps.Skia;
+using Com.Evletro.Common.ModeSharing;
+using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
+using Com.Evletro.Companion.Maps.Filter;
 using Com.Evletro.Companion.Template.Sidebar;
 using Com.Evletro.Companion.Util;
 using ElbeZa.Views;
+using Mdv.CoordTrafo;
 
 namespace Com.Evletro.ElbeZa
 {
@@ -27,10 +34,54 @@ namespace Com.Evletro.ElbeZa
             NetOperator_LineUrl = server + "/config/lineoperators.xml";
             NetOperator_TariffUrl = server + "/config/tariffoperators.xml";
             Map_Evletro_Networkplan_Points_ConfigFile = server + "/config/netplanpoints.json";
+            MobileCommunity_BaseUrl = server + "/community/";
+            ModeSharingRequest_BaseUrl = server + "/efa/";
+            BookingOnDemandConfig.BookingBaseUrl = server + "/bod/";
+            BookingOnDemandConfig.BookingOnDemand_SaveBookedTrip_Url = server + "/bod/save";
+            ModeSharingBookingConfig = new ModeSharingBookingConfig
+            {
+                BookingBaseUrl = server + "/sharing/",
+                LoginConfig = new BookingLoginConfig
+                {
+                    LoginBaseUrl = server + "/login/authorize?",
+                    LoginRequestTokenBaseUrl = server + "/login/token",
+                    LoginUserInfoBaseUrl = server + "/login/userinfo",
+                    LoginSuccessfullBaseUrl = server + "/login/success",
+                    LoginRegisterUrl = server + "/login/register",
+                    LoginRedirectCallback = server + "/login/success",
+                    LoginClientID = "elbeza",
+                }
+            };
+
+            // The map and the journey planner's coordinates share one metric system, as the map's
+            // layers, hit tests and vehicle positions take them.
+            Map_Name = "MRCV";
+            Odv.DEFAULT_MAP_TYPE = Map_Name;
+            Route.DEFAULT_MAP_TYPE = Map_Name;
+            CoordTrafo.Instance.Transform(new[] { 13.738, 51.05 }, Map_Name, out double[] center);
 
             CommonMapHandler.DefaultMapConfigs = new List<EvletroMapConfig>
             {
-                new EvletroMapConfig("base", Map_Name, new Point(13.74, 51.07), 13, 16, 14, 16, server + "/maps/settings.json", new EvletroSkiaMapTileBackend(), null)
+                new EvletroMapConfig("base", Map_Name, new Point(center[0], center[1]), 15, 16, 14, 16, 14, 14, server + "/maps/settings.json", new EvletroSkiaMapTileBackend(), null)
+            };
+
+            // The map's options: parking places, sharing vehicles of every operator (the mode
+            // sharing manager selects all known operators once they are loaded) and live vehicles,
+            // all shown from the start.
+            foreach (var providers in new[] { "BikeSharingProvider", "CarSharingProvider" })
+            {
+                ModeSharer_DefaultSelected[providers] = new List<string> { ModeSharingManager.DefaultValue.ALL.ToString() };
+                ModeSharingManager.Instance.KeyList.Add(providers);
+            }
+            Map_FilterList = new List<MapFilterGroup>
+            {
+                new MapFilterGroup("MapFilter_Parking", new List<IMapFilter> { new MapFilterSwitch("ShowParking") }),
+                new MapFilterGroup("MapFilter_ModeSharing", new List<IMapFilter>
+                {
+                    new MapFilterSwitch("ShowBikeSharing"),
+                    new MapFilterSwitch("ShowCarSharing"),
+                }),
+                new MapFilterGroup("MapFilter_PublicTransport", new List<IMapFilter> { new VelocMapFilter() }),
             };
 
             Ticketing_Customizer = new TELVILIATicketingCustomizer();
@@ -41,6 +92,9 @@ namespace Com.Evletro.ElbeZa
                 new DeparturesSidebarEntry(),
                 new TripsSidebarEntry(),
                 new InteractiveMapSidebarEntry(),
+                new ParkingSidebarEntry(),
+                new ModeSharingOverviewSidebarEntry(),
+                new BookingOnDemandSidebarEntry(),
                 new DisruptionsSidebarEntry(),
                 new LinesSidebarEntry(),
                 new NetworkplansSidebarEntry(),

@@ -5,7 +5,8 @@
 // Pages that come on screen get Appearing and pages that leave it Disappearing, as the platform's
 // page renderers send them. A tap goes to the element and up its parents to the first that takes
 // it, through the control's own path: a button's click, a tap gesture, a list row's tap, a toolbar
-// item's command, a switch's toggle, a picker's choice dialog.
+// item's command, a switch's toggle, a picker's choice dialog. A map lists the icons it draws
+// (MapIcons).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -198,6 +199,9 @@ namespace Evletro.Stubs.Host
             if (element is VisualElement visual && !visual.IsVisible)
                 return false;
             int before = items.Count;
+            if (element is Com.Evletro.Common.Maps.Skia.EvletroSkiaMapView map)
+                foreach (var (text, tap) in MapIcons.On(map))
+                    Add(text, tap);
             switch (element)
             {
                 case Label label:

@@ -316,15 +316,40 @@ namespace Evletro.Stubs.Host
                 Walk(footer);
         }
 
-        /// <summary>A row's view that takes taps itself gets the tap; else the list's row tap runs.</summary>
+        /// <summary>A finger in the middle of a row. The cell's renderer lays the row's view out at the
+        /// list's width; the touch goes to the innermost view under the finger and up its parents to the
+        /// first that takes taps, which then has it; if no view of the row takes it, the list's row tap
+        /// runs (ItemTapped, ItemSelected).</summary>
         void TapRow(ListView list, Cell cell, Action rowTapped)
         {
             if (!list.IsEnabled || !cell.IsEnabled)
                 return;
-            if (cell is ViewCell viewCell && viewCell.View != null && viewCell.View.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                TapAt(viewCell.View);
-            else
-                rowTapped();
+            var row = (cell as ViewCell)?.View;
+            var target = row == null ? null : Tappable(Under(row, list.Width > 0 ? list.Width : Device.Info.ScaledScreenSize.Width));
+            for (Element e = target; e != null; e = e.Parent)
+                if (e == row)
+                {
+                    TapAt(target);
+                    return;
+                }
+            rowTapped();
+        }
+
+        static Element Under(View row, double width)
+        {
+            var height = row.Measure(width, double.PositiveInfinity, MeasureFlags.IncludeMargins).Request.Height;
+            row.Layout(new Rectangle(0, 0, width, height));
+            Element under = row;
+            var point = new Point(width / 2, height / 2);
+            while (true)
+            {
+                var child = ((IElementController)under).LogicalChildren.OfType<View>().Reverse()
+                    .FirstOrDefault(v => v.IsVisible && !v.InputTransparent && v.Bounds.Contains(point));
+                if (child == null)
+                    return under;
+                point = new Point(point.X - child.X, point.Y - child.Y);
+                under = child;
+            }
         }
 
         static string CellText(Cell cell)

@@ -255,7 +255,15 @@ namespace Evletro.Stubs.Servers
                 if (arrival)
                     x.L("from", run.Origin);
                 NotesBlock(x, NotesOf(run.Line, at));
-                x.C();
+                x.O("pss");
+                for (int k = arrival ? 0 : i; k <= (arrival ? i : run.Stops.Length - 1); k++)
+                {
+                    var s = run.Stops[k];
+                    x.O("p").L("n", s.Name).L("ty", "stop").O("r").L("id", s.Id).L("stateless", s.Id).L("pl", N.Platform(run.Line, run.Dir)).L("c", Network.Coord(s.Lon, s.Lat)).C();
+                    Times(x, "st", run.Times[k], delay);
+                    x.C();
+                }
+                x.C().C();
             }
             return x.C().ToString();
         }

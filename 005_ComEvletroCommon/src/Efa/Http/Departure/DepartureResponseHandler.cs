@@ -9,7 +9,8 @@ namespace Com.Evletro.Common.Efa.Http.Departure
 
     /// <summary>
     /// Streamed parser of the departure monitor answer: /efa/dm/p is the stop the departures
-    /// belong to, each /efa/dps/dp one departure or arrival. The texts of a block are collected
+    /// belong to, each /efa/dps/dp one departure or arrival, with the stops of its run in pss/p
+    /// (from the departure on, or up to the arrival). The texts of a block are collected
     /// under their relative paths and turned into objects when the block closes.
     /// </summary>
     public class DepartureResponseHandler : AbstractEFAResponseHandler
@@ -20,6 +21,7 @@ namespace Com.Evletro.Common.Efa.Http.Departure
         private readonly List<Departure> _departures;
         private readonly Dictionary<string, string> _values = new Dictionary<string, string>();
         private readonly List<Note> _notes = new List<Note>();
+        private readonly List<Odv> _nextStops = new List<Odv>();
 
         public override string Name
         {
@@ -49,6 +51,7 @@ namespace Com.Evletro.Common.Efa.Http.Departure
             {
                 _values.Clear();
                 _notes.Clear();
+                _nextStops.Clear();
             }
         }
 
@@ -67,10 +70,12 @@ namespace Com.Evletro.Common.Efa.Http.Departure
                 else if (asq.Equals(DEPARTURE_PATH + "/ns/n"))
                 {
                     _notes.Add(EfaXmlValues.ToNote(EfaXmlValues.Below(_values, "ns/n/")));
-                    foreach (string key in new List<string>(_values.Keys))
-                    {
-                        if (key.StartsWith("ns/n/")) _values.Remove(key);
-                    }
+                    RemoveValuesBelow("ns/n/");
+                }
+                else if (asq.Equals(DEPARTURE_PATH + "/pss/p"))
+                {
+                    _nextStops.Add(EfaXmlValues.ToOdv(EfaXmlValues.Below(_values, "pss/p/")));
+                    RemoveValuesBelow("pss/p/");
                 }
                 else if (asq.Equals(DEPARTURE_PATH))
                 {
@@ -118,7 +123,16 @@ namespace Com.Evletro.Common.Efa.Http.Departure
                 departure.EFAOccupancy = occupancy;
             }
             departure.Notes.AddRange(_notes);
+            departure.NextStops.AddRange(_nextStops);
             return departure;
+        }
+
+        private void RemoveValuesBelow(string prefix)
+        {
+            foreach (string key in new List<string>(_values.Keys))
+            {
+                if (key.StartsWith(prefix)) _values.Remove(key);
+            }
         }
 
         private string Value(string key)

@@ -6,7 +6,7 @@
 // page renderers send them. A tap goes to the element and up its parents to the first that takes
 // it, through the control's own path: a button's click, a tap gesture, a list row's tap, a toolbar
 // item's command, a switch's toggle, a picker's choice dialog. A map lists the icons it draws
-// (MapIcons).
+// (MapIcons), a web view the links of the page it loads (WebPages).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -206,8 +206,8 @@ namespace Evletro.Stubs.Host
                 return false;
             int before = items.Count;
             if (element is Com.Evletro.Common.Maps.Skia.EvletroSkiaMapView map)
-                foreach (var (text, tap) in MapIcons.On(map))
-                    Add(text, tap);
+                foreach (var icon in MapIcons.On(map))
+                    Add(icon.text, icon.tap);
             switch (element)
             {
                 case Label label:
@@ -275,6 +275,8 @@ namespace Evletro.Stubs.Host
                     break;
                 case WebView web:
                     Add("[web page: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? html.BaseUrl ?? "html" : "-") + "]", () => TapAt(web));
+                    foreach (var link in WebPages.Links(web))
+                        Add(link.text, link.tap);
                     break;
                 case Image image:
                     if (Tappable(image) != null)

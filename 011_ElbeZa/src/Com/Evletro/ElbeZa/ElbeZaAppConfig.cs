@@ -40,6 +40,7 @@ namespace Com.Evletro.ElbeZa
             BookingOnDemandConfig.BookingOnDemand_SaveBookedTrip_Url = server + "/bod/save";
             ModeSharingBookingConfig = new ModeSharingBookingConfig
             {
+                OperatorID = "elbrad",
                 BookingBaseUrl = server + "/sharing/",
                 LoginConfig = new BookingLoginConfig
                 {
@@ -73,6 +74,7 @@ namespace Com.Evletro.ElbeZa
                 ModeSharer_DefaultSelected[providers] = new List<string> { ModeSharingManager.DefaultValue.ALL.ToString() };
                 ModeSharingManager.Instance.KeyList.Add(providers);
             }
+            InteractiveMap_ShowQRScanButton = true;
             Map_FilterList = new List<MapFilterGroup>
             {
                 new MapFilterGroup("MapFilter_Parking", new List<IMapFilter> { new MapFilterSwitch("ShowParking") }),

@@ -255,6 +255,9 @@ namespace Evletro.Stubs.Servers
             var latest = ParseTime(band?["latestArrivalTime"]);
             if (earliest != null && dep.Value.AddMinutes(shift) < earliest)
                 shift = (int)(earliest.Value - dep.Value).TotalMinutes;
+            // No vehicle comes earlier than it could be on its way.
+            if (dep.Value.AddMinutes(shift) < DateTime.Now)
+                shift = (int)Math.Ceiling((DateTime.Now - dep.Value).TotalMinutes);
             if (latest != null && arr.Value.AddMinutes(shift) > latest)
                 shift = (int)(latest.Value - arr.Value).TotalMinutes;
             if ((earliest != null && dep.Value.AddMinutes(shift) < earliest) || dep.Value.AddMinutes(shift) < DateTime.Now)

@@ -556,7 +556,7 @@ namespace Evletro.Stubs.Servers
         {
             int free = FreePlaces(p);
             w.O("pi").L("de", p.Name).L("ty", "GIS_POINT").L("id", p.Id).L("omc", N.Place.Omc).L("locality", N.Place.Name).L("c", Network.Coord(p.Lon, p.Lat))
-                .O("attrs").O("attr").L("n", "ParkObject").L("v", p.Kind).C()
+                .O("attrs").O("attr").L("n", p.Kind == "BR" ? "BR" : "ParkObject").L("v", p.Kind == "BR" ? "1" : p.Kind).C()
                 .O("attr").L("n", "NumberOfParkingPlaces").L("v", p.Places).C()
                 .O("attr").L("n", "CAR").L("v", p.Places).C()
                 .O("attr").L("n", "FREE_CAR").L("v", free).C()

@@ -5,7 +5,8 @@
 // Pages that come on screen get Appearing and pages that leave it Disappearing, as the platform's
 // page renderers send them. A tap goes to the element and up its parents to the first that takes
 // it, through the control's own path: a button's click, a tap gesture, a list row's tap, a toolbar
-// item's command, a switch's toggle, a picker's choice dialog.
+// item's command, a switch's toggle, a picker's choice dialog; a web view shows its page's text and
+// links (Browser).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +35,7 @@ namespace Evletro.Stubs.Host
         }
 
         readonly Dialogs dialogs;
+        readonly Browser browser = new Browser();
         readonly List<Item> items = new List<Item>();
         List<Page> attached = new List<Page>();
 
@@ -270,7 +272,11 @@ namespace Evletro.Stubs.Host
                     WalkList(list);
                     break;
                 case WebView web:
-                    Add("[web page: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? html.BaseUrl ?? "html" : "-") + "]", () => TapAt(web));
+                    var loaded = browser.Show(web);
+                    Add("[web page: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? html.BaseUrl ?? "html" : "-") + "]"
+                        + (loaded.Text.Length > 0 ? " " + loaded.Text : ""), () => TapAt(web));
+                    foreach (var link in loaded.Links)
+                        Add("[link: " + link.Text + "]", () => browser.Follow(web, link.Url));
                     break;
                 case Image image:
                     if (Tappable(image) != null)

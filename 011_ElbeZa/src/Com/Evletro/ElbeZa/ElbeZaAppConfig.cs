@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Com.Evletro.Common.Booking;
 using Com.Evletro.Common.Maps;
 using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Maps.Skia;
@@ -33,6 +34,20 @@ namespace Com.Evletro.ElbeZa
                 new EvletroMapConfig("base", Map_Name, new Point(13.74, 51.07), 13, 16, 14, 16, server + "/maps/settings.json", new EvletroSkiaMapTileBackend(), null)
             };
 
+            BookingOnDemandConfig.Booking_EnablePersonalisation = true;
+            BookingOnDemandConfig.Booking_Profile_BaseUrl = server + "/profile/";
+            BookingOnDemandConfig.LoginConfig = new BookingLoginConfig
+            {
+                LoginBaseUrl = server + "/login/authorize?",
+                LoginRequestTokenBaseUrl = server + "/login/token",
+                LoginUserInfoBaseUrl = server + "/login/userinfo",
+                LoginSuccessfullBaseUrl = server + "/login/success",
+                LoginRegisterUrl = server + "/login/register",
+                LoginRedirectCallback = server + "/login/success",
+                LoginClientID = "elbeza",
+                LoginResponseType = "code"
+            };
+
             Ticketing_Backends = new[] { "EvletroTicketing" };
             EvletroTicketingConfig = new EvletroTicketingConfiguration
             {
@@ -49,6 +64,7 @@ namespace Com.Evletro.ElbeZa
                 new InteractiveMapSidebarEntry(),
                 new DisruptionsSidebarEntry(),
                 new EvletroTicketingSidebarEntry(),
+                new BookingOnDemandSidebarEntry(),
                 new LinesSidebarEntry(),
                 new NetworkplansSidebarEntry(),
                 new SettingsSidebarEntry(),

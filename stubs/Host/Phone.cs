@@ -110,6 +110,9 @@ namespace Evletro.Stubs.Host
                 case "tap" when numbered:
                     Tap(number);
                     break;
+                case "tap" when parts.Length > 1:
+                    Tap(Screen.Find(line.Trim().Substring(4).Trim()));
+                    break;
                 case "type" when numbered:
                     Type(number, parts.Length > 2 ? parts[2] : "");
                     break;
@@ -123,7 +126,7 @@ namespace Evletro.Stubs.Host
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("commands: tap N | type N text | back | menu | quit");
+                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | quit");
                     break;
             }
             return true;

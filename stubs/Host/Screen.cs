@@ -43,6 +43,9 @@ namespace Evletro.Stubs.Host
         /// <summary>The page in front (under any dialog).</summary>
         public Page Page { get; private set; }
 
+        /// <summary>The number of the first element whose text holds the given words, or 0.</summary>
+        public int Find(string words) => items.FindIndex(i => i.Text != null && i.Text.Contains(words)) + 1;
+
         public Item At(int number)
         {
             if (number >= 1 && number <= items.Count)

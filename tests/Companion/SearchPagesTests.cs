@@ -24,7 +24,7 @@ namespace Tests.Companion
         [Fact]
         public void ChosenOriginAndDestinationOpenTheirTrips()
         {
-            string screen = RunHost("menu", "tap 13", "tap 3", "type 1 Südpark", "", "", "tap 4",
+            string screen = RunHost("menu", "tap Sidebar_Trips", "tap 3", "type 1 Südpark", "", "", "tap 4",
                 "tap 6", "type 1 Flughafen", "", "", "tap 4", "", "", "quit");
 
             string results = screen.Substring(screen.LastIndexOf("[TripResultPage]"));
@@ -36,7 +36,7 @@ namespace Tests.Companion
         [Fact]
         public void DisruptionPageListsTheNoticesWhenFirstShown()
         {
-            string screen = RunHost("menu", "tap 19", "", "", "quit");
+            string screen = RunHost("menu", "tap Sidebar_Disruption", "", "", "quit");
 
             string page = screen.Substring(screen.LastIndexOf("[DisruptionPage]"));
             Assert.Contains("| RB 30", page);

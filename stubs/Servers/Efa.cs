@@ -26,6 +26,7 @@ namespace Evletro.Stubs.Servers
         {
             var name = r.Segments.FirstOrDefault(s => s.StartsWith("XML_", StringComparison.Ordinal) || s == "VELOC" || s == "RJSON_TRANSFORM_REQUEST");
             var q = r.Query;
+            Network.OutputMap = q["coordOutputFormat"];
             switch (name)
             {
                 case "XML_STOPFINDER_REQUEST": return Reply.Xml(StopFinder(q));
@@ -255,7 +256,15 @@ namespace Evletro.Stubs.Servers
                 if (arrival)
                     x.L("from", run.Origin);
                 NotesBlock(x, NotesOf(run.Line, at));
-                x.C();
+                x.O("pss");
+                for (int k = arrival ? 0 : i; k <= (arrival ? i : run.Stops.Length - 1); k++)
+                {
+                    var s = run.Stops[k];
+                    x.O("p").L("n", s.Name).L("ty", "stop").O("r").L("id", s.Id).L("stateless", s.Id).L("pl", N.Platform(run.Line, run.Dir)).L("c", Network.Coord(s.Lon, s.Lat)).C();
+                    Times(x, "st", run.Times[k], delay);
+                    x.C();
+                }
+                x.C().C();
             }
             return x.C().ToString();
         }
@@ -444,6 +453,8 @@ namespace Evletro.Stubs.Servers
                 return null;
             double.TryParse(coord[0]?.ToString(), NumberStyles.Float, Network.Inv, out var lon);
             double.TryParse(coord[1]?.ToString(), NumberStyles.Float, Network.Inv, out var lat);
+            // Beyond degrees the app's coordinates are in its map system (MRCV).
+            (lon, lat) = Network.ToWgs84(Math.Abs(lon) > 180 || Math.Abs(lat) > 90 ? "MRCV" : null, lon, lat);
             return new Location { Name = p["name"]?.ToString(), Type = "coord", Lon = lon, Lat = lat };
         }
 
@@ -518,7 +529,7 @@ namespace Evletro.Stubs.Servers
                 SharingItems(q, refId, Inside, items);
             int max = q.Int("max", q.Int("maxObjectNum", 100));
             var ordered = hasCentre ? items.OrderBy(i => Network.Distance(cx, cy, i.lon, i.lat)).ToList() : items;
-            x.O("ci").O("request").O("c").L("mapName", "WGS84[DD.ddddd]").C().C().O("pis");
+            x.O("ci").O("request").O("c").L("mapName", Network.OutputMapName).C().C().O("pis");
             foreach (var item in ordered.Take(max))
                 item.write(x);
             return x.C().C().ToString();

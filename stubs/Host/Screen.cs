@@ -217,7 +217,7 @@ namespace Evletro.Stubs.Host
                 case Label label:
                     var text = label.FormattedText?.ToString() ?? label.Text;
                     if (!string.IsNullOrWhiteSpace(text))
-                        Add(text.Trim(), () => TapAt(label));
+                        Add(text.Trim() + (Tappable(label) is VisualElement taker ? Disabled(taker) : ""), () => TapAt(label));
                     break;
                 case Entry entry:
                     Add("[entry: " + Shows(entry.Text, entry.Placeholder) + "]", () => Focus(entry), typed =>

@@ -196,7 +196,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing
 
         private static bool ChargesBalance(AbstractEvletroTicketingProduct product, string balanceType)
         {
-            return product.CreditProductInfo != null && (balanceType == product.CreditProductInfo.ChargeSKU || balanceType == product.SKU);
+            return product.CreditProductInfo?.ChargeSKU != null && (balanceType == product.CreditProductInfo.ChargeSKU || balanceType == product.SKU);
         }
 
         /// <summary>

@@ -210,8 +210,8 @@ namespace Evletro.Stubs.Host
                 return false;
             int before = items.Count;
             if (element is Com.Evletro.Common.Maps.Skia.EvletroSkiaMapView map)
-                foreach (var (text, tap) in MapIcons.On(map))
-                    Add(text, tap);
+                foreach (var icon in MapIcons.On(map))
+                    Add(icon.text, icon.tap);
             switch (element)
             {
                 case Label label:

@@ -134,10 +134,10 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             }
 
             // END WALK AND REACHES DESTINATION
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.ARRIVE) && _tripEvent.Predecessor != null)
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.REACHED_DESTINATION) && _tripEvent.Predecessor != null)
             {
-                // ARRIVE after a WALK is checked before ARRIVE after a vehicle exit. With any
-                // other predecessor, ARRIVE ends as Unknown.
+                // The destination after a WALK is checked before the one after a vehicle exit.
+                // With any other predecessor, it ends as Unknown.
                 if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.WALK))
                 {
                     _tripEventType = TripEventType.EndWalkAndReachedDestination;
@@ -152,7 +152,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
 
             // EXIT VEHICLE AND REACHES DESTINATION
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.ARRIVE) && _tripEvent.Predecessor != null)
+            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.REACHED_DESTINATION) && _tripEvent.Predecessor != null)
             {
                 if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.EXIT_VEHICLE) || _tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.EXIT_DRIVING))
                 {

@@ -384,7 +384,8 @@ namespace Com.Evletro.Common.Droid.Util.Storage
         {
             try
             {
-                var path = Path.Combine(GetRootPath(), relativePath);
+                // Without a relative path the files lie in the root folder itself.
+                var path = Path.Combine(GetRootPath(), relativePath ?? "");
                 if (Directory.Exists(path))
                 {
                     // The extension is given without the dot, e.g. "log" gives the pattern

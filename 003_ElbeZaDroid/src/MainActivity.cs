@@ -113,6 +113,7 @@ namespace ElbeZa.Droid
             DependencyService.Register<IKeyboardHelper, DroidKeyboardHelper>();
             DependencyService.Register<ILEBeaconLocationProvider, AndroidLEBeaconLocationProvider>();
             DependencyService.Register<ILegacyHistory, AndroidLegacyHistoryHelper>();
+            DependencyService.Register<ILegacySettings, AndroidLegacySettings>();
             DependencyService.Register<ILocale, AndroidLocale>();
             DependencyService.Register<INavigationController, AndroidNavigationController>();
             DependencyService.Register<INetworkInformation, AndroidNetworkInformation>();

@@ -5,7 +5,8 @@
 // Pages that come on screen get Appearing and pages that leave it Disappearing, as the platform's
 // page renderers send them. A tap goes to the element and up its parents to the first that takes
 // it, through the control's own path: a button's click, a tap gesture, a list row's tap, a toolbar
-// item's command, a switch's toggle, a picker's choice dialog.
+// item's command, a switch's toggle, a picker's choice dialog. A map lists the icons it draws
+// (MapIcons); a web view shows its page's text and links (Browser).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +35,7 @@ namespace Evletro.Stubs.Host
         }
 
         readonly Dialogs dialogs;
+        readonly Browser browser = new Browser();
         readonly List<Item> items = new List<Item>();
         List<Page> attached = new List<Page>();
 
@@ -41,6 +43,9 @@ namespace Evletro.Stubs.Host
 
         /// <summary>The page in front (under any dialog).</summary>
         public Page Page { get; private set; }
+
+        /// <summary>The number of the first element whose text holds the given words, or 0.</summary>
+        public int Find(string words) => items.FindIndex(i => i.Text != null && i.Text.Contains(words)) + 1;
 
         public Item At(int number)
         {
@@ -137,10 +142,16 @@ namespace Evletro.Stubs.Host
 
         /// <summary>What creating the element's renderer does: it and all it holds are live on the
         /// platform (they measure, and a page's pending alerts go out).</summary>
-        static void Enable(Element element)
+        void Enable(Element element)
         {
             if (element is VisualElement visual)
                 visual.IsPlatformEnabled = true;
+            // A picker asked for the focus (Focus()) opens its choice dialog, as its renderer does.
+            if (element is Picker picker)
+            {
+                picker.FocusChangeRequested -= PickerFocusRequested;
+                picker.FocusChangeRequested += PickerFocusRequested;
+            }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                 if (!(child is Page))
                     Enable(child);
@@ -198,12 +209,15 @@ namespace Evletro.Stubs.Host
             if (element is VisualElement visual && !visual.IsVisible)
                 return false;
             int before = items.Count;
+            if (element is Com.Evletro.Common.Maps.Skia.EvletroSkiaMapView map)
+                foreach (var (text, tap) in MapIcons.On(map))
+                    Add(text, tap);
             switch (element)
             {
                 case Label label:
                     var text = label.FormattedText?.ToString() ?? label.Text;
                     if (!string.IsNullOrWhiteSpace(text))
-                        Add(text.Trim(), () => TapAt(label));
+                        Add(text.Trim() + (Tappable(label) is VisualElement taker ? Disabled(taker) : ""), () => TapAt(label));
                     break;
                 case Entry entry:
                     Add("[entry: " + Shows(entry.Text, entry.Placeholder) + "]", () => Focus(entry), typed =>
@@ -264,7 +278,11 @@ namespace Evletro.Stubs.Host
                     WalkList(list);
                     break;
                 case WebView web:
-                    Add("[web page: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? html.BaseUrl ?? "html" : "-") + "]", () => TapAt(web));
+                    var loaded = browser.Show(web);
+                    Add("[web page: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? html.BaseUrl ?? "html" : "-") + "]"
+                        + (loaded.Text.Length > 0 ? " " + loaded.Text : ""), () => TapAt(web));
+                    foreach (var link in loaded.Links)
+                        Add("[link: " + link.Text + "]", () => browser.Follow(web, link.Url));
                     break;
                 case Image image:
                     if (Tappable(image) != null)
@@ -428,9 +446,7 @@ namespace Evletro.Stubs.Host
                     radio.IsChecked = true;
                     break;
                 case Picker picker:
-                    Focus(picker);
-                    dialogs.Open(new Dialogs.Dialog(picker.Title ?? "", null,
-                        picker.Items.Select((name, i) => (name, (Action)(() => picker.SelectedIndex = i))).ToList(), () => Unfocus(picker)));
+                    OpenChoices(picker);
                     break;
                 case DatePicker _:
                 case TimePicker _:
@@ -443,6 +459,22 @@ namespace Evletro.Stubs.Host
                         tap.SendTapped((View)target);
                     break;
             }
+        }
+
+        void PickerFocusRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            if (e.Focus)
+            {
+                OpenChoices((Picker)sender);
+                e.Result = true;
+            }
+        }
+
+        void OpenChoices(Picker picker)
+        {
+            Focus(picker);
+            dialogs.Open(new Dialogs.Dialog(picker.Title ?? "", null,
+                picker.Items.Select((name, i) => (name, (Action)(() => picker.SelectedIndex = i))).ToList(), () => Unfocus(picker)));
         }
 
         static void Focus(VisualElement element) => ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);

@@ -104,7 +104,8 @@ namespace Com.Evletro.ElbeZa
             EvletroTicketingConfig = new EvletroTicketingConfiguration
             {
                 EvletroTicketing_BaseUrl = server + "/ticketing",
-                EvletroTicketing_VU_System = "elbeza"
+                EvletroTicketing_VU_System = "elbeza",
+                EvletroTicketing_AGBUrl = server + "/ticketing/agb"
             };
             Ticketing_Customizer = new TELVILIATicketingCustomizer();
             Lines_Section_Enabled = true;

@@ -72,13 +72,13 @@ namespace Com.Evletro.Common.Util.Basic
         }
 
         /// <summary>
-        /// Smallest rectangle holding all points; an empty list gives Rectangle.Null.
+        /// Smallest rectangle holding all points; no or an empty list gives Rectangle.Null.
         /// </summary>
         public static Rectangle GetBoundingBox(IEnumerable<Point> points)
         {
             bool first = true;
             double left = 0, top = 0, right = 0, bottom = 0;
-            foreach (Point p in points)
+            foreach (Point p in points ?? new Point[0])
             {
                 if (first)
                 {

@@ -1,7 +1,8 @@
 // Stand-in for the phone's web engine behind Forms' web views: it loads a web view's address over
-// HTTP, keeps the page's text and links (no layout, no script, no cookies), and a followed link
-// loads the same way. Each load is announced through the web view's Navigating (which may cancel
-// it) and, once loaded, its Navigated, as Forms' web view renderer and client send them.
+// HTTP (or takes the HTML it was given), keeps the page's text and links (no layout, no script, no
+// cookies), and a followed link loads over HTTP. Each load is announced through the web view's
+// Navigating (which may cancel it) and, once loaded, its Navigated, as Forms' web view renderer and
+// client send them.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -18,6 +19,7 @@ namespace Evletro.Stubs.Host
         public sealed class Loaded
         {
             public string Url;
+            public string Html;
             public string Text = "";
             public readonly List<(string Text, string Url)> Links = new List<(string, string)>();
         }
@@ -31,6 +33,11 @@ namespace Evletro.Stubs.Host
             var page = pages.GetValue(web, _ => new Loaded());
             if (web.Source is UrlWebViewSource source && source.Url != null && source.Url != page.Url)
                 Load(web, page, source.Url);
+            else if (web.Source is HtmlWebViewSource given && given.Html != page.Html)
+            {
+                page.Html = given.Html;
+                Read(page, given.Html ?? "", Uri.TryCreate(given.BaseUrl, UriKind.Absolute, out var baseUri) ? baseUri : null);
+            }
             return page;
         }
 
@@ -52,10 +59,7 @@ namespace Evletro.Stubs.Host
             {
                 if (Uri.TryCreate(url, UriKind.Absolute, out var uri) && (uri.Scheme == "http" || uri.Scheme == "https"))
                 {
-                    var html = Http.GetStringAsync(uri).GetAwaiter().GetResult();
-                    foreach (Match link in Regex.Matches(html, "<a\\s[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", RegexOptions.IgnoreCase | RegexOptions.Singleline))
-                        page.Links.Add((Plain(link.Groups[2].Value), new Uri(uri, WebUtility.HtmlDecode(link.Groups[1].Value)).ToString()));
-                    page.Text = Plain(Regex.Replace(html, "<a\\s.*?</a>", " ", RegexOptions.IgnoreCase | RegexOptions.Singleline));
+                    Read(page, Http.GetStringAsync(uri).GetAwaiter().GetResult(), uri);
                 }
             }
             catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is UriFormatException)
@@ -64,6 +68,17 @@ namespace Evletro.Stubs.Host
             }
             ((IElementController)web).SetValueFromRenderer(WebView.SourceProperty, source);
             ((IWebViewController)web).SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, source, url, result));
+        }
+
+        static void Read(Loaded page, string html, Uri baseUri)
+        {
+            page.Links.Clear();
+            foreach (Match link in Regex.Matches(html, "<a\\s[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", RegexOptions.IgnoreCase | RegexOptions.Singleline))
+            {
+                var href = WebUtility.HtmlDecode(link.Groups[1].Value);
+                page.Links.Add((Plain(link.Groups[2].Value), baseUri != null ? new Uri(baseUri, href).ToString() : href));
+            }
+            page.Text = Plain(Regex.Replace(html, "<a\\s.*?</a>", " ", RegexOptions.IgnoreCase | RegexOptions.Singleline));
         }
 
         static string Plain(string html) =>

@@ -68,6 +68,21 @@ namespace Evletro.Stubs.Host
             }
         }
 
+        int requestsSeen, toastsSeen;
+
+        /// <summary>What the app showed or handed on since the last look, one line each: its toasts, and
+        /// the activities it asked for that no class of the app is (another app's viewer, browser, mail).</summary>
+        public System.Collections.Generic.IEnumerable<string> News()
+        {
+            var toasts = Android.Widget.Toast.Shown;
+            for (; toastsSeen < toasts.Count; toastsSeen++)
+                yield return "[toast: " + toasts[toastsSeen] + "]";
+            var requests = Instrumentation.Requests;
+            for (; requestsSeen < requests.Count; requestsSeen++)
+                if (requests[requestsSeen].Intent is Intent asked && asked.ComponentType == null)
+                    yield return "[opens in another app: " + string.Join(" ", new[] { asked.Action, asked.Data?.ToString(), asked.Type }.Where(t => t != null)) + "]";
+        }
+
         public void Tap(int number) => Screen.At(number).Tap();
         public void Type(int number, string text) => Screen.At(number).Type(text);
 

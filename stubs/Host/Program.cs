@@ -58,6 +58,8 @@ namespace Evletro.Stubs.Host
             while (true)
             {
                 phone.Pump(Console.IsInputRedirected ? 500 : 100);
+                foreach (var news in phone.News())
+                    Console.WriteLine(news);
                 if (phone.Activity == null)
                 {
                     Console.WriteLine("(the app has closed)");

@@ -34,6 +34,8 @@ namespace Evletro.Stubs.Host
             }
         }
 
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Page, Xamarin.Forms.Platform.Android.IVisualElementRenderer> renderers
+            = new System.Runtime.CompilerServices.ConditionalWeakTable<Page, Xamarin.Forms.Platform.Android.IVisualElementRenderer>();
         readonly Dialogs dialogs;
         readonly Browser browser = new Browser();
         readonly List<Item> items = new List<Item>();
@@ -75,6 +77,7 @@ namespace Evletro.Stubs.Host
                 if (come is FlyoutPage flyout)
                     ((IFlyoutPageController)flyout).BackButtonPressed += CloseDrawer;
                 Enable(come);
+                CreateRenderer(come);
                 come.SendAppearing();
             }
             attached = now;
@@ -138,6 +141,14 @@ namespace Evletro.Stubs.Host
                 flyout.IsPresented = false;
                 e.Handled = true;
             }
+        }
+
+        /// <summary>A page that comes on screen gets the renderer the app exports for it, as the platform
+        /// builds one for each page it shows; pages without one show through the Forms tree alone.</summary>
+        static void CreateRenderer(Page page)
+        {
+            if (!renderers.TryGetValue(page, out _) && Xamarin.Forms.Internals.Registrar.Registered.GetHandlerTypeForObject(page) != null)
+                renderers.Add(page, Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Xamarin.Forms.Forms.Context));
         }
 
         /// <summary>What creating the element's renderer does: it and all it holds are live on the

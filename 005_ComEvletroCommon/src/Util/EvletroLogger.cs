@@ -254,7 +254,7 @@ namespace Com.Evletro.Common.Util
 					var timestapm = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
 					string logString = timestapm + " " + line;
 	
-					var file = DependencyService.Get<IFile>(DependencyFetchTarget.GlobalInstance);
+					var file = DependencyService.Get<IFile>(DependencyFetchTarget.NewInstance);
 					// The log lives in external storage; DeleteLog and GetLog must use the same
 					// storage type to find it.
 					file.FileStorageType = FileStorageType.External;
@@ -278,7 +278,7 @@ namespace Com.Evletro.Common.Util
 		
 		public static void DeleteLog()
 		{
-			var file = DependencyService.Get<IFile>(DependencyFetchTarget.GlobalInstance);
+			var file = DependencyService.Get<IFile>(DependencyFetchTarget.NewInstance);
 			file.FileStorageType = FileStorageType.External;
 			
 			if (file.FileExists(logFileFolder, logFileName))
@@ -292,7 +292,7 @@ namespace Com.Evletro.Common.Util
 		/// </summary>
 		public static string GetLog()
 		{
-			var file = DependencyService.Get<IFile>(DependencyFetchTarget.GlobalInstance);
+			var file = DependencyService.Get<IFile>(DependencyFetchTarget.NewInstance);
 			file.FileStorageType = FileStorageType.External;
 			
 			if (file.FileExists(logFileFolder, logFileName))

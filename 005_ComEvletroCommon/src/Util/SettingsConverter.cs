@@ -90,7 +90,9 @@ namespace Com.Evletro.Common.Util
         {
             try
             {
-                var fileService = DependencyService.Get<IFile>();
+                // An own instance: the storage types set here must not stay on the shared one,
+                // where the app keeps its files.
+                var fileService = DependencyService.Get<IFile>(DependencyFetchTarget.NewInstance);
                 if(Device.RuntimePlatform == Device.Android)
                 {
                     // Android tiles can be in either external location, so both storage types are

@@ -481,11 +481,12 @@ namespace Evletro.Stubs.Host
             }
         }
 
+        /// <summary>The picker's choice dialog; as it closes, chosen or cancelled, the picker loses the focus.</summary>
         void OpenChoices(Picker picker)
         {
             Focus(picker);
             dialogs.Open(new Dialogs.Dialog(picker.Title ?? "", null,
-                picker.Items.Select((name, i) => (name, (Action)(() => picker.SelectedIndex = i))).ToList(), () => Unfocus(picker)));
+                picker.Items.Select((name, i) => (name, (Action)(() => { picker.SelectedIndex = i; Unfocus(picker); }))).ToList(), () => Unfocus(picker)));
         }
 
         static void Focus(VisualElement element) => ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);

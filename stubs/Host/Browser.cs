@@ -1,8 +1,8 @@
 // Stand-in for the phone's web engine behind Forms' web views: it loads a web view's address over
-// HTTP (or takes the HTML it was given), keeps the page's text and links (no layout, no script, no
-// cookies), and a followed link loads over HTTP. Each load is announced through the web view's
-// Navigating (which may cancel it) and, once loaded, its Navigated, as Forms' web view renderer and
-// client send them.
+// HTTP or from a file (file:///android_asset/ from the app's assets), or takes the HTML it was
+// given, keeps the page's text and links (no layout, no script, no cookies), and a followed link
+// loads the same way. Each load is announced through the web view's Navigating (which may cancel
+// it) and, once loaded, its Navigated, as Forms' web view renderer and client send them.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -24,6 +24,7 @@ namespace Evletro.Stubs.Host
             public readonly List<(string Text, string Url)> Links = new List<(string, string)>();
         }
 
+        const string Asset = "/android_asset/";
         static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         readonly ConditionalWeakTable<WebView, Loaded> pages = new ConditionalWeakTable<WebView, Loaded>();
 
@@ -61,8 +62,11 @@ namespace Evletro.Stubs.Host
                 {
                     Read(page, Http.GetStringAsync(uri).GetAwaiter().GetResult(), uri);
                 }
+                else if (uri != null && uri.IsFile)
+                    Read(page, uri.AbsolutePath.StartsWith(Asset) ? new System.IO.StreamReader(Android.App.Application.Context.Assets.Open(uri.AbsolutePath.Substring(Asset.Length))).ReadToEnd()
+                        : System.IO.File.ReadAllText(uri.LocalPath), uri);
             }
-            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is UriFormatException)
+            catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is UriFormatException || e is System.IO.IOException || e is Java.IO.FileNotFoundException)
             {
                 result = WebNavigationResult.Failure;
             }

@@ -6,7 +6,7 @@
 // page renderers send them. A tap goes to the element and up its parents to the first that takes
 // it, through the control's own path: a button's click, a tap gesture, a list row's tap, a toolbar
 // item's command, a switch's toggle, a picker's choice dialog. A map lists the icons it draws
-// (MapIcons), a web view the links of the page it loads (WebPages).
+// (MapIcons); a web view shows its page's text and links (Browser).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,7 +34,10 @@ namespace Evletro.Stubs.Host
             }
         }
 
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Page, Xamarin.Forms.Platform.Android.IVisualElementRenderer> renderers
+            = new System.Runtime.CompilerServices.ConditionalWeakTable<Page, Xamarin.Forms.Platform.Android.IVisualElementRenderer>();
         readonly Dialogs dialogs;
+        readonly Browser browser = new Browser();
         readonly List<Item> items = new List<Item>();
         List<Page> attached = new List<Page>();
 
@@ -42,6 +45,9 @@ namespace Evletro.Stubs.Host
 
         /// <summary>The page in front (under any dialog).</summary>
         public Page Page { get; private set; }
+
+        /// <summary>The number of the first element whose text holds the given words, or 0.</summary>
+        public int Find(string words) => items.FindIndex(i => i.Text != null && i.Text.Contains(words)) + 1;
 
         public Item At(int number)
         {
@@ -71,6 +77,7 @@ namespace Evletro.Stubs.Host
                 if (come is FlyoutPage flyout)
                     ((IFlyoutPageController)flyout).BackButtonPressed += CloseDrawer;
                 Enable(come);
+                CreateRenderer(come);
                 come.SendAppearing();
             }
             attached = now;
@@ -134,6 +141,14 @@ namespace Evletro.Stubs.Host
                 flyout.IsPresented = false;
                 e.Handled = true;
             }
+        }
+
+        /// <summary>A page that comes on screen gets the renderer the app exports for it, as the platform
+        /// builds one for each page it shows; pages without one show through the Forms tree alone.</summary>
+        static void CreateRenderer(Page page)
+        {
+            if (!renderers.TryGetValue(page, out _) && Xamarin.Forms.Internals.Registrar.Registered.GetHandlerTypeForObject(page) != null)
+                renderers.Add(page, Xamarin.Forms.Platform.Android.Platform.CreateRendererWithContext(page, Xamarin.Forms.Forms.Context));
         }
 
         /// <summary>What creating the element's renderer does: it and all it holds are live on the
@@ -213,7 +228,7 @@ namespace Evletro.Stubs.Host
                 case Label label:
                     var text = label.FormattedText?.ToString() ?? label.Text;
                     if (!string.IsNullOrWhiteSpace(text))
-                        Add(text.Trim(), () => TapAt(label));
+                        Add(text.Trim() + (Tappable(label) is VisualElement taker ? Disabled(taker) : ""), () => TapAt(label));
                     break;
                 case Entry entry:
                     Add("[entry: " + Shows(entry.Text, entry.Placeholder) + "]", () => Focus(entry), typed =>
@@ -274,9 +289,11 @@ namespace Evletro.Stubs.Host
                     WalkList(list);
                     break;
                 case WebView web:
-                    Add("[web page: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? html.BaseUrl ?? "html" : "-") + "]", () => TapAt(web));
-                    foreach (var link in WebPages.Links(web))
-                        Add(link.text, link.tap);
+                    var loaded = browser.Show(web);
+                    Add("[web page: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource html ? html.BaseUrl ?? "html" : "-") + "]"
+                        + (loaded.Text.Length > 0 ? " " + loaded.Text : ""), () => TapAt(web));
+                    foreach (var link in loaded.Links)
+                        Add("[link: " + link.Text + "]", () => browser.Follow(web, link.Url));
                     break;
                 case Image image:
                     if (Tappable(image) != null)
@@ -464,11 +481,12 @@ namespace Evletro.Stubs.Host
             }
         }
 
+        /// <summary>The picker's choice dialog; as it closes, chosen or cancelled, the picker loses the focus.</summary>
         void OpenChoices(Picker picker)
         {
             Focus(picker);
             dialogs.Open(new Dialogs.Dialog(picker.Title ?? "", null,
-                picker.Items.Select((name, i) => (name, (Action)(() => picker.SelectedIndex = i))).ToList(), () => Unfocus(picker)));
+                picker.Items.Select((name, i) => (name, (Action)(() => { picker.SelectedIndex = i; Unfocus(picker); }))).ToList(), () => Unfocus(picker)));
         }
 
         static void Focus(VisualElement element) => ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);

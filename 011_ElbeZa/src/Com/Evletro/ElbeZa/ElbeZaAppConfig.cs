@@ -86,11 +86,26 @@ namespace Com.Evletro.ElbeZa
                 new MapFilterGroup("MapFilter_PublicTransport", new List<IMapFilter> { new VelocMapFilter() }),
             };
 
+            BookingOnDemandConfig.Booking_EnablePersonalisation = true;
+            BookingOnDemandConfig.Booking_Profile_BaseUrl = server + "/profile/";
+            BookingOnDemandConfig.LoginConfig = new BookingLoginConfig
+            {
+                LoginBaseUrl = server + "/login/authorize?",
+                LoginRequestTokenBaseUrl = server + "/login/token",
+                LoginUserInfoBaseUrl = server + "/login/userinfo",
+                LoginSuccessfullBaseUrl = server + "/login/success",
+                LoginRegisterUrl = server + "/login/register",
+                LoginRedirectCallback = server + "/login/success",
+                LoginClientID = "elbeza",
+                LoginResponseType = "code"
+            };
+
             Ticketing_Backends = new[] { "EvletroTicketing" };
             EvletroTicketingConfig = new EvletroTicketingConfiguration
             {
                 EvletroTicketing_BaseUrl = server + "/ticketing",
-                EvletroTicketing_VU_System = "elbeza"
+                EvletroTicketing_VU_System = "elbeza",
+                EvletroTicketing_AGBUrl = server + "/ticketing/agb"
             };
             Ticketing_Customizer = new TELVILIATicketingCustomizer();
             Lines_Section_Enabled = true;

@@ -45,7 +45,8 @@ namespace Android.Locations
 			=> (provider == GpsProvider || provider == NetworkProvider)
 			   && Android.Provider.Settings.Secure.GetInt(null, Android.Provider.Settings.Secure.LocationMode, 0) != (int)Android.Provider.SecurityLocationMode.Off;
 
-		/// <summary>Registers the listener; the provider's last fix, if any, is delivered at once.</summary>
+		/// <summary>Registers the listener; where the provider has a position, the listener gets a fix
+		/// of it at once, taken now (a test provider's device stays where it was last put).</summary>
 		public virtual void RequestLocationUpdates(string provider, long minTime, float minDistance, ILocationListener listener, Looper looper)
 		{
 			Location fix;
@@ -55,7 +56,10 @@ namespace Android.Locations
 				last.TryGetValue(provider, out fix);
 			}
 			if (fix != null)
-				(looper ?? Looper.MainLooper).Post(() => listener.OnLocationChanged(fix));
+			{
+				var now = new Location(fix.Provider) { Latitude = fix.Latitude, Longitude = fix.Longitude, Accuracy = fix.Accuracy, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+				(looper ?? Looper.MainLooper).Post(() => listener.OnLocationChanged(now));
+			}
 		}
 
 		public virtual void RemoveUpdates(ILocationListener listener) { lock (listeners) listeners.RemoveAll(l => l.listener == listener); }

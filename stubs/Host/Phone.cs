@@ -4,6 +4,7 @@
 // user's touches and keys on: a tap on a numbered element of the screen, typed text, the back key, the
 // side menu, and quitting (the activity finishes: pause, stop, destroy).
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Android.App;
@@ -112,6 +113,32 @@ namespace Evletro.Stubs.Host
             Pump();
         }
 
+        /// <summary>The device's location, as a developer sets it: "LAT LON" is a fix from the GPS and
+        /// network test providers; "off" and "on" switch the location mode in the system settings,
+        /// which then sends PROVIDERS_CHANGED.</summary>
+        public void Location(string args)
+        {
+            var words = args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var manager = (Android.Locations.LocationManager)ContextImpl.Instance.GetSystemService(Context.LocationService);
+            if (words.Length == 1 && (words[0] == "off" || words[0] == "on"))
+            {
+                Android.Provider.Settings.Secure.PutInt(null, Android.Provider.Settings.Secure.LocationMode,
+                    (int)(words[0] == "on" ? Android.Provider.SecurityLocationMode.HighAccuracy : Android.Provider.SecurityLocationMode.Off));
+                ContextImpl.Instance.SendBroadcast(new Intent(Android.Locations.LocationManager.ProvidersChangedAction));
+            }
+            else if (words.Length == 2 && double.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
+                && double.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon))
+            {
+                foreach (var provider in new[] { Android.Locations.LocationManager.GpsProvider, Android.Locations.LocationManager.NetworkProvider })
+                    manager.SetTestProviderLocation(provider, new Android.Locations.Location(provider)
+                    {
+                        Latitude = lat, Longitude = lon, Accuracy = 10, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                    });
+            }
+            else
+                Console.WriteLine("(location LAT LON | location off | location on)");
+        }
+
         /// <summary>One typed command; false for quit.</summary>
         public bool Execute(string line)
         {
@@ -134,6 +161,9 @@ namespace Evletro.Stubs.Host
                 case "back":
                     Back();
                     break;
+                case "location":
+                    Location(parts.Length > 1 ? line.Trim().Substring(8) : "");
+                    break;
                 case "menu":
                     if (!Menu())
                         Console.WriteLine("(this page has no side menu)");
@@ -141,7 +171,7 @@ namespace Evletro.Stubs.Host
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | quit");
+                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | quit");
                     break;
             }
             return true;

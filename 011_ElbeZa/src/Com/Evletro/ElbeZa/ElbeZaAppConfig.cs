@@ -109,11 +109,15 @@ namespace Com.Evletro.ElbeZa
             };
             Ticketing_Customizer = new TELVILIATicketingCustomizer();
             Lines_Section_Enabled = true;
+            // Guidance along a trip, started from its details and kept running in a service.
+            TripDetails_ShowNavigationButton = true;
+            EnableNavigationAsAService = true;
 
             SidebarMenu_Entries = new SidebarMenuEntry[]
             {
                 new DeparturesSidebarEntry(),
                 new TripsSidebarEntry(),
+                new NavigationSidebarEntry(),
                 new InteractiveMapSidebarEntry(),
                 new ParkingSidebarEntry(),
                 new ModeSharingOverviewSidebarEntry(),

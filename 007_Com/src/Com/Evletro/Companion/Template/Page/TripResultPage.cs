@@ -230,13 +230,13 @@ namespace Com.Evletro.Companion.Template.Page
             base.OnNavigatedTo(mode, previousPageType);
             TripPageController.Resume();
 
-            // Backward navigation always recalculates, without the change checks used for normal
-            // navigation.
-            if (mode == NavigationMode.Back)
+            // A new page always calculates; coming back recalculates only after the changes
+            // checked below.
+            if (mode == NavigationMode.New)
             {
                 TryToCalculateTrip();
             }
-            else if (mode == NavigationMode.New)
+            else if (mode == NavigationMode.Back)
             {
                 if (AppConfig.Instance.UseUserTrackingAnalyticsEvents)
                 {
@@ -281,10 +281,9 @@ namespace Com.Evletro.Companion.Template.Page
                     _tripPageHeaderView.ReInit();
                 }
 
-                // A new page that shows no trips yet calculates them for the stops it was given.
                 if (forceOverview == false)
                 {
-                    if (HasOdvInformationChanged() || DidExcludedLineChange() || TripPageController.ActiveTripResults == null)
+                    if (HasOdvInformationChanged() || DidExcludedLineChange())
                     {
                         // The excluded line is copied from the global store only when a value
                         // exists. A cleared value leaves the controller's line unchanged.
@@ -337,7 +336,7 @@ namespace Com.Evletro.Companion.Template.Page
             base.OnNavigatedFrom(mode);
             TripPageController.Pause();
 
-            if (mode == NavigationMode.New)
+            if (mode == NavigationMode.Back)
             {
                 // Starting the automatic new trip is skipped once after Continue Journey has
                 // cleared the flag. The flag is reset here so only that one navigation is

@@ -329,6 +329,14 @@ namespace Com.Evletro.Companion.Droid
 
             CheckIntentForPushNotification(Intent);
             CheckIntentForNavigationContent(Intent);
+            CheckIntentForLink(Intent);
+        }
+
+        // A link the startup activity hands on ("data") opens its page.
+        private void CheckIntentForLink(Intent intent)
+        {
+            if (intent.Extras?.Get("data") is Android.Net.Uri link)
+                AppConfig.Instance.OpenUriHelper.OpenUri(new System.Uri(link.ToString()));
         }
 
         protected virtual void InitAdditionalPermissions()

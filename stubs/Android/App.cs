@@ -520,6 +520,7 @@ namespace Android.App
 		public IntentFilterAttribute(string[] actions) { Actions = actions; }
 		public string[] Actions { get; }
 		public string[] Categories { get; set; }
+		public string DataScheme { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]

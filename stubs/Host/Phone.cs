@@ -41,6 +41,19 @@ namespace Evletro.Stubs.Host
                 ?? throw new InvalidOperationException(AppAssembly + " has no activity with MainLauncher = true");
         }
 
+        /// <summary>A link opened in another app: the app's activity whose intent filter takes the
+        /// link's scheme gets it as a view intent.</summary>
+        public void Open(string link)
+        {
+            var uri = Android.Net.Uri.Parse(link);
+            var type = Assembly.Load(new AssemblyName(AppAssembly)).GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t)
+                && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(Intent.ActionView) && f.DataScheme == link.Split(':')[0]));
+            if (type == null)
+                Console.WriteLine("(no app opens " + link + ")");
+            else
+                Instrumentation.StartActivitySync(new Intent(ContextImpl.Instance, type).SetAction(Intent.ActionView).SetData(uri));
+        }
+
         /// <summary>A tap on the app's icon: the launcher activity is created, started and resumed.</summary>
         public Activity Launch()
         {
@@ -164,6 +177,9 @@ namespace Evletro.Stubs.Host
                 case "location":
                     Location(parts.Length > 1 ? line.Trim().Substring(8) : "");
                     break;
+                case "open" when parts.Length > 1:
+                    Open(parts[1]);
+                    break;
                 case "menu":
                     if (!Menu())
                         Console.WriteLine("(this page has no side menu)");
@@ -171,7 +187,7 @@ namespace Evletro.Stubs.Host
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | quit");
+                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | quit");
                     break;
             }
             return true;

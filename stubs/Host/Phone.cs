@@ -54,6 +54,19 @@ namespace Evletro.Stubs.Host
                 Instrumentation.StartActivitySync(new Intent(ContextImpl.Instance, type).SetAction(Intent.ActionView).SetData(uri));
         }
 
+        /// <summary>A cloud message reaching the device: the app's messaging service (the one whose
+        /// intent filter takes MESSAGING_EVENT) gets it with the data "reference" and "message".</summary>
+        public void Push(string reference, string message)
+        {
+            var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+                .Where(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t)
+                    && t.GetCustomAttributes<IntentFilterAttribute>(false).Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")))
+                .OrderByDescending(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t.BaseType) ? 1 : 0).FirstOrDefault();
+            var service = (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(type);
+            service.OnCreate();
+            service.OnMessageReceived(new Firebase.Messaging.RemoteMessage(new System.Collections.Generic.Dictionary<string, string> { ["reference"] = reference, ["message"] = message }));
+        }
+
         /// <summary>A tap on the app's icon: the launcher activity is created, started and resumed.</summary>
         public Activity Launch()
         {
@@ -180,6 +193,9 @@ namespace Evletro.Stubs.Host
                 case "open" when parts.Length > 1:
                     Open(parts[1]);
                     break;
+                case "push" when parts.Length > 1:
+                    Push(parts[1], parts.Length > 2 ? parts[2] : "");
+                    break;
                 case "menu":
                     if (!Menu())
                         Console.WriteLine("(this page has no side menu)");
@@ -187,7 +203,7 @@ namespace Evletro.Stubs.Host
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | quit");
+                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | quit");
                     break;
             }
             return true;

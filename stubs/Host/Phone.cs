@@ -58,13 +58,18 @@ namespace Evletro.Stubs.Host
         /// intent filter takes MESSAGING_EVENT) gets it with the data "reference" and "message".</summary>
         public void Push(string reference, string message)
         {
+            MessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(new System.Collections.Generic.Dictionary<string, string> { ["reference"] = reference, ["message"] = message }));
+        }
+
+        static Firebase.Messaging.FirebaseMessagingService MessagingService()
+        {
             var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
                 .Where(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t)
                     && t.GetCustomAttributes<IntentFilterAttribute>(false).Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")))
-                .OrderByDescending(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t.BaseType) ? 1 : 0).FirstOrDefault();
+                .OrderByDescending(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t.BaseType) ? 1 : 0).First();
             var service = (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(type);
             service.OnCreate();
-            service.OnMessageReceived(new Firebase.Messaging.RemoteMessage(new System.Collections.Generic.Dictionary<string, string> { ["reference"] = reference, ["message"] = message }));
+            return service;
         }
 
         /// <summary>A tap on the app's icon: the launcher activity is created, started and resumed.</summary>
@@ -73,6 +78,8 @@ namespace Evletro.Stubs.Host
             var intent = new Intent(ContextImpl.Instance, FindLauncher())
                 .SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher).AddFlags(ActivityFlags.NewTask);
             var activity = Instrumentation.StartActivitySync(intent);
+            // The messaging library hands the install's token to the app once it runs.
+            MessagingService().OnNewToken(Firebase.Iid.FirebaseInstanceId.Instance.Token);
             Pump();
             return activity;
         }

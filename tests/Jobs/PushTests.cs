@@ -4,21 +4,24 @@ using static Tests.Start.StartTests;
 namespace Tests.Jobs
 {
     /// <summary>
-    /// A cloud message naming a service notice reaches the started app: it is shown, and asked to
-    /// show it, the app opens the notice it names.
+    /// Push notifications on the started app: a line's notices are subscribed at the push server
+    /// with the device's token; a cloud message naming a notice is shown and opens that notice.
     /// </summary>
     public class PushTests
     {
         [Fact]
-        public void MessageShowsAndOpensTheNoticeItNames()
+        public void SubscribedLineIsListedAndAMessageOpensTheNoticeItNames()
         {
-            string screen = RunHost("", "push 9001 Haltestelle verlegt", "", "tap 1", "", "", "quit");
+            string screen = RunHost("menu", "tap Sidebar_Disruption", "", "tap Title_PushNotificationPage", "tap NotificationPage_Add_New_Rule",
+                "tap NotificationDetailPage_SelectLine", "type 2 62", "", "tap Klinikum", "", "tap SAVE", "", "",
+                "push 9001 Haltestelle verlegt", "", "tap 1", "", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
+            Assert.Contains("row: 62 | 00:00 - 23:59", screen.Substring(screen.LastIndexOf("[NotificationPage]")));
             Assert.Contains("Haltestelle verlegt", screen);
-            string page = screen.Substring(screen.LastIndexOf("[DisruptionLineDetailPage]"));
-            Assert.Contains("Straßenbahn 1", page);
-            Assert.Contains("Bauarbeiten am Altmarkt", page);
+            string notice = screen.Substring(screen.LastIndexOf("[DisruptionLineDetailPage]"));
+            Assert.Contains("Straßenbahn 1", notice);
+            Assert.Contains("Bauarbeiten am Altmarkt", notice);
         }
     }
 }

@@ -35,6 +35,8 @@ namespace Com.Evletro.ElbeZa
             NetOperator_TariffUrl = server + "/config/tariffoperators.xml";
             Map_Evletro_Networkplan_Points_ConfigFile = server + "/config/netplanpoints.json";
             MobileCommunity_BaseUrl = server + "/community/";
+            Companion_Notification_Profile_BaseUrl = server + "/push/";
+            Companion_Notification_Profile_Channel = "elbeza";
             ModeSharingRequest_BaseUrl = server + "/efa/";
             BookingOnDemandConfig.BookingBaseUrl = server + "/bod/";
             BookingOnDemandConfig.BookingOnDemand_SaveBookedTrip_Url = server + "/bod/save";

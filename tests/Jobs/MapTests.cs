@@ -1,0 +1,27 @@
+using Xunit;
+using static Tests.Start.StartTests;
+
+namespace Tests.Jobs
+{
+    /// <summary>
+    /// The interactive map on the started app: around the device it shows the stops, parking
+    /// places and sharing vehicles the servers hold; its parking filter hides the parking places,
+    /// and a tapped stop opens that stop's departures.
+    /// </summary>
+    public class MapTests
+    {
+        [Fact]
+        public void ShowsFiltersAndOpensAStopsDepartures()
+        {
+            string screen = RunHost("location 51.0497 13.7385", "menu", "tap Sidebar_InteractiveMap", "", "", "", "tap 6", "",
+                "tap switch: on", "", "", "tap Altmarkt (stop)", "", "tap OdvDetailOption_departures", "", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            Assert.Contains("[map: Parkhaus Altmarkt (parking)]", screen);
+            Assert.Contains("[map: Kleinwagen EZ-C 1 (sharing)]", screen);
+            string filtered = screen.Substring(screen.IndexOf("[switch: off]"));
+            Assert.DoesNotContain("(parking)", filtered.Substring(0, filtered.IndexOf("[DepartureResultPage]")));
+            Assert.Matches("row: \\d\\d:\\d\\d \\| 62 .*Messe", screen.Substring(screen.LastIndexOf("Altmarkt, Elbstadt")));
+        }
+    }
+}

@@ -561,7 +561,7 @@ namespace Evletro.Stubs.Servers
                 .O("attr").L("n", "CAR").L("v", p.Places).C()
                 .O("attr").L("n", "FREE_CAR").L("v", free).C()
                 .O("attr").L("n", "TagesPreis").L("v", p.DayPrice).C().C()
-                .O("coordInfoDetails").L("type", "PARKING").O("realtimeInfo").L("freePlaces", free).L("occ", p.Places - free)
+                .O("coordInfoDetails").L("type", "PARKING").O("realtimeInfo").L("freePlaces", free).L("occ", (p.Places - free) * 100 / Math.Max(1, p.Places))
                 .L("occTrend", 0).L("occLOS", free * 4 / Math.Max(1, p.Places)).C().C().C();
         }
 

@@ -93,7 +93,7 @@ namespace ElbeZa.Droid
         /// The Android implementations of the services the shared code fetches from the
         /// DependencyService.
         /// </summary>
-        private static void RegisterPlatformServices()
+        internal static void RegisterPlatformServices()
         {
             DependencyService.Register<IAccessibilityUtils, AndroidAccessibilityUtils>();
             DependencyService.Register<IAlertDialogImpl, AlertDialogImpl>();

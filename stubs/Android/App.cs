@@ -509,6 +509,7 @@ namespace Android.App
 	public sealed class ActivityAttribute : Attribute
 	{
 		public bool MainLauncher { get; set; }
+		public string Name { get; set; }
 		public string Label { get; set; }
 		public string Theme { get; set; }
 		public Android.Content.PM.LaunchMode LaunchMode { get; set; }
@@ -521,6 +522,15 @@ namespace Android.App
 		public string[] Actions { get; }
 		public string[] Categories { get; set; }
 		public string DataScheme { get; set; }
+	}
+
+	/// <summary>A manifest meta-data entry of a component; Resource names an xml resource ("@xml/name").</summary>
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+	public sealed class MetaDataAttribute : Attribute
+	{
+		public MetaDataAttribute(string name) { Name = name; }
+		public string Name { get; }
+		public string Resource { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]

@@ -2,7 +2,7 @@
 // app's launcher activity (the one whose [Activity] says MainLauncher, as the manifest would) through
 // stubs/Android with a launcher intent, runs its lifecycle and the main thread's queue, and passes the
 // user's touches and keys on: a tap on a numbered element of the screen, typed text, the back key, the
-// side menu, and quitting (the activity finishes: pause, stop, destroy).
+// side menu, placing the app's widgets on the home screen (shown while no activity is in front), and quitting (the activity finishes: pause, stop, destroy).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -71,6 +71,73 @@ namespace Evletro.Stubs.Host
             service.OnCreate();
             return service;
         }
+
+        readonly System.Collections.Generic.List<(int id, Type provider)> widgets = new System.Collections.Generic.List<(int, Type)>();
+
+        /// <summary>A widget dragged onto the home screen, as the launcher places it: the app's widget
+        /// provider whose name starts with the word gets a new widget id, and the configure activity
+        /// its provider info (the "android.appwidget.provider" meta-data) names is started with it.</summary>
+        public void PlaceWidget(string word)
+        {
+            var app = Assembly.Load(new AssemblyName(AppAssembly));
+            var provider = app.GetTypes().FirstOrDefault(t => typeof(Android.Appwidget.AppWidgetProvider).IsAssignableFrom(t)
+                && t.Name.StartsWith(word.TrimEnd('s'), StringComparison.OrdinalIgnoreCase));
+            var info = provider?.GetCustomAttributes<MetaDataAttribute>().FirstOrDefault(m => m.Name == "android.appwidget.provider");
+            if (info == null)
+            {
+                Console.WriteLine("(the app has no " + word + " widget)");
+                return;
+            }
+            using var xml = app.GetManifestResourceStream("Resources/" + info.Resource.TrimStart('@') + ".xml");
+            string configure = System.Xml.Linq.XElement.Load(xml).Attribute(System.Xml.Linq.XName.Get("configure", "http://schemas.android.com/apk/res/android"))?.Value;
+            int id = widgets.Count + 1;
+            widgets.Add((id, provider));
+            var activity = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.Name == configure);
+            if (activity != null)
+                Instrumentation.StartActivitySync(new Intent(ContextImpl.Instance, activity).SetAction("android.appwidget.action.APPWIDGET_CONFIGURE")
+                    .PutExtra(Android.Appwidget.AppWidgetManager.ExtraAppwidgetId, id));
+            else
+                ContextImpl.Instance.SendBroadcast(new Intent(ContextImpl.Instance, provider).SetAction(Android.Appwidget.AppWidgetManager.ActionAppwidgetUpdate)
+                    .PutExtra(Android.Appwidget.AppWidgetManager.ExtraAppwidgetIds, new[] { id }));
+        }
+
+        public bool HasWidgets => widgets.Count > 0;
+
+        /// <summary>The home screen: each placed widget's texts, as its views were last told, and the
+        /// rows its list views get from their remote views service.</summary>
+        public string Home()
+        {
+            var text = new System.Text.StringBuilder("[home screen]" + System.Environment.NewLine);
+            foreach (var (id, provider) in widgets)
+            {
+                var views = Android.Appwidget.AppWidgetManager.GetInstance(ContextImpl.Instance).GetViews(id);
+                if (views == null)
+                    continue;
+                text.AppendLine("widget " + id + " (" + provider.Name + ")");
+                foreach (var viewId in views.Actions.Select(a => a.viewId).Distinct().Where(v => Shown(views, v)))
+                {
+                    if (views.Get(viewId, "setText") is string label && label.Length > 0)
+                        text.AppendLine("  " + label);
+                    if (views.Get(viewId, "setRemoteAdapter") is Intent adapter)
+                    {
+                        var list = ((Android.Widget.RemoteViewsService)Activator.CreateInstance(adapter.ComponentType)).OnGetViewFactory(adapter);
+                        list.OnCreate();
+                        list.OnDataSetChanged();
+                        for (int i = 0; i < list.Count; i++)
+                            text.AppendLine("  row: " + string.Join(" | ", Texts(list.GetViewAt(i))));
+                    }
+                }
+            }
+            return text.ToString();
+        }
+
+        static bool Shown(Android.Widget.RemoteViews views, int viewId)
+            => !(views.Get(viewId, "setVisibility") is Android.Views.ViewStates state) || state == Android.Views.ViewStates.Visible;
+
+        static System.Collections.Generic.IEnumerable<string> Texts(Android.Widget.RemoteViews views)
+            => views.Actions.Select(a => a.viewId).Distinct().Where(v => Shown(views, v))
+                .SelectMany(v => new[] { views.Get(v, "setText") as string }.Concat(views.Children(v).SelectMany(Texts)))
+                .Where(t => !string.IsNullOrEmpty(t));
 
         /// <summary>A tap on the app's icon: the launcher activity is created, started and resumed.</summary>
         public Activity Launch()
@@ -200,6 +267,9 @@ namespace Evletro.Stubs.Host
                 case "open" when parts.Length > 1:
                     Open(parts[1]);
                     break;
+                case "widget" when parts.Length > 1:
+                    PlaceWidget(parts[1]);
+                    break;
                 case "push" when parts.Length > 1:
                     Push(parts[1], parts.Length > 2 ? parts[2] : "");
                     break;
@@ -210,7 +280,7 @@ namespace Evletro.Stubs.Host
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | quit");
+                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | widget NAME | quit");
                     break;
             }
             return true;

@@ -60,7 +60,7 @@ namespace Evletro.Stubs.Host
                 phone.Pump(Console.IsInputRedirected ? 500 : 100);
                 foreach (var news in phone.News())
                     Console.WriteLine(news);
-                if (phone.Activity == null)
+                if (phone.Activity == null && !phone.HasWidgets)
                 {
                     Console.WriteLine("(the app has closed)");
                     return;
@@ -68,7 +68,7 @@ namespace Evletro.Stubs.Host
                 string screen;
                 try
                 {
-                    screen = phone.Screen.Render();
+                    screen = phone.Activity == null ? phone.Home() : phone.Screen.Render();
                 }
                 catch (Exception e)
                 {

@@ -9,11 +9,13 @@ using Com.Evletro.Companion.Droid;
 using Com.Evletro.Companion.Droid.Widget;
 using Xunit;
 using static Tests.Common.JourneyPlannerParserTests;
+using static Tests.Start.StartTests;
 
 namespace Tests.Android
 {
     /// <summary>
-    /// The home-screen widgets, as the launcher's widget host drives them.
+    /// The home-screen widgets, as the launcher's widget host drives them: placed through their
+    /// configure activity, filled by their provider.
     /// </summary>
     public class WidgetTests
     {
@@ -41,6 +43,30 @@ namespace Tests.Android
             Assert.Equal("S1", row.Get(Resource.Id.departure_list_item_departure_line_text, "setText"));
             Assert.Equal("Hauptbahnhof", row.Get(Resource.Id.departure_list_item_direction_text, "setText"));
             Assert.Equal("08:05", row.Get(Resource.Id.departure_list_item_departure_time, "setText"));
+        }
+
+        [Fact]
+        public void DepartureWidgetShowsTheDeparturesOfTheStopPickedWhenPlaced()
+        {
+            string screen = RunHost("widget departures", "", "type 1 Klinikum", "", "tap 4", "", "", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            Assert.Contains("[StopFinderPage]", screen);
+            Assert.Contains("widget 1 (DepartureWidget)", screen);
+            Assert.Matches(@"row: \d\d:\d\d \| 62 \| Messe", screen.Substring(screen.LastIndexOf("[home screen]")));
+        }
+
+        [Fact]
+        public void TripWidgetShowsTheTripsBetweenTheStopsPickedWhenPlaced()
+        {
+            string screen = RunHost("widget trips", "", "tap 2", "", "type 1 Klinikum", "", "tap 4", "", "tap 5", "", "type 1 Messe", "", "tap 4", "",
+                "tap 7", "", "", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            string home = screen.Substring(screen.LastIndexOf("[home screen]"));
+            Assert.Contains("widget 1 (TripWidget)", home);
+            Assert.Contains("Klinikum, Elbstadt", home);
+            Assert.Matches(@"row: \d+:\d\d \| \d+:\d\d \| 14 min \| 62", home);
         }
     }
 }

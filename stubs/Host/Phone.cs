@@ -55,7 +55,7 @@ namespace Evletro.Stubs.Host
         }
 
         /// <summary>A cloud message reaching the device: the app's messaging service (the one whose
-        /// intent filter takes MESSAGING_EVENT) gets it with the data "reference" and "message".</summary>
+        /// intent filter takes MESSAGING_EVENT, the app's own before a library's) gets it with the data "reference" and "message".</summary>
         public void Push(string reference, string message)
         {
             MessagingService().OnMessageReceived(new Firebase.Messaging.RemoteMessage(new System.Collections.Generic.Dictionary<string, string> { ["reference"] = reference, ["message"] = message }));
@@ -66,7 +66,7 @@ namespace Evletro.Stubs.Host
             var type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
                 .Where(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t)
                     && t.GetCustomAttributes<IntentFilterAttribute>(false).Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")))
-                .OrderByDescending(t => typeof(Firebase.Messaging.FirebaseMessagingService).IsAssignableFrom(t.BaseType) ? 1 : 0).First();
+                .OrderByDescending(t => t.Assembly.GetName().Name == AppAssembly).First();
             var service = (Firebase.Messaging.FirebaseMessagingService)Activator.CreateInstance(type);
             service.OnCreate();
             return service;
@@ -102,12 +102,29 @@ namespace Evletro.Stubs.Host
         }
 
         public bool HasWidgets => widgets.Count > 0;
+        /// <summary>No activity of the app is in front: the home screen shows.</summary>
+        public bool AtHome => Instrumentation.ResumedActivity == null;
 
-        /// <summary>The home screen: each placed widget's texts, as its views were last told, and the
-        /// rows its list views get from their remote views service.</summary>
-        public string Home()
+        /// <summary>The home key: the activity in front goes to the background (pause, stop).</summary>
+        public void HomeKey()
+        {
+            var front = Instrumentation.ResumedActivity;
+            front?.PerformPause();
+            front?.PerformStop();
+        }
+
+        static System.Collections.Generic.List<Notification> Tray()
+            => ((NotificationManager)ContextImpl.Instance.GetSystemService(Context.NotificationService)).ActiveNotifications.Values.ToList();
+
+        /// <summary>The home screen: the notifications in the tray, numbered for a tap; each placed
+        /// widget's texts, as its views were last told, and the rows its list views get from their
+        /// remote views service.</summary>
+        public string HomeScreen()
         {
             var text = new System.Text.StringBuilder("[home screen]" + System.Environment.NewLine);
+            var tray = Tray();
+            for (int i = 0; i < tray.Count; i++)
+                text.AppendLine("  " + (i + 1) + "  notification: " + tray[i].ContentTitle + ": " + tray[i].ContentText);
             foreach (var (id, provider) in widgets)
             {
                 var views = Android.Appwidget.AppWidgetManager.GetInstance(ContextImpl.Instance).GetViews(id);
@@ -184,7 +201,22 @@ namespace Evletro.Stubs.Host
                     yield return "[opens in another app: " + string.Join(" ", new[] { asked.Action, asked.Data?.ToString(), asked.Type }.Where(t => t != null)) + "]";
         }
 
-        public void Tap(int number) => Screen.At(number).Tap();
+        /// <summary>A tap on a numbered element; on the home screen, on a notification in the tray,
+        /// which sends its intent (and goes, if it cancels itself).</summary>
+        public void Tap(int number)
+        {
+            if (!AtHome)
+            {
+                Screen.At(number).Tap();
+                return;
+            }
+            var notification = Tray()[number - 1];
+            var manager = (NotificationManager)ContextImpl.Instance.GetSystemService(Context.NotificationService);
+            if (notification.AutoCancel)
+                foreach (var posted in manager.ActiveNotifications.Where(n => n.Value == notification))
+                    manager.Cancel(posted.Key.tag, posted.Key.id);
+            notification.ContentIntent?.Send();
+        }
         public void Type(int number, string text) => Screen.At(number).Type(text);
 
         /// <summary>The back key: an open dialog is cancelled, else the activity in front handles it.</summary>
@@ -267,6 +299,9 @@ namespace Evletro.Stubs.Host
                 case "open" when parts.Length > 1:
                     Open(parts[1]);
                     break;
+                case "home":
+                    HomeKey();
+                    break;
                 case "widget" when parts.Length > 1:
                     PlaceWidget(parts[1]);
                     break;
@@ -280,7 +315,7 @@ namespace Evletro.Stubs.Host
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | widget NAME | quit");
+                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | home | widget NAME | quit");
                     break;
             }
             return true;

@@ -68,7 +68,7 @@ namespace Evletro.Stubs.Host
                 string screen;
                 try
                 {
-                    screen = phone.Activity == null ? phone.Home() : phone.Screen.Render();
+                    screen = phone.AtHome ? phone.HomeScreen() : phone.Screen.Render();
                 }
                 catch (Exception e)
                 {

@@ -5,7 +5,8 @@ namespace Tests.Jobs
 {
     /// <summary>
     /// Push notifications on the started app: a line's notices are subscribed at the push server
-    /// with the device's token; a cloud message naming a notice is shown and opens that notice.
+    /// with the device's token; a cloud message naming a notice is shown and opens that notice, in
+    /// the app or, while the app is in the background, from the tray.
     /// </summary>
     public class PushTests
     {
@@ -22,6 +23,16 @@ namespace Tests.Jobs
             string notice = screen.Substring(screen.LastIndexOf("[DisruptionLineDetailPage]"));
             Assert.Contains("Straßenbahn 1", notice);
             Assert.Contains("Bauarbeiten am Altmarkt", notice);
+        }
+
+        [Fact]
+        public void AMessageInTheBackgroundIsPostedAndItsTapOpensTheNotice()
+        {
+            string screen = RunHost("", "home", "", "push 9001 Haltestelle verlegt", "", "tap 1", "", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            Assert.Contains("1  notification: ElbeZa: Haltestelle verlegt", screen);
+            Assert.Contains("Bauarbeiten am Altmarkt", screen.Substring(screen.LastIndexOf("[DisruptionLineDetailPage]")));
         }
     }
 }

@@ -66,6 +66,7 @@ namespace Tests.Android
             string home = screen.Substring(screen.LastIndexOf("[home screen]"));
             Assert.Contains("widget 1 (TripWidget)", home);
             Assert.Contains("Klinikum, Elbstadt", home);
+            Assert.DoesNotContain("Time_Template", home);
             Assert.Matches(@"row: \d+:\d\d \| \d+:\d\d \| 14 min \| 62", home);
         }
     }

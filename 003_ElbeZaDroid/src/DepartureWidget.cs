@@ -25,4 +25,17 @@ namespace ElbeZa.Droid
             WidgetConfigureActivity.InitApp(context);
         }
     }
+
+    /// <summary>
+    /// The nearby stops of the position picked in a departure widget's configuration, handed on to
+    /// the brand's departure widgets.
+    /// </summary>
+    public class DepartureWidgetCurrentPosition : WidgetCurrentPosition
+    {
+        public DepartureWidgetCurrentPosition()
+        {
+            _class = typeof(DepartureWidget);
+            _context = Application.Context;
+        }
+    }
 }

@@ -125,7 +125,7 @@ namespace ElbeZa.Droid
             DependencyService.Register<ISettingsContainer, AndroidSettingsContainer>();
             DependencyService.Register<ISharingService, AndroidSharingService>();
             DependencyService.Register<ITextUtil, AndroidTextUtil>();
-            DependencyService.Register<IWidgetCurrentPosition, WidgetCurrentPosition>();
+            DependencyService.Register<IWidgetCurrentPosition, DepartureWidgetCurrentPosition>();
         }
     }
 }

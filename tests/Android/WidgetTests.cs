@@ -57,6 +57,15 @@ namespace Tests.Android
         }
 
         [Fact]
+        public void DepartureWidgetPlacedOnTheCurrentPositionDoesNotEndTheApp()
+        {
+            string screen = RunHost("location 51.05 13.738", "", "widget departures", "", "tap CurrentPosition", "", "", "", "quit");
+
+            Assert.DoesNotContain("Unhandled exception", screen);
+            Assert.Contains("widget 1 (DepartureWidget)", screen.Substring(screen.LastIndexOf("[home screen]")));
+        }
+
+        [Fact]
         public void TripWidgetShowsTheTripsBetweenTheStopsPickedWhenPlaced()
         {
             string screen = RunHost("widget trips", "", "tap 2", "", "type 1 Klinikum", "", "tap 4", "", "tap 5", "", "type 1 Messe", "", "tap 4", "",

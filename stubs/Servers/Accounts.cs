@@ -161,7 +161,8 @@ namespace Evletro.Stubs.Servers
                     return Reply.Json(new JsonObject { ["value"] = new JsonArray(account.Trips.Select(t => (JsonNode)new JsonObject
                     {
                         ["TripID"] = t["ID"]?.GetValue<long>(), ["Name"] = t["Name"]?.ToString(),
-                        ["Data"] = "{\"journeys\":" + (JsonNode.Parse(t["TripProperty"]?[0]?["Value"]?.ToString() ?? "{}")?["journeys"]?.ToJsonString() ?? "[]") + ",\"userInfo\":[]}",
+                        ["Data"] = "{\"journeys\":" + (JsonNode.Parse(t["TripProperty"]?[0]?["Value"]?.ToString() ?? "{}")?["journeys"]?.ToJsonString() ?? "[]")
+                            + ",\"userInfo\":" + (JsonNode.Parse(t["TripProperty"]?[0]?["Value"]?.ToString() ?? "{}")?["userInfo"]?.ToJsonString() ?? "[]") + "}",
                     }).ToArray()) });
                 if (path.StartsWith("Personalization/Odata/Trip", StringComparison.OrdinalIgnoreCase))
                 {
@@ -197,7 +198,18 @@ namespace Evletro.Stubs.Servers
         public Reply HandleBooking(Request r)
         {
             if (r.Segments.Length > 1 && r.Segments[1].Equals("save", StringComparison.OrdinalIgnoreCase))
-                return Reply.Text(Body(r) is JsonObject ? "true" : "false");
+            {
+                // The booked trip joins the booked-trips list of the account whose token the body carries.
+                var saved = Body(r) as JsonObject;
+                var token = saved?["token"]?.ToString().Split(' ').Last();
+                if (saved == null || !IsKnownToken(token))
+                    return Reply.Text("false");
+                var data = new JsonObject { ["journeys"] = new JsonArray(saved["trip"]?.DeepClone()), ["userInfo"] = saved["userInfo"]?.DeepClone() };
+                lock (_lock)
+                    _tokens[token].Trips.Add(new JsonObject { ["ID"] = 8000L + Interlocked.Increment(ref _counter), ["Name"] = "JSON " + saved["booking_code"],
+                        ["TripProperty"] = new JsonArray(new JsonObject { ["Value"] = data.ToJsonString() }) });
+                return Reply.Text("true");
+            }
             var body = Body(r) as JsonObject;
             var root = body?.FirstOrDefault().Key;
             var request = root != null ? body[root] as JsonObject : null;

@@ -459,6 +459,11 @@ namespace Com.Evletro.Companion.Template.Page {
                 MainThreadHelper.InvokeOnMainThread(() => {
                     Refresh();
                 });
+            } else if (cmd.CommandAction.Equals(EvletroCommandAction.ITEM_SELECTED)) {
+                // A tapped booked trip opens its details, where its booking can be cancelled.
+                MainThreadHelper.InvokeOnMainThread(() => {
+                    NavigationManager.Instance.PushAsync(MapDetailPage.CreateInstance((Com.Evletro.Common.Efa.Basic.Trip)cmd.GetParameter(EvletroCommandParameter.TRIP), null));
+                });
             }
         }
 

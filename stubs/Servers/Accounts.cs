@@ -261,7 +261,7 @@ namespace Evletro.Stubs.Servers
             var arr = ParseTime(leg["destination"]?["arrivalTimePlanned"]);
             if (dep == null || arr == null)
                 return new JsonObject { ["errorMessage"] = "NO_TIME" };
-            int shift = Math.Abs((leg["origin"]?["id"]?.ToString() ?? "").GetHashCode() + dep.Value.Minute) % 11 - 5;
+            int shift = (Network.Hash(leg["origin"]?["id"]?.ToString()) + dep.Value.Minute) % 11 - 5;
             var band = request["minMaxTimeBandGroup"];
             var earliest = ParseTime(band?["earliestDepartureTime"]);
             var latest = ParseTime(band?["latestArrivalTime"]);
@@ -314,7 +314,7 @@ namespace Evletro.Stubs.Servers
             int minutes = (int)Math.Ceiling(((x.End ?? DateTime.Now) - x.Start).TotalMinutes);
             return new JsonObject
             {
-                ["code"] = x.Code, ["lockCode"] = (Math.Abs(x.Code.GetHashCode()) % 10000).ToString("0000"),
+                ["code"] = x.Code, ["lockCode"] = (Network.Hash(x.Code) % 10000).ToString("0000"),
                 ["startingTime"] = Stamp(x.Start), ["endingTime"] = x.End != null ? Stamp(x.End.Value) : null, ["isPaused"] = x.Paused,
                 ["origin"] = new JsonObject { ["id"] = station?.Id ?? x.Vehicle.Id, ["name"] = station?.Name ?? x.Vehicle.Model, ["coordinates"] = new JsonArray(lon, lat) },
                 ["destination"] = null,

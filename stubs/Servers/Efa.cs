@@ -591,7 +591,7 @@ namespace Evletro.Stubs.Servers
                     .L("c", Network.Coord(v.Lon, v.Lat)).O("attrs").O("attr").L("n", "SharingRefId").L("v", v.Id).C().C()
                     .O("coordInfoDetails").L("type", "FREEFLOATER").L("providerID", v.Operator).L("operatingAreaID", v.Operator + "-1")
                     .O("vehDetail").L("id", v.Id).L("vehType", v.Type).L("vehModel", v.Model).L("plate", v.Plate)
-                    .L("fuelLevel", 40 + (v.Id.GetHashCode() & 0x7fffffff) % 60).L("rangeKm", "120").C().C().C()));
+                    .L("fuelLevel", 40 + Network.Hash(v.Id) % 60).L("rangeKm", "120").C().C().C()));
         }
         #endregion
 

@@ -250,6 +250,9 @@ namespace Evletro.Stubs.Servers
         #endregion
 
         #region Geometry
+        /// <summary>A non-negative number that a text always gives, in every run (string.GetHashCode differs from run to run).</summary>
+        public static int Hash(string text) => (text ?? "").Aggregate(17, (h, c) => unchecked(h * 31 + c)) & 0x7fffffff;
+
         public static double Distance(double lon1, double lat1, double lon2, double lat2)
         {
             const double R = 6371000;

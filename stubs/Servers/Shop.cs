@@ -104,7 +104,7 @@ namespace Evletro.Stubs.Servers
                     case "getuserdata":
                         return Reply.Json(new JsonArray(new JsonObject
                         {
-                            ["customerId"] = "K" + Math.Abs(token.GetHashCode() % 100000), ["logpayId"] = PaymentAccepted ? "L" + Math.Abs(token.GetHashCode() % 100000) : null,
+                            ["customerId"] = "K" + Network.Hash(token) % 100000, ["logpayId"] = PaymentAccepted ? "L" + Network.Hash(token) % 100000 : null,
                             ["firstname"] = "Erika", ["lastname"] = "Muster", ["gender"] = "f", ["telephone"] = "", ["licensePlate"] = "", ["assignedTicketId"] = null,
                             ["addresses"] = new JsonArray(new JsonObject { ["firstname"] = "Erika", ["lastname"] = "Muster", ["street"] = "Postplatz 1", ["city"] = N.Place.Name, ["company"] = "" }),
                             ["logpay"] = new JsonObject

@@ -9,8 +9,8 @@ using Xamarin.Forms;
 namespace Com.Evletro.Common.Http
 {
     /// <summary>
-    /// The transport shared by the GET, POST and DELETE requests: the verb and the body come from
-    /// the subclass.
+    /// The transport shared by the GET, POST, PUT and DELETE requests: the verb and the body come
+    /// from the subclass.
     /// </summary>
     public abstract class HttpClientRequest : HttpRequest
     {
@@ -125,7 +125,7 @@ namespace Com.Evletro.Common.Http
 
                         if (data != null)
                         {
-                            EvletroLogger.i("PostData: " + data.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult());
+                            EvletroLogger.i("Data: " + data.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult());
                         }
 
                         lastTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;

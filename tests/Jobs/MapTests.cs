@@ -21,7 +21,8 @@ namespace Tests.Jobs
             Assert.Contains("[map: Kleinwagen EZ-C 1 (sharing)]", screen);
             string filtered = screen.Substring(screen.IndexOf("[switch: off]"));
             Assert.DoesNotContain("(parking)", filtered.Substring(0, filtered.IndexOf("[DepartureResultPage]")));
-            Assert.Matches("row: \\d\\d:\\d\\d \\| 62 .*Messe", screen.Substring(screen.LastIndexOf("Altmarkt, Elbstadt")));
+            // After the day's last bus the app lists the next day's departures with their date in front.
+            Assert.Matches("row: (\\d\\d/\\d\\d/\\d{4} \\| )?\\d\\d:\\d\\d \\| 62 .*Messe", screen.Substring(screen.LastIndexOf("Altmarkt, Elbstadt")));
         }
     }
 }

@@ -271,6 +271,9 @@ namespace Evletro.Stubs.Host
                 Console.WriteLine("(location LAT LON | location off | location on)");
         }
 
+        /// <summary>What the device's camera sees: the image file named, or nothing for "off".</summary>
+        public void Camera(string file) => System.Environment.SetEnvironmentVariable("EVLETRO_CAMERA_IMAGE", file == "off" ? null : file);
+
         /// <summary>One typed command; false for quit.</summary>
         public bool Execute(string line)
         {
@@ -296,6 +299,9 @@ namespace Evletro.Stubs.Host
                 case "location":
                     Location(parts.Length > 1 ? line.Trim().Substring(8) : "");
                     break;
+                case "camera" when parts.Length > 1:
+                    Camera(line.Trim().Substring(6).Trim());
+                    break;
                 case "open" when parts.Length > 1:
                     Open(parts[1]);
                     break;
@@ -315,7 +321,7 @@ namespace Evletro.Stubs.Host
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | home | widget NAME | quit");
+                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | camera FILE|off | open LINK | push REFERENCE TEXT | home | widget NAME | quit");
                     break;
             }
             return true;

@@ -12,6 +12,7 @@ using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Companion.Maps.Filter;
 using Com.Evletro.Companion.Template.Sidebar;
 using Com.Evletro.Companion.Util;
+using ElbeZa.ModeSharing;
 using ElbeZa.Views;
 using Mdv.CoordTrafo;
 
@@ -55,6 +56,7 @@ namespace Com.Evletro.ElbeZa
                     LoginClientID = "elbeza",
                 }
             };
+            ModeSharingQRCodeVehicleIDExtractor.TEMPLATE_TYPE = typeof(TELVILIAModeSharingQRCodeVehicleIDExtractor);
 
             // The map and the journey planner's coordinates share one metric system, as the map's
             // layers, hit tests and vehicle positions take them.

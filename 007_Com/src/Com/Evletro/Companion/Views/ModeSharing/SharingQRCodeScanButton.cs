@@ -143,13 +143,14 @@ namespace Com.Evletro.Companion.Views.ModeSharing
             }
             else
             {
-                // On an unreadable code the handler is reattached only after the alert closes, so
-                // the same bad code cannot stack alerts. IsScanning stays false here.
+                // On an unreadable code the handler is reattached and scanning resumed only after
+                // the alert closes, so the same bad code cannot stack alerts.
                 MainThreadHelper.InvokeOnMainThread(async () =>
                 {
                     await Application.Current.MainPage.DisplayAlert(I18n.Get("Information"), I18n.Get("ModeSharing_Invalid_QRCode"), I18n.Get("Confirm"));
 
                     _scanPage.OnScanResult += ScanPage_OnScanResult;
+                    _scanPage.IsScanning = true;
                 });
             }
         }

@@ -283,6 +283,13 @@ namespace Evletro.Stubs.Servers
                 ["reservationCode"] = res.Code, ["expiresAfter"] = Stamp(res.Expires), ["frozenAfter"] = Stamp(res.Frozen),
                 ["reservationTimestamp"] = Stamp(DateTime.Now),
             };
+            // A booking can be repeated: it opens a series of its own, or joins the one its
+            // recurringBooking names, under that series' title.
+            var recurring = request["recurringBooking"];
+            if (book)
+                details["recurringBookingId"] = recurring?["id"]?.ToString() ?? Next("S");
+            if (book && recurring?["title"] != null)
+                details["recurringBookingTitle"] = recurring["title"].ToString();
             leg["reservationDetails"] = details.DeepClone();
             var properties = leg["properties"] as JsonObject ?? new JsonObject();
             properties["reservationDetails"] = details;

@@ -54,7 +54,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             {
                 bookingBaseUrl += "/";
             }
-            return "https://booking.example/beta/RJSON_TRANSFORM_REQUEST?" + GlobalDataManager.Instance.SessionAppIdAndCounter;
+            return bookingBaseUrl + "RJSON_TRANSFORM_REQUEST?" + GlobalDataManager.Instance.SessionAppIdAndCounter;
         }
 
         private JToken GenerateCustomerDetail(BookingUserInfo bookingUserInfo)

@@ -91,6 +91,11 @@ namespace Com.Evletro.ElbeZa
             };
 
             BookingOnDemandConfig.Booking_EnablePersonalisation = true;
+            // Recurring bookings: a booking goes in one step and is saved straight to the personal
+            // trips, as the recurring booking page repeats it for each chosen day.
+            BookingOnDemandConfig.BookingOnDemand_SingleStepBooking = true;
+            BookingOnDemandConfig.BookingOnDemand_DirectPersonalization = true;
+            Enable_RecurringBooking = true;
             BookingOnDemandConfig.Booking_Profile_BaseUrl = server + "/profile/";
             BookingOnDemandConfig.LoginConfig = new BookingLoginConfig
             {

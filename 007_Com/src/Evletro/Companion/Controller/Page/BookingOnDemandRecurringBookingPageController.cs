@@ -188,7 +188,8 @@ namespace Evletro.Companion.Controller.Page
             {
                 for (DateTime currentDate = this.FromDate; currentDate <= this.UntilDate; currentDate = currentDate.AddDays(1))
                 {
-                    if (_selectedDays.Contains((int)currentDate.DayOfWeek))
+                    // The days are numbered from Monday (1) to Sunday (7).
+                    if (_selectedDays.Contains(currentDate.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)currentDate.DayOfWeek))
                     {
                         // The until date itself is never booked, so the range is effectively
                         // FromDate up to the day before UntilDate.

@@ -12,6 +12,7 @@ using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Companion.Maps.Filter;
 using Com.Evletro.Companion.Template.Sidebar;
 using Com.Evletro.Companion.Util;
+using ElbeZa.ModeSharing;
 using ElbeZa.Views;
 using Mdv.CoordTrafo;
 
@@ -55,6 +56,7 @@ namespace Com.Evletro.ElbeZa
                     LoginClientID = "elbeza",
                 }
             };
+            ModeSharingQRCodeVehicleIDExtractor.TEMPLATE_TYPE = typeof(TELVILIAModeSharingQRCodeVehicleIDExtractor);
 
             // The map and the journey planner's coordinates share one metric system, as the map's
             // layers, hit tests and vehicle positions take them.
@@ -89,6 +91,11 @@ namespace Com.Evletro.ElbeZa
             };
 
             BookingOnDemandConfig.Booking_EnablePersonalisation = true;
+            // Recurring bookings: a booking goes in one step and is saved straight to the personal
+            // trips, as the recurring booking page repeats it for each chosen day.
+            BookingOnDemandConfig.BookingOnDemand_SingleStepBooking = true;
+            BookingOnDemandConfig.BookingOnDemand_DirectPersonalization = true;
+            Enable_RecurringBooking = true;
             BookingOnDemandConfig.Booking_Profile_BaseUrl = server + "/profile/";
             BookingOnDemandConfig.LoginConfig = new BookingLoginConfig
             {

@@ -114,6 +114,8 @@ namespace Com.Evletro.ElbeZa
             // Guidance along a trip, started from its details and kept running in a service.
             TripDetails_ShowNavigationButton = true;
             EnableNavigationAsAService = true;
+            // The opening page is asked for at the first start, so it gets no default value.
+            Settings_DefaultValues_Blacklist = new List<string> { "OpeningPage" };
 
             SidebarMenu_Entries = new SidebarMenuEntry[]
             {

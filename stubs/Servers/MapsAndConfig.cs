@@ -215,6 +215,8 @@ namespace Evletro.Stubs.Servers
                 .O("features").O("messageOfTheDayList").O("messageOfTheDaySidebar").L("key", "motd").L("platform", "android").O("i18n").L("language", "de").C()
                 .L("url", b + "static/motd.html").C().C()
                 .L("enableOnlineBooking", "true")
+                .O("rating").L("title", "AppRating_Title").L("message", "AppRating_Message").O("titles").L("now", "AppRating_Now").L("later", "AppRating_Later")
+                .L("never", "AppRating_Never").C().L("waitStarts", "2").L("enabled", "true").C()
                 .O("testUrls").O("bookingOnDemand").L("bookingBaseUrl", b + "bod/").L("bookingAccountAdministrationUrl", b + "login/register")
                 .L("booking_Profile_BaseUrl", b + "profile/").L("loginBaseUrl", b + "login/authorize?").L("loginRegisterUrl", b + "login/register")
                 .L("loginRequestTokenBaseUrl", b + "login/token").L("loginSuccessfullBaseUrl", b + "login/success").L("loginUserInfoBaseUrl", b + "login/userinfo").C().C()

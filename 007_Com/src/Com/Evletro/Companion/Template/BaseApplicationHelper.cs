@@ -384,6 +384,7 @@ namespace Com.Evletro.Companion.Template
                 // Only these remote fields are copied into the local config; the other remote
                 // values are ignored.
                 AppConfig.Instance.Map_Remote_GISConfigurations = remoteConfig.Map_Remote_GISConfigurations;
+                AppConfig.Instance.AppRatingHelper = remoteConfig.AppRatingHelper;
 
                 AppConfig.Instance.Imprints = remoteConfig.Imprints;
                 if (AppConfig.Instance.Imprints != null)

@@ -212,7 +212,9 @@ namespace Evletro.Stubs.Servers
                 .L("download", b + "static/netplan.pdf").C().C()
                 .O("imprintList").O("imprint").L("key", "imprint").L("url", b + "static/imprint.html").L("modificationTimestamp", stamp).O("i18n").L("language", "de").C().C()
                 .O("imprint").L("key", "imprint").L("url", b + "static/imprint.html").L("modificationTimestamp", stamp).O("i18n").L("language", "en").C().C().C()
-                .O("features").O("messageOfTheDayList").O("messageOfTheDaySidebar").L("key", "motd").L("platform", "android").O("i18n").L("language", "de").C()
+                .O("features").O("messageOfTheDayList").O("messageOfTheDaySidebar").L("key", "").L("platform", "Android").O("i18n").L("language", "de").C()
+                .L("url", b + "static/motd.html").C()
+                .O("messageOfTheDaySidebar").L("key", "").L("platform", "Android").O("i18n").L("language", "en").C()
                 .L("url", b + "static/motd.html").C().C()
                 .L("enableOnlineBooking", "true")
                 .O("rating").L("title", "AppRating_Title").L("message", "AppRating_Message").O("titles").L("now", "AppRating_Now").L("later", "AppRating_Later")
@@ -248,7 +250,9 @@ namespace Evletro.Stubs.Servers
                 : name.StartsWith("motd") ? N.Notes.OrderByDescending(n => n.Priority == "high").First().Header : N.Place.Name;
             var reply = Reply.Text("<html><head><meta charset=\"utf-8\"><title>" + WebUtility.HtmlEncode(title) + "</title></head><body><h1>"
                 + WebUtility.HtmlEncode(title) + "</h1><p>" + WebUtility.HtmlEncode(body) + "</p></body></html>", "text/html; charset=utf-8");
-            reply.Headers["Last-Modified"] = _started.ToUniversalTime().ToString("R");
+            // The message of the day shows the top service notice, changed when the notices were
+            // made (yesterday, as §2.5 dates them).
+            reply.Headers["Last-Modified"] = (name.StartsWith("motd") ? DateTime.Today.AddDays(-1) : _started).ToUniversalTime().ToString("R");
             return reply;
         }
         #endregion

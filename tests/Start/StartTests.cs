@@ -64,5 +64,43 @@ namespace Tests.Start
             Assert.Contains("DeparturePage]", screen);
             Assert.DoesNotContain("[crash]", screen);
         }
+
+        /// <summary>
+        /// The first start asks for the opening page and shows the message of the day; the next
+        /// starts open the chosen page without either. The rating question comes after the remote
+        /// config's number of starts (2, each start lasting past its 5 s), again after as many
+        /// starts when put off, and never again once declined.
+        /// </summary>
+        [Fact]
+        public void StartDialogsFollowTheStarts()
+        {
+            string data = Directory.CreateTempSubdirectory("evletro-starts").FullName;
+            string[] wait = Enumerable.Repeat("", 12).ToArray();
+            try
+            {
+                string first = RunHostIn(data, wait.Prepend("tap Sidebar_Trips").Append("quit").ToArray());
+                Assert.Contains("== OpeningPageDialog_Title ==  [dialog over DeparturePage]", first);
+                Assert.Contains("[TripPage]", first);
+                Assert.Matches(@"\[web page: \S+/static/motd.html\] Hinweis des Tages", first);
+                Assert.DoesNotContain("AppRating_Title", first);
+
+                string second = RunHostIn(data, wait.Append("tap AppRating_Later").Append("quit").ToArray());
+                Assert.StartsWith("== Title_TripPage ==", second.Substring(second.IndexOf("==")));
+                Assert.DoesNotContain("OpeningPageDialog_Title", second);
+                Assert.DoesNotContain("Hinweis des Tages", second);
+                Assert.Contains("== AppRating_Title ==  [dialog over TripPage]\nAppRating_Message\n  1  [AppRating_Now]\n  2  [AppRating_Never]\n  3  [AppRating_Later]", second);
+
+                Assert.DoesNotContain("AppRating_Title", RunHostIn(data, wait.Append("quit").ToArray()));
+                Assert.Contains("AppRating_Title", RunHostIn(data, wait.Append("tap AppRating_Never").Append("quit").ToArray()));
+                Assert.DoesNotContain("AppRating_Title", RunHostIn(data, wait.Append("quit").ToArray()));
+                string last = RunHostIn(data, wait.Append("quit").ToArray());
+                Assert.DoesNotContain("AppRating_Title", last);
+                Assert.DoesNotContain("[crash]", first + second + last);
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
+        }
     }
 }

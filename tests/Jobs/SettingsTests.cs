@@ -5,7 +5,7 @@ namespace Tests.Jobs
 {
     /// <summary>
     /// Settings on the started app: a language chosen in the settings is the one the info page
-    /// takes the remote config's imprint in.
+    /// takes the remote config's imprint in; a means of transport switched off is left out.
     /// </summary>
     public class SettingsTests
     {
@@ -18,6 +18,38 @@ namespace Tests.Jobs
             Assert.DoesNotContain("[crash]", screen);
             Assert.Contains("SettingsGroup_LanguageDE\n", screen.Substring(screen.LastIndexOf("[SettingsPage]")));
             Assert.Matches(@"\[web page: \S+/imprint/de/imprint.html\] Impressum", screen.Substring(screen.LastIndexOf("[InfoPage]")));
+        }
+
+        /// <summary>
+        /// A means of transport switched off in the settings (tram) is left out of trips and
+        /// departures until it is switched on again.
+        /// </summary>
+        [Fact]
+        public void SwitchedOffMeansOfTransportIsLeftOut()
+        {
+            string screen = RunHost("menu", "tap Sidebar_Settings", "tap 7", "menu", "tap Sidebar_Trips", "tap 3", "type 1 Südpark", "", "tap 4",
+                "tap 6", "type 1 Albertplatz", "", "tap 4", "", "menu", "tap Sidebar_Departures", "tap 2", "type 1 Altmarkt", "", "tap 4", "",
+                "menu", "tap Sidebar_Settings", "tap 7", "menu", "tap Sidebar_Trips", "", "menu", "tap Sidebar_Departures", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            string settings = screen.Substring(screen.IndexOf("[SettingsPage]"));
+            Assert.Contains("  4  Settings_exclMOT_0\n  5  [switch: on]\n  6  Settings_exclMOT_4\n  7  [switch: on]\n  8  Settings_exclMOT_5\n  9  [switch: on]\n"
+                + " 10  Settings_exclMOT_10\n 11  [switch: on]", settings);
+            string tripsWithoutTram = Between(screen, "[TripResultPage]", "> menu");
+            Assert.Contains("Without_LowerCase Settings_exclMOT_4", tripsWithoutTram);
+            Assert.DoesNotContain("| 1 |", tripsWithoutTram);
+            string departuresWithoutTram = Between(screen, "[DepartureResultPage]", "> menu");
+            Assert.Contains("| 62 |", departuresWithoutTram);
+            Assert.DoesNotContain("| 1 |", departuresWithoutTram);
+            string trips = Between(screen.Substring(screen.LastIndexOf("tap Sidebar_Trips")), "[TripResultPage]", "> menu");
+            Assert.Contains("| 1 |", trips);
+            Assert.Contains("| 1 |", screen.Substring(screen.LastIndexOf("[DepartureResultPage]")));
+        }
+
+        static string Between(string screen, string from, string to)
+        {
+            int start = screen.IndexOf(from);
+            return screen.Substring(start, screen.IndexOf(to, start) - start);
         }
     }
 }

@@ -1046,6 +1046,15 @@ namespace Com.Evletro.Common.Profile
             {
                 param.Add("excludedMeans", new List<string> { "checkbox" });
             }
+            // The means of transport switched off in the settings.
+            foreach (string key in AppConfig.Instance.MotSettings.SelectMany(motSetting => motSetting.CombinedMots.Select(mot => "exclMOT_" + mot)))
+            {
+                string value = _efaSettings.GetSetting(key, null);
+                if (!param.ContainsKey(key) && value != null)
+                {
+                    param.Add(key, new List<string> { value });
+                }
+            }
         }
 
 
@@ -1109,17 +1118,11 @@ namespace Com.Evletro.Common.Profile
                     if (Int32.TryParse(element.MotType, out outValue))
                     {
                         var motKey = "exclMOT_" + outValue;
-                        // The default here is the opposite string of the exclusion flag, so
-                        // "exclMOT_" values of "1"/"0" never equal "True"/"False". Any stored
-                        // value is therefore reported as changed.
-                        var defaultValue = AppConfig.Instance.IsMOTExcludedByDefault(outValue) ? "False" : "True";
+                        // A stored "1" (or "True") excludes the means of transport.
                         var currentValue = _efaSettings.GetSetting(motKey, null);
-                        if (currentValue == null)
-                        {
-                            currentValue = "False";
-                        }
+                        bool excluded = "1".Equals(currentValue) || "True".Equals(currentValue, StringComparison.OrdinalIgnoreCase);
 
-                        if (!currentValue.Equals(defaultValue))
+                        if (excluded != AppConfig.Instance.IsMOTExcludedByDefault(outValue))
                         {
                             motSettings.Add(outValue);
                         }
@@ -1181,7 +1184,7 @@ namespace Com.Evletro.Common.Profile
                     foreach (int outValue in changedMotSettings)
                     {
                         var motKey = "exclMOT_" + outValue;
-                        var defaultValue = AppConfig.Instance.IsMOTExcludedByDefault(outValue) ? "False" : "True";
+                        var defaultValue = AppConfig.Instance.IsMOTExcludedByDefault(outValue) ? "True" : "False";
 
                         var currentValue = GetEfaSetting(motKey);
                         if (currentValue == null)

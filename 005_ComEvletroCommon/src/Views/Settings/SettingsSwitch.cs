@@ -203,7 +203,8 @@ namespace Com.Evletro.Common.Views.Settings
         /// </summary>
         public string GetChangedSettingAsString(bool ignoreEfaSetting, List<string> appSettingsWhiteList)
         {
-            if (_type.Equals(Keys.Efa) && ignoreEfaSetting)
+            // A means of transport's switch is listed with the profile's changed means of transport.
+            if (_type.Equals(Keys.Efa) && ignoreEfaSetting || SpecificType == SettingsType.Mot)
             {
                 return null;
             }

@@ -116,6 +116,8 @@ namespace Com.Evletro.ElbeZa
             EnableNavigationAsAService = true;
             // The opening page is asked for at the first start, so it gets no default value.
             Settings_DefaultValues_Blacklist = new List<string> { "OpeningPage" };
+            // The network's means of transport, each with a switch in the settings: train, tram, bus, on-demand bus.
+            MotSettings = new List<MotSetting> { new MotSetting("0"), new MotSetting("4"), new MotSetting("5"), new MotSetting("10") };
 
             SidebarMenu_Entries = new SidebarMenuEntry[]
             {

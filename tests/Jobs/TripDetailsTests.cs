@@ -1,22 +1,40 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 using static Tests.Start.StartTests;
 
 namespace Tests.Jobs
 {
     /// <summary>
-    /// A trip found on the started app opens its details with the map; going back shows the
-    /// same trips again.
+    /// Trips found on the started app: the results page adds earlier and later trips; a trip opens
+    /// its details with the map; going back shows the same trips again.
     /// </summary>
     public class TripDetailsTests
     {
+        /// <summary>The screen as it stood before the first given command at or after from.</summary>
+        static string ScreenBefore(string screen, string command, int from = 0)
+        {
+            string before = screen.Substring(0, screen.IndexOf("\n> " + command + "\n", from));
+            return before.Substring(before.LastIndexOf("\n== "));
+        }
+
+        static string[] Rows(string screen) => Regex.Matches(screen, "row: (.*)").Select(m => m.Groups[1].Value).ToArray();
+
         [Fact]
-        public void TripOpensItsDetailsAndBackKeepsTheResults()
+        public void TripResultsAndDetails()
         {
             string screen = RunHost("menu", "tap Sidebar_Trips", "tap 3", "type 1 Südpark", "", "", "tap 4",
-                "tap 6", "type 1 Flughafen", "", "", "tap 4", "", "", "tap 10", "", "", "back", "", "quit");
+                "tap 6", "type 1 Flughafen", "", "", "tap 4", "", "", "tap Earlier", "", "", "tap Later", "", "",
+                "tap RB 30", "", "back", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
-            string details = screen.Substring(screen.LastIndexOf("[MapDetailPage]"));
+            string[] first = Rows(ScreenBefore(screen, "tap Earlier")), earlier = Rows(ScreenBefore(screen, "tap Later")),
+                later = Rows(ScreenBefore(screen, "tap RB 30"));
+            Assert.True(earlier.Length > first.Length && later.Length > earlier.Length, string.Join("\n", later));
+            Assert.Equal(first, earlier.Skip(earlier.Length - first.Length));
+            Assert.Equal(earlier, later.Take(earlier.Length));
+
+            string details = ScreenBefore(screen, "back");
             Assert.Contains("[map: Südpark (stop)]", details);
             Assert.Contains("Straßenbahn 1", details);
             Assert.Contains("Regionalbahn RB 30", details);

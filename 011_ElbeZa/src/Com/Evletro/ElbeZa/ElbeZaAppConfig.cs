@@ -114,6 +114,10 @@ namespace Com.Evletro.ElbeZa
             // Guidance along a trip, started from its details and kept running in a service.
             TripDetails_ShowNavigationButton = true;
             EnableNavigationAsAService = true;
+            // The result page binds its earlier/later buttons and pull only outside the separated
+            // mode; the first and last trip of the day are in its toolbar.
+            Trips_MultimodalViewMode = MultimodalViewMode.AlternativesInList;
+            Trips_EnableFirstLastTripInToolbar = true;
 
             SidebarMenu_Entries = new SidebarMenuEntry[]
             {

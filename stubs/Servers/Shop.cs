@@ -77,7 +77,7 @@ namespace Evletro.Stubs.Servers
                             ["description"] = p.Name + " im Netz " + N.Place.Name, ["configurable_option"] = "zones",
                             ["children"] = new JsonArray(Children().Where(c => c.parent == p).Select(c => (JsonNode)new JsonObject
                             {
-                                ["sku"] = c.sku, ["name"] = c.name, ["zones"] = c.zones, ["configurable_option_value"] = c.zones.ToString(inv),
+                                ["sku"] = c.sku, ["efaId"] = c.sku, ["name"] = c.name, ["zones"] = c.zones, ["configurable_option_value"] = c.zones.ToString(inv),
                                 ["price"] = c.adult.ToString("0.00", inv), ["priceChild"] = c.child.ToString("0.00", inv),
                             }).ToArray()),
                         });

@@ -7,7 +7,8 @@ namespace Tests.Jobs
 {
     /// <summary>
     /// Trips found on the started app: the results page adds earlier and later trips; a trip opens
-    /// its details with the map; going back shows the same trips again.
+    /// its details with the map and its tickets (fare and the shop's product); going back shows
+    /// the same trips again.
     /// </summary>
     public class TripDetailsTests
     {
@@ -25,7 +26,7 @@ namespace Tests.Jobs
         {
             string screen = RunHost("menu", "tap Sidebar_Trips", "tap 3", "type 1 Südpark", "", "", "tap 4",
                 "tap 6", "type 1 Flughafen", "", "", "tap 4", "", "", "tap Earlier", "", "", "tap Later", "", "",
-                "tap RB 30", "", "back", "", "quit");
+                "tap RB 30", "", "tap ClickForMoreTicketInfo", "", "", "tap button", "", "back", "back", "", "back", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             string[] first = Rows(ScreenBefore(screen, "tap Earlier")), earlier = Rows(ScreenBefore(screen, "tap Later")),
@@ -34,10 +35,15 @@ namespace Tests.Jobs
             Assert.Equal(first, earlier.Skip(earlier.Length - first.Length));
             Assert.Equal(earlier, later.Take(earlier.Length));
 
-            string details = ScreenBefore(screen, "back");
+            string details = ScreenBefore(screen, "tap ClickForMoreTicketInfo");
             Assert.Contains("[map: Südpark (stop)]", details);
             Assert.Contains("Straßenbahn 1", details);
             Assert.Contains("Regionalbahn RB 30", details);
+            string price = Regex.Match(ScreenBefore(screen, "tap button"), "Einzelfahrt\\s+\\d+\\s+(\\d+,\\d\\d €)").Groups[1].Value;
+            Assert.NotEmpty(price);
+            string product = ScreenBefore(screen, "back", screen.IndexOf("> tap button"));
+            Assert.Contains("[EvletroTicketingProductPage]", product);
+            Assert.Contains(price, product);
             Assert.Contains("| RB 30 |", screen.Substring(screen.LastIndexOf("[TripResultPage]")));
         }
     }

@@ -13,6 +13,7 @@ using Com.Evletro.Companion.Maps.Filter;
 using Com.Evletro.Companion.Template.Sidebar;
 using Com.Evletro.Companion.Util;
 using ElbeZa.Views;
+using Evletro.Companion.Efa.EvletroTicketing;
 using Mdv.CoordTrafo;
 
 namespace Com.Evletro.ElbeZa
@@ -110,6 +111,7 @@ namespace Com.Evletro.ElbeZa
                 EvletroTicketing_AGBUrl = server + "/ticketing/agb"
             };
             Ticketing_Customizer = new TELVILIATicketingCustomizer();
+            TicketingManager = new EvletroTicketingManagerHelper();
             Lines_Section_Enabled = true;
             // Guidance along a trip, started from its details and kept running in a service.
             TripDetails_ShowNavigationButton = true;

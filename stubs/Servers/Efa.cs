@@ -96,12 +96,14 @@ namespace Evletro.Stubs.Servers
             return x.C();
         }
 
-        /// <summary>A point of a trip leg (protocol §2.3): n, pc, ty, u, r/{id, stateless, pl, c}, st.</summary>
+        /// <summary>A point of a trip leg (protocol §2.3): n, pc, ty, u, r/{id, stateless, omc, pid, pl, c}, st.</summary>
         void LegPoint(Xml x, Location loc, string usage, string platform, DateTime time, int? delay)
         {
             x.O("p").L("n", loc.Name).L("pc", N.Place.Name).L("ty", loc.Type).L("u", usage).O("r");
+            // A stop or POI carries its place as in the stop finder and departure monitor, so it is
+            // the same point there.
             if (loc.Stop != null || loc.Type == "poi")
-                x.L("id", loc.Id).L("stateless", loc.Id);
+                x.L("id", loc.Id).L("stateless", loc.Id).L("omc", N.Place.Omc).L("pid", N.Place.Pid);
             x.L("pl", platform).L("c", Network.Coord(loc.Lon, loc.Lat)).C();
             Times(x, "st", time, delay);
             x.C();

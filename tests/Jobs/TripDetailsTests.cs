@@ -7,8 +7,8 @@ namespace Tests.Jobs
 {
     /// <summary>
     /// Trips found on the started app: the results page adds earlier and later trips; a trip opens
-    /// its details with the map and its tickets (fare and the shop's product); going back shows
-    /// the same trips again.
+    /// its details with the map, its tickets (fare and the shop's product) and a stop's panel with
+    /// departures; going back shows the same trips again.
     /// </summary>
     public class TripDetailsTests
     {
@@ -26,7 +26,8 @@ namespace Tests.Jobs
         {
             string screen = RunHost("menu", "tap Sidebar_Trips", "tap 3", "type 1 Südpark", "", "", "tap 4",
                 "tap 6", "type 1 Flughafen", "", "", "tap 4", "", "", "tap Earlier", "", "", "tap Later", "", "",
-                "tap RB 30", "", "tap ClickForMoreTicketInfo", "", "", "tap button", "", "back", "back", "", "back", "", "quit");
+                "tap RB 30", "", "tap ClickForMoreTicketInfo", "", "", "tap button", "", "back", "back", "",
+                "tap Südpark, Elbstadt", "tap TripDetail_ActionSheetEntry_ShowOnMap", "", "", "back", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             string[] first = Rows(ScreenBefore(screen, "tap Earlier")), earlier = Rows(ScreenBefore(screen, "tap Later")),
@@ -44,6 +45,10 @@ namespace Tests.Jobs
             string product = ScreenBefore(screen, "back", screen.IndexOf("> tap button"));
             Assert.Contains("[EvletroTicketingProductPage]", product);
             Assert.Contains(price, product);
+
+            string departures = ScreenBefore(screen, "back", screen.IndexOf("> tap TripDetail_ActionSheetEntry_ShowOnMap"));
+            Assert.DoesNotContain("Error_NoDepartures_Header", departures);
+            Assert.Contains("Departure_DirectionLabel_Departure", departures);
             Assert.Contains("| RB 30 |", screen.Substring(screen.LastIndexOf("[TripResultPage]")));
         }
     }

@@ -8,7 +8,8 @@ namespace Tests.Jobs
     /// <summary>
     /// Trips found on the started app: the results page adds earlier and later trips; a trip opens
     /// its details with the map, its tickets (fare and the shop's product) and a stop's panel with
-    /// departures; going back shows the same trips again.
+    /// departures; going back shows the same trips again, and a personal-area stop tapped over the
+    /// results shows trips from the device's position there.
     /// </summary>
     public class TripDetailsTests
     {
@@ -24,10 +25,12 @@ namespace Tests.Jobs
         [Fact]
         public void TripResultsAndDetails()
         {
-            string screen = RunHost("menu", "tap Sidebar_Trips", "tap 3", "type 1 Südpark", "", "", "tap 4",
+            string screen = RunHost("location 51.05 13.738", "menu", "tap PersonalArea_OdvDummy1", "tap row: PersonalArea_OdvDummy1",
+                "type 2 Sport", "type 4 Nordbad", "", "tap row: Nordbad", "tap Done", "back",
+                "menu", "tap Sidebar_Trips", "tap 3", "type 1 Südpark", "", "", "tap 4",
                 "tap 6", "type 1 Flughafen", "", "", "tap 4", "", "", "tap Earlier", "", "", "tap Later", "", "",
                 "tap RB 30", "", "tap ClickForMoreTicketInfo", "", "", "tap button", "", "back", "back", "",
-                "tap Südpark, Elbstadt", "tap TripDetail_ActionSheetEntry_ShowOnMap", "", "", "back", "", "quit");
+                "tap Südpark, Elbstadt", "tap TripDetail_ActionSheetEntry_ShowOnMap", "", "", "back", "", "menu", "tap Sport", "", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             string[] first = Rows(ScreenBefore(screen, "tap Earlier")), earlier = Rows(ScreenBefore(screen, "tap Later")),
@@ -49,7 +52,11 @@ namespace Tests.Jobs
             string departures = ScreenBefore(screen, "back", screen.IndexOf("> tap TripDetail_ActionSheetEntry_ShowOnMap"));
             Assert.DoesNotContain("Error_NoDepartures_Header", departures);
             Assert.Contains("Departure_DirectionLabel_Departure", departures);
-            Assert.Contains("| RB 30 |", screen.Substring(screen.LastIndexOf("[TripResultPage]")));
+            Assert.Contains("| RB 30 |", ScreenBefore(screen, "menu", screen.IndexOf("> tap TripDetail_ActionSheetEntry_ShowOnMap")));
+
+            string personal = screen.Substring(screen.LastIndexOf("[TripResultPage]"));
+            Assert.Matches("^\\[TripResultPage\\]\\s+1  (?!Südpark)[^\\n]+\\n\\s+2  \\[Accessibility_CurrentPosition\\]\\s+3  Nordbad, Elbstadt\\n", personal);
+            Assert.Contains("row: ", personal);
         }
     }
 }

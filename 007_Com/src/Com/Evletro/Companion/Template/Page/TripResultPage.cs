@@ -230,10 +230,15 @@ namespace Com.Evletro.Companion.Template.Page
             base.OnNavigatedTo(mode, previousPageType);
             TripPageController.Resume();
 
-            // A new page always calculates; coming back recalculates only after the changes
+            // A new page always calculates, for the stops last chosen (a section switch shows this
+            // page again for stops set elsewhere); coming back recalculates only after the changes
             // checked below.
             if (mode == NavigationMode.New)
             {
+                if (HasOdvInformationChanged())
+                {
+                    FillOdvInformation();
+                }
                 TryToCalculateTrip();
             }
             else if (mode == NavigationMode.Back)

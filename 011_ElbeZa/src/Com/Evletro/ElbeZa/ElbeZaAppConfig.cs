@@ -14,6 +14,7 @@ using Com.Evletro.Companion.Template.Sidebar;
 using Com.Evletro.Companion.Util;
 using ElbeZa.ModeSharing;
 using ElbeZa.Views;
+using Evletro.Companion.Efa.EvletroTicketing;
 using Mdv.CoordTrafo;
 
 namespace Com.Evletro.ElbeZa
@@ -117,6 +118,7 @@ namespace Com.Evletro.ElbeZa
                 EvletroTicketing_AGBUrl = server + "/ticketing/agb"
             };
             Ticketing_Customizer = new TELVILIATicketingCustomizer();
+            TicketingManager = new EvletroTicketingManagerHelper();
             Lines_Section_Enabled = true;
             // Guidance along a trip, started from its details and kept running in a service.
             TripDetails_ShowNavigationButton = true;
@@ -125,6 +127,10 @@ namespace Com.Evletro.ElbeZa
             Settings_DefaultValues_Blacklist = new List<string> { "OpeningPage" };
             // The network's means of transport, each with a switch in the settings: train, tram, bus, on-demand bus.
             MotSettings = new List<MotSetting> { new MotSetting("0"), new MotSetting("4"), new MotSetting("5"), new MotSetting("10") };
+            // The result page binds its earlier/later buttons and pull only outside the separated
+            // mode; the first and last trip of the day are in its toolbar.
+            Trips_MultimodalViewMode = MultimodalViewMode.AlternativesInList;
+            Trips_EnableFirstLastTripInToolbar = true;
 
             SidebarMenu_Entries = new SidebarMenuEntry[]
             {

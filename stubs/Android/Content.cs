@@ -341,7 +341,8 @@ namespace Android.Content.PM
 		public abstract IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags);
 	}
 
-	/// <summary>The device has this app installed and no other.</summary>
+	/// <summary>The device has this app installed and no other; what the app hands to another app to
+	/// view or send (a page, a document, a mail) the device itself takes and shows as a line.</summary>
 	sealed class DevicePackageManager : PackageManager
 	{
 		public override Intent GetLaunchIntentForPackage(string packageName)
@@ -352,7 +353,9 @@ namespace Android.Content.PM
 				? new PackageInfo { PackageName = packageName, VersionCode = ContextImpl.Instance.VersionCode, VersionName = ContextImpl.Instance.VersionName }
 				: throw new NameNotFoundException(packageName);
 
-		public override IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
+		public override IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
+			=> intent.Action == Intent.ActionView || intent.Action == Intent.ActionSend || intent.Action == Intent.ActionSendMultiple
+				? new List<ResolveInfo> { new ResolveInfo() } : new List<ResolveInfo>();
 	}
 }
 

@@ -198,7 +198,17 @@ namespace Evletro.Stubs.Host
             var requests = Instrumentation.Requests;
             for (; requestsSeen < requests.Count; requestsSeen++)
                 if (requests[requestsSeen].Intent is Intent asked && asked.ComponentType == null)
-                    yield return "[opens in another app: " + string.Join(" ", new[] { asked.Action, asked.Data?.ToString(), asked.Type }.Where(t => t != null)) + "]";
+                    yield return "[opens in another app: " + Handed(asked.Action == Intent.ActionChooser ? asked.Extras.Get(Intent.ExtraIntent) as Intent : asked) + "]";
+        }
+
+        /// <summary>An intent another app gets (a chooser's: the one it offers), as one line: action,
+        /// data, type and its texts (a mail's recipients, subject and body).</summary>
+        static string Handed(Intent intent)
+        {
+            var extras = intent.Extras?.KeySet().Select(key => (key, value: intent.Extras.Get(key))).Where(e => e.value is string || e.value is string[])
+                .Select(e => e.key.Substring(e.key.LastIndexOf('.') + 1).ToLowerInvariant() + ": "
+                    + System.Text.RegularExpressions.Regex.Replace((e.value is string[] list ? string.Join(", ", list) : (string)e.value).Trim(), @"\s*\n\s*", " / "));
+            return string.Join(" ", new[] { intent.Action, intent.Data?.ToString(), intent.Type }.Where(t => t != null).Concat(extras ?? Enumerable.Empty<string>()));
         }
 
         /// <summary>A tap on a numbered element; on the home screen, on a notification in the tray,

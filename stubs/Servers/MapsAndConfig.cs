@@ -220,6 +220,11 @@ namespace Evletro.Stubs.Servers
                 .L("loginRequestTokenBaseUrl", b + "login/token").L("loginSuccessfullBaseUrl", b + "login/success").L("loginUserInfoBaseUrl", b + "login/userinfo").C().C()
                 .C()
                 .O("versionRequirements").L("minAllowedVersion", "0").L("remindToUpdateVersion", "0").L("hintToUpdateVersion", "0").C();
+            // Feedback goes to the customer service, or to the address of a category that has one.
+            x.O("features").O("feedbackConfig").L("officialModificationTimestamp", stamp).O("defaultRecipients").L("email", N.Contact.Mail).C().O("categories");
+            foreach (var category in N.Contact.Feedback)
+                x.O("categorie").L("label", category.Label).L("email", category.Mail).C();
+            x.C().C().C();
             return x.ToString();
         }
         #endregion

@@ -118,6 +118,23 @@ namespace Evletro.Stubs.Servers
         public int Pid { get; set; }
     }
 
+    /// <summary>The operator's customer service (imprint links, feedback recipients).</summary>
+    public class ContactData
+    {
+        public string Mail { get; set; }
+        public string Phone { get; set; }
+        public string Web { get; set; }
+        public string AppLink { get; set; }
+        public List<FeedbackCategory> Feedback { get; set; }
+    }
+
+    /// <summary>A feedback category; one without a mail goes to the customer service.</summary>
+    public class FeedbackCategory
+    {
+        public string Label { get; set; }
+        public string Mail { get; set; }
+    }
+
     /// <summary>One run of a line on a service day: planned times at each stop of its direction.</summary>
     public class Run
     {
@@ -150,6 +167,7 @@ namespace Evletro.Stubs.Servers
     public class Network
     {
         public PlaceData Place { get; set; }
+        public ContactData Contact { get; set; }
         public string Net { get; set; }
         public int PeriodDaysBack { get; set; }
         public int PeriodDaysAhead { get; set; }

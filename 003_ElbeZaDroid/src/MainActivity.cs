@@ -84,6 +84,7 @@ namespace ElbeZa.Droid
             RegisterPlatformServices();
 
             AndroidNavigationService.MAIN_ACTIVITY_TYPE = typeof(MainActivity);
+            AndroidDeviceAndAppInfo.AppUriScheme = "elbeza://";
 
             LoadApplication(new App());
             InitActivity();

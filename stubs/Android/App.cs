@@ -264,6 +264,13 @@ namespace Android.App
 		internal static void Start(Intent intent, int requestCode, Activity caller)
 		{
 			lock (requests) requests.Add(new ActivityRequest(intent, requestCode, caller));
+			// An intent naming no class goes, as the system resolves it, to the activity of this process
+			// whose intent filter takes its action and the scheme of its data.
+			if (intent.ComponentType == null && intent.Action != null && intent.Data != null)
+				intent.ComponentType = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+					.SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+					.FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttributes(typeof(IntentFilterAttribute), false)
+						.Cast<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action) && f.DataScheme != null && f.DataScheme == intent.Data.Scheme));
 			if (intent.ComponentType != null && typeof(Activity).IsAssignableFrom(intent.ComponentType) && !intent.ComponentType.IsAbstract)
 				Looper.MainLooper.Post(() =>
 				{

@@ -249,8 +249,12 @@ namespace Evletro.Stubs.Servers
             var title = name == "imprint.html" ? "Impressum" : name.StartsWith("motd") ? "Hinweis des Tages" : Path.GetFileNameWithoutExtension(name);
             var body = name == "imprint.html" ? string.Join(", ", N.Lines.Select(l => l.Operator).Distinct()) + ", " + N.Place.Name
                 : name.StartsWith("motd") ? N.Notes.OrderByDescending(n => n.Priority == "high").First().Header : N.Place.Name;
+            // The imprint links the customer service: mail, phone, web site, and the lines in the app.
+            var c = N.Contact;
+            var links = name == "imprint.html" ? "<p><a href=\"mailto:" + c.Mail + "\">" + c.Mail + "</a> <a href=\"tel:" + c.Phone + "\">" + c.Phone
+                + "</a> <a href=\"" + c.Web + "\">" + c.Web + "</a> <a href=\"" + c.AppLink + "\">Linien in der App</a></p>" : "";
             var reply = Reply.Text("<html><head><meta charset=\"utf-8\"><title>" + WebUtility.HtmlEncode(title) + "</title></head><body><h1>"
-                + WebUtility.HtmlEncode(title) + "</h1><p>" + WebUtility.HtmlEncode(body) + "</p></body></html>", "text/html; charset=utf-8");
+                + WebUtility.HtmlEncode(title) + "</h1><p>" + WebUtility.HtmlEncode(body) + "</p>" + links + "</body></html>", "text/html; charset=utf-8");
             reply.Headers["Last-Modified"] = _started.ToUniversalTime().ToString("R");
             return reply;
         }

@@ -17,5 +17,19 @@ namespace Tests.Jobs
             Assert.DoesNotContain("[crash]", screen);
             Assert.Contains("row: Liniennetz Elbstadt", screen.Substring(screen.LastIndexOf("[NetworkplansPage]")));
         }
+
+        [Fact]
+        public void ImprintLinksLeaveTheWebView()
+        {
+            // A mail or phone link hides the imprint until the page shows again.
+            string screen = RunHost("open elbeza://info", "", "tap https://www.elbstadt-verkehr.example/", "tap kundenservice@elbstadt-verkehr.example",
+                "open elbeza://info", "", "tap +49351100100", "open elbeza://info", "", "tap Linien in der App", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            Assert.Contains("[opens in another app: android.intent.action.VIEW https://www.elbstadt-verkehr.example/]", screen);
+            Assert.Contains("[opens in another app: android.intent.action.VIEW mailto:kundenservice@elbstadt-verkehr.example]", screen);
+            Assert.Contains("[opens in another app: android.intent.action.VIEW tel:+49351100100]", screen);
+            Assert.Contains("[LinesPage]", screen.Substring(screen.LastIndexOf("> tap Linien in der App")));
+        }
     }
 }

@@ -653,7 +653,14 @@ namespace Android.Appwidget
 
 		public static AppWidgetManager GetInstance(Context context) => instance;
 
-		public void UpdateAppWidget(int appWidgetId, RemoteViews views) { lock (this.views) this.views[appWidgetId] = views; }
+		/// <summary>The home screen applies the views to the widget: with the layout it shows, onto the views
+		/// as they are (as AppWidgetHostView reapplies them), so what an earlier update set and this one
+		/// does not stays.</summary>
+		public void UpdateAppWidget(int appWidgetId, RemoteViews views)
+		{
+			lock (this.views)
+				this.views[appWidgetId] = this.views.TryGetValue(appWidgetId, out var shown) && shown.LayoutId == views.LayoutId ? shown.Reapplied(views) : views;
+		}
 		public void NotifyAppWidgetViewDataChanged(int appWidgetId, int viewId) { lock (changed) changed.Add((appWidgetId, viewId)); }
 
 		/// <summary>Stand-in only: what the widget shows, as the home screen would draw it.</summary>

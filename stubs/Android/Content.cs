@@ -463,6 +463,7 @@ namespace Android.Content.Res
 			return stream ?? throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
 		}
 
+		public string GetResourceEntryName(int resid) => Find(resid).name ?? throw new NotFoundException("Unable to find resource ID #0x" + resid.ToString("x"));
 		public Android.Graphics.Color GetColor(int id) => throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
 		public int GetDimensionPixelSize(int id) => throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
 		public Android.Graphics.Drawables.Drawable GetDrawable(int id)

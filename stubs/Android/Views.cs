@@ -613,6 +613,14 @@ namespace Android.Widget
 			=> actions.Skip(actions.FindLastIndex(a => a.viewId == viewId && a.method == "removeAllViews") + 1)
 				.Where(a => a.viewId == viewId && a.method == "addView").Select(a => (RemoteViews)a.value).ToList();
 
+		/// <summary>These views with the actions of the update applied after their own.</summary>
+		internal RemoteViews Reapplied(RemoteViews update)
+		{
+			var views = new RemoteViews(Package, LayoutId);
+			views.actions.AddRange(actions.Concat(update.actions));
+			return views;
+		}
+
 		void Add(int viewId, string method, object value) => actions.Add((viewId, method, value));
 		public void SetTextViewText(int viewId, string text) => Add(viewId, "setText", text);
 		public void SetTextColor(int viewId, Color color) => Add(viewId, "setTextColor", (int)color);

@@ -116,36 +116,82 @@ namespace Evletro.Stubs.Host
         static System.Collections.Generic.List<Notification> Tray()
             => ((NotificationManager)ContextImpl.Instance.GetSystemService(Context.NotificationService)).ActiveNotifications.Values.ToList();
 
+        /// <summary>What the widgets' numbered controls send when tapped, in the order the home screen
+        /// last showed them (numbered after the tray's notifications).</summary>
+        readonly System.Collections.Generic.List<Action> widgetControls = new System.Collections.Generic.List<Action>();
+
         /// <summary>The home screen: the notifications in the tray, numbered for a tap; each placed
-        /// widget's texts, as its views were last told, and the rows its list views get from their
-        /// remote views service.</summary>
+        /// widget's views in the order of its layout, as its views were last told: texts, the rows its
+        /// list views get from their remote views service, and, numbered for a tap, the views given a
+        /// click intent and the rows whose fill-in intent their list's intent template takes.</summary>
         public string HomeScreen()
         {
             var text = new System.Text.StringBuilder("[home screen]" + System.Environment.NewLine);
             var tray = Tray();
             for (int i = 0; i < tray.Count; i++)
                 text.AppendLine("  " + (i + 1) + "  notification: " + tray[i].ContentTitle + ": " + tray[i].ContentText);
+            widgetControls.Clear();
             foreach (var (id, provider) in widgets)
             {
                 var views = Android.Appwidget.AppWidgetManager.GetInstance(ContextImpl.Instance).GetViews(id);
                 if (views == null)
                     continue;
                 text.AppendLine("widget " + id + " (" + provider.Name + ")");
-                foreach (var viewId in views.Actions.Select(a => a.viewId).Distinct().Where(v => Shown(views, v)))
-                {
-                    if (views.Get(viewId, "setText") is string label && label.Length > 0)
-                        text.AppendLine("  " + label);
-                    if (views.Get(viewId, "setRemoteAdapter") is Intent adapter)
-                    {
-                        var list = ((Android.Widget.RemoteViewsService)Activator.CreateInstance(adapter.ComponentType)).OnGetViewFactory(adapter);
-                        list.OnCreate();
-                        list.OnDataSetChanged();
-                        for (int i = 0; i < list.Count; i++)
-                            text.AppendLine("  row: " + string.Join(" | ", Texts(list.GetViewAt(i))));
-                    }
-                }
+                var layout = Android.Views.LayoutInflater.From(ContextImpl.Instance).Inflate(views.LayoutId, null, false);
+                WidgetView(views, layout, false, text, tray.Count);
             }
             return text.ToString();
+        }
+
+        void WidgetView(Android.Widget.RemoteViews views, Android.Views.View view, bool inControl, System.Text.StringBuilder text, int trayCount)
+        {
+            if (!Shown(views, view.Id))
+                return;
+            if (views.Get(view.Id, "setOnClickPendingIntent") is PendingIntent click)
+            {
+                widgetControls.Add(() => click.Send());
+                string label = string.Join(" | ", ControlTexts(views, view));
+                text.AppendLine("  " + (trayCount + widgetControls.Count) + "  " + (label.Length > 0 ? label : "[" + ContextImpl.Instance.Resources.GetResourceEntryName(view.Id) + "]"));
+                inControl = true;
+            }
+            else if (!inControl && views.Get(view.Id, "setText") is string label && label.Length > 0)
+                text.AppendLine("  " + label);
+            if (views.Get(view.Id, "setRemoteAdapter") is Intent adapter)
+            {
+                var template = views.Get(view.Id, "setPendingIntentTemplate") as PendingIntent;
+                var list = ((Android.Widget.RemoteViewsService)Activator.CreateInstance(adapter.ComponentType)).OnGetViewFactory(adapter);
+                list.OnCreate();
+                list.OnDataSetChanged();
+                for (int i = 0; i < list.Count; i++)
+                {
+                    var row = list.GetViewAt(i);
+                    var fillIn = row.Actions.Where(a => a.method == "setOnClickFillInIntent").Select(a => a.value as Intent).LastOrDefault();
+                    string number = "  ";
+                    if (template != null && fillIn != null)
+                    {
+                        widgetControls.Add(() => template.Send(fillIn));
+                        number += (trayCount + widgetControls.Count) + "  ";
+                    }
+                    text.AppendLine(number + "row: " + string.Join(" | ", Texts(row)));
+                }
+            }
+            if (view is Android.Views.ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    WidgetView(views, group.GetChildAt(i), inControl, text, trayCount);
+        }
+
+        /// <summary>The texts shown inside a control, but not those of the controls within it.</summary>
+        static System.Collections.Generic.IEnumerable<string> ControlTexts(Android.Widget.RemoteViews views, Android.Views.View view)
+        {
+            if (!Shown(views, view.Id))
+                yield break;
+            if (views.Get(view.Id, "setText") is string label && label.Length > 0)
+                yield return label;
+            if (view is Android.Views.ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    if (!(views.Get(group.GetChildAt(i).Id, "setOnClickPendingIntent") is PendingIntent))
+                        foreach (var inner in ControlTexts(views, group.GetChildAt(i)))
+                            yield return inner;
         }
 
         static bool Shown(Android.Widget.RemoteViews views, int viewId)
@@ -212,7 +258,8 @@ namespace Evletro.Stubs.Host
         }
 
         /// <summary>A tap on a numbered element; on the home screen, on a notification in the tray,
-        /// which sends its intent (and goes, if it cancels itself).</summary>
+        /// which sends its intent (and goes, if it cancels itself), or on a widget's control, which
+        /// sends its intent as the launcher does.</summary>
         public void Tap(int number)
         {
             if (!AtHome)
@@ -220,7 +267,13 @@ namespace Evletro.Stubs.Host
                 Screen.At(number).Tap();
                 return;
             }
-            var notification = Tray()[number - 1];
+            var tray = Tray();
+            if (number > tray.Count)
+            {
+                widgetControls[number - tray.Count - 1]();
+                return;
+            }
+            var notification = tray[number - 1];
             var manager = (NotificationManager)ContextImpl.Instance.GetSystemService(Context.NotificationService);
             if (notification.AutoCancel)
                 foreach (var posted in manager.ActiveNotifications.Where(n => n.Value == notification))

@@ -56,13 +56,31 @@ namespace Tests.Android
             Assert.Matches(@"row: \d\d:\d\d \| 62 \| Messe", screen.Substring(screen.LastIndexOf("[home screen]")));
         }
 
-        [Fact]
-        public void DepartureWidgetPlacedOnTheCurrentPositionDoesNotEndTheApp()
+        /// <summary>The home screen as it showed last before the command was typed.</summary>
+        static string HomeBefore(string screen, string command)
         {
-            string screen = RunHost("location 51.05 13.738", "", "widget departures", "", "tap CurrentPosition", "", "", "", "quit");
+            string before = screen.Substring(0, screen.IndexOf("> " + command + "\n", StringComparison.Ordinal));
+            return before.Substring(before.LastIndexOf("[home screen]"));
+        }
+
+        [Fact]
+        public void DepartureWidgetOnTheCurrentPositionShowsTheNearestStopsDepartures()
+        {
+            // Controls: 1 header, 2 refresh, 3 settings, 4 (and 5) the arrows shown.
+            string screen = RunHost("location 51.0497 13.7385", "", "widget departures", "", "tap CurrentPosition", "", "", "",
+                "location 51.0655 13.7435", "tap 2", "", "", "", "tap 4", "", "", "", "quit");
 
             Assert.DoesNotContain("Unhandled exception", screen);
-            Assert.Contains("widget 1 (DepartureWidget)", screen.Substring(screen.LastIndexOf("[home screen]")));
+            string altmarkt = HomeBefore(screen, "location 51.0655 13.7435");
+            Assert.Contains("Altmarkt, Elbstadt", altmarkt);
+            Assert.Matches(@"row: \d\d:\d\d \| (1|62) \|", altmarkt);
+            string neustadt = HomeBefore(screen, "tap 4");
+            Assert.Contains("Neustadt Bahnhof, Elbstadt", neustadt);
+            Assert.Matches(@"row: \d\d:\d\d \| RB 30 \|", neustadt);
+            string next = screen.Substring(screen.LastIndexOf("[home screen]"));
+            Assert.Contains("Albertplatz, Elbstadt", next);
+            Assert.Matches(@"row: \d\d:\d\d \| 1 \|", next);
+            Assert.DoesNotContain("RB 30", next);
         }
 
         [Fact]
@@ -77,6 +95,21 @@ namespace Tests.Android
             Assert.Contains("Klinikum, Elbstadt", home);
             Assert.DoesNotContain("Time_Template", home);
             Assert.Matches(@"row: \d+:\d\d \| \d+:\d\d \| 14 min \| 62", home);
+        }
+
+        [Fact]
+        public void TripWidgetSwapsItsStopsAndOpensATrip()
+        {
+            // Controls: 1 header, 2 swap, then the trip rows.
+            string screen = RunHost("widget trips", "", "tap 2", "", "type 1 Klinikum", "", "tap 4", "", "tap 5", "", "type 1 Messe", "", "tap 4", "",
+                "tap 7", "", "", "tap 2", "", "", "", "tap 3", "", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            string swapped = HomeBefore(screen, "tap 3");
+            Assert.Contains("Messe, Elbstadt | DestinationLabel | Klinikum, Elbstadt", swapped);
+            Assert.Matches(@"3  row: \d+:\d\d \| \d+:\d\d \| 14 min \| 62", swapped);
+            string trip = screen.Substring(screen.LastIndexOf("[MapDetailPage]"));
+            Assert.True(trip.IndexOf("Messe, Elbstadt") < trip.IndexOf("Klinikum, Elbstadt"), trip);
         }
     }
 }

@@ -334,7 +334,7 @@ namespace Com.Evletro.Companion.Controller.Page
             {
                 var widget = DependencyService.Get<IWidgetCurrentPosition>();
                 // The type is set before the null check on odv, so a null odv throws here.
-                odv.Type = "coord";
+                odv.Type = Odv.TYPE_ODV_CURRENT_POSITION;
                 if (widget != null && odv != null)
                 {
                     widget.Currentposition(odv);

@@ -264,6 +264,13 @@ namespace Android.App
 		internal static void Start(Intent intent, int requestCode, Activity caller)
 		{
 			lock (requests) requests.Add(new ActivityRequest(intent, requestCode, caller));
+			// An intent naming no class goes, as the system resolves it, to the activity of this process
+			// whose intent filter takes its action and the scheme of its data.
+			if (intent.ComponentType == null && intent.Action != null && intent.Data != null)
+				intent.ComponentType = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+					.SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
+					.FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttributes(typeof(IntentFilterAttribute), false)
+						.Cast<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action) && f.DataScheme != null && f.DataScheme == intent.Data.Scheme));
 			if (intent.ComponentType != null && typeof(Activity).IsAssignableFrom(intent.ComponentType) && !intent.ComponentType.IsAbstract)
 				Looper.MainLooper.Post(() =>
 				{
@@ -646,7 +653,14 @@ namespace Android.Appwidget
 
 		public static AppWidgetManager GetInstance(Context context) => instance;
 
-		public void UpdateAppWidget(int appWidgetId, RemoteViews views) { lock (this.views) this.views[appWidgetId] = views; }
+		/// <summary>The home screen applies the views to the widget: with the layout it shows, onto the views
+		/// as they are (as AppWidgetHostView reapplies them), so what an earlier update set and this one
+		/// does not stays.</summary>
+		public void UpdateAppWidget(int appWidgetId, RemoteViews views)
+		{
+			lock (this.views)
+				this.views[appWidgetId] = this.views.TryGetValue(appWidgetId, out var shown) && shown.LayoutId == views.LayoutId ? shown.Reapplied(views) : views;
+		}
 		public void NotifyAppWidgetViewDataChanged(int appWidgetId, int viewId) { lock (changed) changed.Add((appWidgetId, viewId)); }
 
 		/// <summary>Stand-in only: what the widget shows, as the home screen would draw it.</summary>

@@ -224,6 +224,11 @@ namespace Evletro.Stubs.Servers
                 .L("loginRequestTokenBaseUrl", b + "login/token").L("loginSuccessfullBaseUrl", b + "login/success").L("loginUserInfoBaseUrl", b + "login/userinfo").C().C()
                 .C()
                 .O("versionRequirements").L("minAllowedVersion", "0").L("remindToUpdateVersion", "0").L("hintToUpdateVersion", "0").C();
+            // Feedback goes to the customer service, or to the address of a category that has one.
+            x.O("features").O("feedbackConfig").L("officialModificationTimestamp", stamp).O("defaultRecipients").L("email", N.Contact.Mail).C().O("categories");
+            foreach (var category in N.Contact.Feedback)
+                x.O("categorie").L("label", category.Label).L("email", category.Mail).C();
+            x.C().C().C();
             return x.ToString();
         }
         #endregion
@@ -248,8 +253,12 @@ namespace Evletro.Stubs.Servers
             var title = name == "imprint.html" ? "Impressum" : name.StartsWith("motd") ? "Hinweis des Tages" : Path.GetFileNameWithoutExtension(name);
             var body = name == "imprint.html" ? string.Join(", ", N.Lines.Select(l => l.Operator).Distinct()) + ", " + N.Place.Name
                 : name.StartsWith("motd") ? N.Notes.OrderByDescending(n => n.Priority == "high").First().Header : N.Place.Name;
+            // The imprint links the customer service: mail, phone, web site, and the lines in the app.
+            var c = N.Contact;
+            var links = name == "imprint.html" ? "<p><a href=\"mailto:" + c.Mail + "\">" + c.Mail + "</a> <a href=\"tel:" + c.Phone + "\">" + c.Phone
+                + "</a> <a href=\"" + c.Web + "\">" + c.Web + "</a> <a href=\"" + c.AppLink + "\">Linien in der App</a></p>" : "";
             var reply = Reply.Text("<html><head><meta charset=\"utf-8\"><title>" + WebUtility.HtmlEncode(title) + "</title></head><body><h1>"
-                + WebUtility.HtmlEncode(title) + "</h1><p>" + WebUtility.HtmlEncode(body) + "</p></body></html>", "text/html; charset=utf-8");
+                + WebUtility.HtmlEncode(title) + "</h1><p>" + WebUtility.HtmlEncode(body) + "</p>" + links + "</body></html>", "text/html; charset=utf-8");
             // The message of the day shows the top service notice, changed when the notices were
             // made (yesterday, as §2.5 dates them).
             reply.Headers["Last-Modified"] = (name.StartsWith("motd") ? DateTime.Today.AddDays(-1) : _started).ToUniversalTime().ToString("R");

@@ -12,7 +12,7 @@ namespace Evletro.Companion.ViewModels.MobileCommunity
     /// <summary>
     /// The occupancy a rider reports for a departure or a leg of a trip. The slider stops at 15,
     /// 50 and 85 for low, medium and high; the report goes to the community server and the page
-    /// closes when it was taken.
+    /// closes when it was taken; the reports are then polled again so that it shows.
     /// </summary>
     public class MCReportOccupancyViewModel : ViewModel, IMobileCommunityListener
     {
@@ -81,6 +81,7 @@ namespace Evletro.Companion.ViewModels.MobileCommunity
         public void ReportSentSuccessfull()
         {
             ShowResult(I18n.Get("MobileCommunity_RatingSent"));
+            AddInfoManager.Instance.PollMobileCommunity();
             MainThreadHelper.InvokeOnMainThread(() => NavigationManager.Instance.PopAsync());
         }
 

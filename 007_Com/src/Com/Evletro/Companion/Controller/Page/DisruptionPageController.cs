@@ -172,7 +172,9 @@ namespace Com.Evletro.Companion.Controller.Page
 
                 if (index > -1)
                 {
-                    disruptionLineViewModels[index].Reports = line.Value;
+                    // Reports of one line can lie under several keys (with and without an EFA
+                    // line id, each direction), so they join those the line already has.
+                    disruptionLineViewModels[index].Reports = (disruptionLineViewModels[index].Reports ?? new List<Report>()).Concat(line.Value).ToList();
                     disruptionLineViewModels[index].HasReports = true;
                 }
                 else
@@ -529,8 +531,9 @@ namespace Com.Evletro.Companion.Controller.Page
             foreach (Report report in reportList)
             {
                 // Only the first line of a report is used; a report with no lines throws here. The
-                // Id is rewritten on the report's own line object.
-                var line = report.Lines[0];
+                // Id is rewritten on a copy, as the report's own line keeps its EFA line id for the
+                // occupancy of departures and trips.
+                var line = report.Lines[0].Copy();
                 line.Id = report.Lines[0].Number + ":" + report.Lines[0].MotTypeOrCode.ToString();
                 //Check if Line already exists in dictionary
                 if (dictionaryLineToReportList.ContainsKey(line))

@@ -15,7 +15,16 @@ namespace Tests.Start
         /// Runs the device stand-in with a fresh data folder on the given commands; returns what
         /// the screen showed.
         /// </summary>
-        internal static string RunHost(params string[] commands)
+        internal static string RunHost(params string[] commands) => Run(null, commands);
+
+        /// <summary>
+        /// Runs the device stand-in as RunHost does, its clock (and the servers') starting today
+        /// at the given time (hh:mm:ss, through Debian's libfaketime): for jobs that are offered
+        /// only around a departure, whatever the hour of the test.
+        /// </summary>
+        internal static string RunHostAt(string time, params string[] commands) => Run(time, commands);
+
+        static string Run(string time, string[] commands)
         {
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
@@ -27,6 +36,11 @@ namespace Tests.Start
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
             start.Environment["EVLETRO_DATA_DIR"] = data;
             start.Environment.Remove("EVLETRO_SERVER");
+            if (time != null)
+            {
+                start.Environment["LD_PRELOAD"] = "/usr/$LIB/faketime/libfaketime.so.1";
+                start.Environment["FAKETIME"] = "@" + DateTime.Today.ToString("yyyy-MM-dd") + " " + time;
+            }
             try
             {
                 using (var host = Process.Start(start))

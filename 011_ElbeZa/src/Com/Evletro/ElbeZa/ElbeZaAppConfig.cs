@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Com.Evletro.Common.Booking;
 using Com.Evletro.Common.Efa.Basic;
+using Com.Evletro.Common.Efa.MobileCommunity.Basic;
 using Com.Evletro.Common.Maps;
 using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Maps.Filter;
@@ -111,6 +112,14 @@ namespace Com.Evletro.ElbeZa
             };
             Ticketing_Customizer = new TELVILIATicketingCustomizer();
             Lines_Section_Enabled = true;
+            // Departures from a position list the nearby stops; community reports of disruptions
+            // (the report types, each shown as MobileCommunity_<value>) and of occupancy; the
+            // timetable PDF of a departure's or a trip's line.
+            DepartureRequest_StartWithCoordRequest = true;
+            MobileCommunity_AllowedContentValues[ReportType.DISRUPTION] = new[] { "Delay;Failure;Other" };
+            MobileCommunity_ShowOccupancyInDepartures = true;
+            MobileCommunity_ShowOccupancyInTripDetails = true;
+            TimetableRequest_EnableDownload = true;
             // Guidance along a trip, started from its details and kept running in a service.
             TripDetails_ShowNavigationButton = true;
             EnableNavigationAsAService = true;

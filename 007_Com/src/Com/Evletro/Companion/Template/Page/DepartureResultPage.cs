@@ -352,9 +352,9 @@ namespace Com.Evletro.Companion.Template.Page
             EvletroLogger.v("DepartureResultPage OnNavigatedFrom" + mode.ToString());
             _departurePageController.Pause();
 
-            // Only forward navigation away from this page resets or restores the shared point.
-            // Going back leaves it untouched.
-            if (NavigationMode.New.Equals(mode))
+            // Only going back from this page resets or restores the shared point. A page pushed
+            // over it leaves it untouched, so the results reload it when shown again.
+            if (NavigationMode.Back.Equals(mode))
             {
                 // Backing out of a stacked result page restores the stop saved before it overwrote
                 // the shared departure point, and then drops the backup so a later page cannot

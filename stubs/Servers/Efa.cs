@@ -231,9 +231,11 @@ namespace Evletro.Stubs.Servers
             if (q.Flag("useProxFootSearch") && !q.Flag("deleteAssignedStops_dm") && !q.Flag("doNotSearchForStops"))
                 stops.AddRange(N.StopsNear(stop.Lon, stop.Lat, 300).Select(t => t.stop).Where(s => s != stop));
             var excluded = Excluded(q);
+            // line=<id> (repeated) keeps only those lines, each in its direction.
+            var lines = new HashSet<string>(q.All("line"));
             int limit = q.Int("limit", 40);
             var events = new List<(Run run, int i, DateTime real)>();
-            foreach (var run in N.RunsAround(time).Where(r => !excluded.Contains(r.Line.Mot)))
+            foreach (var run in N.RunsAround(time).Where(r => !excluded.Contains(r.Line.Mot) && (lines.Count == 0 || lines.Contains(r.Line.DirId(r.Dir)))))
                 for (int i = 0; i < run.Stops.Length; i++)
                 {
                     if (!stops.Contains(run.Stops[i]) || (arrival ? i == 0 : i == run.Stops.Length - 1))

@@ -83,6 +83,14 @@ namespace Com.Evletro.Common.Efa.Http.Departure
             {
                 result += "&" + additionalParameters;
             }
+            // The lines chosen in the departure filter (keyed by line id) narrow the monitor to them.
+            if (GlobalDataManager.Instance.GetGlobalValue(Keys.DepartureFilterWhiteListLines) is Dictionary<string, string> lines)
+            {
+                foreach (string line in lines.Keys)
+                {
+                    result += "&line=" + Uri.EscapeDataString(line);
+                }
+            }
             if (config.DepartureRequest_AdditionalParameters != null)
             {
                 result += "&" + config.DepartureRequest_AdditionalParameters;

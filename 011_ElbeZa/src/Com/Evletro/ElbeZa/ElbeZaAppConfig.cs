@@ -111,6 +111,10 @@ namespace Com.Evletro.ElbeZa
             };
             Ticketing_Customizer = new TELVILIATicketingCustomizer();
             Lines_Section_Enabled = true;
+            // The departures can be filtered on lines (the filter icon of the departures header);
+            // the filter lists the lines serving the stop, whatever the filter lets through.
+            Departures_EnableLineFilter = true;
+            Departures_LineFilter_UseServingLinesRequest = true;
             // Guidance along a trip, started from its details and kept running in a service.
             TripDetails_ShowNavigationButton = true;
             EnableNavigationAsAService = true;

@@ -168,6 +168,17 @@ namespace Evletro.Stubs.Host
             return activity;
         }
 
+        /// <summary>A tap on the app's icon on the home screen: the app's task in the background comes to
+        /// the front (its top activity restarts and resumes), else the app starts.</summary>
+        public void AppIcon()
+        {
+            var top = Instrumentation.Activities.LastOrDefault(a => !a.IsFinishing);
+            if (top == null)
+                Launch();
+            else if (AtHome)
+                top.PerformResume();
+        }
+
         /// <summary>Runs the main thread's queue until it stays empty for idleMilliseconds.</summary>
         public void Pump(int idleMilliseconds = 50)
         {
@@ -302,6 +313,9 @@ namespace Evletro.Stubs.Host
                 case "home":
                     HomeKey();
                     break;
+                case "app":
+                    AppIcon();
+                    break;
                 case "widget" when parts.Length > 1:
                     PlaceWidget(parts[1]);
                     break;
@@ -315,7 +329,7 @@ namespace Evletro.Stubs.Host
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | home | widget NAME | quit");
+                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | home | app | widget NAME | quit");
                     break;
             }
             return true;

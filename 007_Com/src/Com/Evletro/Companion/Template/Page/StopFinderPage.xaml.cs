@@ -733,6 +733,7 @@ namespace Com.Evletro.Companion.Template.Page
             base.OnNavigatedTo(mode, previousPageType);
 
             _stopfinderPageController.Resume();
+            _mapView?.MapHandler.OnMapViewResume();
             // A cropped image is only picked up when returning from ImageCroppingPage, and it is
             // removed from global storage at once so that a later navigation does not apply it
             // again.
@@ -794,6 +795,7 @@ namespace Com.Evletro.Companion.Template.Page
             // The controller is paused on every navigation away and resumed in OnNavigatedTo,
             // which keeps the two calls balanced.
             _stopfinderPageController.Pause();
+            _mapView?.MapHandler.OnMapViewPause();
             EvletroLogger.v("StopFinderPage OnNavigatedFrom" + mode);
         }
 
@@ -1219,6 +1221,7 @@ namespace Com.Evletro.Companion.Template.Page
                     else
                     {
                         _rootLayout.Children.Remove(_mapView);
+                        _mapView.MapHandler.OnMapViewPause();
                         // Restoring the list mode re-adds the views at the same rows they had in
                         // CreatePageLayout (current position at row 3, both lists at row 4); a
                         // different row would break the stacking that SwitchToHistoryState and
@@ -1419,6 +1422,9 @@ namespace Com.Evletro.Companion.Template.Page
 
                 MapView = new EvletroSkiaMapView();
                 MapHandler = EvletroMapHandler.CreateInstance(MapView, page, false);
+                // Resumed while it is on the page, as the other pages' maps are, and paused when
+                // it goes (list mode, page left), so the app's sleep finds it running or unregistered.
+                MapHandler.OnMapViewResume();
 
                 Content = MapView;
             }

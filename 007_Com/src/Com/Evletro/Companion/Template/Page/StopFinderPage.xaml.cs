@@ -571,6 +571,9 @@ namespace Com.Evletro.Companion.Template.Page
             if (_stopfinderPageController.SelectedOdv != null)
             {
                 _labelInput.Text = _stopfinderPageController.SelectedOdv.Label;
+                // An edited entry keeps its point, shown as a selection shows it (empty for a
+                // placeholder), so Done takes a changed name alone.
+                _pointInput.Text = _stopfinderPageController.SelectedOdv.FullName;
             }
             else if (GlobalDataManager.Instance.HasGlobalValue(PointType) && StopFinderPageController.USAGETYPE_VIA.Equals(PointType))
             {

@@ -61,6 +61,7 @@ namespace Android.Views
 
 		public event EventHandler Click;
 		public event EventHandler<TouchEventArgs> Touch;
+		public event EventHandler<DragEventArgs> Drag;
 		public event EventHandler<GenericMotionEventArgs> GenericMotion;
 
 		public Context Context { get; }
@@ -138,7 +139,57 @@ namespace Android.Views
 		/// <summary>A tap: the click handlers run.</summary>
 		public bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return Click != null; }
 
-		public bool StartDrag(ClipData data, DragShadowBuilder shadowBuilder, Java.Lang.Object myLocalState, int flags) => true;
+		static ClipData dragged;
+
+		/// <summary>The view takes touches or drag events (a listener or handler is set).</summary>
+		public bool TakesTouch => touchListener != null || Touch != null || Click != null;
+		public bool TakesDrag => dragListener != null || Drag != null;
+
+		/// <summary>A drag starts: the finger now carries the data until it is lifted (DropDrag).</summary>
+		public bool StartDrag(ClipData data, DragShadowBuilder shadowBuilder, Java.Lang.Object myLocalState, int flags)
+		{
+			dragged = data;
+			return true;
+		}
+
+		public virtual bool DispatchDragEvent(DragEvent e)
+		{
+			if (dragListener != null)
+				return dragListener.OnDrag(this, e);
+			if (Drag == null)
+				return false;
+			var args = new DragEventArgs(true, e);
+			Drag(this, args);
+			return args.Handled;
+		}
+
+		/// <summary>The finger carrying a drag is lifted over target, as the system runs it: the views
+		/// of the window that take drags get STARTED, the target ENTERED and DROP, then all ENDED.
+		/// False when no drag is in progress.</summary>
+		public static bool DropDrag(View window, View target)
+		{
+			var data = dragged;
+			dragged = null;
+			if (data == null)
+				return false;
+			var views = new List<View>();
+			void Collect(View v)
+			{
+				if (v.Visibility != ViewStates.Visible) return;
+				if (v.TakesDrag) views.Add(v);
+				if (v is ViewGroup g) for (int i = 0; i < g.ChildCount; i++) Collect(g.GetChildAt(i));
+			}
+			Collect(window);
+			var taking = views.Where(v => v.DispatchDragEvent(new DragEvent(DragAction.Started, data.Description))).ToList();
+			if (taking.Contains(target))
+			{
+				target.DispatchDragEvent(new DragEvent(DragAction.Entered, data.Description));
+				target.DispatchDragEvent(new DragEvent(DragAction.Drop, data.Description));
+			}
+			foreach (var v in taking)
+				v.DispatchDragEvent(new DragEvent(DragAction.Ended, data.Description));
+			return true;
+		}
 
 		public static class MeasureSpec
 		{
@@ -502,9 +553,12 @@ namespace Android.Widget
 		}
 	}
 
+	public enum Orientation { Horizontal = 0, Vertical = 1 }
+
 	public class LinearLayout : ViewGroup
 	{
 		public LinearLayout(Context context) : base(context) { }
+		public Orientation Orientation { get; set; }
 		public new class LayoutParams : MarginLayoutParams { public LayoutParams(int width, int height) : base(width, height) { } }
 	}
 
@@ -571,6 +625,38 @@ namespace Android.Widget
 	public class ListView : AbsListView
 	{
 		public ListView(Context context) : base(context) { }
+	}
+
+	/// <summary>A grid of the views its adapter makes, one child per item (none is left out for being
+	/// off screen), made again when the adapter's data changes.</summary>
+	public class GridView : AbsListView
+	{
+		BaseAdapter adapter;
+
+		public GridView(Context context) : base(context) { }
+
+		public int NumColumns { get; private set; } = 1;
+		public void SetNumColumns(int numColumns) => NumColumns = numColumns;
+
+		public BaseAdapter Adapter
+		{
+			get => adapter;
+			set
+			{
+				if (adapter != null) adapter.DataSetChanged -= Populate;
+				adapter = value;
+				if (adapter != null) adapter.DataSetChanged += Populate;
+				Populate(this, EventArgs.Empty);
+			}
+		}
+
+		void Populate(object sender, EventArgs e)
+		{
+			var old = Enumerable.Range(0, ChildCount).Select(GetChildAt).ToList();
+			RemoveAllViews();
+			for (int i = 0; i < (adapter?.Count ?? 0); i++)
+				AddView(adapter.GetView(i, i < old.Count ? old[i] : null, this));
+		}
 	}
 
 	public abstract class BaseAdapter : Java.Lang.Object

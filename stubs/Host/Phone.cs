@@ -298,6 +298,9 @@ namespace Evletro.Stubs.Host
                 case "tap" when parts.Length > 1:
                     Tap(Screen.Find(line.Trim().Substring(4).Trim()));
                     break;
+                case "drag" when numbered && parts.Length > 2 && int.TryParse(parts[2], out var to):
+                    Screen.Drag(number, to);
+                    break;
                 case "type" when numbered:
                     Type(number, parts.Length > 2 ? parts[2] : "");
                     break;
@@ -329,7 +332,7 @@ namespace Evletro.Stubs.Host
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("commands: tap N | tap text | type N text | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | home | app | widget NAME | quit");
+                    Console.WriteLine("commands: tap N | tap text | type N text | drag N M | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | home | app | widget NAME | quit");
                     break;
             }
             return true;

@@ -22,6 +22,8 @@ namespace Evletro.Stubs.Host
         {
             internal Item(string text, Action tap, Action<string> type = null) { Text = text; TapAction = tap; TypeAction = type; }
             public string Text { get; }
+            /// <summary>The native view the element is, on a page a renderer draws natively.</summary>
+            internal Android.Views.View Native { get; init; }
             internal Action TapAction { get; }
             internal Action<string> TypeAction { get; }
             public void Tap() => TapAction?.Invoke();
@@ -39,6 +41,7 @@ namespace Evletro.Stubs.Host
         readonly Dialogs dialogs;
         readonly Browser browser = new Browser();
         readonly List<Item> items = new List<Item>();
+        Android.Views.View nativeWindow;
         List<Page> attached = new List<Page>();
 
         public Screen(Dialogs dialogs) { this.dialogs = dialogs; }
@@ -121,6 +124,10 @@ namespace Evletro.Stubs.Host
                             Enable(overlay.Element);
                             Walk(overlay.Element);
                         }
+                // A page whose renderer draws it with native views (the drag-and-drop grid) shows those.
+                nativeWindow = renderers.TryGetValue(Page, out var drawn) && drawn.View is Android.Views.ViewGroup window && window.ChildCount > 0 ? window : null;
+                if (nativeWindow != null)
+                    WalkNative(nativeWindow);
                 for (Element e = Page; e != null; e = e.Parent)
                     if (e is Page page)
                         foreach (var tool in page.ToolbarItems)
@@ -307,6 +314,67 @@ namespace Evletro.Stubs.Host
             if (items.Count == before && element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
                 Add("[" + (AutomationProperties.GetName(view) ?? view.AutomationId ?? view.GetType().Name) + "]", () => TapAt(view));
             return items.Count > before;
+        }
+
+        /// <summary>Lists native views: those that take a touch or a dropped drag as one element with
+        /// what they show (texts, pictures), else their visible texts.</summary>
+        void WalkNative(Android.Views.View view)
+        {
+            if (view.Visibility != Android.Views.ViewStates.Visible)
+                return;
+            if (view != nativeWindow && (view.TakesTouch || view.TakesDrag))
+            {
+                var shows = NativeTexts(view).ToList();
+                items.Add(new Item("[" + (shows.Count > 0 ? string.Join(" | ", shows) : "empty") + "]", () => NativeTap(view)) { Native = view });
+            }
+            else if (view is Android.Widget.TextView text && !string.IsNullOrWhiteSpace(text.Text))
+                Add(text.Text, null);
+            else if (view is Android.Views.ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    WalkNative(group.GetChildAt(i));
+        }
+
+        static IEnumerable<string> NativeTexts(Android.Views.View view)
+        {
+            if (view.Visibility != Android.Views.ViewStates.Visible)
+                yield break;
+            if (view is Android.Widget.TextView text && !string.IsNullOrWhiteSpace(text.Text))
+                yield return text.Text;
+            if (view is Android.Widget.ImageView image && image.Drawable is Android.Graphics.Drawables.BitmapDrawable picture)
+                yield return "picture " + picture.IntrinsicWidth + "x" + picture.IntrinsicHeight;
+            if (view is Android.Views.ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    foreach (var shown in NativeTexts(group.GetChildAt(i)))
+                        yield return shown;
+        }
+
+        static Android.Views.MotionEvent Finger(Android.Views.MotionEventActions action)
+            => Android.Views.MotionEvent.Obtain(0, Environment.TickCount64, action, 0, 0, 0);
+
+        /// <summary>A finger put on a native view and lifted; a drag it starts ends where it began.</summary>
+        void NativeTap(Android.Views.View view)
+        {
+            view.DispatchTouchEvent(Finger(Android.Views.MotionEventActions.Down));
+            if (!Android.Views.View.DropDrag(nativeWindow, view))
+            {
+                view.DispatchTouchEvent(Finger(Android.Views.MotionEventActions.Up));
+                view.PerformClick();
+            }
+        }
+
+        /// <summary>A finger put on one native element, moved onto another and lifted there.</summary>
+        public void Drag(int from, int to)
+        {
+            var source = At(from).Native;
+            var target = At(to).Native;
+            if (source == null || target == null)
+            {
+                Console.WriteLine("(drag N M moves an element of a native page onto another)");
+                return;
+            }
+            source.DispatchTouchEvent(Finger(Android.Views.MotionEventActions.Down));
+            if (!Android.Views.View.DropDrag(nativeWindow, target))
+                Console.WriteLine("(nothing can be dragged from there)");
         }
 
         void WalkList(ListView list)

@@ -52,6 +52,61 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 		}
 
 		/// <summary>
+		/// Builds the page: the info text, the grid of tiles (three a row) and, below it, the areas a
+		/// tile is dropped on to remove or edit it; then follows the page's and the tiles' events.
+		/// </summary>
+		protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Page> e)
+		{
+			base.OnElementChanged(e);
+			if (e.NewElement == null)
+			{
+				return;
+			}
+
+			_rootPage = (global::Evletro.Companion.Template.Page.DragAndDropPage) e.NewElement;
+			_activity = Context as CompanionActivity;
+
+			var metrics = Resources.DisplayMetrics;
+			UpdateUIElementsBasedOnHeight(metrics.HeightPixels / metrics.Density);
+
+			_infoText = new TextView(Context) { Text = Com.Evletro.Common.I18n.I18n.Get("DragAndDrop_InfoText") };
+
+			_adapter = new OdvGridAdapter(Context, _rootPage.DraggableOdvs);
+			_adapter.OnDragStart += OnOdvDragStarted;
+			_adapter.OnDragStop += OnEditModeToggled;
+			_adapter.OnDragDrop += OnOdvDropped;
+			var grid = new GridView(Context);
+			grid.SetNumColumns(3);
+			grid.Adapter = _adapter;
+
+			_removeArea = new TextView(Context) { Text = Com.Evletro.Common.I18n.I18n.Get("Delete") };
+			_removeArea.SetBackgroundColor(Color.Red);
+			_removeArea.Drag += OnRemoveAreaDrag;
+			_editArea = new TextView(Context) { Text = Com.Evletro.Common.I18n.I18n.Get("Edit") };
+			_editArea.SetBackgroundColor(Color.Blue);
+			_editArea.Drag += OnEditAreaDrag;
+			var bottomArea = new LinearLayout(Context) { Orientation = Orientation.Horizontal, Visibility = ViewStates.Gone };
+			bottomArea.AddView(_removeArea);
+			bottomArea.AddView(_editArea);
+			_bottomArea = bottomArea;
+
+			var rootView = new LinearLayout(Context) { Orientation = Orientation.Vertical };
+			rootView.AddView(_infoText);
+			rootView.AddView(grid);
+			rootView.AddView(_bottomArea);
+			_rootView = rootView;
+			SetUpViews();
+			NativeView = _rootView;
+			AddView(NativeView);
+
+			_rootPage.OnDataUpdated += OnDataUpdated;
+			_rootPage.OnEditModeChanged += OnEditModeChanged;
+			_rootPage.OnInfoTextUpdated += UpdateInfoTextVisibility;
+			_rootPage.CheckLocationServices += CheckLocationServices;
+			UpdateInfoTextVisibility(this, null);
+		}
+
+		/// <summary>
 		/// Location works only when the runtime permission is granted (API 23 and up) and system
 		/// location mode is not off; otherwise the page shows the matching disabled reason.
 		/// </summary>

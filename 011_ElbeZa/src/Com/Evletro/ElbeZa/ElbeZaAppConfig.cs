@@ -131,8 +131,11 @@ namespace Com.Evletro.ElbeZa
                 new DisruptionsSidebarEntry(),
                 new EvletroTicketingSidebarEntry(),
                 new LinesSidebarEntry(),
+                new global::Evletro.Companion.Template.Sidebar.DragAndDropSidebarEntry(),
                 new NetworkplansSidebarEntry(),
                 new SettingsSidebarEntry(),
+                new FeedbackSidebarEntry(),
+                new ServerSelectionSidebarEntry(),
                 new InfoSidebarEntry()
             };
         }

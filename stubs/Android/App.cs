@@ -195,7 +195,8 @@ namespace Android.App
 	}
 
 	/// <summary>Starts activities and runs their lifecycle, as the system does. Intents for classes
-	/// that aren't activities of this process (viewers, choosers, settings) are only recorded.</summary>
+	/// that aren't activities of this process (viewers, choosers, settings) are only recorded; a pick
+	/// of an image is answered by the device's gallery.</summary>
 	public static class Instrumentation
 	{
 		static readonly List<Activity> activities = new List<Activity>();
@@ -270,6 +271,28 @@ namespace Android.App
 					var started = StartActivitySync(intent);
 					if (requestCode >= 0) started.ResultTo = (caller, requestCode);
 				});
+			else if (requestCode >= 0 && caller != null && IsImagePick(intent))
+				Looper.MainLooper.Post(() => AnswerImagePick(caller, requestCode));
+		}
+
+		/// <summary>A pick of an image from another app (GET_CONTENT of image/*, also through a chooser).</summary>
+		static bool IsImagePick(Intent intent)
+		{
+			var target = intent.Action == Intent.ActionChooser ? intent.Extras?.Get(Intent.ExtraIntent) as Intent : intent;
+			return target?.Action == Intent.ActionGetContent && target.Type != null && target.Type.StartsWith("image/");
+		}
+
+		/// <summary>The device's gallery: the user picks the image file EVLETRO_GALLERY_IMAGE names, handed
+		/// back as a file: URI; without one (or with no such file) the pick is cancelled.</summary>
+		static void AnswerImagePick(Activity caller, int requestCode)
+		{
+			var path = System.Environment.GetEnvironmentVariable("EVLETRO_GALLERY_IMAGE");
+			if (caller.State == Activity.LifecycleState.Destroyed)
+				return;
+			if (string.IsNullOrEmpty(path) || !System.IO.File.Exists(path))
+				caller.PerformActivityResult(requestCode, Result.Canceled, null);
+			else
+				caller.PerformActivityResult(requestCode, Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(path))));
 		}
 	}
 

@@ -95,8 +95,9 @@ namespace Xamarin.Forms.Platform.Android
 		public void OpenUriAction(Uri uri) => ContextImpl.Instance.StartActivity(new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(uri.ToString())).AddFlags(ActivityFlags.NewTask));
 		public void QuitApplication() => (Forms.Context as Activity)?.FinishAffinity();
 
-		/// <summary>Text is measured as one line per line break, each glyph half the font size wide;
-		/// anything else asks for 40 by 40.</summary>
+		/// <summary>Text is measured as one line per line break, each glyph half the font size wide,
+		/// wrapped at the width (an entry's EditText keeps one line and scrolls); anything else asks for
+		/// 40 by 40.</summary>
 		public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
 		{
 			var (text, size) = view switch
@@ -111,7 +112,7 @@ namespace Xamarin.Forms.Platform.Android
 				return new SizeRequest(new Size(Math.Min(40, widthConstraint), Math.Min(40, heightConstraint)));
 			var lines = text.Split('\n');
 			var width = Math.Min(lines.Max(l => l.Length) * size * 0.5, widthConstraint);
-			var wraps = lines.Sum(l => Math.Max(1, Math.Ceiling(l.Length * size * 0.5 / Math.Max(1, widthConstraint))));
+			var wraps = view is Entry ? 1 : lines.Sum(l => Math.Max(1, Math.Ceiling(l.Length * size * 0.5 / Math.Max(1, widthConstraint))));
 			return new SizeRequest(new Size(width, wraps * size * 1.2));
 		}
 

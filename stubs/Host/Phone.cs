@@ -1,8 +1,8 @@
 // Stand-in for the Android device and its launcher: makes this thread the main thread, starts the
 // app's launcher activity (the one whose [Activity] says MainLauncher, as the manifest would) through
 // stubs/Android with a launcher intent, runs its lifecycle and the main thread's queue, and passes the
-// user's touches and keys on: a tap on a numbered element of the screen, typed text, the back key, the
-// side menu, placing the app's widgets on the home screen (shown while no activity is in front), and quitting (the activity finishes: pause, stop, destroy).
+// user's touches and keys on: a tap, long press or drag on numbered elements of the screen, typed text, the back key, the
+// side menu, placing the app's widgets on the home screen (shown while no activity is in front), the app's icon, and quitting (the activity finishes: pause, stop, destroy).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -230,20 +230,31 @@ namespace Evletro.Stubs.Host
         }
         public void Type(int number, string text) => Screen.At(number).Type(text);
 
-        /// <summary>The back key: an open dialog is cancelled, else the activity in front handles it.</summary>
+        /// <summary>The back key: an open dialog is cancelled, an open side menu closes (the drawer takes
+        /// the key before the activity), else the activity in front handles it.</summary>
         public void Back()
         {
-            if (!Dialogs.Cancel())
+            if (Dialogs.Cancel())
+                return;
+            if (SideMenu() is FlyoutPage open && open.IsPresented)
+                open.IsPresented = false;
+            else
                 Activity?.OnBackPressed();
+        }
+
+        /// <summary>The master-detail page on screen, whose master is the side menu.</summary>
+        static FlyoutPage SideMenu()
+        {
+            var page = Xamarin.Forms.Application.Current?.MainPage;
+            while (page is NavigationPage navigation)
+                page = navigation.CurrentPage;
+            return page as FlyoutPage;
         }
 
         /// <summary>Opens the side menu (the master of the master-detail page on screen).</summary>
         public bool Menu()
         {
-            var page = Xamarin.Forms.Application.Current?.MainPage;
-            while (page is NavigationPage navigation)
-                page = navigation.CurrentPage;
-            if (!(page is FlyoutPage flyout))
+            if (!(SideMenu() is FlyoutPage flyout))
                 return false;
             flyout.IsPresented = true;
             return true;
@@ -298,6 +309,9 @@ namespace Evletro.Stubs.Host
                 case "tap" when parts.Length > 1:
                     Tap(Screen.Find(line.Trim().Substring(4).Trim()));
                     break;
+                case "hold" when numbered:
+                    Screen.Hold(number);
+                    break;
                 case "drag" when numbered && parts.Length > 2 && int.TryParse(parts[2], out var to):
                     Screen.Drag(number, to);
                     break;
@@ -332,7 +346,7 @@ namespace Evletro.Stubs.Host
                 case "quit":
                     return false;
                 default:
-                    Console.WriteLine("commands: tap N | tap text | type N text | drag N M | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | home | app | widget NAME | quit");
+                    Console.WriteLine("commands: tap N | tap text | type N text | hold N | drag N M | back | menu | location LAT LON|off|on | open LINK | push REFERENCE TEXT | home | app | widget NAME | quit");
                     break;
             }
             return true;

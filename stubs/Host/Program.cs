@@ -1,7 +1,7 @@
 // Stand-in for the Android device with the app installed: `dotnet run --project stubs/Host`. Unless
 // EVLETRO_SERVER already points the app at servers, it starts the server stand-in (stubs/Servers) on a
 // free loopback port and sets EVLETRO_SERVER to it; then it launches the app (Phone), shows the screen
-// whenever it changes and reads commands from the keyboard: tap N (or tap and words of the text), type N text, back, menu, quit.
+// whenever it changes and reads commands from the keyboard: tap N (or tap and words of the text), type N text, hold N, drag N M, back, menu, app, quit.
 using System;
 using System.Collections.Concurrent;
 using System.IO;

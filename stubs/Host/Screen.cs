@@ -5,8 +5,10 @@
 // Pages that come on screen get Appearing and pages that leave it Disappearing, as the platform's
 // page renderers send them. A tap goes to the element and up its parents to the first that takes
 // it, through the control's own path: a button's click, a tap gesture, a list row's tap, a toolbar
-// item's command, a switch's toggle, a picker's choice dialog. A map lists the icons it draws
-// (MapIcons); a web view shows its page's text and links (Browser).
+// item's command, a switch's toggle, a picker's choice dialog; a control inside a row that takes
+// taps of its own is numbered after the row, and a long press on a row opens its context actions.
+// A map lists the icons it draws (MapIcons); a web view shows its page's text and links (Browser);
+// a page its renderer draws with native views shows those, and a finger drags between them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,6 +26,8 @@ namespace Evletro.Stubs.Host
             public string Text { get; }
             /// <summary>The native view the element is, on a page a renderer draws natively.</summary>
             internal Android.Views.View Native { get; init; }
+            /// <summary>The list row the element is.</summary>
+            internal Cell Cell { get; init; }
             internal Action TapAction { get; }
             internal Action<string> TypeAction { get; }
             public void Tap() => TapAction?.Invoke();
@@ -395,7 +399,7 @@ namespace Evletro.Stubs.Host
                         int groupIndex = g, index = i;
                         var cell = group[i];
                         Enable(cell);
-                        Add("row: " + CellText(cell), () => TapRow(list, cell, () => list.NotifyRowTapped(groupIndex, index, cell)));
+                        AddRow(cell, () => TapRow(list, cell, () => list.NotifyRowTapped(groupIndex, index, cell)));
                     }
                 }
             }
@@ -406,11 +410,72 @@ namespace Evletro.Stubs.Host
                     int index = i;
                     var cell = rows[i];
                     Enable(cell);
-                    Add("row: " + CellText(cell), () => TapRow(list, cell, () => list.NotifyRowTapped(index, cell)));
+                    AddRow(cell, () => TapRow(list, cell, () => list.NotifyRowTapped(index, cell)));
                 }
             }
             if (list.Footer is Element footer)
                 Walk(footer);
+        }
+
+        /// <summary>A row, then the controls inside it that take taps of their own (a favourite's star),
+        /// numbered like other controls.</summary>
+        void AddRow(Cell cell, Action tap)
+        {
+            items.Add(new Item("row: " + CellText(cell).Replace("\n", " / "), tap) { Cell = cell });
+            if ((cell as ViewCell)?.View is View row)
+                foreach (var child in ((IElementController)row).LogicalChildren.ToList())
+                    AddRowControls(child);
+        }
+
+        void AddRowControls(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return;
+            if (Tappable(element) is VisualElement control && control == element)
+            {
+                Add("[" + ControlName(element) + "]" + Disabled(control), () => TapAt(element));
+                return;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                AddRowControls(child);
+        }
+
+        /// <summary>What a control shows: its text or picture, else its name for screen readers.</summary>
+        static string ControlName(Element element) => element switch
+        {
+            Button button when !string.IsNullOrEmpty(button.Text) => button.Text,
+            Button button => Describe(button.ImageSource) ?? "button",
+            ImageButton imageButton => Describe(imageButton.Source) ?? "image button",
+            Switch toggle => "switch: " + (toggle.IsToggled ? "on" : "off"),
+            CheckBox check => check.IsChecked ? "x" : " ",
+            _ => Texts(element).FirstOrDefault() ?? Marks(element).FirstOrDefault() ?? (element as View)?.AutomationId ?? element.GetType().Name,
+        };
+
+        /// <summary>The pictures and screen-reader names in an element, outermost first.</summary>
+        static IEnumerable<string> Marks(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                yield break;
+            if (!string.IsNullOrEmpty(AutomationProperties.GetName(element)))
+                yield return AutomationProperties.GetName(element);
+            if (element is Image image && Describe(image.Source) is string picture)
+                yield return picture;
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                foreach (var inner in Marks(child))
+                    yield return inner;
+        }
+
+        /// <summary>A long press on a list row: its context actions (rename, delete) open as a dialog.</summary>
+        public void Hold(int number)
+        {
+            var cell = At(number).Cell;
+            if (cell == null || cell.ContextActions.Count == 0)
+            {
+                Console.WriteLine("(a long press does nothing there)");
+                return;
+            }
+            dialogs.Open(new Dialogs.Dialog(CellText(cell), null,
+                cell.ContextActions.Select(action => ("[" + action.Text + "]", (Action)(() => ((IMenuItemController)action).Activate()))).ToList(), null));
         }
 
         /// <summary>A finger in the middle of a row. The cell's renderer lays the row's view out at the

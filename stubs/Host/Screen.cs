@@ -5,8 +5,10 @@
 // Pages that come on screen get Appearing and pages that leave it Disappearing, as the platform's
 // page renderers send them. A tap goes to the element and up its parents to the first that takes
 // it, through the control's own path: a button's click, a tap gesture, a list row's tap, a toolbar
-// item's command, a switch's toggle, a picker's choice dialog. A map lists the icons it draws
-// (MapIcons); a web view shows its page's text and links (Browser).
+// item's command, a switch's toggle, a picker's choice dialog; a control inside a row that takes
+// taps of its own is numbered after the row, and a long press on a row opens its context actions.
+// A map lists the icons it draws (MapIcons); a web view shows its page's text and links (Browser);
+// a page its renderer draws with native views shows those, and a finger drags between them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,6 +24,10 @@ namespace Evletro.Stubs.Host
         {
             internal Item(string text, Action tap, Action<string> type = null) { Text = text; TapAction = tap; TypeAction = type; }
             public string Text { get; }
+            /// <summary>The native view the element is, on a page a renderer draws natively.</summary>
+            internal Android.Views.View Native { get; init; }
+            /// <summary>The list row the element is.</summary>
+            internal Cell Cell { get; init; }
             internal Action TapAction { get; }
             internal Action<string> TypeAction { get; }
             public void Tap() => TapAction?.Invoke();
@@ -39,6 +45,7 @@ namespace Evletro.Stubs.Host
         readonly Dialogs dialogs;
         readonly Browser browser = new Browser();
         readonly List<Item> items = new List<Item>();
+        Android.Views.View nativeWindow;
         List<Page> attached = new List<Page>();
 
         public Screen(Dialogs dialogs) { this.dialogs = dialogs; }
@@ -121,6 +128,10 @@ namespace Evletro.Stubs.Host
                             Enable(overlay.Element);
                             Walk(overlay.Element);
                         }
+                // A page whose renderer draws it with native views (the drag-and-drop grid) shows those.
+                nativeWindow = renderers.TryGetValue(Page, out var drawn) && drawn.View is Android.Views.ViewGroup window && window.ChildCount > 0 ? window : null;
+                if (nativeWindow != null)
+                    WalkNative(nativeWindow);
                 for (Element e = Page; e != null; e = e.Parent)
                     if (e is Page page)
                         foreach (var tool in page.ToolbarItems)
@@ -309,6 +320,67 @@ namespace Evletro.Stubs.Host
             return items.Count > before;
         }
 
+        /// <summary>Lists native views: those that take a touch or a dropped drag as one element with
+        /// what they show (texts, pictures), else their visible texts.</summary>
+        void WalkNative(Android.Views.View view)
+        {
+            if (view.Visibility != Android.Views.ViewStates.Visible)
+                return;
+            if (view != nativeWindow && (view.TakesTouch || view.TakesDrag))
+            {
+                var shows = NativeTexts(view).ToList();
+                items.Add(new Item("[" + (shows.Count > 0 ? string.Join(" | ", shows) : "empty") + "]", () => NativeTap(view)) { Native = view });
+            }
+            else if (view is Android.Widget.TextView text && !string.IsNullOrWhiteSpace(text.Text))
+                Add(text.Text, null);
+            else if (view is Android.Views.ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    WalkNative(group.GetChildAt(i));
+        }
+
+        static IEnumerable<string> NativeTexts(Android.Views.View view)
+        {
+            if (view.Visibility != Android.Views.ViewStates.Visible)
+                yield break;
+            if (view is Android.Widget.TextView text && !string.IsNullOrWhiteSpace(text.Text))
+                yield return text.Text;
+            if (view is Android.Widget.ImageView image && image.Drawable is Android.Graphics.Drawables.BitmapDrawable picture)
+                yield return "picture " + picture.IntrinsicWidth + "x" + picture.IntrinsicHeight;
+            if (view is Android.Views.ViewGroup group)
+                for (int i = 0; i < group.ChildCount; i++)
+                    foreach (var shown in NativeTexts(group.GetChildAt(i)))
+                        yield return shown;
+        }
+
+        static Android.Views.MotionEvent Finger(Android.Views.MotionEventActions action)
+            => Android.Views.MotionEvent.Obtain(0, Environment.TickCount64, action, 0, 0, 0);
+
+        /// <summary>A finger put on a native view and lifted; a drag it starts ends where it began.</summary>
+        void NativeTap(Android.Views.View view)
+        {
+            view.DispatchTouchEvent(Finger(Android.Views.MotionEventActions.Down));
+            if (!Android.Views.View.DropDrag(nativeWindow, view))
+            {
+                view.DispatchTouchEvent(Finger(Android.Views.MotionEventActions.Up));
+                view.PerformClick();
+            }
+        }
+
+        /// <summary>A finger put on one native element, moved onto another and lifted there.</summary>
+        public void Drag(int from, int to)
+        {
+            var source = At(from).Native;
+            var target = At(to).Native;
+            if (source == null || target == null)
+            {
+                Console.WriteLine("(drag N M moves an element of a native page onto another)");
+                return;
+            }
+            source.DispatchTouchEvent(Finger(Android.Views.MotionEventActions.Down));
+            if (!Android.Views.View.DropDrag(nativeWindow, target))
+                Console.WriteLine("(nothing can be dragged from there)");
+        }
+
         void WalkList(ListView list)
         {
             if (list.Header is Element header)
@@ -327,7 +399,7 @@ namespace Evletro.Stubs.Host
                         int groupIndex = g, index = i;
                         var cell = group[i];
                         Enable(cell);
-                        Add("row: " + CellText(cell), () => TapRow(list, cell, () => list.NotifyRowTapped(groupIndex, index, cell)));
+                        AddRow(cell, () => TapRow(list, cell, () => list.NotifyRowTapped(groupIndex, index, cell)));
                     }
                 }
             }
@@ -338,11 +410,72 @@ namespace Evletro.Stubs.Host
                     int index = i;
                     var cell = rows[i];
                     Enable(cell);
-                    Add("row: " + CellText(cell), () => TapRow(list, cell, () => list.NotifyRowTapped(index, cell)));
+                    AddRow(cell, () => TapRow(list, cell, () => list.NotifyRowTapped(index, cell)));
                 }
             }
             if (list.Footer is Element footer)
                 Walk(footer);
+        }
+
+        /// <summary>A row, then the controls inside it that take taps of their own (a favourite's star),
+        /// numbered like other controls.</summary>
+        void AddRow(Cell cell, Action tap)
+        {
+            items.Add(new Item("row: " + CellText(cell).Replace("\n", " / "), tap) { Cell = cell });
+            if ((cell as ViewCell)?.View is View row)
+                foreach (var child in ((IElementController)row).LogicalChildren.ToList())
+                    AddRowControls(child);
+        }
+
+        void AddRowControls(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                return;
+            if (Tappable(element) is VisualElement control && control == element)
+            {
+                Add("[" + ControlName(element) + "]" + Disabled(control), () => TapAt(element));
+                return;
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                AddRowControls(child);
+        }
+
+        /// <summary>What a control shows: its text or picture, else its name for screen readers.</summary>
+        static string ControlName(Element element) => element switch
+        {
+            Button button when !string.IsNullOrEmpty(button.Text) => button.Text,
+            Button button => Describe(button.ImageSource) ?? "button",
+            ImageButton imageButton => Describe(imageButton.Source) ?? "image button",
+            Switch toggle => "switch: " + (toggle.IsToggled ? "on" : "off"),
+            CheckBox check => check.IsChecked ? "x" : " ",
+            _ => Texts(element).FirstOrDefault() ?? Marks(element).FirstOrDefault() ?? (element as View)?.AutomationId ?? element.GetType().Name,
+        };
+
+        /// <summary>The pictures and screen-reader names in an element, outermost first.</summary>
+        static IEnumerable<string> Marks(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsVisible)
+                yield break;
+            if (!string.IsNullOrEmpty(AutomationProperties.GetName(element)))
+                yield return AutomationProperties.GetName(element);
+            if (element is Image image && Describe(image.Source) is string picture)
+                yield return picture;
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                foreach (var inner in Marks(child))
+                    yield return inner;
+        }
+
+        /// <summary>A long press on a list row: its context actions (rename, delete) open as a dialog.</summary>
+        public void Hold(int number)
+        {
+            var cell = At(number).Cell;
+            if (cell == null || cell.ContextActions.Count == 0)
+            {
+                Console.WriteLine("(a long press does nothing there)");
+                return;
+            }
+            dialogs.Open(new Dialogs.Dialog(CellText(cell), null,
+                cell.ContextActions.Select(action => ("[" + action.Text + "]", (Action)(() => ((IMenuItemController)action).Activate()))).ToList(), null));
         }
 
         /// <summary>A finger in the middle of a row. The cell's renderer lays the row's view out at the

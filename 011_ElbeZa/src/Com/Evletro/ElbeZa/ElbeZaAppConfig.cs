@@ -129,6 +129,10 @@ namespace Com.Evletro.ElbeZa
             MobileCommunity_ShowOccupancyInDepartures = true;
             MobileCommunity_ShowOccupancyInTripDetails = true;
             TimetableRequest_EnableDownload = true;
+            // The departures can be filtered on lines (the filter icon of the departures header);
+            // the filter lists the lines serving the stop, whatever the filter lets through.
+            Departures_EnableLineFilter = true;
+            Departures_LineFilter_UseServingLinesRequest = true;
             // Guidance along a trip, started from its details and kept running in a service.
             TripDetails_ShowNavigationButton = true;
             EnableNavigationAsAService = true;
@@ -153,8 +157,11 @@ namespace Com.Evletro.ElbeZa
                 new DisruptionsSidebarEntry(),
                 new EvletroTicketingSidebarEntry(),
                 new LinesSidebarEntry(),
+                new global::Evletro.Companion.Template.Sidebar.DragAndDropSidebarEntry(),
                 new NetworkplansSidebarEntry(),
                 new SettingsSidebarEntry(),
+                new FeedbackSidebarEntry(),
+                new ServerSelectionSidebarEntry(),
                 new InfoSidebarEntry()
             };
         }

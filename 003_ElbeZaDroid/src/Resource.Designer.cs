@@ -11,6 +11,18 @@ namespace ElbeZa.Droid {
 		
 		public partial class Drawable {
 			
+			// aapt resource value: 0x7f080100
+			public const int map_veloc_0 = 2131230976;
+
+			// aapt resource value: 0x7f080101
+			public const int map_veloc_10 = 2131230977;
+
+			// aapt resource value: 0x7f080102
+			public const int map_veloc_4 = 2131230978;
+
+			// aapt resource value: 0x7f080103
+			public const int map_veloc_5 = 2131230979;
+
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -215,10 +216,12 @@ namespace Android.App
 		public static IReadOnlyList<Activity> Activities { get { lock (activities) return activities.ToList(); } }
 		public static Activity ResumedActivity { get { lock (activities) return activities.LastOrDefault(a => a.State == Activity.LifecycleState.Resumed); } }
 
-		/// <summary>Creates the app's Application class (the one a manifest names) and runs its OnCreate.</summary>
+		/// <summary>Creates the app's Application class (the one a manifest names) and runs its OnCreate;
+		/// as on Android, a class with the peer constructor gets it with the new instance's handle.</summary>
 		public static Application NewApplication(Type type)
 		{
-			var app = (Application)Activator.CreateInstance(type, true);
+			var peer = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), typeof(JniHandleOwnership) }, null);
+			var app = (Application)(peer != null ? peer.Invoke(new object[] { Java.Interop.JniHandles.Add(null), JniHandleOwnership.DoNotTransfer }) : Activator.CreateInstance(type, true));
 			ContextImpl.Instance.Application = app;
 			app.OnCreate();
 			return app;
@@ -532,6 +535,10 @@ namespace Android.App
 		public string Name { get; }
 		public string Resource { get; set; }
 	}
+
+	/// <summary>The manifest's application entry: the app's Application class, created when its process starts.</summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class ApplicationAttribute : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class ServiceAttribute : Attribute

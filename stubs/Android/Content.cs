@@ -385,8 +385,8 @@ namespace Android.Content.Res
 	}
 
 	/// <summary>Resource ids are those of the generated Resource classes of the loaded assemblies;
-	/// layouts and other files are resources embedded as "Resources/&lt;type&gt;/&lt;name&gt;.xml" in the
-	/// assembly that holds the Resource class.</summary>
+	/// layouts and other files are resources embedded as "Resources/&lt;type&gt;/&lt;name&gt;.xml" (images
+	/// as ".png") in the assembly that holds the Resource class.</summary>
 	public class Resources : Java.Lang.Object
 	{
 		public class NotFoundException : Java.Lang.RuntimeException
@@ -462,8 +462,15 @@ namespace Android.Content.Res
 
 		public Android.Graphics.Color GetColor(int id) => throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
 		public int GetDimensionPixelSize(int id) => throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
+		/// <summary>An image file "Resources/drawable/&lt;name&gt;.png" of the declaring assembly gives its bitmap.</summary>
 		public Android.Graphics.Drawables.Drawable GetDrawable(int id)
-			=> Find(id).type == "drawable" ? new Android.Graphics.Drawables.ResourceDrawable(id) : throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
+		{
+			var (type, name, assembly) = Find(id);
+			if (type != "drawable")
+				throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
+			using var png = assembly.GetManifestResourceStream("Resources/drawable/" + name + ".png");
+			return png != null ? new Android.Graphics.Drawables.BitmapDrawable(Android.Graphics.BitmapFactory.DecodeStream(png)) : new Android.Graphics.Drawables.ResourceDrawable(id);
+		}
 	}
 }
 

@@ -234,7 +234,7 @@ namespace Android.Graphics.Drawables
 		public override int IntrinsicHeight => Bitmap.Height;
 	}
 
-	/// <summary>A drawable resource, named by its id (the app ships no image files here).</summary>
+	/// <summary>A drawable resource without an image file, named by its id.</summary>
 	public class ResourceDrawable : Drawable
 	{
 		public ResourceDrawable(int id) { Id = id; }

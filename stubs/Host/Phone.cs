@@ -1,5 +1,5 @@
-// Stand-in for the Android device and its launcher: makes this thread the main thread, starts the
-// app's launcher activity (the one whose [Activity] says MainLauncher, as the manifest would) through
+// Stand-in for the Android device and its launcher: makes this thread the main thread, creates the
+// app's Application class, starts the app's launcher activity (the one whose [Activity] says MainLauncher, as the manifest would) through
 // stubs/Android with a launcher intent, runs its lifecycle and the main thread's queue, and passes the
 // user's touches and keys on: a tap on a numbered element of the screen, typed text, the back key, the
 // side menu, placing the app's widgets on the home screen (shown while no activity is in front), and quitting (the activity finishes: pause, stop, destroy).
@@ -26,6 +26,10 @@ namespace Evletro.Stubs.Host
             var files = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(ContextImpl.Instance.DataDir, "files"));
             System.Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", files.FullName);
             Looper.PrepareMainLooper();
+            // The app's process starts with its Application class, the one the manifest names.
+            var application = Assembly.Load(new AssemblyName(AppAssembly)).GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
+            if (application != null)
+                Instrumentation.NewApplication(application);
             Dialogs = new Dialogs();
             Screen = new Screen(Dialogs);
         }

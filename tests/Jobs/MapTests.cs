@@ -6,7 +6,8 @@ namespace Tests.Jobs
     /// <summary>
     /// The interactive map on the started app: around the device it shows the stops, parking
     /// places and sharing vehicles the servers hold; its parking filter hides the parking places,
-    /// and a tapped stop opens that stop's departures.
+    /// a tapped stop opens that stop's departures, and a bike provider deselected in the options
+    /// leaves its station off the map.
     /// </summary>
     public class MapTests
     {
@@ -14,11 +15,16 @@ namespace Tests.Jobs
         public void ShowsFiltersAndOpensAStopsDepartures()
         {
             string screen = RunHost("location 51.0497 13.7385", "menu", "tap Sidebar_InteractiveMap", "", "", "", "tap 6", "",
-                "tap switch: on", "", "", "tap Altmarkt (stop)", "", "tap OdvDetailOption_departures", "", "", "quit");
+                "tap switch: on", "", "", "tap MapOptions_ModeSharer_Provider", "tap ElbRad", "back", "", "tap Altmarkt (stop)", "",
+                "tap OdvDetailOption_departures", "", "", "location 51.0412 13.7326", "menu", "tap Sidebar_InteractiveMap", "", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             Assert.Contains("[map: Parkhaus Altmarkt (parking)]", screen);
             Assert.Contains("[map: Kleinwagen EZ-C 1 (sharing)]", screen);
+            Assert.Contains("row: ElbRad", screen);
+            string atStation = screen.Substring(screen.LastIndexOf("> tap Sidebar_InteractiveMap"));
+            Assert.Contains("[map: Hauptbahnhof (stop)]", atStation);
+            Assert.DoesNotContain("ElbRad Hauptbahnhof", atStation);
             string filtered = screen.Substring(screen.IndexOf("[switch: off]"));
             Assert.DoesNotContain("(parking)", filtered.Substring(0, filtered.IndexOf("[DepartureResultPage]")));
             Assert.Matches("row: \\d\\d:\\d\\d \\| 62 .*Messe", screen.Substring(screen.LastIndexOf("Altmarkt, Elbstadt")));

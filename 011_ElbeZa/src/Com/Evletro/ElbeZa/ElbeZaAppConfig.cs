@@ -12,6 +12,7 @@ using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Companion.Maps.Filter;
 using Com.Evletro.Companion.Template.Sidebar;
 using Com.Evletro.Companion.Util;
+using Evletro.Companion.Maps.Filter;
 using ElbeZa.Views;
 using Mdv.CoordTrafo;
 
@@ -74,7 +75,6 @@ namespace Com.Evletro.ElbeZa
             foreach (var providers in new[] { "BikeSharingProvider", "CarSharingProvider" })
             {
                 ModeSharer_DefaultSelected[providers] = new List<string> { ModeSharingManager.DefaultValue.ALL.ToString() };
-                ModeSharingManager.Instance.KeyList.Add(providers);
             }
             InteractiveMap_ShowQRScanButton = true;
             Map_FilterList = new List<MapFilterGroup>
@@ -82,8 +82,8 @@ namespace Com.Evletro.ElbeZa
                 new MapFilterGroup("MapFilter_Parking", new List<IMapFilter> { new MapFilterSwitch("ShowParking") }),
                 new MapFilterGroup("MapFilter_ModeSharing", new List<IMapFilter>
                 {
-                    new MapFilterSwitch("ShowBikeSharing"),
-                    new MapFilterSwitch("ShowCarSharing"),
+                    new MapFilterSwitchPlus("ShowBikeSharing", new List<IMapFilter> { new MapFilterModeProviderLabel(MapFilterModeProviderLabel.ProviderMode.BIKE) }),
+                    new MapFilterSwitchPlus("ShowCarSharing", new List<IMapFilter> { new MapFilterModeProviderLabel(MapFilterModeProviderLabel.ProviderMode.CAR) }),
                 }),
                 new MapFilterGroup("MapFilter_PublicTransport", new List<IMapFilter> { new VelocMapFilter() }),
             };

@@ -25,6 +25,7 @@ using Com.Evletro.Common.Droid.Views.Effects;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Navigation;
+using Com.Evletro.Common.Navigation.Observer;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Sharing;
 using Com.Evletro.Common.Util;
@@ -84,6 +85,7 @@ namespace ElbeZa.Droid
             RegisterPlatformServices();
 
             AndroidNavigationService.MAIN_ACTIVITY_TYPE = typeof(MainActivity);
+            TrackingObserver.InstanceType = typeof(AndroidTrackingObserver);
 
             LoadApplication(new App());
             InitActivity();

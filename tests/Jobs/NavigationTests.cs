@@ -5,7 +5,9 @@ namespace Tests.Jobs
 {
     /// <summary>
     /// Guidance on the started app: from where the device stands to a stop picked by name, the
-    /// navigation plans a trip and, once started, shows its legs and the time left.
+    /// navigation plans a trip and, once started, shows its legs and the time left; its
+    /// instruction follows the device's position from the walk to the boarding stop on to the
+    /// arrival, and a walk-only guidance ends when the device reaches its destination.
     /// </summary>
     public class NavigationTests
     {
@@ -14,14 +16,26 @@ namespace Tests.Jobs
         {
             string screen = RunHost("location 51.0406 13.7321", "menu", "tap Sidebar_Navigation", "", "tap Destination_Input_Hint",
                 "type 1 Albert", "", "tap Albertplatz", "", "tap Navigation_GuideMe", "", "", "tap Navigation_StartNavigationNow", "",
-                "tap Navigation_Details", "", "quit");
+                "location 51.0405 13.7320", "", "tap Navigation_Details", "", "location 51.0630 13.7475", "", "tap Navigation_CancelNavigation",
+                "location 51.0500 13.7378", "menu", "tap Sidebar_Navigation", "", "tap Destination_Input_Hint", "type 1 Postpl", "",
+                "tap Postplatz", "", "tap Navigation_GuideMe", "", "", "tap Navigation_StartNavigationNow", "location 51.0508 13.7335", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
-            string guidance = screen.Substring(screen.LastIndexOf("[NavigationDetailPage]"));
+            int atStop = screen.IndexOf("> location 51.0405"), details = screen.IndexOf("> tap Navigation_Details");
+            int arrived = screen.IndexOf("> location 51.0630"), walk = screen.IndexOf("> location 51.0500");
+            string guidance = screen.Substring(details, arrived - details);
             Assert.Contains("Nähe Hauptbahnhof", screen);
+            Assert.Contains("TripAction_WALK_ARRIVE Hauptbahnhof", screen.Substring(0, atStop));
+            Assert.Contains("Navigation_EnterVehicle", screen.Substring(atStop, details - atStop));
             Assert.Contains("Albertplatz, Elbstadt", guidance);
             Assert.Matches("\\d+ min", guidance);
             Assert.DoesNotContain("Navigation_StartNavigationNow", guidance);
+            Assert.DoesNotContain("Navigation_ReachedDestination", screen.Substring(0, arrived));
+            Assert.Contains("Navigation_ReachedDestinationText", screen.Substring(arrived, walk - arrived));
+            int atPostplatz = screen.IndexOf("> location 51.0508");
+            Assert.Contains("TripAction_WALK_ARRIVE Postplatz", screen.Substring(walk, atPostplatz - walk));
+            Assert.DoesNotContain("Navigation_ReachedDestination", screen.Substring(walk, atPostplatz - walk));
+            Assert.Contains("Navigation_ReachedDestination", screen.Substring(atPostplatz));
         }
     }
 }

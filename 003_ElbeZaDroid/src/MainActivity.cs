@@ -25,6 +25,7 @@ using Com.Evletro.Common.Droid.Views.Effects;
 using Com.Evletro.Common.Http;
 using Com.Evletro.Common.I18n;
 using Com.Evletro.Common.Navigation;
+using Com.Evletro.Common.Navigation.Observer;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Sharing;
 using Com.Evletro.Common.Util;
@@ -85,6 +86,7 @@ namespace ElbeZa.Droid
 
             AndroidNavigationService.MAIN_ACTIVITY_TYPE = typeof(MainActivity);
             AndroidDeviceAndAppInfo.AppUriScheme = "elbeza://";
+            TrackingObserver.InstanceType = typeof(AndroidTrackingObserver);
 
             LoadApplication(new App());
             InitActivity();

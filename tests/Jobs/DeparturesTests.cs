@@ -40,7 +40,7 @@ namespace Tests.Jobs
             Assert.All(filtered, row => Assert.Matches(@"^row: (\S+ \| )?\d\d:\d\d \| 62 \|.*Departure Messe", row));
             Assert.Contains("Lines: 62", Between(screen, "tap CONFIRM", "tap 8"));
             Assert.Matches(@"row: (\S+ \| )?\d\d:\d\d \| 1 \|", Between(screen, "tap CONFIRM", "back", 2));
-            string back = Between(screen, "back", "tap Accessibility_Favourite");
+            string back = Between(screen, "back", "tap Accessibility_Favourite", 2);
             Assert.Contains("[DeparturePage]", back);
             Assert.DoesNotContain("[DepartureResultPage]", back);
             Assert.Contains("[Accessibility_Unfavourite]", screen);

@@ -28,9 +28,9 @@ namespace Tests.Jobs
             try
             {
                 screen = RunHost("menu", "tap Sidebar_ServerSelection", "", "tap 2", "tap 1", "", "menu", "tap Sidebar_DragAndDrop", "",
-                    "tap 17", "", "type 2 Arbeit", "type 5 Messe", "", "tap row: Messe", "tap 3", "tap IconSelectorView_OpenGallery", "", "tap Save", "", "tap Done", "",
-                    "tap 16", "", "type 2 Stadt", "type 5 Altmarkt", "", "tap row: Altmarkt", "tap Done", "",
-                    "tap 17", "drag 2 3", "", "tap 19", "back", "", "menu", "tap Sidebar_DragAndDrop", "", "quit");
+                    "tap 18", "", "type 2 Arbeit", "type 5 Messe", "", "tap row: Messe", "tap 3", "tap IconSelectorView_OpenGallery", "", "tap Save", "", "tap Done", "",
+                    "tap 17", "", "type 2 Stadt", "type 5 Altmarkt", "", "tap row: Altmarkt", "tap Done", "",
+                    "tap 18", "drag 3 4", "", "tap 20", "back", "", "menu", "tap Sidebar_DragAndDrop", "", "quit");
             }
             finally
             {
@@ -45,8 +45,8 @@ namespace Tests.Jobs
             Assert.Contains("Sidebar_ServerSelection\n", menu);
             Assert.Contains("[dialog over ServerSelectionPage]\n  1  DefaultEFALabel\n", screen);
             Assert.Contains("[ImageCroppingPage]", screen);
-            Assert.Contains("  2  [picture 30x30 | Arbeit]\n  3  [Stadt]\n", screen);
-            Assert.Contains("  2  [Stadt]\n  3  [picture 30x30 | Arbeit]\n", screen.Substring(screen.LastIndexOf("[DragAndDropPage]")));
+            Assert.Contains("  3  [picture 30x30 | Arbeit]\n  4  [Stadt]\n", screen);
+            Assert.Contains("  3  [Stadt]\n  4  [picture 30x30 | Arbeit]\n", screen.Substring(screen.LastIndexOf("[DragAndDropPage]")));
         }
     }
 }

@@ -4,7 +4,7 @@ using static Tests.Start.StartTests;
 namespace Tests.Jobs
 {
     /// <summary>
-    /// Feedback leaves the app as a mail to the recipient the remote config names for its category;
+    /// Feedback, from the side menu or a link, leaves the app as a mail to the recipient the remote config names for its category;
     /// the device shows the mail it is handed as a line.
     /// </summary>
     public class FeedbackTests
@@ -12,13 +12,14 @@ namespace Tests.Jobs
         [Fact]
         public void FeedbackIsSentAsAMailToTheRecipientOfItsCategory()
         {
-            string screen = RunHost("open elbeza://feedback", "", "type 4 Der Bus 62 kam zu spaet.", "type 5 anna@", "tap Feedback_Send", "",
-                "type 5 anna@example.org", "tap Feedback_Send", "", "quit");
+            string screen = RunHost("menu", "tap Sidebar_Feedback", "", "type 4 Der Bus 62 kam zu spaet.", "type 5 anna@", "tap Feedback_Send", "",
+                "type 5 anna@example.org", "tap Feedback_Send", "", "open elbeza://feedback", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             string invalid = screen.Substring(0, screen.IndexOf("> type 5 anna@example.org"));
             Assert.Contains("Feedback_NoValidEmail", invalid.Substring(invalid.LastIndexOf("[FeedbackPage]")));
             Assert.DoesNotContain("[opens in another app", invalid);
+            Assert.Contains("[FeedbackPage]", screen.Substring(screen.LastIndexOf("> open elbeza://feedback")));
             Assert.Matches(@"\[opens in another app: android.intent.action.SEND text/plain email: fahrplan@elbstadt-verkehr.example subject: .*Feedback_Category.* / Fahrplan und Haltestellen / .*anna@example.org.* / Der Bus 62 kam zu spaet\.", screen);
         }
     }

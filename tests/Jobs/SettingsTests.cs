@@ -29,7 +29,7 @@ namespace Tests.Jobs
         {
             string screen = RunHost("menu", "tap Sidebar_Settings", "tap 7", "menu", "tap Sidebar_Trips", "tap 3", "type 1 Südpark", "", "tap 4",
                 "tap 6", "type 1 Albertplatz", "", "tap 4", "", "menu", "tap Sidebar_Departures", "tap 2", "type 1 Altmarkt", "", "tap 4", "",
-                "menu", "tap Sidebar_Settings", "tap 7", "menu", "tap Sidebar_Trips", "", "menu", "tap Sidebar_Departures", "", "quit");
+                "menu", "tap Sidebar_Settings", "tap 7", "menu", "tap Sidebar_Departures", "", "menu", "tap Sidebar_Trips", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             string settings = screen.Substring(screen.IndexOf("[SettingsPage]"));
@@ -41,9 +41,9 @@ namespace Tests.Jobs
             string departuresWithoutTram = Between(screen, "[DepartureResultPage]", "> menu");
             Assert.Contains("| 62 |", departuresWithoutTram);
             Assert.DoesNotContain("| 1 |", departuresWithoutTram);
-            string trips = Between(screen.Substring(screen.LastIndexOf("tap Sidebar_Trips")), "[TripResultPage]", "> menu");
-            Assert.Contains("| 1 |", trips);
-            Assert.Contains("| 1 |", screen.Substring(screen.LastIndexOf("[DepartureResultPage]")));
+            // The departures opened right after the settings refresh with them; the trips check for changed settings.
+            Assert.Contains("| 1 |", Between(screen.Substring(screen.LastIndexOf("tap Sidebar_Departures")), "[DepartureResultPage]", "> menu"));
+            Assert.Contains("| 1 |", Between(screen.Substring(screen.LastIndexOf("tap Sidebar_Trips")), "[TripResultPage]", "> quit"));
         }
 
         static string Between(string screen, string from, string to)

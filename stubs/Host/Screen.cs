@@ -307,8 +307,8 @@ namespace Evletro.Stubs.Host
                         Add("[link: " + link.Text + "]", () => browser.Follow(web, link.Url));
                     break;
                 case Image image:
-                    if (Tappable(image) != null)
-                        Add("[" + (Describe(image.Source) ?? "image") + "]", () => TapAt(image));
+                    if (Tappable(image) is VisualElement imageTaker)
+                        Add("[" + (Describe(image.Source) ?? imageTaker.AutomationId ?? "image") + "]", () => TapAt(image));
                     break;
                 default:
                     foreach (var child in ((IElementController)element).LogicalChildren.ToList())

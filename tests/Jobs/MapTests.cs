@@ -14,7 +14,7 @@ namespace Tests.Jobs
         [Fact]
         public void ShowsFiltersAndOpensAStopsDepartures()
         {
-            string screen = RunHost("location 51.0497 13.7385", "menu", "tap Sidebar_InteractiveMap", "", "", "", "tap 6", "",
+            string screen = RunHost("location 51.0497 13.7385", "menu", "tap Sidebar_InteractiveMap", "", "", "", "tap MapButtonView.Button.map_more", "",
                 "tap switch: on", "", "", "tap MapOptions_ModeSharer_Provider", "tap ElbRad", "back", "", "tap Altmarkt (stop)", "",
                 "tap OdvDetailOption_departures", "", "", "location 51.0412 13.7326", "menu", "tap Sidebar_InteractiveMap", "", "", "quit");
 
@@ -29,6 +29,26 @@ namespace Tests.Jobs
             Assert.DoesNotContain("(parking)", filtered.Substring(0, filtered.IndexOf("[DepartureResultPage]")));
             // After the day's last bus the app lists the next day's departures with their date in front.
             Assert.Matches("row: (\\d\\d/\\d\\d/\\d{4} \\| )?\\d\\d:\\d\\d \\| 62 .*Messe", screen.Substring(screen.LastIndexOf("Altmarkt, Elbstadt")));
+        }
+
+        /// <summary>
+        /// The live vehicles of line 1 near Altmarkt at midday (they run from 05:00): a tapped one
+        /// shows its line and direction; with the options' switches off, the public transport's
+        /// last among them, none is left.
+        /// </summary>
+        [Fact]
+        public void ShowsLiveVehiclesUntilTheirFilterIsOff()
+        {
+            string screen = RunHostAt("12:00:00", "location 51.0497 13.7385", "menu", "tap Sidebar_InteractiveMap", "", "", "", "", "", "",
+                "tap (vehicle)", "", "back", "tap MapButtonView.Button.map_more", "", "tap switch: on", "tap switch: on", "tap switch: on",
+                "tap switch: on", "", "", "", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            Assert.Matches(@"\[map: 1 (Nordbad|Südpark) \(vehicle\)\]", screen);
+            Assert.Matches(@"\n +\d+  1 (Nordbad|Südpark)\n", screen.Substring(screen.IndexOf("> tap (vehicle)")));
+            string off = screen.Substring(screen.LastIndexOf("> tap switch: on"));
+            Assert.Contains("Settings_veloc", off);
+            Assert.DoesNotContain("(vehicle)", off.Substring(off.LastIndexOf("[MapDetailPage]")));
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Tests.Jobs
         {
             string screen = RunHost("location 51.0406 13.7321", "menu", "tap Sidebar_Navigation", "", "tap Destination_Input_Hint",
                 "type 1 Albert", "", "tap Albertplatz", "", "tap Navigation_GuideMe", "", "", "tap Navigation_StartNavigationNow", "",
-                "location 51.0405 13.7320", "", "tap Navigation_Details", "", "location 51.0630 13.7475", "", "tap Navigation_CancelNavigation",
+                "location 51.0405 13.7320", "", "", "tap Navigation_Details", "", "location 51.0630 13.7475", "", "tap Navigation_CancelNavigation",
                 "location 51.0500 13.7378", "menu", "tap Sidebar_Navigation", "", "tap Destination_Input_Hint", "type 1 Postpl", "",
                 "tap Postplatz", "", "tap Navigation_GuideMe", "", "", "tap Navigation_StartNavigationNow", "location 51.0508 13.7335", "", "quit");
 

@@ -16,7 +16,6 @@ namespace Com.Evletro.Companion.Droid.Navigation
     public class AndroidTrackingObserver : TrackingObserver
     {
         private readonly EvletroLocationManager _locationManager;
-        private bool _isLocationAvailable;
 
         public AndroidTrackingObserver(Odv destination, Trip trip, List<TripEvent> tripEvents, EvletroLocationManager locMgr)
             : base(destination, trip, tripEvents, locMgr)
@@ -86,21 +85,6 @@ namespace Com.Evletro.Companion.Droid.Navigation
             }
             Odv location = position.GetAsCoordinateType(tripEvent.Location.MapName);
             return location.DistanceTo(tripEvent.Location.CoordX, tripEvent.Location.CoordY) < radius;
-        }
-
-        /// <summary>
-        /// Reports only changes of the status.
-        /// </summary>
-        private void SetLocationAvailable(bool available)
-        {
-            if (_isLocationAvailable == available)
-            {
-                return;
-            }
-            _isLocationAvailable = available;
-            LocationStatusEventArgs eventArgs = new LocationStatusEventArgs(this);
-            eventArgs.LocationAvailable = available;
-            OnNavigationEvent?.Invoke(eventArgs);
         }
 
         private void ReportReached(TripEvent tripEvent, int childIndex)

@@ -32,7 +32,6 @@ namespace Com.Evletro.Common.Navigation.Observer
 
         private readonly EvletroLocationManager _locationManager;
         private Timer _timeoutTimer;
-        private bool _isLocationAvailable;
         private long _lastPositionTime;
 
         public NavigationRecording Recording { get; set; }
@@ -103,21 +102,6 @@ namespace Com.Evletro.Common.Navigation.Observer
             {
                 SetLocationAvailable(false);
             }
-        }
-
-        /// <summary>
-        /// Reports only changes of the status.
-        /// </summary>
-        private void SetLocationAvailable(bool available)
-        {
-            if (_isLocationAvailable == available)
-            {
-                return;
-            }
-            _isLocationAvailable = available;
-            LocationStatusEventArgs eventArgs = new LocationStatusEventArgs(this);
-            eventArgs.LocationAvailable = available;
-            OnNavigationEvent?.Invoke(eventArgs);
         }
     }
 }

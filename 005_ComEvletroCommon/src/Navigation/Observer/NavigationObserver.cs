@@ -18,6 +18,7 @@ namespace Com.Evletro.Common.Navigation.Observer
         protected List<TripEvent> _tripEvents;
         protected int _currentTripEventIndex = -1;
         protected int _currentTripEventChildIndex = -1;
+        protected bool _isLocationAvailable;
 
         public OnNavigationEventDelegate OnNavigationEvent { get; set; }
 
@@ -34,6 +35,21 @@ namespace Com.Evletro.Common.Navigation.Observer
 
         public virtual void Stop(bool navigationEnded, bool resetTracking)
         {
+        }
+
+        /// <summary>
+        /// Reports only changes of the status.
+        /// </summary>
+        protected void SetLocationAvailable(bool available)
+        {
+            if (_isLocationAvailable == available)
+            {
+                return;
+            }
+            _isLocationAvailable = available;
+            LocationStatusEventArgs eventArgs = new LocationStatusEventArgs(this);
+            eventArgs.LocationAvailable = available;
+            OnNavigationEvent?.Invoke(eventArgs);
         }
 
         public virtual void SetCurrentTripEventIndex(int index, int childIndex)

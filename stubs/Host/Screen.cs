@@ -267,17 +267,11 @@ namespace Evletro.Stubs.Host
                         search.OnSearchButtonPressed();
                     });
                     break;
-                case Button button:
-                    Add("[" + (string.IsNullOrEmpty(button.Text) ? Describe(button.ImageSource) ?? "button" : button.Text) + "]" + Disabled(button), () => TapAt(button));
-                    break;
-                case ImageButton imageButton:
-                    Add("[" + (Describe(imageButton.Source) ?? "image button") + "]" + Disabled(imageButton), () => TapAt(imageButton));
-                    break;
-                case Switch toggle:
-                    Add("[switch: " + (toggle.IsToggled ? "on" : "off") + "]" + Disabled(toggle), () => TapAt(toggle));
-                    break;
-                case CheckBox check:
-                    Add("[" + (check.IsChecked ? "x" : " ") + "]" + Disabled(check), () => TapAt(check));
+                case Button _:
+                case ImageButton _:
+                case Switch _:
+                case CheckBox _:
+                    Add("[" + ControlName(element) + "]" + Disabled((VisualElement)element), () => TapAt(element));
                     break;
                 case Picker picker:
                     Add("[picker" + (string.IsNullOrEmpty(picker.Title) ? "" : " " + picker.Title) + ": "

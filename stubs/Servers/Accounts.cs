@@ -158,11 +158,14 @@ namespace Evletro.Stubs.Servers
                     return Reply.Text("true");
                 }
                 if (path.StartsWith("Personalization/Odata/TripSupplement", StringComparison.OrdinalIgnoreCase))
-                    return Reply.Json(new JsonObject { ["value"] = new JsonArray(account.Trips.Select(t => (JsonNode)new JsonObject
+                    return Reply.Json(new JsonObject { ["value"] = new JsonArray(account.Trips.Select(t =>
                     {
-                        ["TripID"] = t["ID"]?.GetValue<long>(), ["Name"] = t["Name"]?.ToString(),
-                        ["Data"] = "{\"journeys\":" + (JsonNode.Parse(t["TripProperty"]?[0]?["Value"]?.ToString() ?? "{}")?["journeys"]?.ToJsonString() ?? "[]")
-                            + ",\"userInfo\":" + (JsonNode.Parse(t["TripProperty"]?[0]?["Value"]?.ToString() ?? "{}")?["userInfo"]?.ToJsonString() ?? "[]") + "}",
+                        var value = JsonNode.Parse(t["TripProperty"]?[0]?["Value"]?.ToString() ?? "{}");
+                        return (JsonNode)new JsonObject
+                        {
+                            ["TripID"] = t["ID"]?.GetValue<long>(), ["Name"] = t["Name"]?.ToString(),
+                            ["Data"] = "{\"journeys\":" + (value?["journeys"]?.ToJsonString() ?? "[]") + ",\"userInfo\":" + (value?["userInfo"]?.ToJsonString() ?? "[]") + "}",
+                        };
                     }).ToArray()) });
                 if (path.StartsWith("Personalization/Odata/Trip", StringComparison.OrdinalIgnoreCase))
                 {

@@ -399,7 +399,7 @@ namespace Evletro.Stubs.Servers
         {
             x.O("tc").L("n", p.Name).L("fa", Network.Price(p.Adult, zoneCount).ToString("0.00", Network.Inv))
                 .L("fc", Network.Price(p.Child, zoneCount).ToString("0.00", Network.Inv)).L("net", N.Net).L("pe", "ADULT")
-                .L("ua", zoneCount).L("uc", zoneCount).L("un", "Zonen").L("id", p.Id).L("ida", p.Id + "-" + Math.Max(1, Math.Min(p.Adult.Length, zoneCount))).L("idc", p.Id + "-C")
+                .L("ua", zoneCount).L("uc", zoneCount).L("un", "Zonen").L("id", p.Id).L("ida", Network.Sku(p, zoneCount)).L("idc", p.Id + "-C")
                 .L("cat", p.Category).L("fromPR", fromLeg).L("toPR", toLeg).C();
         }
 

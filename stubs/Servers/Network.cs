@@ -419,6 +419,9 @@ namespace Evletro.Stubs.Servers
         public List<string> ZonesOf(IEnumerable<Stop> stops) => stops.Select(s => s.Zone).Distinct().OrderBy(z => z).ToList();
 
         public static double Price(double[] prices, int zoneCount) => prices[Math.Max(0, Math.Min(prices.Length, zoneCount) - 1)];
+
+        /// <summary>The shop's product (sku, and the journey planner's fare id) of a product for that many zones.</summary>
+        public static string Sku(Product product, int zoneCount) => product.Id + "-" + Math.Max(1, Math.Min(product.Adult.Length, zoneCount));
         #endregion
     }
 }

@@ -42,7 +42,7 @@ namespace Evletro.Stubs.Servers
         /// <summary>Child products: one per number of zones, priced from the product table.</summary>
         IEnumerable<(Product parent, int zones, string sku, string name, double adult, double child)> Children() =>
             N.Products.SelectMany(p => Enumerable.Range(1, p.Adult.Length).Select(z =>
-                (p, z, p.Id + "-" + z, p.Name + " " + z + (z == 1 ? " Zone" : " Zonen"), Network.Price(p.Adult, z), Network.Price(p.Child, z))));
+                (p, z, Network.Sku(p, z), p.Name + " " + z + (z == 1 ? " Zone" : " Zonen"), Network.Price(p.Adult, z), Network.Price(p.Child, z))));
 
         public Reply Handle(Request r)
         {

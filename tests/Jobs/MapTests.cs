@@ -6,8 +6,8 @@ namespace Tests.Jobs
     /// <summary>
     /// The interactive map on the started app: around the device it shows the stops, parking
     /// places and sharing vehicles the servers hold; its parking filter hides the parking places,
-    /// a tapped stop opens that stop's departures, and a bike provider deselected in the options
-    /// leaves its station off the map.
+    /// a tapped stop opens that stop's departures, a bike provider deselected in the options
+    /// leaves its station off the map, and the options, closed, open again from the map's button.
     /// </summary>
     public class MapTests
     {
@@ -16,7 +16,8 @@ namespace Tests.Jobs
         {
             string screen = RunHost("location 51.0497 13.7385", "menu", "tap Sidebar_InteractiveMap", "", "", "", "tap MapButtonView.Button.map_more", "",
                 "tap switch: on", "", "", "tap MapOptions_ModeSharer_Provider", "tap ElbRad", "back", "", "tap Altmarkt (stop)", "",
-                "tap OdvDetailOption_departures", "", "", "location 51.0412 13.7326", "menu", "tap Sidebar_InteractiveMap", "", "", "quit");
+                "tap OdvDetailOption_departures", "", "", "location 51.0412 13.7326", "menu", "tap Sidebar_InteractiveMap", "", "",
+                "tap MapButtonView.Button.map_more", "", "tap EvletroCloseView.Image.Close", "tap MapButtonView.Button.map_more", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             Assert.Contains("[map: Parkhaus Altmarkt (parking)]", screen);
@@ -27,6 +28,8 @@ namespace Tests.Jobs
             Assert.DoesNotContain("ElbRad Hauptbahnhof", atStation);
             string filtered = screen.Substring(screen.IndexOf("[switch: off]"));
             Assert.DoesNotContain("(parking)", filtered.Substring(0, filtered.IndexOf("[DepartureResultPage]")));
+            // The map's buttons are back after the options closed by back, the map reopened, and by their X.
+            Assert.Contains("MapOptions_Title", screen.Substring(screen.LastIndexOf("> tap MapButtonView.Button.map_more")));
             // After the day's last bus the app lists the next day's departures with their date in front.
             Assert.Matches("row: (\\d\\d/\\d\\d/\\d{4} \\| )?\\d\\d:\\d\\d \\| 62 .*Messe", screen.Substring(screen.LastIndexOf("Altmarkt, Elbstadt")));
         }

@@ -70,7 +70,7 @@ namespace Com.Evletro.Common.Views
             }
             if (parameters.AdditionalButtonsView != null)
             {
-                _swipeGrid.Children.Add(parameters.AdditionalButtonsView, 0, 0);
+                parameters.AdditionalButtonsView.IsVisible = false;
             }
             if (parameters.MaxHeight > 0)
             {

@@ -84,6 +84,20 @@ namespace Tests.Android
         }
 
         [Fact]
+        public void DepartureWidgetOnTheCurrentPositionShowsAStopOfTheNewListAfterAMove()
+        {
+            // At Altmarkt the arrows lead to the third stop (Rathaus Ost); at Neustadt Bahnhof fewer stops are near.
+            string screen = RunHost("location 51.0497 13.7385", "", "widget departures", "", "tap CurrentPosition", "", "", "",
+                "tap 4", "", "", "tap 5", "", "", "location 51.0655 13.7435", "tap 2", "", "", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            Assert.Contains("Rathaus Ost, Elbstadt", HomeBefore(screen, "location 51.0655 13.7435"));
+            string moved = screen.Substring(screen.LastIndexOf("[home screen]"));
+            Assert.Contains("Neustadt Bahnhof, Elbstadt", moved);
+            Assert.Matches(@"row: \d\d:\d\d \| RB 30 \|", moved);
+        }
+
+        [Fact]
         public void TripWidgetShowsTheTripsBetweenTheStopsPickedWhenPlaced()
         {
             string screen = RunHost("widget trips", "", "tap 2", "", "type 1 Klinikum", "", "tap 4", "", "tap 5", "", "type 1 Messe", "", "tap 4", "",

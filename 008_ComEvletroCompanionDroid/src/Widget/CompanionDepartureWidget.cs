@@ -247,11 +247,9 @@ namespace Com.Evletro.Companion.Droid.Widget
                                         _stopsString.Add(CompanionDepartureWidgetConfigureActivity.OdvString(stop));
                                         _distanceString.Add(stop.RoutedDistanceToOrigin);
                                     }
-                                    if (Common.Profile.ProfileManager.Instance.HasAppSetting("ProfileManageWidgetStopIndexString_" + appWidgetId))
+                                    if (Common.Profile.ProfileManager.Instance.HasAppSetting("ProfileManageWidgetStopIndexString_" + appWidgetId)
+                                        && Convert.ToInt16(Common.Profile.ProfileManager.Instance.GetAppSetting("ProfileManageWidgetStopIndexString_" + appWidgetId)) < stops.Count)
                                     {
-                                        // The saved index is not checked against stops.Count. A
-                                        // stop list shorter than the one the index was saved for
-                                        // makes stops[index] throw.
                                         int index = Convert.ToInt16(Common.Profile.ProfileManager.Instance.GetAppSetting("ProfileManageWidgetStopIndexString_" + appWidgetId));
 
                                         Common.Profile.ProfileManager.Instance.AddAppSetting("ProfileManagerWidgetStopString_" + appWidgetId, CompanionDepartureWidgetConfigureActivity.OdvString(stops[index]));

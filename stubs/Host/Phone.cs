@@ -283,6 +283,11 @@ namespace Evletro.Stubs.Host
                 return;
             }
             var tray = Tray();
+            if (number < 1 || number > tray.Count + widgetControls.Count)
+            {
+                Screen.NoElement(number);
+                return;
+            }
             if (number > tray.Count)
             {
                 widgetControls[number - tray.Count - 1]();

@@ -60,8 +60,10 @@ namespace Evletro.Stubs.Host
         {
             if (number >= 1 && number <= items.Count)
                 return items[number - 1];
-            return new Item(null, () => Console.WriteLine("(there is no element " + number + ")"));
+            return new Item(null, () => NoElement(number));
         }
+
+        public static void NoElement(int number) => Console.WriteLine("(there is no element " + number + ")");
 
         /// <summary>Looks at the screen: updates what is attached and returns it as text.</summary>
         public string Render()

@@ -8,9 +8,9 @@ namespace Tests.Jobs
     /// <summary>
     /// Departures on the started app: back from a stop's results shows the departures page, where
     /// another stop shows its own results; the line filter keeps only the chosen line and direction,
-    /// its reset lists all lines again; a saved stop's row has its star and, on a long press, its
-    /// context actions; the stop finder's map shows the stops, and the app goes to the background and
-    /// comes back after it.
+    /// also when reopened and confirmed unchanged, its reset lists all lines again; a saved stop's row
+    /// has its star and, on a long press, its context actions; the stop finder's map shows the stops,
+    /// and the app goes to the background and comes back after it.
     /// </summary>
     public class DeparturesTests
     {
@@ -27,8 +27,8 @@ namespace Tests.Jobs
         [Fact]
         public void BackFilterSavedStopAndStopFinderMap()
         {
-            string screen = RunHost("tap 2", "", "type 1 Altmarkt", "", "tap 4", "", "",
-                "tap 6", "", "tap row: 62 | Messe", "tap CONFIRM", "", "", "tap 8", "", "tap RESET", "", "tap CONFIRM", "", "",
+            string screen = RunHostAt("12:00:00", "tap 2", "", "type 1 Altmarkt", "", "tap 4", "", "",
+                "tap 6", "", "tap row: 62 | Messe", "tap CONFIRM", "", "", "tap 8", "", "tap CONFIRM", "", "", "tap 8", "", "tap RESET", "", "tap CONFIRM", "", "",
                 "back", "", "tap Accessibility_Favourite", "hold 8", "back",
                 "tap 2", "", "type 1 Messe", "", "tap 4", "", "", "back", "",
                 "tap 2", "", "tap Map", "", "", "back", "", "home", "", "app", "", "quit");
@@ -39,7 +39,9 @@ namespace Tests.Jobs
             Assert.NotEmpty(filtered);
             Assert.All(filtered, row => Assert.Matches(@"^row: (\S+ \| )?\d\d:\d\d \| 62 \|.*Departure Messe", row));
             Assert.Contains("Lines: 62", Between(screen, "tap CONFIRM", "tap 8"));
-            Assert.Matches(@"row: (\S+ \| )?\d\d:\d\d \| 1 \|", Between(screen, "tap CONFIRM", "back", 2));
+            Assert.Contains("[switch: off]", Between(screen, "tap 8", "tap CONFIRM"));
+            Assert.Contains("Lines: 62", Between(screen, "tap CONFIRM", "tap 8", 2));
+            Assert.Matches(@"row: (\S+ \| )?\d\d:\d\d \| 1 \|", Between(screen, "tap CONFIRM", "back", 3));
             string back = Between(screen, "back", "tap Accessibility_Favourite", 2);
             Assert.Contains("[DeparturePage]", back);
             Assert.DoesNotContain("[DepartureResultPage]", back);

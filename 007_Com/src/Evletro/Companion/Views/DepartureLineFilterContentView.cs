@@ -68,7 +68,8 @@ namespace Evletro.Companion.Views
             List<Line> cacheServingLines = new List<Line>();
             _departureLineNumberWhiteList = new Dictionary<string, string>();
             bool LineFilterSelectAll = true;
-            SelectedAll = true;
+            // Unset while the switch below takes the stored choice, so that does not rewrite the rows.
+            SelectedAll = false;
 
             // With configured mode filters, only lines whose mode is listed are kept. Groups
             // follow the order in which each mode first shows up in the collected lines, which is
@@ -175,6 +176,7 @@ namespace Evletro.Companion.Views
                 DepartureLineFilterViewModel.IsToggleActive = true;
                 GlobalDataManager.Instance.SaveAndOverwriteGlobalValue(Keys.Departures_LineFilterSelectAll, true);
             }
+            SelectedAll = true;
         }
 
 	    private void InitLayout()
@@ -306,7 +308,9 @@ namespace Evletro.Companion.Views
                 HorizontalOptions = LayoutOptions.Start,
             };
 
-            _switch.SetBinding(Switch.IsToggledProperty, "IsToggleActive", BindingMode.TwoWay);
+            // Bound to the view model itself, so the switch has its value before the handler below
+            // is attached and taking the page's binding context does not run it.
+            _switch.SetBinding(Switch.IsToggledProperty, new Binding("IsToggleActive", BindingMode.TwoWay, source: DepartureLineFilterViewModel));
             // When SelectedAll is true, both on and off apply to every line. When it is false,
             // only switching on applies to every line, which sets SelectedAll again. Switching off
             // after a row tap leaves the lines unchanged, so the switch dropping to off after one

@@ -166,7 +166,7 @@ namespace Evletro.Stubs.Servers
                     ["IsAtStop"] = times.Any(t => Math.Abs((t - now).TotalSeconds) < 30), ["Operator"] = run.Line.OperatorCode,
                     ["RealtimeAvailable"] = run.Realtime ? 1 : 0, ["ProductIdentifier"] = run.Line.Name,
                     ["Timestamp"] = now.ToString("MM/dd/yyyy HH:mm:ss", Network.Inv), ["DirectionText"] = run.Destination,
-                    ["LineText"] = run.Line.Number, ["MOTCode"] = run.Line.Mot, ["Delay"] = delay * 60,
+                    ["LineText"] = run.Line.Number, ["MOTCode"] = run.Line.Mot, ["Delay"] = delay,
                 });
             }
             return result;

@@ -33,8 +33,8 @@ namespace Tests.Jobs
 
         /// <summary>
         /// The live vehicles of line 1 near Altmarkt at midday (they run from 05:00): a tapped one
-        /// shows its line and direction; with the options' switches off, the public transport's
-        /// last among them, none is left.
+        /// shows its line and direction and its delay in minutes; with the options' switches off,
+        /// the public transport's last among them, none is left.
         /// </summary>
         [Fact]
         public void ShowsLiveVehiclesUntilTheirFilterIsOff()
@@ -45,7 +45,7 @@ namespace Tests.Jobs
 
             Assert.DoesNotContain("[crash]", screen);
             Assert.Matches(@"\[map: 1 (Nordbad|Südpark) \(vehicle\)\]", screen);
-            Assert.Matches(@"\n +\d+  1 (Nordbad|Südpark)\n", screen.Substring(screen.IndexOf("> tap (vehicle)")));
+            Assert.Matches(@"\n +\d+  1 (Nordbad|Südpark)\n +\d+  \+\d\n", screen.Substring(screen.IndexOf("> tap (vehicle)")));
             string off = screen.Substring(screen.LastIndexOf("> tap switch: on"));
             Assert.Contains("Settings_veloc", off);
             Assert.DoesNotContain("(vehicle)", off.Substring(off.LastIndexOf("[MapDetailPage]")));

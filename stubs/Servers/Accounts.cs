@@ -153,8 +153,11 @@ namespace Evletro.Stubs.Servers
                 if (path.StartsWith("Personalization/BookingCancellation", StringComparison.OrdinalIgnoreCase))
                 {
                     var ids = Body(r)?.AsArray().Select(n => n?.ToString()).ToList() ?? new List<string>();
-                    foreach (var res in _reservations.Values.Where(v => ids.Contains(v.Code)))
+                    foreach (var res in _reservations.Values.Where(v => ids.Contains(v.Code) || ids.Contains(v.Leg["reservationDetails"]?["recurringBookingId"]?.ToString())))
+                    {
                         res.Cancelled = true;
+                        account.Trips.RemoveAll(t => t["Key"]?.ToString() == res.Code);
+                    }
                     return Reply.Text("true");
                 }
                 if (path.StartsWith("Personalization/Odata/TripSupplement", StringComparison.OrdinalIgnoreCase))

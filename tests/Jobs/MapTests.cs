@@ -36,19 +36,19 @@ namespace Tests.Jobs
 
         /// <summary>
         /// The live vehicles of line 1 near Altmarkt at midday (they run from 05:00): a tapped one
-        /// shows its line and direction and its delay in minutes; with the options' switches off,
+        /// shows its line and direction and its delay in minutes (on a day it is a minute late); with the options' switches off,
         /// the public transport's last among them, none is left.
         /// </summary>
         [Fact]
         public void ShowsLiveVehiclesUntilTheirFilterIsOff()
         {
-            string screen = RunHostAt("12:00:00", "location 51.0497 13.7385", "menu", "tap Sidebar_InteractiveMap", "", "", "", "", "", "",
+            string screen = RunHostAt("2026-12-14 12:00:00", "location 51.0497 13.7385", "menu", "tap Sidebar_InteractiveMap", "", "", "", "", "", "",
                 "tap (vehicle)", "", "back", "tap MapButtonView.Button.map_more", "", "tap switch: on", "tap switch: on", "tap switch: on",
                 "tap switch: on", "", "", "", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             Assert.Matches(@"\[map: 1 (Nordbad|Südpark) \(vehicle\)\]", screen);
-            Assert.Matches(@"\n +\d+  1 (Nordbad|Südpark)\n +\d+  \+\d\n", screen.Substring(screen.IndexOf("> tap (vehicle)")));
+            Assert.Matches(@"\n +\d+  1 (Nordbad|Südpark)\n +\d+  \+1\n", screen.Substring(screen.IndexOf("> tap (vehicle)")));
             string off = screen.Substring(screen.LastIndexOf("> tap switch: on"));
             Assert.Contains("Settings_veloc", off);
             Assert.DoesNotContain("(vehicle)", off.Substring(off.LastIndexOf("[MapDetailPage]")));

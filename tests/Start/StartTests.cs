@@ -21,8 +21,8 @@ namespace Tests.Start
 
         /// <summary>
         /// Runs the device stand-in as RunHost does, its clock (and the servers') starting today
-        /// at the given time (hh:mm:ss, through Debian's libfaketime): for jobs that are offered
-        /// only around a departure, whatever the hour of the test.
+        /// at the given time (hh:mm:ss, or on a given day: yyyy-MM-dd hh:mm:ss; through Debian's
+        /// libfaketime): for jobs that are offered only around a departure, whatever the hour of the test.
         /// </summary>
         internal static string RunHostAt(string time, params string[] commands) => Run(time, commands);
 
@@ -59,7 +59,7 @@ namespace Tests.Start
             if (time != null)
             {
                 start.Environment["LD_PRELOAD"] = "/usr/$LIB/faketime/libfaketime.so.1";
-                start.Environment["FAKETIME"] = "@" + DateTime.Today.ToString("yyyy-MM-dd") + " " + time;
+                start.Environment["FAKETIME"] = "@" + (time.Length > 8 ? time : DateTime.Today.ToString("yyyy-MM-dd") + " " + time);
             }
             using (var host = Process.Start(start))
             {

@@ -58,5 +58,21 @@ namespace Tests.Jobs
             Assert.Matches("^\\[TripResultPage\\]\\s+1  (?!Südpark)[^\\n]+\\n\\s+2  \\[Accessibility_CurrentPosition\\]\\s+3  Nordbad, Elbstadt\\n", personal);
             Assert.Contains("row: ", personal);
         }
+
+        /// <summary>
+        /// A trip from the device's position to the Theater at midday walks to Altmarkt, rides to
+        /// Postplatz and walks on: its details show the start walk and the destination after the walk.
+        /// </summary>
+        [Fact]
+        public void ATripFromThePositionShowsItsWalks()
+        {
+            string screen = RunHostAt("12:00:00", "location 51.0497 13.7385", "menu", "tap Sidebar_Trips", "tap 3", "tap 2",
+                "tap 6", "type 1 Theater", "", "", "tap 4", "", "tap row: 12:06", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            string[] places = Regex.Matches(ScreenBefore(screen, "quit"), "\\d+  ([^\\n,]+), Elbstadt\\n").Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(new[] { "Nähe Altmarkt", "Altmarkt", "Postplatz", "Theater" }, places);
+        }
+
     }
 }

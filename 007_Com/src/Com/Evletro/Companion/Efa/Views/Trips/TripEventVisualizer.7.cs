@@ -46,7 +46,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
             // START WALK
 
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK) &&_tripEvent.Predecessor!=null)
+            if ((_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK) || _tripEvent.CurrentAction.Equals(TripEvent.Action.WALK_ARRIVE)) &&_tripEvent.Predecessor!=null)
             {
                 // Both walk-start blocks run before the exit-vehicle block, so a WALK only reaches
                 // ExitVehicleAndWalk when its predecessor is neither DENWEG nor WALK.
@@ -61,9 +61,9 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
             // START WALK AFTER WALK
 
-            if (_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK) && _tripEvent.Predecessor != null)
+            if ((_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK) || _tripEvent.CurrentAction.Equals(TripEvent.Action.WALK_ARRIVE)) && _tripEvent.Predecessor != null)
             {
-                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.WALK))
+                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.WALK) || _tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.WALK_ARRIVE))
                 {
                     _tripEventType = TripEventType.StartWalk;
                     AccordingTripEvents.Add(_tripEvent);
@@ -138,7 +138,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             {
                 // The destination after a WALK is checked before the one after a vehicle exit.
                 // With any other predecessor, it ends as Unknown.
-                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.WALK))
+                if (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.WALK) || _tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.WALK_ARRIVE))
                 {
                     _tripEventType = TripEventType.EndWalkAndReachedDestination;
                     AccordingTripEvents.Add(_tripEvent);

@@ -327,7 +327,7 @@ namespace Evletro.Stubs.Servers
                     continue;
                 if (i > 0)
                 {
-                    legs[i].Dep = legs[i - 1].Arr;
+                    legs[i].Dep = legs[i - 1].Arr.AddMinutes(legs[i - 1].Run?.Delay ?? 0);
                     legs[i].Arr = legs[i].Dep.AddMinutes(legs[i].Minutes);
                 }
                 else

@@ -74,5 +74,24 @@ namespace Tests.Jobs
             Assert.Equal(new[] { "Nähe Altmarkt", "Altmarkt", "Postplatz", "Theater" }, places);
         }
 
+        /// <summary>
+        /// Südpark to the device's position at midday: the walk from Altmarkt starts when the tram
+        /// really gets there, so each trip arrives after it (of two trams in a row, one is late).
+        /// </summary>
+        [Fact]
+        public void AWalkAfterADelayedTramStartsWhenItArrives()
+        {
+            string screen = RunHostAt("12:00:00", "location 51.0497 13.7385", "menu", "tap Sidebar_Trips", "tap 3", "type 1 Südpark", "", "",
+                "tap 4", "tap 6", "tap 2", "", "", "tap 16", "", "back", "tap 18", "", "back", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            foreach (string trip in new[] { "tap 16", "tap 18" })
+            {
+                string details = ScreenBefore(screen, "back", screen.IndexOf("> " + trip));
+                string arrival = Regex.Match(details, "\\d\\d:\\d\\d - (\\d\\d:\\d\\d) \\(disabled\\)").Groups[1].Value;
+                string tram = Regex.Match(details, "(\\d\\d:\\d\\d)\\n\\s+\\d+  Altmarkt, Elbstadt").Groups[1].Value;
+                Assert.True(tram.Length > 0 && string.CompareOrdinal(arrival, tram) > 0, details);
+            }
+        }
     }
 }

@@ -58,5 +58,40 @@ namespace Tests.Jobs
             Assert.Matches("^\\[TripResultPage\\]\\s+1  (?!Südpark)[^\\n]+\\n\\s+2  \\[Accessibility_CurrentPosition\\]\\s+3  Nordbad, Elbstadt\\n", personal);
             Assert.Contains("row: ", personal);
         }
+
+        /// <summary>
+        /// A trip from the device's position to the Theater at midday walks to Altmarkt, rides to
+        /// Postplatz and walks on: its details show the start walk and the destination after the walk.
+        /// </summary>
+        [Fact]
+        public void ATripFromThePositionShowsItsWalks()
+        {
+            string screen = RunHostAt("12:00:00", "location 51.0497 13.7385", "menu", "tap Sidebar_Trips", "tap 3", "tap 2",
+                "tap 6", "type 1 Theater", "", "", "tap 4", "", "tap row: 12:06", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            string[] places = Regex.Matches(ScreenBefore(screen, "quit"), "\\d+  ([^\\n,]+), Elbstadt\\n").Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(new[] { "Nähe Altmarkt", "Altmarkt", "Postplatz", "Theater" }, places);
+        }
+
+        /// <summary>
+        /// Südpark to the device's position at midday: the walk from Altmarkt starts when the tram
+        /// really gets there, so each trip arrives after it (of two trams in a row, one is late).
+        /// </summary>
+        [Fact]
+        public void AWalkAfterADelayedTramStartsWhenItArrives()
+        {
+            string screen = RunHostAt("12:00:00", "location 51.0497 13.7385", "menu", "tap Sidebar_Trips", "tap 3", "type 1 Südpark", "", "",
+                "tap 4", "tap 6", "tap 2", "", "", "tap 16", "", "back", "tap 18", "", "back", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            foreach (string trip in new[] { "tap 16", "tap 18" })
+            {
+                string details = ScreenBefore(screen, "back", screen.IndexOf("> " + trip));
+                string arrival = Regex.Match(details, "\\d\\d:\\d\\d - (\\d\\d:\\d\\d) \\(disabled\\)").Groups[1].Value;
+                string tram = Regex.Match(details, "(\\d\\d:\\d\\d)\\n\\s+\\d+  Altmarkt, Elbstadt").Groups[1].Value;
+                Assert.True(tram.Length > 0 && string.CompareOrdinal(arrival, tram) > 0, details);
+            }
+        }
     }
 }

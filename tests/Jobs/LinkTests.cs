@@ -12,10 +12,11 @@ namespace Tests.Jobs
         [Fact]
         public void LinkOpensItsPage()
         {
-            string screen = RunHost("open elbeza://networkplans", "", "", "quit");
+            string screen = RunHost("open elbeza://networkplans", "", "", "open elbeza://personalAreaManagement", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             Assert.Contains("row: Liniennetz Elbstadt", screen.Substring(screen.LastIndexOf("[NetworkplansPage]")));
+            Assert.Contains("[PersonalAreaManagementPage]", screen.Substring(screen.LastIndexOf("> open")));
         }
 
         [Fact]

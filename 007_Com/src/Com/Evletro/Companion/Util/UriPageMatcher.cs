@@ -40,7 +40,7 @@ namespace Com.Evletro.Companion.Util
             {
                 return false;
             }
-            // Host matching is case-sensitive, so "Departures" is not accepted.
+            // System.Uri gives the host in lower case, so the hosts are compared in lower case.
             if ("departures".Equals(uri.Host)) return true;
             if ("trips".Equals(uri.Host)) return true;
             if ("disruptions".Equals(uri.Host)) return true;
@@ -50,7 +50,7 @@ namespace Com.Evletro.Companion.Util
             if ("settings".Equals(uri.Host)) return true;
             if ("info".Equals(uri.Host)) return true;
             if ("ticketing".Equals(uri.Host)) return true;
-            if ("personalAreaManagement".Equals(uri.Host)) return true;
+            if ("personalareamanagement".Equals(uri.Host)) return true;
             return false;
         }
 
@@ -126,9 +126,9 @@ namespace Com.Evletro.Companion.Util
 
                     NavigationManager.Instance.SwitchToSection(SidebarMenuEntry.TICKETSHOP, bundle);
                 } 
-                else if ("personalAreaManagement".Equals(uri.Host))
+                else if ("personalareamanagement".Equals(uri.Host))
                 {
-                    NavigationManager.Instance.SwitchToSection(SidebarMenuEntry.PERSONAL_AREA_MANAGEMENT, null);
+                    NavigationManager.Instance.SwitchToSection(SidebarMenuEntry.PERSONAL_AREA_MANAGEMENT, typeof(PersonalAreaManagementPage));
                 }
                 return true;
             } catch (Exception e) {

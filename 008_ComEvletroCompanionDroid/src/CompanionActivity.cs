@@ -696,6 +696,7 @@ namespace Com.Evletro.Companion.Droid
             // OnResume follows this call, so trip widget actions carried by the new intent are
             // handled there.
             CheckIntentForPushNotification(intent); // Called when the app receives a new push notification and the app is in foreground or background 
+            CheckIntentForLink(intent);
         }
 
         private void CheckIntentForPushNotification(Intent intent)

@@ -234,7 +234,9 @@ namespace Android.App
 		{
 			var type = intent.ComponentType ?? throw new ArgumentException("the intent names no activity class");
 			Activity front = ResumedActivity;
-			if ((intent.Flags & (ActivityFlags.SingleTop | ActivityFlags.ClearTop)) != 0)
+			// An activity declared single-top that is on top takes the intent, as the SingleTop flag asks.
+			bool singleTopOnTop = type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == LaunchMode.SingleTop && Activities.LastOrDefault(a => !a.IsFinishing)?.GetType() == type;
+			if (singleTopOnTop || (intent.Flags & (ActivityFlags.SingleTop | ActivityFlags.ClearTop)) != 0)
 			{
 				var existing = Activities.LastOrDefault(a => a.GetType() == type && !a.IsFinishing);
 				if (existing != null)

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 using static Tests.Start.StartTests;
 
@@ -12,11 +13,15 @@ namespace Tests.Jobs
         [Fact]
         public void LinkOpensItsPage()
         {
-            string screen = RunHost("open elbeza://networkplans", "", "", "open elbeza://personalAreaManagement", "", "quit");
+            // The running app takes each link, in front and from the background, with no new start
+            // (from the second start on, the rating question would come up).
+            string screen = RunHost(new[] { "open elbeza://networkplans", "", "", "home", "open elbeza://personalAreaManagement" }
+                .Concat(Enumerable.Repeat("", 12)).Append("quit").ToArray());
 
             Assert.DoesNotContain("[crash]", screen);
             Assert.Contains("row: Liniennetz Elbstadt", screen.Substring(screen.LastIndexOf("[NetworkplansPage]")));
             Assert.Contains("[PersonalAreaManagementPage]", screen.Substring(screen.LastIndexOf("> open")));
+            Assert.DoesNotContain("AppRating_Title", screen);
         }
 
         [Fact]

@@ -154,7 +154,7 @@ namespace Xamarin.Forms.Platform.Android
 	public class FormsAppCompatActivity : AndroidX.AppCompat.App.AppCompatActivity
 	{
 		Application application;
-		bool started, sleeping;
+		bool started, sleeping, paused;
 
 		public static int ToolbarResource { get; set; }
 		public static int TabLayoutResource { get; set; }
@@ -186,9 +186,28 @@ namespace Xamarin.Forms.Platform.Android
 				sleeping = false;
 				application.SendResume();
 			}
+			// As Xamarin.Forms' Android platform does by default: the page in front disappears on pause and appears on resume.
+			if (paused && PlatformConfiguration.AndroidSpecific.AppCompat.Application.GetSendAppearingEventOnResume(application))
+				FrontPage()?.SendAppearing();
+			paused = false;
 		}
 
-		protected override void OnPause() => base.OnPause();
+		protected override void OnPause()
+		{
+			base.OnPause();
+			paused = application != null;
+			if (paused && PlatformConfiguration.AndroidSpecific.AppCompat.Application.GetSendDisappearingEventOnPause(application))
+				FrontPage()?.SendDisappearing();
+		}
+
+		/// <summary>The page in front: the top modal page, else the main page, through a flyout page's detail.</summary>
+		Page FrontPage()
+		{
+			var page = application.MainPage?.Navigation.ModalStack.LastOrDefault() ?? application.MainPage;
+			while (page is FlyoutPage flyout)
+				page = flyout.Detail;
+			return page;
+		}
 
 		protected override void OnStop()
 		{

@@ -27,10 +27,10 @@ namespace Tests.Jobs
         [Fact]
         public void ImprintLinksLeaveTheWebView()
         {
-            // A mail or phone link hides the imprint until the page shows again. One start only:
-            // from the remote config's second start on, the rating question covers the page.
-            string screen = RunHost("menu", "tap Sidebar_Info", "", "tap https://www.elbstadt-verkehr.example/", "tap kundenservice@elbstadt-verkehr.example",
-                "menu", "tap Sidebar_Info", "", "tap +49351100100", "menu", "tap Sidebar_Info", "", "tap Linien in der App", "", "quit");
+            // A mail or phone link hides the imprint until the page shows again, as when the app
+            // comes back from the background.
+            string screen = RunHost("open elbeza://info", "", "tap https://www.elbstadt-verkehr.example/", "", "tap kundenservice@elbstadt-verkehr.example", "",
+                "home", "app", "tap +49351100100", "open elbeza://info", "", "tap Linien in der App", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             Assert.Contains("[opens in another app: android.intent.action.VIEW https://www.elbstadt-verkehr.example/]", screen);

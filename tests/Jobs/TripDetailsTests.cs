@@ -61,7 +61,8 @@ namespace Tests.Jobs
 
         /// <summary>
         /// A trip from the device's position to the Theater at midday walks to Altmarkt, rides to
-        /// Postplatz and walks on: its details show the start walk and the destination after the walk.
+        /// Postplatz and walks on: its details show the start walk, at the time it begins, and the
+        /// destination after the walk.
         /// </summary>
         [Fact]
         public void ATripFromThePositionShowsItsWalks()
@@ -70,8 +71,10 @@ namespace Tests.Jobs
                 "tap 6", "type 1 Theater", "", "", "tap 4", "", "tap row: 12:06", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
-            string[] places = Regex.Matches(ScreenBefore(screen, "quit"), "\\d+  ([^\\n,]+), Elbstadt\\n").Select(m => m.Groups[1].Value).ToArray();
+            string details = ScreenBefore(screen, "quit");
+            string[] places = Regex.Matches(details, "\\d+  ([^\\n,]+), Elbstadt\\n").Select(m => m.Groups[1].Value).ToArray();
             Assert.Equal(new[] { "Nähe Altmarkt", "Altmarkt", "Postplatz", "Theater" }, places);
+            Assert.Matches("12:06\\n\\s+\\d+  Nähe Altmarkt, Elbstadt\\n", details);
         }
 
         /// <summary>

@@ -558,7 +558,8 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
         /// <summary>
         /// Exit and connection-info events show the time of the preceding event rather than their
-        /// own. So does a walk that starts after a border stop. Every timestamp getter and the
+        /// own. So does a walk that starts after a border stop, and a start walk given as
+        /// WALK_ARRIVE, whose own time is the walk's arrival. Every timestamp getter and the
         /// monitored check route through this method, so changing it shifts all of them together.
         /// </summary>
         public virtual bool UseTimeOfPrecedessor()
@@ -567,7 +568,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 _tripEventType.Equals(TripEventVisualizer.TripEventType.ConnectionInfo98) ||
                 _tripEventType.Equals(TripEventVisualizer.TripEventType.ExitVehicleAndReachedDestination) ||
                 (_tripEventType.Equals(TripEventVisualizer.TripEventType.StartWalk) &&
-                (_tripEvent.Predecessor != null && _tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.BORDERSTOP))))
+                (_tripEvent.Predecessor != null && (_tripEvent.Predecessor.CurrentAction.Equals(TripEvent.Action.BORDERSTOP) || _tripEvent.CurrentAction.Equals(TripEvent.Action.WALK_ARRIVE)))))
             {
                 return true;
             }

@@ -32,7 +32,7 @@ namespace Tests.Android
         {
             var departure = new Departure { Line = new Line { Number = "S1", MotCode = 1 }, TowardsText = "Hauptbahnhof", DeparturePoint = new Odv() };
             departure.PlannedDepartureTime = new DateTime(2024, 5, 1, 8, 5, 0).Ticks / 10000;
-            GlobalDataManager.Instance.SaveAndOverwriteGlobalValue(WidgetDepartureListProvider.DepartureWidgetDeparturesListKey, new List<Departure> { departure });
+            GlobalDataManager.Instance.SaveAndOverwriteGlobalValue(WidgetDepartureListProvider.DepartureWidgetDeparturesListKey + 3, new List<Departure> { departure });
             var intent = new Intent(Application.Context, typeof(WidgetDepartureListService)).PutExtra(AppWidgetManager.ExtraAppwidgetId, 3);
 
             var list = new WidgetDepartureListService().OnGetViewFactory(intent);
@@ -95,6 +95,23 @@ namespace Tests.Android
             string moved = screen.Substring(screen.LastIndexOf("[home screen]"));
             Assert.Contains("Neustadt Bahnhof, Elbstadt", moved);
             Assert.Matches(@"row: \d\d:\d\d \| RB 30 \|", moved);
+        }
+
+        [Fact]
+        public void TwoDepartureWidgetsKeepTheirOwnStopsDepartures()
+        {
+            // Controls: 1-3 the Klinikum widget's, 4-6 the current-position widget's (5 refresh), 7 its right arrow.
+            string screen = RunHost("location 51.0655 13.7435", "", "widget departures", "", "type 1 Klinikum", "", "tap 4", "", "", "",
+                "widget departures", "", "tap CurrentPosition", "", "", "", "tap 5", "", "", "", "tap 7", "", "", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            string[] refreshed = HomeBefore(screen, "tap 7").Split("widget 2 (");
+            Assert.Matches(@"row: \d\d:\d\d \| 62 \|", refreshed[0]);
+            Assert.Matches(@"Neustadt Bahnhof, Elbstadt(.|\n)*row: \d\d:\d\d \| RB 30 \|", refreshed[1]);
+            string[] moved = screen.Substring(screen.LastIndexOf("[home screen]")).Split("widget 2 (");
+            Assert.Matches(@"row: \d\d:\d\d \| 62 \|", moved[0]);
+            Assert.Matches(@"Albertplatz, Elbstadt(.|\n)*row: \d\d:\d\d \| 1 \|", moved[1]);
+            Assert.DoesNotContain("| 62 |", refreshed[1] + moved[1]);
         }
 
         [Fact]

@@ -338,9 +338,7 @@ namespace Com.Evletro.Companion.Droid.Widget
             }
             else
             {
-                // This key does not include the widget id, so several widgets with departures
-                // overwrite each other's list for WidgetDepartureListService.
-                GlobalDataManager.Instance.SaveAndOverwriteGlobalValue("DepartureWidgetDeparturesListKey", departures);
+                GlobalDataManager.Instance.SaveAndOverwriteGlobalValue("DepartureWidgetDeparturesListKey" + appWidgetId, departures);
 
                 // Set up the intent that starts the StackViewService, which will
                 // provide the views for this collection.

@@ -22,8 +22,7 @@ namespace Com.Evletro.Companion.Droid.Widget
         Context _context;
         int _appWidgetId;
         /// <summary>
-        /// One shared key for all departure widgets. Unlike the trip list, this list is not kept
-        /// per widget id.
+        /// Each departure widget's list is kept under this key followed by its widget id.
         /// </summary>
         public const string DepartureWidgetDeparturesListKey = "DepartureWidgetDeparturesListKey";
 
@@ -119,8 +118,8 @@ namespace Com.Evletro.Companion.Droid.Widget
         public void OnDataSetChanged ()
         {
             // The stored value must be a List<Departure>. A missing key gives an empty list.
-            if (GlobalDataManager.Instance.HasGlobalValue (DepartureWidgetDeparturesListKey)) {
-                _departures = (List<Departure>)GlobalDataManager.Instance.GetGlobalValue (DepartureWidgetDeparturesListKey);
+            if (GlobalDataManager.Instance.HasGlobalValue (DepartureWidgetDeparturesListKey + _appWidgetId)) {
+                _departures = (List<Departure>)GlobalDataManager.Instance.GetGlobalValue (DepartureWidgetDeparturesListKey + _appWidgetId);
             } else {
                 _departures = new List<Departure>();
             }

@@ -129,6 +129,8 @@ namespace Com.Evletro.Companion.Droid
 
             // Trips widget: Check to which start-up page the user should be redirected
             if(Intent != null && Intent.Action != null && "TripWidgetOpenTrips".Equals(Intent.Action)){
+                // The action is cleared once handled, so a later resume keeps the page the user left
+                Intent.SetAction(null);
                 // Navigate to trips page
                 NavigationManager.Instance.ClearNavigationStack();
                 NavigationManager.Instance.SwitchToSection(AppConfig.SidebarMenuEntry.TRIPS);
@@ -136,6 +138,7 @@ namespace Com.Evletro.Companion.Droid
             }
             else if(Intent != null && Intent.Action != null && "TripWidgetDetails".Equals(Intent.Action))
             {
+                Intent.SetAction(null);
                 // Navigate to trip details page showing the selected trip
                 string tripJson = Intent.HasExtra("trip") ? Intent.GetStringExtra("trip") : null;
                 if (tripJson != null)

@@ -652,10 +652,10 @@ namespace Android.App
 		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, requestCode, intent, false);
 		public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, requestCode, intent, true);
 
-		/// <summary>Sends the intent, with the extras of fillIn added (as a list item's click does).</summary>
+		/// <summary>Sends a new copy of the intent each time, with the extras of fillIn added (as a list item's click does).</summary>
 		public void Send(Intent fillIn = null)
 		{
-			var intent = Intent;
+			var intent = new Intent(Intent);
 			if (fillIn?.Extras != null)
 				intent.PutExtras(fillIn.Extras);
 			if (broadcast) context.SendBroadcast(intent);

@@ -157,6 +157,12 @@ namespace Android.Content
 		public Intent(string action) { Action = action; }
 		public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
 		public Intent(Context packageContext, Type type) { ComponentType = type; Package = packageContext.PackageName; }
+		public Intent(Intent o)
+		{
+			Action = o.Action; Data = o.Data; Type = o.Type; Package = o.Package; Flags = o.Flags; ComponentType = o.ComponentType; Component = o.Component;
+			foreach (var category in o.Categories) Categories.Add(category);
+			if (o.extras != null) PutExtras(o.extras);
+		}
 
 		public string Action { get; set; }
 		public Android.Net.Uri Data { get; set; }

@@ -142,5 +142,20 @@ namespace Tests.Android
             string trip = screen.Substring(screen.LastIndexOf("[MapDetailPage]"));
             Assert.True(trip.IndexOf("Messe, Elbstadt") < trip.IndexOf("Klinikum, Elbstadt"), trip);
         }
+
+        [Fact]
+        public void TripWidgetOpensATripOnceAndTheNextTapOpensItsTrip()
+        {
+            // Controls: 1 header, 2 swap, then the trip rows.
+            string screen = RunHost("widget trips", "", "tap 2", "", "type 1 Klinikum", "", "tap 4", "", "tap 5", "", "type 1 Messe", "", "tap 4", "",
+                "tap 7", "", "", "", "tap 3", "", "", "back", "", "home", "", "app", "", "home", "", "tap 4", "", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            string resumed = screen.Substring(screen.IndexOf("> app\n"));
+            resumed = resumed.Substring(0, resumed.IndexOf("> home\n"));
+            Assert.Contains("TripPage]", resumed);
+            Assert.DoesNotContain("MapDetailPage]", resumed);
+            Assert.Contains("MapDetailPage]", screen.Substring(screen.LastIndexOf("> tap 4")));
+        }
     }
 }

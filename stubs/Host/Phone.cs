@@ -120,9 +120,9 @@ namespace Evletro.Stubs.Host
         static System.Collections.Generic.List<Notification> Tray()
             => ((NotificationManager)ContextImpl.Instance.GetSystemService(Context.NotificationService)).ActiveNotifications.Values.ToList();
 
-        /// <summary>What the widgets' numbered controls send when tapped, in the order the home screen
-        /// last showed them (numbered after the tray's notifications).</summary>
-        readonly System.Collections.Generic.List<Action> widgetControls = new System.Collections.Generic.List<Action>();
+        /// <summary>The widgets' numbered controls, as the home screen last showed them (numbered after the
+        /// tray's notifications): their text and what they send when tapped.</summary>
+        readonly System.Collections.Generic.List<(string text, Action tap)> widgetControls = new System.Collections.Generic.List<(string, Action)>();
 
         /// <summary>The home screen: the notifications in the tray, numbered for a tap; each placed
         /// widget's views in the order of its layout, as its views were last told: texts, the rows its
@@ -153,9 +153,9 @@ namespace Evletro.Stubs.Host
                 return;
             if (views.Get(view.Id, "setOnClickPendingIntent") is PendingIntent click)
             {
-                widgetControls.Add(() => click.Send());
                 string label = string.Join(" | ", ControlTexts(views, view));
-                text.AppendLine("  " + (trayCount + widgetControls.Count) + "  " + (label.Length > 0 ? label : "[" + ContextImpl.Instance.Resources.GetResourceEntryName(view.Id) + "]"));
+                widgetControls.Add((label.Length > 0 ? label : "[" + ContextImpl.Instance.Resources.GetResourceEntryName(view.Id) + "]", () => click.Send()));
+                text.AppendLine("  " + (trayCount + widgetControls.Count) + "  " + widgetControls.Last().text);
                 inControl = true;
             }
             else if (!inControl && views.Get(view.Id, "setText") is string label && label.Length > 0)
@@ -170,13 +170,13 @@ namespace Evletro.Stubs.Host
                 {
                     var row = list.GetViewAt(i);
                     var fillIn = row.Actions.Where(a => a.method == "setOnClickFillInIntent").Select(a => a.value as Intent).LastOrDefault();
-                    string number = "  ";
+                    string number = "  ", shown = "row: " + string.Join(" | ", Texts(row));
                     if (template != null && fillIn != null)
                     {
-                        widgetControls.Add(() => template.Send(fillIn));
+                        widgetControls.Add((shown, () => template.Send(fillIn)));
                         number += (trayCount + widgetControls.Count) + "  ";
                     }
-                    text.AppendLine(number + "row: " + string.Join(" | ", Texts(row)));
+                    text.AppendLine(number + shown);
                 }
             }
             if (view is Android.Views.ViewGroup group)
@@ -290,7 +290,7 @@ namespace Evletro.Stubs.Host
             }
             if (number > tray.Count)
             {
-                widgetControls[number - tray.Count - 1]();
+                widgetControls[number - tray.Count - 1].tap();
                 return;
             }
             var notification = tray[number - 1];
@@ -300,6 +300,10 @@ namespace Evletro.Stubs.Host
                     manager.Cancel(posted.Key.tag, posted.Key.id);
             notification.ContentIntent?.Send();
         }
+        /// <summary>The number of the first element whose text holds the given words, or 0; on the home screen,
+        /// of a notification in the tray or a widget's control.</summary>
+        public int Find(string words) => !AtHome ? Screen.Find(words)
+            : Tray().Select(n => n.ContentTitle + ": " + n.ContentText).Concat(widgetControls.Select(c => c.text)).ToList().FindIndex(t => t.Contains(words)) + 1;
         public void Type(int number, string text) => Screen.At(number).Type(text);
 
         /// <summary>The back key: an open dialog is cancelled, an open side menu closes (the drawer takes
@@ -382,7 +386,7 @@ namespace Evletro.Stubs.Host
                     Tap(number);
                     break;
                 case "tap" when parts.Length > 1:
-                    Tap(Screen.Find(line.Trim().Substring(4).Trim()));
+                    Tap(Find(line.Trim().Substring(4).Trim()));
                     break;
                 case "hold" when numbered:
                     Screen.Hold(number);

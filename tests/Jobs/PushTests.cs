@@ -28,7 +28,7 @@ namespace Tests.Jobs
         [Fact]
         public void AMessageInTheBackgroundIsPostedAndItsTapOpensTheNotice()
         {
-            string screen = RunHost("", "home", "", "push 9001 Haltestelle verlegt", "", "tap 1", "", "", "quit");
+            string screen = RunHost("", "home", "", "push 9001 Haltestelle verlegt", "", "tap Haltestelle verlegt", "", "", "quit");
 
             Assert.DoesNotContain("[crash]", screen);
             Assert.Contains("1  notification: ElbeZa: Haltestelle verlegt", screen);

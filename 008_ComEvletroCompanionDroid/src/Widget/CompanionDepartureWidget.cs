@@ -338,7 +338,7 @@ namespace Com.Evletro.Companion.Droid.Widget
             }
             else
             {
-                GlobalDataManager.Instance.SaveAndOverwriteGlobalValue("DepartureWidgetDeparturesListKey" + appWidgetId, departures);
+                GlobalDataManager.Instance.SaveAndOverwriteGlobalValue(WidgetDepartureListProvider.DepartureWidgetDeparturesListKey + appWidgetId, departures);
 
                 // Set up the intent that starts the StackViewService, which will
                 // provide the views for this collection.

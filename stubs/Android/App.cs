@@ -401,6 +401,8 @@ namespace Android.App
 		public virtual void FinishAffinity() { foreach (var a in Instrumentation.Activities.Reverse()) a.Finish(); }
 		public void SetResult(Result resultCode) => SetResult(resultCode, null);
 		public void SetResult(Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }
+		/// <summary>Stand-in only: the result last set, as the launcher reads a widget's configure activity's when it ends.</summary>
+		public Result ResultCode => resultCode;
 		public virtual void StartActivityForResult(Intent intent, int requestCode) => Instrumentation.Start(intent, requestCode, this);
 		public override void StartActivity(Intent intent) => Instrumentation.Start(intent, -1, this);
 		public bool RequestWindowFeature(WindowFeatures featureId) => true;

@@ -76,11 +76,15 @@ namespace Evletro.Stubs.Host
             return service;
         }
 
-        readonly System.Collections.Generic.List<(int id, Type provider)> widgets = new System.Collections.Generic.List<(int, Type)>();
+        /// <summary>The widgets given an id, in order; one whose configure activity has not yet ended
+        /// holds that activity and isn't shown.</summary>
+        readonly System.Collections.Generic.List<(int id, Type provider, Activity configure)> widgets = new System.Collections.Generic.List<(int, Type, Activity)>();
+        int lastWidgetId;
 
         /// <summary>A widget dragged onto the home screen, as the launcher places it: the app's widget
         /// provider whose name starts with the word gets a new widget id, and the configure activity
-        /// its provider info (the "android.appwidget.provider" meta-data) names is started with it.</summary>
+        /// its provider info (the "android.appwidget.provider" meta-data) names is started with it; the
+        /// widget is placed once that activity ends with OK (see Configured).</summary>
         public void PlaceWidget(string word)
         {
             var app = Assembly.Load(new AssemblyName(AppAssembly));
@@ -94,15 +98,36 @@ namespace Evletro.Stubs.Host
             }
             using var xml = app.GetManifestResourceStream("Resources/" + info.Resource.TrimStart('@') + ".xml");
             string configure = System.Xml.Linq.XElement.Load(xml).Attribute(System.Xml.Linq.XName.Get("configure", "http://schemas.android.com/apk/res/android"))?.Value;
-            int id = widgets.Count + 1;
-            widgets.Add((id, provider));
+            int id = ++lastWidgetId;
             var activity = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.Name == configure);
             if (activity != null)
-                Instrumentation.StartActivitySync(new Intent(ContextImpl.Instance, activity).SetAction("android.appwidget.action.APPWIDGET_CONFIGURE")
-                    .PutExtra(Android.Appwidget.AppWidgetManager.ExtraAppwidgetId, id));
+                widgets.Add((id, provider, Instrumentation.StartActivitySync(new Intent(ContextImpl.Instance, activity).SetAction("android.appwidget.action.APPWIDGET_CONFIGURE")
+                    .PutExtra(Android.Appwidget.AppWidgetManager.ExtraAppwidgetId, id))));
             else
+            {
+                widgets.Add((id, provider, null));
                 ContextImpl.Instance.SendBroadcast(new Intent(ContextImpl.Instance, provider).SetAction(Android.Appwidget.AppWidgetManager.ActionAppwidgetUpdate)
                     .PutExtra(Android.Appwidget.AppWidgetManager.ExtraAppwidgetIds, new[] { id }));
+            }
+        }
+
+        /// <summary>As the launcher does when a widget's configure activity has ended: with OK the widget
+        /// is placed, else its id is deleted through its provider and the widget is not placed.</summary>
+        void Configured()
+        {
+            for (int i = widgets.Count - 1; i >= 0; i--)
+                if (widgets[i].configure?.State == Activity.LifecycleState.Destroyed)
+                {
+                    var (id, provider, configure) = widgets[i];
+                    if (configure.ResultCode == Result.Ok)
+                        widgets[i] = (id, provider, null);
+                    else
+                    {
+                        widgets.RemoveAt(i);
+                        ContextImpl.Instance.SendBroadcast(new Intent(ContextImpl.Instance, provider).SetAction(Android.Appwidget.AppWidgetManager.ActionAppwidgetDeleted)
+                            .PutExtra(Android.Appwidget.AppWidgetManager.ExtraAppwidgetId, id));
+                    }
+                }
         }
 
         public bool HasWidgets => widgets.Count > 0;
@@ -135,10 +160,10 @@ namespace Evletro.Stubs.Host
             for (int i = 0; i < tray.Count; i++)
                 text.AppendLine("  " + (i + 1) + "  notification: " + tray[i].ContentTitle + ": " + tray[i].ContentText);
             widgetControls.Clear();
-            foreach (var (id, provider) in widgets)
+            foreach (var (id, provider, configure) in widgets)
             {
                 var views = Android.Appwidget.AppWidgetManager.GetInstance(ContextImpl.Instance).GetViews(id);
-                if (views == null)
+                if (views == null || configure != null)
                     continue;
                 text.AppendLine("widget " + id + " (" + provider.Name + ")");
                 var layout = Android.Views.LayoutInflater.From(ContextImpl.Instance).Inflate(views.LayoutId, null, false);
@@ -237,6 +262,7 @@ namespace Evletro.Stubs.Host
                 try
                 {
                     Looper.RunPending(idleMilliseconds);
+                    Configured();
                     return;
                 }
                 catch (Exception e)

@@ -14,7 +14,8 @@ namespace Tests.Jobs
         [Fact]
         public void ShowsFiltersAndOpensAStopsDepartures()
         {
-            string screen = RunHost("location 51.0497 13.7385", "menu", "tap Sidebar_InteractiveMap", "", "", "", "tap MapButtonView.Button.map_more", "",
+            // Before the day's first bus: no live vehicle passing the stop shares the tap on it.
+            string screen = RunHostAt("04:30:00", "location 51.0497 13.7385", "menu", "tap Sidebar_InteractiveMap", "", "", "", "tap MapButtonView.Button.map_more", "",
                 "tap switch: on", "", "", "tap MapOptions_ModeSharer_Provider", "tap ElbRad", "back", "", "tap Altmarkt (stop)", "",
                 "tap OdvDetailOption_departures", "", "", "location 51.0412 13.7326", "menu", "tap Sidebar_InteractiveMap", "", "",
                 "tap MapButtonView.Button.map_more", "", "tap EvletroCloseView.Image.Close", "tap MapButtonView.Button.map_more", "", "quit");
@@ -30,7 +31,7 @@ namespace Tests.Jobs
             Assert.DoesNotContain("(parking)", filtered.Substring(0, filtered.IndexOf("[DepartureResultPage]")));
             // The map's buttons are back after the options closed by back, the map reopened, and by their X.
             Assert.Contains("MapOptions_Title", screen.Substring(screen.LastIndexOf("> tap MapButtonView.Button.map_more")));
-            // After the day's last bus the app lists the next day's departures with their date in front.
+            // The stop's departures: the day's first buses.
             Assert.Matches("row: (\\d\\d/\\d\\d/\\d{4} \\| )?\\d\\d:\\d\\d \\| 62 .*Messe", screen.Substring(screen.LastIndexOf("Altmarkt, Elbstadt")));
         }
 

@@ -7,14 +7,16 @@ namespace Tests.Jobs
     /// Guidance on the started app: from where the device stands to a stop picked by name, the
     /// navigation plans a trip and, once started, shows its legs and the time left; its
     /// instruction follows the device's position from the walk to the boarding stop on to the
-    /// arrival, and a walk-only guidance ends when the device reaches its destination.
+    /// arrival, and a walk-only guidance ends when the device reaches its destination. It runs at
+    /// 08:17:30, when the walk to Hauptbahnhof ends well before that stop's next tram (08:23) and
+    /// the one before has left even with its delay.
     /// </summary>
     public class NavigationTests
     {
         [Fact]
         public void GuidesFromTheDevicesPlaceToAPickedStop()
         {
-            string screen = RunHost("location 51.0406 13.7321", "menu", "tap Sidebar_Navigation", "", "tap Destination_Input_Hint",
+            string screen = RunHostAt("08:17:30", "location 51.0406 13.7321", "menu", "tap Sidebar_Navigation", "", "tap Destination_Input_Hint",
                 "type 1 Albert", "", "tap Albertplatz", "", "tap Navigation_GuideMe", "", "", "tap Navigation_StartNavigationNow", "",
                 "location 51.0405 13.7320", "", "", "tap Navigation_Details", "", "location 51.0630 13.7475", "", "tap Navigation_CancelNavigation",
                 "location 51.0500 13.7378", "menu", "tap Sidebar_Navigation", "", "tap Destination_Input_Hint", "type 1 Postpl", "",

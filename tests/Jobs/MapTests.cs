@@ -32,7 +32,7 @@ namespace Tests.Jobs
             // The map's buttons are back after the options closed by back, the map reopened, and by their X.
             Assert.Contains("MapOptions_Title", screen.Substring(screen.LastIndexOf("> tap MapButtonView.Button.map_more")));
             // The stop's departures: the day's first buses.
-            Assert.Matches("row: (\\d\\d/\\d\\d/\\d{4} \\| )?\\d\\d:\\d\\d \\| 62 .*Messe", screen.Substring(screen.LastIndexOf("Altmarkt, Elbstadt")));
+            Assert.Matches("row: \\d\\d:\\d\\d \\| 62 .*Messe", screen.Substring(screen.LastIndexOf("Altmarkt, Elbstadt")));
         }
 
         /// <summary>

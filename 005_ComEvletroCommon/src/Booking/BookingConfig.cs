@@ -23,10 +23,10 @@ namespace Com.Evletro.Common.Booking {
 		/// </summary>
 		public string BookingBaseUrl {
 			get {
-				// Only HasGlobalValue is checked; the debug key's own value is never read here, so
-				// whatever it holds selects the remote test URLs.
+				// The debug key must be present and its value must be true to select the remote
+				// test URLs.
 				if (GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)
-					&& GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)) {
+					&& Convert.ToBoolean(GlobalDataManager.Instance.GetGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls))) {
 					// Throws InvalidCastException if the remote value is not a string; the
 					// configured field is the fallback.
 					return (string) GlobalDataManager.Instance.GetGlobalValue(
@@ -51,7 +51,7 @@ namespace Com.Evletro.Common.Booking {
 			get {
 				// Same debug-key rule as BookingBaseUrl.
 				if (GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)
-					&& GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)) {
+					&& Convert.ToBoolean(GlobalDataManager.Instance.GetGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls))) {
 					return (string) GlobalDataManager.Instance.GetGlobalValue(
 						Keys.RemoteConfig.BookingAccountAdministrationUrl, 
 						_bookingAccountAdministrationUrl
@@ -73,7 +73,7 @@ namespace Com.Evletro.Common.Booking {
 		public string Booking_Profile_BaseUrl {
 			get {
 				if (GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)
-					&& GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)) {
+					&& Convert.ToBoolean(GlobalDataManager.Instance.GetGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls))) {
 					return (string) GlobalDataManager.Instance.GetGlobalValue(
 						Keys.RemoteConfig.BookingProfileBaseUrl, 
 						_booking_Profile_BaseUrl

@@ -1,3 +1,4 @@
+using System;
 using Com.Evletro.Common.Util;
 
 namespace Com.Evletro.Common.Booking
@@ -26,7 +27,7 @@ namespace Com.Evletro.Common.Booking
             get
             {
                 if (GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)
-            && GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls))
+            && Convert.ToBoolean(GlobalDataManager.Instance.GetGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)))
                 {
                     // The cast throws if the stored global value is not a string.
                     return (string)GlobalDataManager.Instance.GetGlobalValue(
@@ -47,7 +48,7 @@ namespace Com.Evletro.Common.Booking
             get
             {
                 if (GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)
-            && GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls))
+            && Convert.ToBoolean(GlobalDataManager.Instance.GetGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)))
                 {
                     return (string)GlobalDataManager.Instance.GetGlobalValue(
                         Keys.RemoteConfig.LoginRequestTokenBaseUrl, _loginRequestTokenBaseUrl);
@@ -65,7 +66,7 @@ namespace Com.Evletro.Common.Booking
             get
             {
                 if (GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)
-            && GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls))
+            && Convert.ToBoolean(GlobalDataManager.Instance.GetGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)))
                 {
                     return (string)GlobalDataManager.Instance.GetGlobalValue(
                         Keys.RemoteConfig.LoginUserInfoBaseUrl, _loginUserInfoBaseUrl);
@@ -83,7 +84,7 @@ namespace Com.Evletro.Common.Booking
             get
             {
                 if (GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)
-            && GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls))
+            && Convert.ToBoolean(GlobalDataManager.Instance.GetGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)))
                 {
                     return (string)GlobalDataManager.Instance.GetGlobalValue(
                         Keys.RemoteConfig.LoginSuccessfullBaseUrl, _loginSuccessfullBaseUrl);
@@ -101,7 +102,7 @@ namespace Com.Evletro.Common.Booking
             get
             {
                 if (GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)
-            && GlobalDataManager.Instance.HasGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls))
+            && Convert.ToBoolean(GlobalDataManager.Instance.GetGlobalValue(Keys.Debug_BookingOnDemandUseRemoteTestUrls)))
                 {
                     return (string)GlobalDataManager.Instance.GetGlobalValue(
                         Keys.RemoteConfig.LoginRegisterUrl, _loginRegisterUrl);

@@ -116,7 +116,7 @@ namespace Com.Evletro.Common.Efa.Basic
             } else if (v.Equals ("2_OUTLET")) {
                 return "AC Steckdose Typ 2";
             } else if (v.Equals ("2_CONNECTOR_CABLE_ATTACHED")) {
-                return "DC Kupplung Combo";
+                return "Typ 2-Stecker";
             } else if (v.Equals ("1_CCS_COMBO_CABLE_ATTACHED")) {
                 return "Combo-Stecker";
             } else if (v.Equals ("2_CCS_COMBO_CABLE_ATTACHED")) {

@@ -76,19 +76,19 @@ namespace Com.Evletro.Common.Efa.Basic
         ~Departure () {
             this.DeparturePoint = null;
             if (this.NextStops != null) {
-                this.NextStops.Clear ();
+                this.NextStops = null;
             }
             if (this.Notes != null) {
-                this.Notes.Clear ();
+                this.Notes = null;
             }
             if (this.Reports != null) {
-                this.Reports.Clear ();
+                this.Reports = null;
             }
         }
 
         /// <summary>
         /// Departures match on planned time, not realtime. FromText and TowardsText are compared
-        /// only when they are non-null on this instance, so a null here matches any value on the
+        /// as plain values on both sides, so a null matches only a null on the
         /// other side.
         /// </summary>
         public override bool Equals (object o)
@@ -103,10 +103,10 @@ namespace Com.Evletro.Common.Efa.Basic
             if (!Line.Equals (other.Line)) {
                 return false;
             }
-            if (FromText != null && !FromText.Equals (other.FromText)) {
+            if (!string.Equals (FromText, other.FromText)) {
                 return false;
             }
-            if (TowardsText != null && !TowardsText.Equals (other.TowardsText)) {
+            if (!string.Equals (TowardsText, other.TowardsText)) {
                 return false;
             }
             if (!DeparturePoint.Id.Equals (other.DeparturePoint.Id)) {
@@ -176,7 +176,7 @@ namespace Com.Evletro.Common.Efa.Basic
         /// </summary>
         public String GetLineIDFields(int index) {
             var fields = this.LineIDFields;
-            if (index >= fields.Length) {
+            if (fields == null || index >= fields.Length) {
                 return "";
             }
             return fields[index];

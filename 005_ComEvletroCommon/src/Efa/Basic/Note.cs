@@ -357,12 +357,12 @@ namespace Com.Evletro.Common.Efa.Basic
             if (o is Note)
             {
                 Note n = (Note) o;
-                // Provider is the only field compared null-aware: both null counts as equal.
+                // String fields are compared null-aware: both null counts as equal.
                 if ((this.Provider == null && n.Provider != null) || (this.Provider != null && n.Provider == null) || (this.Provider != null && n.Provider != null && !this.Provider.Equals(n.Provider)))
                 {
                     return false;
                 }
-                if (ContentType != n.ContentType || !Header.Equals(n.Header) || !ReferenceLink.Equals(n.ReferenceLink) || !Text.Equals(n.Text))
+                if (ContentType != n.ContentType || !string.Equals(Header, n.Header) || !string.Equals(ReferenceLink, n.ReferenceLink) || !string.Equals(Text, n.Text))
                 {
                     return false;
                 }

@@ -611,9 +611,8 @@ namespace Com.Evletro.Common.Efa.Basic
 
         public override bool Equals(object other)
         {
-            // Equality ignores Name, PlatformString and the realtime values. GetHashCode does hash
-            // Name and PlatformString, so two objects that are Equal but have different names get
-            // different hash codes. Keep that in mind before using Odv as a dictionary key.
+            // Equality ignores Name, PlatformString and the realtime values. GetHashCode leaves
+            // Name and PlatformString out as well, so two objects that are Equal share a hash code.
             return other is Odv && this.EqualsIgnoreName((Odv)other);
         }
 
@@ -629,10 +628,10 @@ namespace Com.Evletro.Common.Efa.Basic
             {
                 if (Type.Equals(Odv.TYPE_ODV_CURRENT_POSITION))
                     return true;
-                // Contacts match on Name and PlaceName. This throws if PlaceName is null on this
-                // object, or if either object's Name is null.
+                // Contacts match on Name and PlaceName. This throws if Name is null on this
+                // object.
                 if (Type.Equals(Odv.TYPE_ODV_CONTACT) && other.Type.Equals(Odv.TYPE_ODV_CONTACT)
-                        && Name.Equals(other.Name) && PlaceName.Equals(other.PlaceName))
+                        && Name.Equals(other.Name) && string.Equals(PlaceName, other.PlaceName))
                     return true;
                 if (Type.Equals(Odv.TYPE_ODV_STOP) || Type.Equals(Odv.TYPE_ODV_ANY_STOP) || Type.Equals(Odv.TYPE_ODV_POI) || Type.Equals(Odv.TYPE_ODV_ANY_POI) || 
                     Type.Equals(Odv.TYPE_ODV_POI_AREA) || Type.Equals(Odv.TYPE_ODV_POI_POINT) || Type.Equals(Odv.TYPE_ODV_ADDRESS) || Type.Equals(Odv.TYPE_ODV_STREET))
@@ -1205,9 +1204,9 @@ namespace Com.Evletro.Common.Efa.Basic
             {
                 hash = (hash * 7) + Id.GetHashCode();
             }
-            if (Name != null && !Name.Equals(string.Empty))
+            if (MapName != null && !MapName.Equals(string.Empty))
             {
-                hash = (hash * 7) + Name.GetHashCode();
+                hash = (hash * 7) + MapName.GetHashCode();
             }
             hash = (hash * 7) + Omc.GetHashCode();
             hash = (hash * 7) + PlaceID.GetHashCode();
@@ -1215,10 +1214,7 @@ namespace Com.Evletro.Common.Efa.Basic
             {
                 hash = (hash * 7) + PlaceName.GetHashCode();
             }
-            if (PlatformString != null && !PlatformString.Equals(string.Empty))
-            {
-                hash = (hash * 7) + PlatformString.GetHashCode();
-            }
+            hash = (hash * 7) + PoolIndex.GetHashCode();
             if (Type != null && !Type.Equals(string.Empty))
             {
                 hash = (hash * 7) + Type.GetHashCode();
@@ -1228,8 +1224,7 @@ namespace Com.Evletro.Common.Efa.Basic
 
         /// <summary>
         /// This is the hash counterpart to EqualsForEFA and works per type. Types not listed, such
-        /// as "any" or "locator", all return the seed 37. Contacts throw if Name or PlaceName is
-        /// null.
+        /// as "any" or "locator", all return the seed 37. Contacts throw if Name is null.
         /// </summary>
         public int GetHashCodeForEfa()
         {
@@ -1238,7 +1233,7 @@ namespace Com.Evletro.Common.Efa.Basic
             if (Type.Equals(TYPE_ODV_CONTACT))
             {
                 hash = (hash * 13) + Name.GetHashCode();
-                hash = (hash * 13) + PlaceName.GetHashCode();
+                hash = (hash * 13) + (PlaceName?.GetHashCode() ?? 0);
                 return hash;
             }
             if (Type.Equals(TYPE_ODV_STOP) || Type.Equals(TYPE_ODV_ANY_STOP))

@@ -234,8 +234,8 @@ namespace Com.Evletro.Common.Efa.Basic
 		}
 
 		/// <summary>
-		/// Clears references and lists when the object is finalized; Notes and TurnInstructions may
-		/// be shared with copies, so clearing them here also empties those in any clone.
+		/// Clears references and lists when the object is finalized; copies hold their own lists,
+		/// so clearing them here does not empty those in any clone.
 		/// </summary>
 		~PartialTrip()
 		{
@@ -257,11 +257,15 @@ namespace Com.Evletro.Common.Efa.Basic
 		/// <returns>Returns a cloned copy.</returns>
 		public PartialTrip Copy()
 		{
-			// Origin, Destination, Line, passed stops and tickets are copied per item; Notes,
-			// TurnInstructions and Route are shared with this instance, and Reports is a new list
-			// holding the same items.
+			// Origin, Destination, Line, passed stops and tickets are copied per item; Route,
+			// BookingInfo and ElevationData are shared with this instance, and Notes,
+			// TurnInstructions, Reports and GenericAttributes are new collections holding the same items.
 			PartialTrip clone = new PartialTrip();
 			clone.CoordString = CoordString;
+			clone.BookingInfo = BookingInfo;
+			clone.ElevationData = ElevationData;
+			clone.TrainType = TrainType;
+			clone.GenericAttributes = GenericAttributes == null ? null : new Dictionary<string, string>(GenericAttributes);
 			if (Destination != null) clone.Destination = Destination.Copy();
 			clone.IsCoveredByTicket = IsCoveredByTicket;
 			clone.IsArtificialInterchange = IsArtificialInterchange;
@@ -269,7 +273,7 @@ namespace Com.Evletro.Common.Efa.Basic
 			clone.EFAOccupancy = EFAOccupancy;
 			// Line is copied without a null check, so Line must be set before Copy is called.
 			clone.Line = this.Line.Copy();
-			clone.Notes = Notes; // Do not copy the message since it's read-only
+			clone.Notes = new List<Note>(Notes); // Do not copy the message since it's read-only
 			if (Origin != null) clone.Origin = Origin.Copy();
 			foreach (Odv o in PassedStops)
 			{
@@ -283,7 +287,7 @@ namespace Com.Evletro.Common.Efa.Basic
 			}
 			clone.TowardsText = TowardsText;
 			clone.TripCode = TripCode;
-			clone.TurnInstructions = TurnInstructions; // Do not copy the message, it is read-only
+			clone.TurnInstructions = TurnInstructions == null ? null : new List<TurnInstruction>(TurnInstructions); // Do not copy the message, it is read-only
 			clone.ParentTripImpossible = ParentTripImpossible;
 			return clone;
 		}

@@ -118,6 +118,7 @@ namespace  Com.Evletro.Common.Efa.Basic
         public Route(List<RoutePoint> points)
         {
             Points = points;
+            GC.SuppressFinalize(this);
         }
 
         ~Route()
@@ -221,9 +222,9 @@ namespace  Com.Evletro.Common.Efa.Basic
 
             for (int i = 0; i < NumRoutePoints; i++) {
                 RoutePoint rp = Points[i];
-                // The static int DistanceTo truncates distances. Two points whose true distances
-                // differ by less than 1 can tie, and the earlier one is then kept.
-                double dist = DistanceTo(x, y, rp.X, rp.Y);
+                // Untruncated planar distances are compared. On an exact tie the earlier point is
+                // kept.
+                double dist = Math.Sqrt((x - rp.X) * (x - rp.X) + (y - rp.Y) * (y - rp.Y));
                 if (dist < mindDist) {
                     min = rp;
                     mindDist = dist;
@@ -249,7 +250,7 @@ namespace  Com.Evletro.Common.Efa.Basic
             RoutePoint min = null;
             for (int i = 0; i < NumRoutePoints; i++) {
                 RoutePoint rp = Points[i];
-                double dist = DistanceTo(x, y, rp.X, rp.Y);
+                double dist = Math.Sqrt((x - rp.X) * (x - rp.X) + (y - rp.Y) * (y - rp.Y));
                 // Only points on the given level are considered. If none match, the result is
                 // null.
                 if (rp.Level == level && dist < mindDist) {

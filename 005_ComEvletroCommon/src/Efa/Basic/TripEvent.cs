@@ -76,9 +76,9 @@ namespace Com.Evletro.Common.Efa.Basic
         /// <summary>
         /// Builds one child event per turn instruction under parentEvent, linked to each other but
         /// not to the top-level list, and then appends an ARRIVE child at the destination. Each
-        /// child's time is the departure plus that instruction's own distance divided by
-        /// walkingSpeed, in metres per millisecond. The distances are not summed, so the return
-        /// value is the last instruction's distance only.
+        /// child's time is the departure plus the summed distance of the instructions so far
+        /// divided by walkingSpeed, in metres per millisecond. The return value is the summed
+        /// distance of all instructions.
         /// </summary>
         protected static float AddTurnInstructions(Trip trip, TripEvent parentEvent, PartialTrip pt,
 							   int partialTripIndex, float walkingSpeed, int routePointIndex)
@@ -94,7 +94,7 @@ namespace Com.Evletro.Common.Efa.Basic
 				}
 
 				TurnInstruction ti = pt.TurnInstructions[i];
-				distance = ti.Distance;
+				distance += ti.Distance;
 
 				TripEvent te = new TripEvent(DirectionString2Action(ti.Action), trip);
 				te.ParentEvent = parentEvent;
@@ -394,9 +394,9 @@ namespace Com.Evletro.Common.Efa.Basic
 						indoorEvent.Line.MotCode = 100;
 						indoorEvent.Line.MotType = 100;
 
-						for (int j = 0; j < pt.Destination.IndoorInstruction.Count; j++)
+						for (int j = 0; j < pt.Origin.IndoorInstruction.Count; j++)
 						{
-							TurnInstruction instruction = pt.Destination.IndoorInstruction[j];
+							TurnInstruction instruction = pt.Origin.IndoorInstruction[j];
 
 							var indoorTE = new TripEvent(trip);
 							indoorTE.ParentEvent = indoorEvent;
@@ -771,15 +771,15 @@ namespace Com.Evletro.Common.Efa.Basic
 
 			if (removeNonHermesEvents)
 			{
-				// Only the first event is examined, and it is always the STARTING_AT event, which
-				// the constructor marks as a HERMES event.
-				IEnumerator<TripEvent> enumerator = tripEvents.GetEnumerator();
-				enumerator.MoveNext();
-				TripEvent el = enumerator.Current;
-				if (!el.IsHermesEvent)
+				// Every event is examined, and events not marked as HERMES events are removed.
+				for (int k = tripEvents.Count - 1; k >= 0; k--)
 				{
-					EvletroLogger.d("No HERMES event. Removing it.");
-					tripEvents.Remove(el);
+					TripEvent el = tripEvents[k];
+					if (!el.IsHermesEvent)
+					{
+						EvletroLogger.d("No HERMES event. Removing it.");
+						tripEvents.RemoveAt(k);
+					}
 				}
 			}
 
@@ -941,8 +941,8 @@ namespace Com.Evletro.Common.Efa.Basic
 				AddTurnInstructions(trip, event97, pt, i, mpms, routePointIndex);
 			}
 
-			// This line dereferences pt.Route before the null check below it.
-			event97.RoutePointIndex = routePointIndex + pt.Route.NumRoutePoints;
+			// Without a route, the index stays at the route point index of this partial trip.
+			event97.RoutePointIndex = routePointIndex + (pt.Route != null ? pt.Route.NumRoutePoints : 0);
 
 			if (pt.Route != null)
 			{
@@ -1349,7 +1349,7 @@ namespace Com.Evletro.Common.Efa.Basic
 			CultureInfo culture;
 			if (I18n.I18n.CULTURE == null)
 			{
-				culture = new CultureInfo("sys");
+				culture = CultureInfo.CurrentCulture;
 			}
 			else
 			{
@@ -1462,6 +1462,10 @@ namespace Com.Evletro.Common.Efa.Basic
 		public Report GetMostImportantReport()
 		{
 			Report result = null;
+			if (Reports == null)
+			{
+				return null;
+			}
 			foreach (Report report in Reports)
 			{
 				if (result == null)
@@ -1607,8 +1611,8 @@ namespace Com.Evletro.Common.Efa.Basic
 		/// </summary>
 		protected void SetElevationFromPartialTrip(PartialTrip pt)
 		{
-			// This dereferences pt.Route before the null check below it.
-			if (pt.Route.NumRoutePoints == 0)
+			// Without a route or route points there is no elevation to take.
+			if (pt.Route == null || pt.Route.NumRoutePoints == 0)
 			{
 				return;
 			}

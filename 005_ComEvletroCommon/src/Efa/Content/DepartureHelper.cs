@@ -881,20 +881,26 @@ namespace Com.Evletro.Common.Efa.Content
     }
 
     /// <summary>
-    /// Each start replaces the token source without cancelling the previous one, so an older timer
-    /// can still fire. It also clears _isAborted.
+    /// Each start cancels the previous token source before replacing it, so an older timer cannot
+    /// fire. It also clears _isAborted.
     /// </summary>
     protected void StartTimeoutTimer()
     {
       _isAborted = false;
 
-      _timeoutTimerToken = new CancellationTokenSource();
+      if (_timeoutTimerToken != null)
+      {
+        _timeoutTimerToken.Cancel();
+      }
+
+      CancellationTokenSource tokenSource = new CancellationTokenSource();
+      _timeoutTimerToken = tokenSource;
 
       Task.Run(async () =>
       {
         // A cancelled delay throws inside the task. The exception is unobserved, so the abort and
         // timeout error below are skipped.
-        await Task.Delay(TimeSpan.FromMilliseconds(HttpRequest.CONNECTION_TIMEOUT), _timeoutTimerToken.Token);
+        await Task.Delay(TimeSpan.FromMilliseconds(HttpRequest.CONNECTION_TIMEOUT), tokenSource.Token);
 
         // On timeout both requests are aborted and one Timeout error is sent. The OnAborted that
         // this triggers can report a second error, because _isAborted is still false.

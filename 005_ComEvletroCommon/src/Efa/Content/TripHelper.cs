@@ -975,7 +975,7 @@ namespace Com.Evletro.Common.Efa.Content
                         {
                             for (int j = 0; j < fc.Vias.Count; j++)
                             {
-                                if (viaKeyArray[j].Equals(fc.Vias[j].Point.GetParameterString("via" + (j + 1)) + "|" +
+                                if (!viaKeyArray[j].Equals(fc.Vias[j].Point.GetParameterString("via" + (j + 1)) + "|" +
                                                           fc.Vias[j].Mot + "|" + fc.Vias[j].InterchangeDuration))
                                 {
                                     compareViaParameters = false;
@@ -1030,6 +1030,11 @@ namespace Com.Evletro.Common.Efa.Content
             if (_tripRequest == null || _lastOrigin == null || _lastDestination == null)
             {
                 throw new ArgumentException("No normal trip request was calculated previously!");
+            }
+
+            if (_trips.Count == 0)
+            {
+                return false;
             }
 
             if (_tripRequest != null && _tripRequest.IsActive)
@@ -1152,6 +1157,15 @@ namespace Com.Evletro.Common.Efa.Content
                 return false;
             }
 
+            if (_tripRequest != null && _tripRequest.IsActive)
+            {
+                _tripRequest.Abort();
+                if (_timeoutTimerToken != null)
+                {
+                    _timeoutTimerToken.Cancel();
+                }
+            }
+
             // Clear the trips of last request
             _efaMessagesOfLastRequest = null;
             _tripsOfLastRequest.Clear();
@@ -1265,6 +1279,15 @@ namespace Com.Evletro.Common.Efa.Content
 
             _lastTimestamp = DateTime.Now.Ticks / 10000;
 
+            if (_tripRequest != null && _tripRequest.IsActive)
+            {
+                _tripRequest.Abort();
+                if (_timeoutTimerToken != null)
+                {
+                    _timeoutTimerToken.Cancel();
+                }
+            }
+
             // First determine the end of the day according to the arrival time of the current trip
             Trip lastTrip = _trips[0];
             DateTime arrivalDateTime = new DateTime(lastTrip.RealtimeArrivalStamp * 10000);
@@ -1347,6 +1370,11 @@ namespace Com.Evletro.Common.Efa.Content
             if (_tripRequest == null || _lastOrigin == null || _lastDestination == null)
             {
                 throw new ArgumentException("No normal trip request was calculated previously!");
+            }
+
+            if (_trips.Count == 0)
+            {
+                return false;
             }
 
             // Clear the trips of last request

@@ -174,10 +174,11 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Requests
                         }
 
                         EvletroTicketingUserDataAddress[] addresses = null;
-                        // Unlike the other fields this check does not test for JSON null: a null
-                        // or non-array "addresses" makes the cast yield null, and Count then
-                        // throws into the parser error.
-                        if (jsonResult["addresses"] != null)
+                        // Like the other fields a JSON null leaves addresses null; a non-array
+                        // "addresses" makes the cast yield null, and Count then throws into the
+                        // parser error.
+                        if (jsonResult["addresses"] != null
+                            && jsonResult["addresses"].Type != JTokenType.Null)
                         {
                             JArray jsonAddresses = jsonResult["addresses"] as JArray;
                             // The array is sized from the JSON count and filled in order, so its

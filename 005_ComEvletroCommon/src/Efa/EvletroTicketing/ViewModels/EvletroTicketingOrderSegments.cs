@@ -308,10 +308,13 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.ViewModels
                     }
                 }
 
-                Items.RemoveAt(index);
-                if (replace)
+                if (index >= 0)
                 {
-                    Items.Insert(index, newViewModel);
+                    Items.RemoveAt(index);
+                    if (replace)
+                    {
+                        Items.Insert(index, newViewModel);
+                    }
                 }
             }
         }

@@ -213,7 +213,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.ConfigurableOptions
             {
                 base.IsEnabled = value;
 
-                if (value == true)
+                if (value == true && _picker != null)
                 {
                     _clickableLabel.IsEnabled = true;
 

@@ -43,6 +43,11 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
 
         public override void SetPredefinedValue(string value, Dictionary<string, string> additionalData, bool valueChangeAllowed = false)
         {
+            if (string.Empty.Equals(value))
+            {
+                SwitchToMeState();
+                return;
+            }
             SwitchToOtherPersonState(value);
             UpdateCustomOption();
             
@@ -65,7 +70,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
                 // both a birth date and a non-empty name are needed.
                 if (!AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_TicketHolderSelection.Contains("BIRTHDATE")
                     && _currentState == STATE_OTHER
-                    && _ticketHolderName.Text != null && !string.Empty.Equals(_ticketHolderName.Text))
+                    && _ticketHolderName?.Text != null && !string.Empty.Equals(_ticketHolderName.Text))
                 {
                     hasValue = true;
                 }
@@ -75,7 +80,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
                     {
                         // _currentState is always STATE_OTHER in this branch, so only the name
                         // check matters here.
-                        if (_currentState != STATE_OTHER || (_ticketHolderName.Text != null
+                        if (_currentState != STATE_OTHER || (_ticketHolderName?.Text != null
                             && !string.Empty.Equals(_ticketHolderName.Text)))
                         {
                             hasValue = true;
@@ -126,6 +131,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
             // Clearing the date before the early UpdateCustomOption call reports the value as
             // incomplete while the fields are being refilled. Their change handlers report again
             // as they update.
+            DateTime? previousBirthDate = _currentBirthDate;
             _currentBirthDate = null;
             UpdateCustomOption();
             _meText.IsVisible = false;
@@ -165,10 +171,11 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
             }
             if (_birthdateLabel != null)
             {
-                // Falls back to today when no date is given or when it fails to parse, so the
+                // With a null value an earlier birth date is kept. Otherwise falls back to today
+                // when no date is given or when it fails to parse, so the
                 // other-person state always ends with a birth date set whenever the birth date
                 // field exists.
-                DateTime dateTime = DateTime.Now;
+                DateTime dateTime = (value == null && previousBirthDate.HasValue) ? previousBirthDate.Value : DateTime.Now;
                 if (currentinputs != null && currentinputs.Length > 2)
                 {
                     try
@@ -186,9 +193,10 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
                 string dateString = dateTime.ToString("d");
                 birthdate = birthdate.Replace("{$}", dateString);
                 _birthdateLabel.Label.Text = birthdate;
-                // The date is set without calling UpdateCustomOption. The report made just before
-                // it, or by the name's TextChanged handler, may therefore have seen no date yet.
+                // The date is reported once set, because the report made just before it, or by
+                // the name's TextChanged handler, may have seen no date yet.
                 _currentBirthDate = dateTime;
+                UpdateCustomOption();
             }
         }
 
@@ -238,9 +246,9 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
             else if (I18n.I18n.Get("EvletroTicketing_ticketHolder_Other").Equals(result))
             {
                 SwitchToOtherPersonState(null);
-                // This needs NAME in the configuration. _ticketHolderName is only created when
-                // NAME is configured.
-                _ticketHolderName.Focus();
+                // _ticketHolderName is only created when NAME is configured, so focus is only
+                // moved then.
+                _ticketHolderName?.Focus();
             }
         }
 

@@ -176,12 +176,12 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
             else
             {
                 // Without birth-date selection, a filled first name counts as valid only while the
-                // last name is empty.
+                // last name is filled as well.
                 if (!AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_TicketHolderSelection.Contains("BIRTHDATE") &&
                         _currentState == STATE_OTHER && _ticketHolderName.Text != null && !string.Empty.Equals(_ticketHolderName.Text))
                 {
-                    // Name without birth date, only valid if the last name is empty
-                    if (_ticketHolderLastName.Text == null || string.Empty.Equals(_ticketHolderLastName.Text))
+                    // Name without birth date, only valid if the last name is filled in
+                    if (!(_ticketHolderLastName.Text == null || string.Empty.Equals(_ticketHolderLastName.Text)))
                     {
                         valid = true;
                     }

@@ -677,7 +677,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views
                                         // is left unset here because the whole view is rebuilt.
                                         if (!_currentShoppingCartItem.ChildProduct.IsAvailableOnDate(TimeZoneInfo.ConvertTimeFromUtc(v, AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_SystemTimeZone).Date))
                                         {
-                                            EvletroTicketingListProductsRequest listProductsRequest = new EvletroTicketingListProductsRequest(_currentShoppingCartItem.ChildProduct.ParentProduct.EfaId, v.Date);
+                                            EvletroTicketingListProductsRequest listProductsRequest = new EvletroTicketingListProductsRequest(_currentShoppingCartItem.ChildProduct.ParentProduct.EfaId, TimeZoneInfo.ConvertTimeFromUtc(v, AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_SystemTimeZone).Date);
                                             listProductsRequest.OnRequestFinished += Req_OnRequestFinished;
                                             listProductsRequest.OnRequestFailed += Req_OnRequestFailed;
                                             listProductsRequest.StartRequest();

@@ -186,7 +186,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand{
                 odv.RealTime = SetTime((string) odvObject["arrivalTimeEstimated"]);
             }
 
-            if (odvObject["isGlobalId"] != null && "true".Equals(((string) (odvObject["isGlobalId"]))) && parent != null){
+            if (odvObject["isGlobalId"] != null && "true".Equals(((string) (odvObject["isGlobalId"])), StringComparison.OrdinalIgnoreCase) && parent != null){
                 odv.AdditionalStopInfo.GlobalId = (string) odvObject["id"];
                 odv.Id = (string) parent["id"];
                 odv.Type = (string) parent["type"];
@@ -505,7 +505,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand{
             bool nonBookablePartInBetween = false;
             for (int i = 0; i < trip.PartialTripCount; i++){
                 PartialTrip pt = trip.PartialTrips[i];
-                if (AppConfig.Instance.BookingOnDemandConfig.BookingOnDemand_IsLineBookable_Function.Invoke(pt.Line)){
+                if (firstReservable == -1 && AppConfig.Instance.BookingOnDemandConfig.BookingOnDemand_IsLineBookable_Function.Invoke(pt.Line)){
                     firstReservable = i;
                     firstReservablePartialTrip = pt;
                 }

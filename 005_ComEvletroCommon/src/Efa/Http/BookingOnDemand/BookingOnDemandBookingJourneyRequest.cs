@@ -321,7 +321,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
 
             // For global ids, the stop's own id goes to GlobalId, and the id and type are taken
             // from the parent object. This needs both the "true" flag and a parent.
-            if (odvObject["isGlobalId"] != null && "true".Equals((string)odvObject["isGlobalId"]) && parent != null)
+            if (odvObject["isGlobalId"] != null && "true".Equals((string)odvObject["isGlobalId"], StringComparison.OrdinalIgnoreCase) && parent != null)
             {
                 odv.AdditionalStopInfo.GlobalId = (string)odvObject["id"];
                 odv.Id = (string)parent["id"];
@@ -767,9 +767,9 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
         }
 
         /// <summary>
-        /// Chooses the same last bookable leg as the latest-arrival method. The flag here only
-        /// records non-individual legs seen before the first bookable leg, so the extra five
-        /// minutes are kept back only when such a leg comes first.
+        /// Chooses the first bookable leg, where the latest-arrival method takes the last. The flag
+        /// here only records non-individual legs seen before the first bookable leg, so the extra
+        /// five minutes are kept back only when such a leg comes first.
         /// </summary>
         private string GenerateEarliestDepartureTime(Trip trip)
         {
@@ -779,7 +779,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             for (int i = 0; i < trip.PartialTripCount; i++)
             {
                 PartialTrip partial = trip.PartialTrips[i];
-                if (AppConfig.Instance.BookingOnDemandConfig.BookingOnDemand_IsLineBookable_Function.Invoke(partial.Line))
+                if (reservableTripIndex == -1 && AppConfig.Instance.BookingOnDemandConfig.BookingOnDemand_IsLineBookable_Function.Invoke(partial.Line))
                 {
                     reservableTripIndex = i;
                     reservablePartialTrip = partial;

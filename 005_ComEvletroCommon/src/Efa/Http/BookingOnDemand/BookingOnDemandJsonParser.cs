@@ -115,7 +115,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             }
             // For global ids the stop's own id goes to GlobalId and the parent's id and type
             // become the Odv identity; without a parent the own id is used.
-            if (odvObject["isGlobalId"] != null && "true".Equals((string)odvObject["isGlobalId"]) && parentObj != null)
+            if (odvObject["isGlobalId"] != null && "true".Equals((string)odvObject["isGlobalId"], StringComparison.OrdinalIgnoreCase) && parentObj != null)
             {                
                 odv.AdditionalStopInfo.GlobalId = (string)odvObject["id"];
                 odv.Id = (string)parentObj["id"];

@@ -171,7 +171,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             }
 
 
-            if (odvObject["isGlobalId"] != null && "true".Equals((string)odvObject["isGlobalId"]) && origObj != null)
+            if (odvObject["isGlobalId"] != null && "true".Equals((string)odvObject["isGlobalId"], StringComparison.OrdinalIgnoreCase) && origObj != null)
             {
                 odv.AdditionalStopInfo.GlobalId = (string)odvObject["id"];
                 odv.Id = (string)origObj["id"];

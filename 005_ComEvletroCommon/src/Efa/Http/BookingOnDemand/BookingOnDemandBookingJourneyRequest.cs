@@ -333,10 +333,10 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
 
             if(odvObject["coord"] != null)
             {
-                // Coordinates are parsed with the current culture. In a culture that uses a
-                // decimal comma, values written with a point would be read differently.
-                odv.CoordX = Convert.ToDouble((string)odvObject["coord"][0]);
-                odv.CoordY = Convert.ToDouble((string)odvObject["coord"][1]);
+                // Coordinates are parsed with the invariant culture, so a decimal point is read
+                // the same way whatever the device culture is.
+                odv.CoordX = Convert.ToDouble((string)odvObject["coord"][0], CultureInfo.InvariantCulture);
+                odv.CoordY = Convert.ToDouble((string)odvObject["coord"][1], CultureInfo.InvariantCulture);
             }
 
             if(odvObject["disassembledName"] != null)

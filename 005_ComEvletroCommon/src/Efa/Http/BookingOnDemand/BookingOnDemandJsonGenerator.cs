@@ -231,11 +231,10 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
                 odv.AdditionalStopInfo.DepartureRealTime != -1)
             {
                 stopInfo.Add("arrivalTimePlanned", new DateTime(odv.AdditionalStopInfo.ArrivalPlannedTime * TimeSpan.TicksPerMillisecond).ToString(TimeFormat));
-                // These departure times use a format ending in a zone designator, unlike the
-                // arrival times beside them.
-                stopInfo.Add("departureTimePlanned", new DateTime(odv.AdditionalStopInfo.DeparturePlannedTime * TimeSpan.TicksPerMillisecond).ToString("yyyy-MM-dd'T'HH:mm:ssZ"));
+                // These departure times use TimeFormat, like the arrival times beside them.
+                stopInfo.Add("departureTimePlanned", new DateTime(odv.AdditionalStopInfo.DeparturePlannedTime * TimeSpan.TicksPerMillisecond).ToString(TimeFormat));
                 stopInfo.Add("arrivalTimeEstimated", new DateTime(odv.AdditionalStopInfo.ArrivalRealTime * TimeSpan.TicksPerMillisecond).ToString(TimeFormat));
-                stopInfo.Add("departureTimeEstimated", new DateTime(odv.AdditionalStopInfo.DepartureRealTime * TimeSpan.TicksPerMillisecond).ToString("yyyy-MM-dd'T'HH:mm:ssZ"));
+                stopInfo.Add("departureTimeEstimated", new DateTime(odv.AdditionalStopInfo.DepartureRealTime * TimeSpan.TicksPerMillisecond).ToString(TimeFormat));
             }
 
             return stopInfo;
@@ -353,12 +352,12 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
                 PartialTrip firstBookablePartialTrip = null;
                 Int32 firstBookablePartiadTripIndex = -1;
                 bool isThereAnIndTransportBeforeFirstBookableTrip = false;
-            // The index is overwritten on each match, so it ends at the last bookable leg, yet the
-            // departure below is taken from that leg.
+            // The index is set only on the first match, so it stays at the first bookable leg,
+            // and the departure below is taken from that leg.
             for(test = 0; test < trip.PartialTripCount; test++)
                 {
                 PartialTrip pt = trip.PartialTrips[test];
-                if (AppConfig.Instance.BookingOnDemandConfig.BookingOnDemand_IsLineBookable_Function(pt.Line))
+                if (firstBookablePartiadTripIndex == -1 && AppConfig.Instance.BookingOnDemandConfig.BookingOnDemand_IsLineBookable_Function(pt.Line))
                     {
                     firstBookablePartiadTripIndex = test;
                     firstBookablePartialTrip = pt;

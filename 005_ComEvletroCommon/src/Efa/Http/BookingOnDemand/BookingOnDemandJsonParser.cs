@@ -90,13 +90,17 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             Odv odv = new Odv();
             odv.Name = (string)odvObject["name"];
             // When both times exist, delays are estimated minus planned. A missing estimate gives
-            // SetTime -1, so the delay becomes a large negative number rather than zero.
+            // SetTime -1, and the delay is then left unset.
             if (odvObject["departureTimePlanned"] != null && odvObject["arrivalTimePlanned"] != null)
             {
                 odv.AdditionalStopInfo.DeparturePlannedTime = SetTime(GetRawDateTime(odvObject, "departureTimePlanned"));
-                odv.AdditionalStopInfo.DepartureDelay = SetTime(GetRawDateTime(odvObject, "departureTimeEstimated")) - odv.AdditionalStopInfo.DeparturePlannedTime;
+                long departureEstimated = SetTime(GetRawDateTime(odvObject, "departureTimeEstimated"));
+                if (departureEstimated != -1)
+                    odv.AdditionalStopInfo.DepartureDelay = departureEstimated - odv.AdditionalStopInfo.DeparturePlannedTime;
                 odv.AdditionalStopInfo.ArrivalPlannedTime = SetTime(GetRawDateTime(odvObject, "arrivalTimePlanned"));
-                odv.AdditionalStopInfo.ArrivalDelay = SetTime(GetRawDateTime(odvObject, "arrivalTimeEstimated")) - odv.AdditionalStopInfo.ArrivalPlannedTime;
+                long arrivalEstimated = SetTime(GetRawDateTime(odvObject, "arrivalTimeEstimated"));
+                if (arrivalEstimated != -1)
+                    odv.AdditionalStopInfo.ArrivalDelay = arrivalEstimated - odv.AdditionalStopInfo.ArrivalPlannedTime;
                 // PlannedTime follows the arrival here; RealTime is read back from
                 // AdditionalStopInfo, so its value depends on how that type derives it from the
                 // delay.

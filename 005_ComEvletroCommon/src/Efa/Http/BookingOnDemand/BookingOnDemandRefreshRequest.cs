@@ -153,9 +153,13 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             if (odvObject["departureTimePlanned"] != null && odvObject["arrivalTimePlanned"] != null)
             {
                 odv.AdditionalStopInfo.DeparturePlannedTime = SetTime((string)odvObject["departureTimePlanned"]);
-                odv.AdditionalStopInfo.DepartureDelay = SetTime((string)odvObject["departureTimeEstimated"]) - odv.AdditionalStopInfo.DeparturePlannedTime;
+                long departureEstimated = SetTime((string)odvObject["departureTimeEstimated"]);
+                if (departureEstimated != -1)
+                    odv.AdditionalStopInfo.DepartureDelay = departureEstimated - odv.AdditionalStopInfo.DeparturePlannedTime;
                 odv.AdditionalStopInfo.ArrivalPlannedTime = SetTime((string)odvObject["arrivalTimePlanned"]);
-                odv.AdditionalStopInfo.ArrivalDelay = SetTime((string)odvObject["arrivalTimeEstimated"]) - odv.AdditionalStopInfo.ArrivalPlannedTime;
+                long arrivalEstimated = SetTime((string)odvObject["arrivalTimeEstimated"]);
+                if (arrivalEstimated != -1)
+                    odv.AdditionalStopInfo.ArrivalDelay = arrivalEstimated - odv.AdditionalStopInfo.ArrivalPlannedTime;
                 odv.PlannedTime = odv.AdditionalStopInfo.ArrivalPlannedTime;
                 odv.RealTime = odv.AdditionalStopInfo.ArrivalRealTime;
             }

@@ -127,7 +127,7 @@ namespace Com.Evletro.Common.Efa.Http.Coord
             odv.CoordInfoDetail.RealTimeInfo = ParseRealtimeInfo(xml.SelectSingleNode("realtimeInfo"));
 
 			// A FREEFLOATER entry is tagged so that it is not stored in a user profile.
-			if (odv.CoordInfoDetail.Type.Equals("FREEFLOATER")){
+			if ("FREEFLOATER".Equals(odv.CoordInfoDetail.Type)){
 				odv.Tags.Add("DONT_SAVE_IN_PROFILE");
 			}
 
@@ -365,7 +365,7 @@ namespace Com.Evletro.Common.Efa.Http.Coord
 			// The text holds space-separated "x,y" pairs. For example, "12.5,48.1 13,49" gives two
 			// points, and the first one also sets CoordX and CoordY. An axis that fails to parse
 			// becomes 0.
-			string[] coordsTxt = text.Split(' ');
+			string[] coordsTxt = text?.Split(' ') ?? new string[0];
 			if (coordsTxt.Length == 0){
 				odv.CoordX = -1;
 				odv.CoordY = -1;
@@ -418,7 +418,9 @@ namespace Com.Evletro.Common.Efa.Http.Coord
 							string numberString = sk.Substring(index + 1);
 							try{
 								int c = -1;
-								int.TryParse(numberString, out c);
+								if (!int.TryParse(numberString, out c)){
+									c = -1;
+								}
 								if (c > key){
 									key = c;
 								}
@@ -488,7 +490,7 @@ namespace Com.Evletro.Common.Efa.Http.Coord
             else if (odv.Type.Equals("call_a_bike"))
             {
                 // When the provider is known, its display name replaces the name from the server.
-                ModeSharer sharer = ModeSharingManager.Instance.GetProvider(odv.CoordInfoDetail.ProviderID);
+                ModeSharer sharer = odv.CoordInfoDetail != null ? ModeSharingManager.Instance.GetProvider(odv.CoordInfoDetail.ProviderID) : null;
                 if (sharer != null)
                 {
                     odv.Name = sharer.Name;

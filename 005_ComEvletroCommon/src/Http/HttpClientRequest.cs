@@ -24,10 +24,8 @@ namespace Com.Evletro.Common.Http
             {
                 if (value)
                 {
-                    // Sets If-Modified-Since to now and Cache-Control no-cache on the shared
-                    // default headers, so every later request from this client carries them;
-                    // setting false removes nothing.
-                    _httpClient.DefaultRequestHeaders.IfModifiedSince = new DateTimeOffset(DateTime.Now);
+                    // Sets Cache-Control no-cache on the shared default headers, so every later
+                    // request from this client carries it; setting false removes nothing.
                     _httpClient.DefaultRequestHeaders.CacheControl = CacheControlHeaderValue.Parse("no-cache");
                 }
             }

@@ -40,7 +40,6 @@ namespace Com.Evletro.Common.Http
             {
                 if (value)
                 {
-                    _httpClient.DefaultRequestHeaders.IfModifiedSince = new DateTimeOffset(DateTime.Now);
                     _httpClient.DefaultRequestHeaders.CacheControl = CacheControlHeaderValue.Parse("no-cache");
                 }
             }

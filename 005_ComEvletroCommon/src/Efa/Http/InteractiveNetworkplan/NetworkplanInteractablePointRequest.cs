@@ -34,9 +34,9 @@ namespace Com.Evletro.Common.Efa.Http.InteractiveNetworkplan
                 HttpClient client = new HttpClient();
                 client.DefaultRequestHeaders.UserAgent.Clear();
                 client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue(new ProductHeaderValue("app")));
-                // If-Modified-Since set to now together with no-cache asks servers and caches for
-                // a fresh copy.
-                client.DefaultRequestHeaders.IfModifiedSince = DateTimeOffset.Now;
+                // No If-Modified-Since together with no-cache asks servers and caches for a full,
+                // fresh copy.
+                client.DefaultRequestHeaders.IfModifiedSince = null;
                 client.DefaultRequestHeaders.CacheControl = CacheControlHeaderValue.Parse("no-cache");
                 HttpResponseMessage response = await client.GetAsync(url);
 

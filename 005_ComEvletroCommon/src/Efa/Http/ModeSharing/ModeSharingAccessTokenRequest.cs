@@ -62,14 +62,16 @@ namespace Com.Evletro.Common.Efa.Http.ModeSharing {
 
       try {
         JObject _jsonResponse = JObject.Parse(response);
-        // Only "invalid_grant" is reported as its own error. Any other "error" value falls through
-        // and yields parameters whose AccessToken is null.
+        // Only "invalid_grant" is reported as its own error. Any other "error" value is reported
+        // as a generic failure.
         if (_jsonResponse["error"] != null) {
           String _error = (String)_jsonResponse["error"];
           if ("invalid_grant".Equals(_error)) {
             RequestFailed(ModeSharingUtils.ModeSharingError.Token_Invalid_Grant);
             return;
           }
+          RequestFailed(ModeSharingUtils.ModeSharingError.Parser);
+          return;
         }
         TokenParameters _accessTokenParameters = new TokenParameters();
         if (_jsonResponse["access_token"] != null) {

@@ -103,6 +103,7 @@ namespace Com.Evletro.Common.Efa.Http.Point
             {
                 Abort();
             }
+            Odv.AdditionalStopInfo.RelationKeys.Clear();
             Request();
         }
 
@@ -115,6 +116,7 @@ namespace Com.Evletro.Common.Efa.Http.Point
             // A delayed start always bypasses the cache.
             IsNoCache = true;
             Delay = delay;
+            Odv.AdditionalStopInfo.RelationKeys.Clear();
             Request();
         }
     }

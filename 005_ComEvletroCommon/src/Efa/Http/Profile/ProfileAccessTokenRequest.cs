@@ -87,12 +87,17 @@ namespace Com.Evletro.Common.Efa.Http.Profile
 				if (rootObject["error"] != null)
 				{
 					string error = (string)rootObject["error"];
-					// Only "invalid_grant" is reported. Parsing still continues afterwards, so
-					// RequestFinished can follow this failure.
+					// "invalid_grant" is reported as such; any other error is reported as a parser
+					// error. Parsing stops here, so RequestFinished does not follow this failure.
 					if ("invalid_grant".Equals(error))
 					{
 						this.RequestFailed(ProfileUtils.ProfileError.Token_Invalid_Grant);
 					}
+					else
+					{
+						this.RequestFailed(ProfileUtils.ProfileError.Parser);
+					}
+					return;
 				}
 
 				var accessTokenParameters = new TokenParameters();

@@ -103,8 +103,8 @@ namespace Com.Evletro.Common.Efa.Http.VehicleSharing {
       String response = reader.ReadToEnd();
 
       reader.Dispose();
-      // A body without "operatingAreas" leaves the array null, and the foreach below then throws.
-      JArray operatingAreasJArray = (JArray)JObject.Parse(response)["operatingAreas"];
+      // A body without "operatingAreas" is treated as an empty array.
+      JArray operatingAreasJArray = (JArray)JObject.Parse(response)["operatingAreas"] ?? new JArray();
       try {
         foreach (JToken _jToken in operatingAreasJArray) {
           bool isExisting = false;

@@ -32,9 +32,8 @@ namespace Com.Evletro.Common.Efa.Http.Veloc
             {
                 lock (_lock)
                 {
-                    // The lock only covers reading the reference; callers iterate the live list
-                    // itself.
-                    return _vehicles;
+                    // Returns a copy taken under the lock, so callers do not iterate the live list.
+                    return new List<Efa.Basic.Veloc>(_vehicles);
                 }
             }
         }
@@ -187,6 +186,10 @@ namespace Com.Evletro.Common.Efa.Http.Veloc
             // Comma decimals are swapped for dots and then parsed with en-US, e.g. "8,68" becomes
             // 8.68.
             var culture = new CultureInfo("en-Us");
+            lock (_lock)
+            {
+                _vehicles.Clear();
+            }
             foreach (var v in JArray.Parse(text))
             {
                 var veloc = new Efa.Basic.Veloc();
@@ -213,13 +216,13 @@ namespace Com.Evletro.Common.Efa.Http.Veloc
 
                 if (x != null && !x.Equals(JsonToken.Null.ToString()))
                 {
-                    double.TryParse(x.Replace(",", "."), NumberStyles.AllowDecimalPoint, culture.NumberFormat,
+                    double.TryParse(x.Replace(",", "."), NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, culture.NumberFormat,
                         out currentOdvLon);
                 }
                 if (y != null && !y.Equals(JsonToken.Null.ToString()))
                 {
 
-                    double.TryParse(y.Replace(",", "."), NumberStyles.AllowDecimalPoint, culture.NumberFormat,
+                    double.TryParse(y.Replace(",", "."), NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, culture.NumberFormat,
                         out currentOdvLat);
                 }
 
@@ -234,8 +237,8 @@ namespace Com.Evletro.Common.Efa.Http.Veloc
                     var previousOdv = new Odv();
                     currentOdvLon = -1;
                     currentOdvLat = -1;
-                    // Unlike the other coordinates, X here is parsed without replacing commas.
-                    double.TryParse(beforeVehicleX, NumberStyles.Any, culture.NumberFormat, out currentOdvLon);
+                    // Like the other coordinates, commas are replaced before parsing.
+                    double.TryParse(beforeVehicleX.Replace(",", "."), NumberStyles.Any, culture.NumberFormat, out currentOdvLon);
                     double.TryParse(beforeVehicleY.Replace(",", "."), NumberStyles.Any, culture.NumberFormat, out currentOdvLat);
 
                     previousOdv.CoordY = currentOdvLat;

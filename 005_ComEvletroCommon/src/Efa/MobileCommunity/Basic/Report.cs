@@ -134,8 +134,7 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Basic
         /// <returns>true if this equals o, false otherwise</returns>
         public override bool Equals(Object o)
         {
-            // Creator and Liability are not compared here, yet GetHashCode mixes them in, so two
-            // reports equal by this method can hash differently.
+            // Creator and Liability are not compared here, and GetHashCode leaves them out too.
             if (o != null && o is Report) {
                 Report r = o as Report;
 
@@ -186,18 +185,18 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Basic
                 // overflow, which is fine for a hash.
                 hash = hash * 7 + Content.GetHashCode();
             }
-            hash = hash * 7 + Creator.GetHashCode();
             if (CreatorName != null) {
                 hash = hash * 7 + CreatorName.GetHashCode();
             }
             hash = hash * 7 + Id.GetHashCode();
-            hash = hash * 7 + Liability.GetHashCode();
             hash = hash * 7 + Type.GetHashCode();
-            // Unlike Equals, this fold depends on the order of ReferencesList, so the same
-            // references in another order give another hash.
-            foreach (Reference reference in ReferencesList) {
-                hash = hash * 7 + reference.GetHashCode();
+            // Like Equals, the references are taken as a set: order and duplicates do not change
+            // the hash.
+            int referencesHash = 0;
+            foreach (Reference reference in new HashSet<Reference>(ReferencesList)) {
+                referencesHash += reference.GetHashCode();
             }
+            hash = hash * 7 + referencesHash;
             return hash;
         }
 

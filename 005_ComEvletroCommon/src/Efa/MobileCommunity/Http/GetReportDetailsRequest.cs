@@ -69,6 +69,7 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
             {
                 Report report = new Report();
                 report.Id = ReportId;
+                bool discarded = false;
                 while (responseReader.Read())
                 {
                     if (responseReader.TokenType.Equals(JsonToken.PropertyName))
@@ -92,7 +93,7 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
                         {
                             // Upper-casing lets the enum match wire values in any case, for
                             // example "disruption" becomes "DISRUPTION".
-                            string value = responseReader.ReadAsString().ToUpper();
+                            string value = responseReader.ReadAsString().ToUpperInvariant();
                             try
                             {
                                 report.Type = (ReportType)Enum.Parse(typeof(ReportType), value);
@@ -100,8 +101,8 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
                             catch (Exception)
                             {
                                 // An unknown type discards the whole report. Fields that arrive
-                                // after this point would then act on null.
-                                report = null;
+                                // after this point are still read but not exposed.
+                                discarded = true;
                             }
                         }
                         else if (AMOUNTOFRATINGS.Equals(key, StringComparison.OrdinalIgnoreCase))
@@ -122,6 +123,8 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
                         {
                             // Walks the references array token by token. The inner loop stops at
                             // each object's EndObject, and the Read below steps past it.
+                            responseReader.Read(); // start of array
+                            responseReader.Read();
                             while (!responseReader.TokenType.Equals(JsonToken.EndArray))
                             {
                                 Reference reference = new Reference();
@@ -153,7 +156,7 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
                 }
                 // Code 12 is REPORT_ID_NOT_EXIST, and in that case no report is exposed. Any other
                 // code, including -1 when no code was sent, keeps the parsed report.
-                if (grdr.ErrorCode != 12)
+                if (grdr.ErrorCode != 12 && !discarded)
                     grdr.Report = report;
             }
             if (IsActive)

@@ -102,7 +102,7 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
                                         }
                                         else if (TYPE.Equals(key, StringComparison.OrdinalIgnoreCase))
                                         {
-                                            string value = responseReader.ReadAsString().ToUpper();
+                                            string value = responseReader.ReadAsString().ToUpperInvariant();
                                             try
                                             {
                                                 report.Type = (ReportType)Enum.Parse(typeof(ReportType), value);

@@ -130,7 +130,10 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
                                         }
                                         else if (REFERENCES.Equals(key, StringComparison.OrdinalIgnoreCase))
                                         {
-                                            while (!responseReader.TokenType.Equals(JsonToken.EndArray))
+                                            responseReader.Read(); // start of references list, or null
+                                            if (responseReader.TokenType.Equals(JsonToken.StartArray))
+                                                responseReader.Read(); // first reference object or end of list
+                                            while (responseReader.TokenType.Equals(JsonToken.StartObject))
                                             {
                                                 reference = new Reference();
                                                 while (!responseReader.TokenType.Equals(JsonToken.EndObject))
@@ -160,6 +163,8 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
                                             }
                                         }
                                     }
+                                    else if (responseReader.TokenType.Equals(JsonToken.PropertyName))
+                                        responseReader.Skip(); // whole value of a skipped property
                                     responseReader.Read();
                                 }
 

@@ -1,5 +1,6 @@
 namespace Com.Evletro.Common.Efa.Social.Disruptions.Messages
 {
+    using System.Globalization;
     using System.IO;
     using System.Text;
     using Basic;
@@ -70,7 +71,11 @@ namespace Com.Evletro.Common.Efa.Social.Disruptions.Messages
                         {
                             //Reading Array start
                             reader.Read();
-                            while (!reader.TokenType.Equals(JsonToken.EndArray))
+                            if (reader.TokenType.Equals(JsonToken.StartArray))
+                            {
+                                reader.Read();
+                            }
+                            while (reader.TokenType.Equals(JsonToken.StartObject))
                             {
                                 rating = new Rating();
                                 // Starting from StartObject, the loop reads tokens until
@@ -97,9 +102,8 @@ namespace Com.Evletro.Common.Efa.Social.Disruptions.Messages
                                         else if (VALUE.ToUpper().Equals(propertyName.ToUpper()))
                                         {
                                             // This throws when Value is missing or cannot be
-                                            // parsed. The parse uses the current culture, so "1.5"
-                                            // may fail under a comma-decimal locale.
-                                            rating.Value = float.Parse(reader.ReadAsString());
+                                            // parsed. The parse uses the invariant culture.
+                                            rating.Value = float.Parse(reader.ReadAsString(), CultureInfo.InvariantCulture);
                                         }
                                         else if(CREATOR.ToUpper().Equals(propertyName.ToUpper()))
                                         {

@@ -473,11 +473,15 @@ namespace Com.Evletro.Common.Efa
                         this.TicketingBackendIconLocations[i] = ticket.TicketingBackendIconLocations[i];
                     }
                 }
-                // ValidTo, FromPr, ToPr, TouchedZones, TicketingBackends, RelationKeys and the
-                // ProductInfo values are not copied and keep their defaults. Because ValidTo takes
-                // part in Equals, the copy can compare unequal to its source.
+                // RelationKeys and the ProductInfo values are not copied and keep their defaults.
+                this.TicketingBackends = (string[])ticket.TicketingBackends?.Clone();
+                this.TouchedZones = (ticket.TouchedZones);
+                this.FromPr = (ticket.FromPr);
+                this.ToPr = (ticket.ToPr);
+                this.IsArtificialTicket = (ticket.IsArtificialTicket);
                 this.OwnerType = (ticket.OwnerType);
                 this.ValidFrom = new DateTime(ticket.ValidFrom.Ticks);
+                this.ValidTo = new DateTime(ticket.ValidTo.Ticks);
                 this.TrafficNetworkId = ticket.TrafficNetworkId;
                 this.UnitName = (ticket.UnitName);
                 this.Units = (ticket.Units);

@@ -620,9 +620,17 @@ namespace Com.Evletro.Common.Efa
                 newTrip.SessionId = SessionId;
                 // Tag is shared by reference, not cloned.
                 newTrip.Tag = Tag;
-                // AddData, CombinedTariffZones, InterchangeCount, TripCategoryKey, TripImpossible,
-                // AdditionalTripCalculationIndex and RealTimeExplanation are not copied and keep
-                // the values set by the constructor.
+                // AddData is shared by reference, not cloned.
+                newTrip.AddData = AddData;
+                if (CombinedTariffZones != null)
+                {
+                    newTrip.CombinedTariffZones = new List<string>(CombinedTariffZones);
+                }
+                newTrip.InterchangeCount = InterchangeCount;
+                newTrip.TripCategoryKey = TripCategoryKey;
+                newTrip.TripImpossible = TripImpossible;
+                newTrip.AdditionalTripCalculationIndex = AdditionalTripCalculationIndex;
+                newTrip.RealTimeExplanation = RealTimeExplanation;
                 newTrip.TariffZones = new List<string>(TariffZones);
                 if (ViaIndices != null)
                 {
@@ -638,8 +646,8 @@ namespace Com.Evletro.Common.Efa
 
                 foreach (PartialTrip pt in PartialTrips)
                 {
-                    // TripImpossible on the new trip is still false at this point, so every copied
-                    // leg gets ParentTripImpossible set to false.
+                    // TripImpossible is already copied at this point, so every copied leg gets
+                    // the same ParentTripImpossible value as the source trip.
                     newTrip.AddPartialTrip(pt.Copy());
                 }
                 return newTrip;
@@ -963,11 +971,10 @@ namespace Com.Evletro.Common.Efa
             public override string ToString()
             {
                 // The stamps are read as milliseconds since DateTime.MinValue. With no legs the
-                // stamp is -1, the tick value becomes negative, and the DateTime constructor
-                // throws.
-                string date = new DateTime(this.RealtimeDepartureStamp * TimeSpan.TicksPerMillisecond).ToString("d");
-                string departure = new DateTime(this.RealtimeDepartureStamp * TimeSpan.TicksPerMillisecond).ToString("t");
-                string arrival = new DateTime(this.RealtimeArrivalStamp * TimeSpan.TicksPerMillisecond).ToString("t");
+                // stamp is -1, which is clamped to zero ticks.
+                string date = new DateTime(Math.Max(0L, this.RealtimeDepartureStamp) * TimeSpan.TicksPerMillisecond).ToString("d");
+                string departure = new DateTime(Math.Max(0L, this.RealtimeDepartureStamp) * TimeSpan.TicksPerMillisecond).ToString("t");
+                string arrival = new DateTime(Math.Max(0L, this.RealtimeArrivalStamp) * TimeSpan.TicksPerMillisecond).ToString("t");
                 // The interchange count shown is the number of legs minus one. It does not use
                 // InterchangeCount, and artificial interchanges are counted.
                 return date + ": " + departure + " - " + arrival + " (" + (PartialTripCount - 1) + " interchanges) groupIndex="

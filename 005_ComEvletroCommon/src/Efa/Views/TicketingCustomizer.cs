@@ -141,10 +141,10 @@ namespace Com.Evletro.Common.Efa.Views
 					bool isValid = false;
 					foreach (ValidityPair pair in kvp.Value)
 					{
-						// A pair only counts for leg i when FromPr >= i and ToPr <= i, so FromPr
-						// is the upper bound and ToPr the lower. With FromPr 3 and ToPr 1, legs 1
+						// A pair only counts for leg i when FromPr <= i and ToPr >= i, so FromPr
+						// is the lower bound and ToPr the upper. With FromPr 1 and ToPr 3, legs 1
 						// to 3 are covered.
-						if (pair.FromPr >= i && pair.ToPr <= i)
+						if (pair.FromPr <= i && pair.ToPr >= i)
 						{
 							isValid = true;
 							break;

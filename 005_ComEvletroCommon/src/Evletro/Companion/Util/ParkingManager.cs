@@ -140,7 +140,7 @@ namespace Evletro.Companion.Util
             else if (request is CoordRequest)
             {
                 CoordRequest coordRequest = (CoordRequest)request;
-                ParkingObjects = new List<Odv>(coordRequest.FoundMatches);
+                ParkingObjects = coordRequest.FoundMatches != null ? new List<Odv>(coordRequest.FoundMatches) : new List<Odv>();
             }
 
             _updateRunning = false;

@@ -202,13 +202,14 @@ namespace Com.Evletro.Common.Maps.Basic
 
                     // Cached drawing data is tied to the old settings, so it is dropped only when
                     // the server content really differs from what was cached.
-                    if (savedJson != null && !json.Equals(savedJson)) DrawingBackend.ClearCachedData();
-                    EvletroMapSettings = Basic.EvletroMapSettings.FromJson(json);
+                    var settings = Basic.EvletroMapSettings.FromJson(json);
+                    if (settings != null && savedJson != null && !json.Equals(savedJson)) DrawingBackend.ClearCachedData();
+                    if (settings != null) EvletroMapSettings = settings;
                     _mapConfigIsLoading = false;
 
                     // FromJson may yield null for unusable content; then the failure event fires
                     // and the cache is not overwritten.
-                    if (EvletroMapSettings != null)
+                    if (settings != null)
                     {
                         OnMapSettingsLoaded?.Invoke(this, null);
                         // The cache is written after the handlers run, so they see new settings

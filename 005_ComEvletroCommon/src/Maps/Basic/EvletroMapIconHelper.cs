@@ -109,7 +109,7 @@ namespace Com.Evletro.Common.Maps.Basic
 
                 if (odv.CoordInfoDetail?.Type == "STATION")
                 {
-                    if (!string.IsNullOrEmpty(odv.CoordInfoDetail.Station.StationSubType))
+                    if (!string.IsNullOrEmpty(odv.CoordInfoDetail.Station?.StationSubType))
                     {
                         // A vehicle count of exactly zero means empty; any other value, including
                         // a missing list, is treated as full.
@@ -152,9 +152,9 @@ namespace Com.Evletro.Common.Maps.Basic
 
                     // If the station or its type is missing, the name gets an empty segment, for
                     // example "modesharer_default__station".
-                    if (imageUtils.IconExists("modesharer_default_" + odv.CoordInfoDetail?.Station?.StationType.ToLower() + "_station"))
+                    if (imageUtils.IconExists("modesharer_default_" + odv.CoordInfoDetail?.Station?.StationType?.ToLower() + "_station"))
                     {
-                        return "modesharer_default_" + odv.CoordInfoDetail?.Station?.StationType.ToLower() + "_station";
+                        return "modesharer_default_" + odv.CoordInfoDetail?.Station?.StationType?.ToLower() + "_station";
                     }
                 }
                 else if (odv.CoordInfoDetail?.Type == "FREEFLOATER")

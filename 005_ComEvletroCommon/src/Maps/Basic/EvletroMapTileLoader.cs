@@ -145,6 +145,10 @@ namespace Com.Evletro.Common.Maps.Basic
                         {
                             RequestTileFromServer(layer, sublayer, tile, needsUpdateAction);
                         }
+                        else
+                        {
+                            lock (this) { _currentlyLoadingTiles.Remove(key); }
+                        }
                     }
                 }
                 catch (Exception e)

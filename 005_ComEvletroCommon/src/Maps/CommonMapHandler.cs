@@ -91,20 +91,23 @@ namespace Com.Evletro.Common.Maps
 			}
 			else
 			{
-				// A new handler is added on every call that reaches this branch, so repeated calls
-				// stack handlers; the caption check limits reloads to the config still shown.
-				this.CurrentMapConfig.OnMapSettingsLoaded += (object s, EventArgs e) =>
-				{
-					if (((EvletroMapConfig)s).EvletroMapSettings.Caption.Equals(this.MapView.MapSettings.Caption))
-					{
-						this.ChangeMapConfig((EvletroMapConfig)s);
-					}
-				};
+				// The handler is removed before it is added, so repeated calls keep a single
+				// subscription; the caption check limits reloads to the config still shown.
+				this.CurrentMapConfig.OnMapSettingsLoaded -= CurrentMapConfig_OnMapSettingsLoaded;
+				this.CurrentMapConfig.OnMapSettingsLoaded += CurrentMapConfig_OnMapSettingsLoaded;
 			}
 
 			if (firstMapSettingsAssignment)
 			{
 				this.InitMapViewport();
+			}
+		}
+
+		private void CurrentMapConfig_OnMapSettingsLoaded(object s, EventArgs e)
+		{
+			if (((EvletroMapConfig)s).EvletroMapSettings.Caption.Equals(this.MapView.MapSettings.Caption))
+			{
+				this.ChangeMapConfig((EvletroMapConfig)s);
 			}
 		}
 

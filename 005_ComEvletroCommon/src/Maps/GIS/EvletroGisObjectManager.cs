@@ -183,6 +183,8 @@ namespace Com.Evletro.Common.Maps.GIS
             {
                 Task.Factory.StartNew(() =>
                 {
+                    try
+                    {
                     using (var stream = _file.OpenFileForRead(folder, fileName))
                     {
                         var gisObjs = EvletroGisSerializer.DeserializeObjects(stream);
@@ -200,6 +202,13 @@ namespace Com.Evletro.Common.Maps.GIS
                         _requestingKeys.Remove(coord);
                         _cache.Set(coord, gisObjs);
                         OnObjectsLoaded?.Invoke(this, new ObjectsLoadedEventArgs(gisObjs, context.MapSettings));
+                    }
+                    }
+                    catch (Exception e)
+                    {
+                        Util.EvletroLogger.e($"Exception when reading GIS file.\nFile={fileName}\nException={e}");
+                        _requestingKeys.Remove(coord);
+                        _file.DeleteFile(folder, fileName);
                     }
                 });
 

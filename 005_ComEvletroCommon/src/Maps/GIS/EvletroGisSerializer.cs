@@ -23,6 +23,14 @@ namespace Com.Evletro.Common.Maps.GIS
         /// </summary>
         public static EvletroGisObjects DeserializeObjects(Stream stream)
         {
+            if (!stream.CanSeek)
+            {
+                var buffer = new MemoryStream();
+                stream.CopyTo(buffer);
+                buffer.Position = 0;
+                stream = buffer;
+            }
+
             var reader = new BinaryReader(stream);
 
             var value = reader.ReadByte();
@@ -40,9 +48,9 @@ namespace Com.Evletro.Common.Maps.GIS
             // leaking into the next record.
             GisObjectBuilder gisObject = default(GisObjectBuilder);
 
-            // PeekChar decodes a character, so the end test depends on the reader's default UTF-8
-            // encoding and on the next bytes forming a valid character.
-            while (reader.PeekChar() >= 0)
+            // The end test compares the position with the length, so it does not depend on the
+            // next bytes forming a valid character.
+            while (reader.BaseStream.Position < reader.BaseStream.Length)
             {
                 gisObject.Clear();
                 DeserializeGisObject(reader, ref gisObject);

@@ -93,9 +93,8 @@ namespace Com.Evletro.Common.Maps.GIS
 
                 lineStyle.DashOnSolid.Width = JObjectHelper.ParseFloat(child.Value, "dashOnSolid", 0f);
 
-                // This reads from the whole lineStyles object, not from the child entry, so it
-                // finds a value only if the key sits at that level.
-                var unitStr = JObjectHelper.ParseString(token, "lineWidthBorderUnit", null);
+                // This reads from the child entry, so each style may give its own unit.
+                var unitStr = JObjectHelper.ParseString(child.Value, "lineWidthBorderUnit", null);
                 if (unitStr != null)
                 {
                     // Any unit string other than "m" means Point.

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using System.Collections.Generic;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
@@ -124,7 +125,7 @@ namespace Com.Evletro.Common.Maps.GIS {
             }
             // Zero or a negative scale leaves the parameter out.
             if (Scale > 0) {
-                query.AppendFormat("scale={0}&", Scale);
+                query.AppendFormat(CultureInfo.InvariantCulture, "scale={0}&", Scale);
             }
             if (SRSName != null) {
                 query.AppendFormat("srsname={0}&", SRSName);

@@ -598,7 +598,7 @@ namespace Com.Evletro.Common.Maps.Skia
                 return;
             }
 
-            if (bitmap == null || (info.LayerPath != null && info.LayerPath.IsEmpty))
+            if (bitmap == null || info.LayerPath == null || info.LayerPath.IsEmpty)
                 return;
 
             var width = (float) info.Style.IconSize.X;
@@ -630,7 +630,7 @@ namespace Com.Evletro.Common.Maps.Skia
                 AutomaticDecompression = System.Net.DecompressionMethods.Deflate |
                                          System.Net.DecompressionMethods.GZip
             };
-            using (var client = new HttpClient(handler))
+            var client = new HttpClient(handler);
             {
                 string url =
                     $"{_manager.Configuration.MapUrl}?REQUEST=Image&PURPOSE=Wms.Wfs.MapApplet&FILE={iconName}&DPI=288&OUTPUTFORMAT=image/png,image/jpeg";
@@ -652,14 +652,20 @@ namespace Com.Evletro.Common.Maps.Skia
                         {
                             EvletroLogger.e("Error while decoding image in LoadIcon in EvletroSkiaGisBackend");
                         }
+                        finally
+                        {
+                            client.Dispose();
+                        }
                     });
                 }
                 catch (TaskCanceledException)
                 {
+                    client.Dispose();
                     EvletroLogger.e("HTTP TaskCanceledException in LoadIcon in EvletroSkiaGisBackend");
                 }
                 catch (Exception ex)
                 {
+                    client.Dispose();
                     EvletroLogger.e(
                         "Unknown error occured  in LoadIcon in EvletroSkiaGisBackend. Guessing http 4xx", ex);
                 }
@@ -738,8 +744,8 @@ namespace Com.Evletro.Common.Maps.Skia
 
         private void LoadStyleConfig()
         {
-            // The flag stops overlapping requests from repeated draws. A null result leaves the
-            // flag set, so no later load is started.
+            // The flag stops overlapping requests from repeated draws. A null result clears the
+            // flag, so a later draw starts a new load.
             if (_styles != null || _isLoadingStyleConfig)
             {
                 return;
@@ -761,6 +767,7 @@ namespace Com.Evletro.Common.Maps.Skia
                         _styles = arg.Result;
                         if (_styles == null)
                         {
+                            _isLoadingStyleConfig = false;
                             return;
                         }
 

@@ -1080,11 +1080,22 @@ namespace Com.Evletro.Common.Maps.Skia
 
             // Redraws are throttled by Stopwatch ticks. Ticks depend on Stopwatch.Frequency, so
             // 160000 ticks is 16 ms only at a 10 MHz clock. Requests inside that window are
-            // dropped, not queued. A later change must request again to be painted.
+            // merged into a single redraw scheduled for the end of the window.
             if (!_lastUpdateSW.IsRunning || _lastUpdateSW.ElapsedTicks >= 160000)
             {
                 MainThreadHelper.InvokeOnMainThread(_redraw);
                 _lastUpdateSW.Restart();
+            }
+            else if (!_redrawScheduled)
+            {
+                _redrawScheduled = true;
+                var remainingMs = Math.Max(1.0, Math.Ceiling((160000 - _lastUpdateSW.ElapsedTicks) * 1000.0 / Stopwatch.Frequency));
+                Device.StartTimer(TimeSpan.FromMilliseconds(remainingMs), () =>
+                {
+                    _redrawScheduled = false;
+                    SetNeedsUpdate();
+                    return false;
+                });
             }
         }
 
@@ -1197,5 +1208,6 @@ namespace Com.Evletro.Common.Maps.Skia
         }
 
         private readonly Stopwatch _lastUpdateSW = new Stopwatch();
+        private bool _redrawScheduled;
     }
 }

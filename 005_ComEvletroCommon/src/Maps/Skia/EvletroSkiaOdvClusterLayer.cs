@@ -140,6 +140,13 @@ namespace Com.Evletro.Common.Maps.Skia
             if (Odvs[0].IsModeSharer() && Odvs.Count != 1)
             {
                 UpdateLayer(Odvs);
+                Layer.Center.X = Odvs.Average(arg => arg.CoordX);
+                Layer.Center.Y = Odvs.Average(arg => arg.CoordY);
+                Layer.ImagePaint = new SKPaint { IsAntialias = false, FilterQuality = SKFilterQuality.Low };
+                if (Expanded)
+                {
+                    Layer.ImagePaint.Color = SKColors.Transparent;
+                }
             }
             var tempLayers = new List<EvletroSkiaOdvLayer>();
             foreach (var odv in list)

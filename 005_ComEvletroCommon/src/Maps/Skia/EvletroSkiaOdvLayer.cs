@@ -123,7 +123,7 @@ namespace Com.Evletro.Common.Maps.Skia
         public override IEnumerable<IEvletroSkiaMapLayer> HitTest(IEvletroMapView mapView, Point p, int toleranceMeters, EvletroMapSimpleGeometryHelper geometry)
         {
             // Hits on other levels are ignored so that hidden icons cannot be tapped.
-            return Odv.Level != mapView.Level ? 
+            return !_drawAlways && Odv.Level != mapView.Level ? 
                 new List<IEvletroSkiaMapLayer>() : 
                 base.HitTest(mapView, p, toleranceMeters, geometry);
         }

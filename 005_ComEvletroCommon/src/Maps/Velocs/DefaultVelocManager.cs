@@ -47,7 +47,7 @@ namespace Com.Evletro.Common.Maps.Velocs
                 {
                     // Icon lookup falls back from line-specific to mode-specific to a default icon
                     // when the mode is negative.
-                    var iconName = "map_veloc_" + v.Mot + "_line_" + v.LineText.ToLower();
+                    var iconName = "map_veloc_" + v.Mot + "_line_" + v.LineText?.ToLower();
                     if (!imageHelper.IconExists(iconName))
                     {
                         if (v.Mot >= 0)

@@ -129,11 +129,10 @@ namespace Com.Evletro.Common.Maps.Velocs
             if (request == _velocRequest)
             {
                 _velocs = ((VelocRequest) request).Vehicles;
-                // The index is advanced before knowing the result; a successful match below resets
-                // it to 0.
-                UpdateVelocSearchIntervalIndex();
+                // The index is advanced only when no matching vehicle was found.
                 if (_velocs == null || _velocs.Count == 0)
                 {
+                    UpdateVelocSearchIntervalIndex();
                     // Index 0 here means every margin failed, so no further request starts until
                     // the timer loop runs again.
                     if (_currentIntervalIndex != 0)
@@ -156,7 +155,7 @@ namespace Com.Evletro.Common.Maps.Velocs
                     // Without a line every vehicle is shown.
                     if (Line == null || CheckIfVelocMatchesLine(Line, v))
                     {
-                        var iconName = "map_veloc_" + v.Mot + "_line_" + v.LineText.ToLower();
+                        var iconName = "map_veloc_" + v.Mot + "_line_" + v.LineText?.ToLower();
                         if (!imageHelper.IconExists(iconName))
                         {
                             iconName = "map_veloc_" + v.Mot;
@@ -179,6 +178,10 @@ namespace Com.Evletro.Common.Maps.Velocs
                 if (velocs?.Count > 0)
                 {
                     _currentIntervalIndex = 0;
+                }
+                else
+                {
+                    UpdateVelocSearchIntervalIndex();
                 }
 
                 TriggerOnVelocLayerChanged(velocs);

@@ -91,12 +91,13 @@ namespace Com.Evletro.Common.Maps.Velocs
 			if (!_isLoopRunning)
 				return false;
 			
-			// Dropping below the minimum zoom level stops the timer without clearing
+			// Dropping below the minimum zoom level stops the timer and clears
 			// _isLoopRunning.
 			if (!IsCurrentZoomlevelSuitableForVeloc())
 			{
 				if(_velocRequest != null)
 					_velocRequest.Abort();
+				_isLoopRunning = false;
 				return false;
 			}
 

@@ -59,7 +59,7 @@ namespace Com.Evletro.Common.Navigation.Events
         }
 
         /// <summary>
-        /// Leaves both trips null, and ToString dereferences them, so set them before logging.
+        /// Leaves both trips null; ToString shows a trip that is not set as empty.
         /// </summary>
         public TripNeedsChangesEventArgs(NavigationObserver source) : base(source)
         {
@@ -71,8 +71,8 @@ namespace Com.Evletro.Common.Navigation.Events
 
         public override string ToString()
         {
-            // Throws if either trip is still null.
-            return base.ToString()+": \nOLD:\n"+CurrentTrip.ToDetailedString()+"\nNEW:\n"+NewTrip.ToDetailedString()+"\nPTINDEX: "+IndexOfFirstPartialTripThatChanged;
+            // A trip that is not set (as with the source-only constructor) is shown as empty.
+            return base.ToString()+": \nOLD:\n"+CurrentTrip?.ToDetailedString()+"\nNEW:\n"+NewTrip?.ToDetailedString()+"\nPTINDEX: "+IndexOfFirstPartialTripThatChanged;
         }
     }
 }

@@ -65,14 +65,13 @@ namespace Com.Evletro.Common.Navigation.Events
 		/// <returns></returns>
 		public override string ToString()
 		{
-			// Both trips are dereferenced here, so calling this on args built with the source-only
-			// constructor throws a NullReferenceException.
+			// A trip that is not set (as with the source-only constructor) is shown as empty.
 			return base.ToString()
 				+ ": "
 				+ "\nOLD:\n"
-				+ CurrentTrip.ToDetailedString()
+				+ CurrentTrip?.ToDetailedString()
 				+ "\nNEW:\n"
-				+ NewTrip.ToDetailedString();
+				+ NewTrip?.ToDetailedString();
 		}
 
 	}

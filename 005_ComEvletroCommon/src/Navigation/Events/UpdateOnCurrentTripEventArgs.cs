@@ -68,6 +68,11 @@ namespace Com.Evletro.Common.Navigation.Events
 				print = TripEvent.ChildEvents[ChildEventIndex];
 			}
 
+			if (print == null)
+			{
+				return base.ToString();
+			}
+
 			return base.ToString()
 				+ ": "
 				+ string.Format("{0}: {1}",

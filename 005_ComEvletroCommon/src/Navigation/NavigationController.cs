@@ -402,6 +402,15 @@ namespace Com.Evletro.Common.Navigation
             // recalc index
             if (_lastTripEventAction == null)
             {
+                if (_currentPolicy != null)
+                {
+                    _currentPolicy.CurrentTrip = trip;
+                    _currentPolicy.CurrentTripEvents = _currentTripEvents;
+                }
+                foreach (NavigationObserver obs in _observers)
+                {
+                    obs.Update(_destination, _currentTrip, _currentTripEvents, _currentTripEventIndex, _currentTripChildEventIndex);
+                }
                 return;
             }
 
@@ -416,6 +425,7 @@ namespace Com.Evletro.Common.Navigation
             if(index != -1)
             {
                 _lastTripEventAction.NewTripEvent = _currentTripEvents[index];
+                _currentTripEventIndex = index;
             }
             else
             {

@@ -132,11 +132,10 @@ namespace Com.Evletro.Common.Navigation.Observer
                     }
                     else
                     {
-                        //if there was a smaller change in the trip (i.e. no change in OD of a PartialTrip but can't be prevented by changing the walk speed,  the PartialTrip indices of the change + 1 get transmitted from FindIndexOfPartialTripWithChangedTime.
+                        //if there was a smaller change in the trip (i.e. no change in OD of a PartialTrip but can't be prevented by changing the walk speed,  the index of the changed PartialTrip gets transmitted from FindIndexOfPartialTripWithChangedTime.
                         int partialTripIndexWithTimeChange = FindIndexOfPartialTripWithChangedTime(earliestTrip, current);
-                        // Only a positive index raises an event; an index of 0 is not reported
-                        // here.
-                        if (partialTripIndexWithTimeChange > 0)
+                        // Any index from 0 on raises an event; -1 means nothing changed.
+                        if (partialTripIndexWithTimeChange >= 0)
                         {
                             TripNeedsChangesEventArgs args = new TripNeedsChangesEventArgs(this, earliestTrip, current, partialTripIndexWithTimeChange);
                             args.TripAlternativeCalculationMode = _settingsAlternativesMode;

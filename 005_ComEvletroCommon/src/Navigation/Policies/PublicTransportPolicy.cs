@@ -49,7 +49,7 @@ namespace Com.Evletro.Common.Navigation.Policies
                 Status.UserKnowsBetter = false;
                 _userKnowsBetterUntil = long.MaxValue;
             }
-            else
+            else if (!Status.UserKnowsBetter)
             {
                 // Off-route and delay checks run only for position-driven events, so time or user
                 // input events do not re-evaluate the walk.
@@ -274,7 +274,7 @@ namespace Com.Evletro.Common.Navigation.Policies
                     Status.IsWalkDelayed = true;
 
                     WalkDelayActionArgs args = new WalkDelayActionArgs();
-                    args.IndexOfFirstPartialTripDelayed = CurrentTripEventIndex;
+                    args.IndexOfFirstPartialTripDelayed = currentEvent.PartialTripIndex;
                     OnPolicyActionTriggered.Invoke(args);
                     
                     return true;
@@ -507,6 +507,8 @@ namespace Com.Evletro.Common.Navigation.Policies
 
         private void HandleStopFound(StopFoundEventArgs stopFound)
         {
+            if (CurrentTripEventIndex == -1) return;
+
             TripEvent currentEvent = CurrentTripEvents[CurrentTripEventIndex];
 
             if (currentEvent.PartialTripIndex < 0) return;
@@ -686,7 +688,7 @@ namespace Com.Evletro.Common.Navigation.Policies
                 }
 
 
-                SetNewTripEvent(childIx, next, NavigationEventSeverity.Change, true);
+                SetNewTripEvent(childIx, next, NavigationEventSeverity.Change, resetFlags);
             }
         }
 

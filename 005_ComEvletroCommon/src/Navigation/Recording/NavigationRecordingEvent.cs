@@ -984,8 +984,8 @@ namespace Com.Evletro.Common.Navigation.Recording
         }
 
         /// <summary>
-        /// AdditionalStopInfo is always rebuilt. If ToJSON left it out because it was null, the
-        /// long casts on the missing arr and dep keys throw.
+        /// AdditionalStopInfo is rebuilt only when its keys are present. If ToJSON left it out
+        /// because it was null, it is not rebuilt.
         /// </summary>
         public static void FromJSON(JObject json, Odv odv)
         {
@@ -1014,6 +1014,8 @@ namespace Com.Evletro.Common.Navigation.Recording
             odv.RealTime              = (long)json["realTime"];
             odv.StatelessID           = (string)json["stateless"];
 
+            if (json["arrPlannedTime"] != null)
+            {
             odv.AdditionalStopInfo = new Odv.AdditionalStopInformation();
             odv.AdditionalStopInfo.ArrivalPlannedTime   = (long)json["arrPlannedTime"];
             // A delay is real time minus planned time. For example, 1000 planned and 1120 real
@@ -1023,6 +1025,7 @@ namespace Com.Evletro.Common.Navigation.Recording
             odv.AdditionalStopInfo.DepartureDelay       = (long)json["depRealTime"] - odv.AdditionalStopInfo.DeparturePlannedTime;
             odv.AdditionalStopInfo.GlobalId             = (string)json["globalID"];
             odv.AdditionalStopInfo.PointGlobalId        = (string)json["pointGlobalID"];
+            }
 
             if (json["mots"] != null)
             {

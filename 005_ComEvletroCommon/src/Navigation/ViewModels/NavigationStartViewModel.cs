@@ -90,6 +90,7 @@ namespace Com.Evletro.Common.Navigation.ViewModels
 
 			Position = odv;
 			OnPropertyChanged(nameof(CurrentLocation));
+			OnPropertyChanged(nameof(IsGuideButtonActive));
 		}
 
 		/// <summary>

@@ -220,7 +220,9 @@ namespace Com.Evletro.Common.Page
 				// A forced update drops every queued dialog that is not undestructible, including
 				// the one currently shown, and cancels its pending speech. The list is walked from
 				// the end so RemoveAt does not shift indices still to be visited.
+				bool shownRemoved = false;
 				if (parameters.ForceUpdate && DialogList.Count > 0) {
+					shownRemoved = !DialogList[0].IsUndestructible;
 					for(int i = DialogList.Count - 1; i >= 0; i--) {
 						if (!DialogList[i].IsUndestructible) {
 							TextToSpeechManager.Instance.CancelSpeech(DialogList[i].DialogView.GUID);
@@ -234,9 +236,9 @@ namespace Com.Evletro.Common.Page
 				// the queue.
 				DialogList.Add(parameters);
 			
-				if (DialogList.Count == 1) {
-					// only one existing -> no removing needed
-					SetDialog(parameters);
+				if (DialogList.Count == 1 || shownRemoved) {
+					// only one existing, or the shown one was dropped -> show the head
+					SetDialog(DialogList[0]);
 				}
 			});
 		}
@@ -257,6 +259,12 @@ namespace Com.Evletro.Common.Page
 				}
 
 				if(parameters.DialogView == null){
+					_dialog = null;
+					DialogList?.Remove(parameters);
+					if (DialogList != null && DialogList.Count > 0)
+					{
+						SetDialog(DialogList[0]);
+					}
 					return;
 				}
 				_dialog = parameters.DialogView;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
@@ -75,10 +76,16 @@ namespace Com.Evletro.Common.Page
 			if (_lastPopped == null || (e != _lastPopped && _lastPopped.Page != e.Page))
 			{
 				_lastPopped = e;
-				if (e.Page is EvletroContentPage)
+				Xamarin.Forms.Page fromPage = e.Page;
+				IEnumerable<Xamarin.Forms.Page> poppedPages = e is PoppedToRootEventArgs ? ((PoppedToRootEventArgs)e).PoppedPages : new[] { e.Page };
+				foreach (var popped in poppedPages)
 				{
-					EvletroContentPage page = e.Page as EvletroContentPage;
-					page.OnNavigatedFrom(NavigationMode.Back);
+					fromPage = popped;
+					if (popped is EvletroContentPage)
+					{
+						EvletroContentPage page = popped as EvletroContentPage;
+						page.OnNavigatedFrom(NavigationMode.Back);
+					}
 				}
 
 				if (this.CurrentPage is EvletroContentPage)
@@ -86,7 +93,7 @@ namespace Com.Evletro.Common.Page
 					EvletroContentPage page = this.CurrentPage as EvletroContentPage;
 					// The page now on top is told it was reached by going back, and it receives
 					// the type of the popped page.
-					page.OnNavigatedTo(NavigationMode.Back, e.Page.GetType());
+					page.OnNavigatedTo(NavigationMode.Back, fromPage.GetType());
 				}
 			}
 		}

@@ -96,7 +96,7 @@ namespace Com.Evletro.Common.Page
         /// </summary>
         public bool SwitchToLastSection()
         {
-            SwitchToSection(_lastTag, _lastBundle);
+            SwitchToSection(_lastTag ?? string.Empty, _lastBundle);
             return true;
         }
         

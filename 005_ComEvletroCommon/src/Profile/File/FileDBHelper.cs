@@ -1472,12 +1472,12 @@ namespace Com.Evletro.Common.Profile.File
         /// </summary>
         public void LoadData()
         {
-            // Taking _folderLock first and then _database follows the same order as SaveDatabase,
+            // Taking _database first and then _folderLock follows the same order as SaveDatabase,
             // so loading and saving cannot touch the files at the same time.
-            lock (_folderLock)
+            lock (_database)
             {
 
-                lock (_database)
+                lock (_folderLock)
                 {
                     EvletroLogger.d(LOG_TAG + "Loading Data!");
                     LoadOdvs();
@@ -1811,6 +1811,7 @@ namespace Com.Evletro.Common.Profile.File
                 {
                     // No file means no fake location, and the value is reset to null.
                     _database.FakeLocation = null;
+                    TryFinishInit("loadFakeLocation", true);
                     return;
                 }
                 Stream fileInput = DependencyService.Get<IFile>(DependencyFetchTarget.NewInstance).OpenFileForRead("profile", "fakeLocation.xml");
@@ -1849,6 +1850,7 @@ namespace Com.Evletro.Common.Profile.File
                 if (!DependencyService.Get<IFile>(DependencyFetchTarget.NewInstance).FileExists("profile", LastSelectedTripOriginFileName))
                 {
                     _database.LastSelectedTripOrigin = null;
+                    TryFinishInit("loadLastSelectedTripOrigin", true);
                     return;
                 }
 
@@ -1884,6 +1886,7 @@ namespace Com.Evletro.Common.Profile.File
                 if (!DependencyService.Get<IFile>(DependencyFetchTarget.NewInstance).FileExists("profile", LastSelectedTripDestinationFileName))
                 {
                     _database.LastSelectedTripDestination = null;
+                    TryFinishInit("loadLastSelectedTripDestination", true);
                     return;
                 }
 
@@ -1954,6 +1957,7 @@ namespace Com.Evletro.Common.Profile.File
                 if (!DependencyService.Get<IFile>(DependencyFetchTarget.NewInstance).FileExists("profile", LastSelectedDeparturePointFileName))
                 {
                     _database.LastSelectedDeparturePoint = null;
+                    TryFinishInit("loadLastSelectedDeparturePoint", true);
                     return;
                 }
 
@@ -1988,9 +1992,9 @@ namespace Com.Evletro.Common.Profile.File
         /// </summary>
         public void SaveDatabase()
         {
-            lock (_folderLock)
+            lock (_database)
             {
-                lock (_database)
+                lock (_folderLock)
                 {
                     // Each writer runs in its own try block, so one failing file does not stop the
                     // others from being written. The failure is only remembered here to keep

@@ -73,6 +73,7 @@ namespace Com.Evletro.Common.Profile.File.Model
             FavouriteDisruptionLines.Clear();
             HistoricModeSharingRentals.Clear();
             LastLines.Clear();
+            FavouriteLines.Clear();
             LastOdvs.Clear();
             FavouriteOdvs.Clear();
             FavouriteParkingObjects.Clear();

@@ -21,11 +21,11 @@ namespace Com.Evletro.Common.Template
         public static Type TYPE_DEPARTUREPAGE = Type.GetType("Com.Evletro.Common.Template.Page.DeparturePage, Com.Evletro.Common.Phone");
         public static Type TYPE_DISRUPTIONPAGE = Type.GetType("Com.Evletro.Common.Template.Page.DisruptionPage, Com.Evletro.Common.Phone");
         public static Type TYPE_DISRUPTIONDETAILSPAGE = Type.GetType("Com.Evletro.Common.Template.Page.DisruptionDetailsPage, Com.Evletro.Common.Phone");
-        public static Type TYPE_INFOPAGE = Type.GetType("/Template/Page/InfoPage.xaml");
+        public static Type TYPE_INFOPAGE = Type.GetType("Com.Evletro.Common.Template.Page.InfoPage, Com.Evletro.Common.Phone");
         public static Type TYPE_LINESPAGE = Type.GetType("Com.Evletro.Common.Template.Page.LinesPage, Com.Evletro.Common.Phone");
         public static Type TYPE_MAPDETAILPAGE = Type.GetType("Com.Evletro.Common.Template.Page.MapDetailPage, Com.Evletro.Common.Phone");
         public static Type TYPE_NETWORKPLANPAGE = Type.GetType("Com.Evletro.Common.Template.Page.NetworkPlansPage, Com.Evletro.Common.Phone");
-        public static Type TYPE_SETTINGSPAGE = Type.GetType("/Template/Page/SettingsPage.xaml");
+        public static Type TYPE_SETTINGSPAGE = Type.GetType("Com.Evletro.Common.Template.Page.SettingsPage, Com.Evletro.Common.Phone");
         public static Type TYPE_SOCIALMEDIAPAGE = Type.GetType("Com.Evletro.Common.Template.Page.SocialMediaPage, Com.Evletro.Common.Phone");
         public static Type TYPE_STOPFINDERPAGE = Type.GetType("Com.Evletro.Common.Template.Page.StopFinderPage, Com.Evletro.Common.Phone");
         public static Type TYPE_TRIPPAGE = Type.GetType("Com.Evletro.Common.Template.Page.TripPage, Com.Evletro.Common.Phone");

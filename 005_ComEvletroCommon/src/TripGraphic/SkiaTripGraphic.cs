@@ -30,6 +30,7 @@ namespace Com.Evletro.Common.TripGraphic
         private SKGLView _SKGLView;
         private SKCanvasView _SKCanvasView;
         float _scale;
+        private bool _timerRunning;
 
         // Layers for HitTest (united layers)
         List<TripGraphicHitLayer> _hitLayers;
@@ -64,11 +65,8 @@ namespace Com.Evletro.Common.TripGraphic
             VerticalOptions = LayoutOptions.FillAndExpand;
 
             // Repaints once a minute so the current-time marker moves; the timer keeps running
-            // while a surface exists because InvalidateSurface then returns true.
-            Device.StartTimer(TimeSpan.FromMilliseconds(60000), () =>
-            {
-                return RunCurrentTimeLoop();
-            });
+            // while the view is attached and a surface exists.
+            StartCurrentTimeLoop();
 
             this.Content = GetCanvasView();
 
@@ -80,6 +78,29 @@ namespace Com.Evletro.Common.TripGraphic
 
             GestureRecognizers.Add(panGesture);
             GestureRecognizers.Add(tapGesture);
+        }
+
+        private void StartCurrentTimeLoop()
+        {
+            _timerRunning = true;
+            Device.StartTimer(TimeSpan.FromMilliseconds(60000), () =>
+            {
+                return RunCurrentTimeLoop();
+            });
+        }
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+
+            if (Content == null) return;
+
+            Lifecycle.Current.RunningModeChanged -= Lifecycle_OnRunningModeChanged;
+            if (Parent != null)
+            {
+                Lifecycle.Current.RunningModeChanged += Lifecycle_OnRunningModeChanged;
+                if (!_timerRunning) StartCurrentTimeLoop();
+            }
         }
 
         void Lifecycle_OnRunningModeChanged(object sender, Lifecycle.RunningMode e)
@@ -289,7 +310,8 @@ namespace Com.Evletro.Common.TripGraphic
 
         private bool RunCurrentTimeLoop()
         {
-            bool doUpdate = InvalidateSurface();
+            bool doUpdate = Parent != null && InvalidateSurface();
+            _timerRunning = doUpdate;
             return doUpdate;
         }
 

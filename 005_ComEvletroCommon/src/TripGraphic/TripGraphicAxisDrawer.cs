@@ -111,7 +111,7 @@ namespace Com.Evletro.Common.TripGraphic
             int counter = 0;
             // One gridline per interval from the first to the last rounded timestamp inclusive;
             // e.g. 10:00 to 11:00 at 20 minutes gives four lines.
-            for (long i = firstLineTimestamp; i <= lastLineTimestamp; i += intervalInMs)
+            for (long i = firstLineTimestamp; intervalInMs > 0 && i <= lastLineTimestamp; i += intervalInMs)
             {
                 float lineXStart = GetLineXStart();
 

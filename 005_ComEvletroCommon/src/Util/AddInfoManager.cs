@@ -402,11 +402,11 @@ namespace Com.Evletro.Common.Util
                         {
                             if (AllNotesByStopId.ContainsKey(odv.Id))
                             {
-                                // Remove then Add keeps one entry per equal note in the list and
+                                // Remove then Add keeps one entry per note ID in the list and
                                 // moves it to the end.
-                                if (AllNotesByStopId[odv.Id].Contains(note))
+                                if (AllNotesByStopId[odv.Id].Exists(n => n.Id == note.Id))
                                 {
-                                    AllNotesByStopId[odv.Id].Remove(note);
+                                    AllNotesByStopId[odv.Id].RemoveAll(n => n.Id == note.Id);
                                 }
 
                                 AllNotesByStopId[odv.Id].Add(note);
@@ -424,9 +424,9 @@ namespace Com.Evletro.Common.Util
                         {
                             if (AllNotesByLineId.ContainsKey(line.EfaLineID))
                             {
-                                if (AllNotesByLineId[line.EfaLineID].Contains(note))
+                                if (AllNotesByLineId[line.EfaLineID].Exists(n => n.Id == note.Id))
                                 {
-                                    AllNotesByLineId[line.EfaLineID].Remove(note);
+                                    AllNotesByLineId[line.EfaLineID].RemoveAll(n => n.Id == note.Id);
                                 }
 
                                 AllNotesByLineId[line.EfaLineID].Add(note);
@@ -440,14 +440,9 @@ namespace Com.Evletro.Common.Util
 
                     if (AllNotesByID.ContainsKey(note.Id))
                     {
-                        // An entry is removed only when it equals the incoming note, and then
-                        // re-added. An entry that differs is left as it is, so a refresh never
-                        // replaces a changed note in the ID index, even though the stop and line
-                        // lists receive the new instance.
-                        if (AllNotesByID[note.Id].Equals(note))
-                        {
-                            AllNotesByID.Remove(note.Id);
-                        }
+                        // An existing entry with the same ID is removed and then re-added, so a
+                        // refresh replaces the note in the ID index whether or not it changed.
+                        AllNotesByID.Remove(note.Id);
                     }
 
                     if (!AllNotesByID.ContainsKey(note.Id))

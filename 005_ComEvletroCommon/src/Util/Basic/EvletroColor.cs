@@ -177,9 +177,9 @@ namespace Com.Evletro.Common.Util.Basic
 			string hex = "";
 			if (leadingHash)
 				hex += "#";
-			// "X" drops leading zeros. For example, 0x00123456 prints as "123456", so the string
-			// length varies.
-			hex += ARGB.ToString("X");
+			// "X8" keeps leading zeros. For example, 0x00123456 prints as "00123456", so the string
+			// always has eight digits.
+			hex += ARGB.ToString("X8");
 			return hex;
 		}
 
@@ -188,7 +188,7 @@ namespace Com.Evletro.Common.Util.Basic
 			string hex = "";
 			if (leadingHash)
 				hex += "#";
-			hex += RGBA.ToString("X");
+			hex += RGBA.ToString("X8");
 			return hex;
 		}
 

@@ -233,11 +233,13 @@ namespace Com.Evletro.Common.Util.Basic
                 rect = Standardize(rect);
             }
 
-            // Floors the origin, then ceils the size. For example, (0.5, 0.5) with size 1.2 x 1.2
+            // Floors the origin and ceils the far edges. For example, (0.5, 0.5) with size 1.2 x 1.2
             // becomes (0, 0) with size 2 x 2.
+            double right = Math.Ceiling(rect.Location.X + rect.Size.Width);
+            double bottom = Math.Ceiling(rect.Location.Y + rect.Size.Height);
             rect.Location = new Point(Math.Floor(rect.Location.X), Math.Floor(rect.Location.Y));
-            rect.Size = new Size(Math.Ceiling(rect.Size.Width), 
-                Math.Ceiling(rect.Size.Height));
+            rect.Size = new Size(right - rect.Location.X, 
+                bottom - rect.Location.Y);
             return rect;
         }
 

@@ -112,7 +112,7 @@ namespace Com.Evletro.Common.Util.Config
         public string GetCachedFile(EvletroBundle bundle)
         {
             Dictionary<string, string> dict = bundle.GetValue(Keys.URL_KEY, (Dictionary<string, string>)null);
-            if (!dict.ContainsKey(I18n.I18n.LANGUAGE))
+            if (dict == null || !dict.ContainsKey(I18n.I18n.LANGUAGE))
             {
                 EvletroLogger.e("WebPage has no url to load !");
                 return string.Empty;

@@ -259,6 +259,8 @@ namespace Com.Evletro.Common.Util.Config
                 client.DefaultRequestHeaders.UserAgent.Add(new ProductInfoHeaderValue(new ProductHeaderValue("app")));
                 EvletroLogger.i(LOG_TAG + "Downloading Networkplan " + plan.Key + " from " + plan.DownloadUrl);
                 response = await client.GetAsync(new Uri(plan.DownloadUrl), HttpCompletionOption.ResponseHeadersRead);
+                if (!response.IsSuccessStatusCode)
+                    throw new HttpRequestException("Networkplan download failed with status " + (int)response.StatusCode);
                 Stream stream = await response.Content.ReadAsStreamAsync();
 
                 IFile file = DependencyService.Get<IFile>(DependencyFetchTarget.GlobalInstance);

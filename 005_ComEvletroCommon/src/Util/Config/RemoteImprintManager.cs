@@ -113,7 +113,8 @@ namespace Com.Evletro.Common.Util.Config
 
 		public void TryUpdateImprintList(List<Imprint> imprintList)
 		{
-			ProfileManager.Instance.AddAppSetting("remote_imprint_check_timestamp", DateTime.Today.AddDays(-1).Ticks.ToString());
+			if (!ProfileManager.Instance.HasAppSetting("remote_imprint_check_timestamp"))
+				ProfileManager.Instance.AddAppSetting("remote_imprint_check_timestamp", DateTime.Today.AddDays(-1).Ticks.ToString());
 
 			if(ProfileManager.Instance.HasAppSetting("remote_imprint_check_timestamp") && new DateTime(long.Parse((string)ProfileManager.Instance.GetAppSetting("remote_imprint_check_timestamp", null))).IsSameDay(DateTime.Now))
 			{
@@ -250,9 +251,9 @@ namespace Com.Evletro.Common.Util.Config
 				request.Headers = new WebHeaderCollection();
 			}
 
-			// The "r" pattern writes the value as it is with a GMT suffix; no time-zone conversion
-			// is done here.
-			request.Headers[HttpRequestHeader.IfModifiedSince] = new DateTime(currentImprint.ModificationTimestamp * TimeSpan.TicksPerMillisecond).ToString("r");
+			// The stored value is local time, so it is converted to UTC before the "r" pattern
+			// adds its GMT suffix.
+			request.Headers[HttpRequestHeader.IfModifiedSince] = new DateTime(currentImprint.ModificationTimestamp * TimeSpan.TicksPerMillisecond, DateTimeKind.Local).ToUniversalTime().ToString("r");
 
 			request.Headers[HttpRequestHeader.CacheControl] = "no-cache";
 
@@ -269,6 +270,7 @@ namespace Com.Evletro.Common.Util.Config
 				if (req != null)
 				{
 					bool requestImprint = false;
+					long previousTimestamp = currentImprint.ModificationTimestamp;
 
 					Int32 responseCode = 0;
 
@@ -312,14 +314,19 @@ namespace Com.Evletro.Common.Util.Config
 								requestImprint = true;
 							}
 						}
+						response.Dispose();
 					}
 					catch (WebException e)
 					{
+						e.Response?.Dispose();
 						EvletroLogger.w("", e);
 					}
 					if (requestImprint)
 					{
-						DownloadImprint(currentImprint);
+						if (!DownloadImprint(currentImprint).ConfigureAwait(false).GetAwaiter().GetResult())
+						{
+							currentImprint.ModificationTimestamp = previousTimestamp;
+						}
 					}
 					else
 					{

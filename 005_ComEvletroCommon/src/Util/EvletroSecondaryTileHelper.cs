@@ -52,13 +52,13 @@ namespace Com.Evletro.Common.Util
 				{
 					if (dateTimeSetting.Time != null)
 					{
-						// Date and time are written only together; the pieces are not separated by
-						// '$', e.g. "date§20240105time§0930depTime§True".
+						// Date and time are written only together; the pieces are separated by
+						// '$', e.g. "date§20240105$time§0930$depTime§True".
 						tileArguments.Append("date§" + dateTimeSetting.Date.Value.ToString("yyyyMMdd"));
-						tileArguments.Append("time§" + dateTimeSetting.Time.Value.ToString("HHmm"));
+						tileArguments.Append("$time§" + dateTimeSetting.Time.Value.ToString("HHmm"));
 					}
 				}
-				tileArguments.Append("depTime§" + dateTimeSetting.IsDepart.ToString());
+				tileArguments.Append((tileArguments.Length > 0 ? "$" : "") + "depTime§" + dateTimeSetting.IsDepart.ToString());
 			}
 			return tileArguments.ToString();
 		}

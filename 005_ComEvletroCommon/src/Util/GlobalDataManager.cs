@@ -319,8 +319,13 @@ namespace Com.Evletro.Common.Util
                 // Number when Name is null; both can't be null.
                 var newLines = new HashSet<Line>(new Util.Basic.LambdaEqualityComparer<Line>((a, b) => AppConfig.Instance.AreDisrutpionLinesEqual(a, b), a => (a.Name ?? a.Number).GetHashCode()));
 
-                // Only this request's lines are kept, so each subnetwork response replaces Lines
-                // instead of adding to it.
+                // This request's lines are added to those already loaded, so each subnetwork
+                // response extends Lines.
+                if (Lines != null)
+                {
+                    newLines.UnionWith(Lines);
+                }
+
                 newLines.UnionWith(_lineFinderRequest.Lines);
                 if (Lines == null)
                 {

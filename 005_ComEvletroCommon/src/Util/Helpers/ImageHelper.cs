@@ -129,38 +129,37 @@ namespace Com.Evletro.Common.Util.Helpers
             {
 
                 if (odv.CoordInfoDetail?.Type == "STATION") {
-                    if (!string.IsNullOrEmpty(odv.CoordInfoDetail.Station.StationSubType)) {
+                    if (!string.IsNullOrEmpty(odv.CoordInfoDetail.Station?.StationSubType)) {
                         // Only a vehicle count of exactly 0 means "empty". A null vehicle list
                         // counts as "full".
                         if (odv.CoordInfoDetail?.Station?.Vehicles?.Count == 0) {
-                            // These branches return strings, which only works through an implicit
-                            // string-to-ImageSource conversion, treated as a file name without
-                            // GetIconPath.
+                            // These branches load the icon through GetImageSource, which
+                            // resolves the file name with GetIconPath.
                             if (IconExists(odv.IconName + "_" + odv.CoordInfoDetail.Station.StationSubType.ToLower() + "_station_empty"))
-                                return odv.IconName + "_" + odv.CoordInfoDetail.Station.StationSubType.ToLower() + "_station_empty";
+                                return GetImageSource(odv.IconName + "_" + odv.CoordInfoDetail.Station.StationSubType.ToLower() + "_station_empty", cached: false);
                         } else {
                             if (IconExists(odv.IconName + "_" + odv.CoordInfoDetail.Station.StationSubType.ToLower() + "_station_full"))
-                                return odv.IconName + "_" + odv.CoordInfoDetail.Station.StationSubType.ToLower() + "_station_full";
+                                return GetImageSource(odv.IconName + "_" + odv.CoordInfoDetail.Station.StationSubType.ToLower() + "_station_full", cached: false);
                         }
                         if (IconExists(odv.IconName + "_" + odv.CoordInfoDetail.Station.StationSubType.ToLower() + "_station"))
-                            return odv.IconName + "_" + odv.CoordInfoDetail.Station.StationSubType.ToLower() + "_station";
+                            return GetImageSource(odv.IconName + "_" + odv.CoordInfoDetail.Station.StationSubType.ToLower() + "_station", cached: false);
                     }
                     if (odv.CoordInfoDetail?.Station?.Vehicles?.Count == 0) {
                         if (IconExists(odv.IconName + "_station_empty"))
-                            return odv.IconName + "_station_empty";
+                            return GetImageSource(odv.IconName + "_station_empty", cached: false);
                     } else {
                         if (IconExists(odv.IconName + "_station_full"))
-                            return odv.IconName + "_station_full";
+                            return GetImageSource(odv.IconName + "_station_full", cached: false);
                     }
                     if (IconExists(odv.IconName + "_station"))
-                        return odv.IconName + "_station";
-                    if (IconExists("modesharer_default_" + odv.CoordInfoDetail?.Station?.StationType.ToLower() + "_station"))
-                        return "modesharer_default_" + odv.CoordInfoDetail?.Station?.StationType.ToLower() + "_station";
-                } else if (odv.CoordInfoDetail.Type == "FREEFLOATER") {
+                        return GetImageSource(odv.IconName + "_station", cached: false);
+                    if (IconExists("modesharer_default_" + odv.CoordInfoDetail?.Station?.StationType?.ToLower() + "_station"))
+                        return GetImageSource("modesharer_default_" + odv.CoordInfoDetail?.Station?.StationType?.ToLower() + "_station", cached: false);
+                } else if (odv.CoordInfoDetail?.Type == "FREEFLOATER") {
                     if (IconExists(odv.IconName + "_freefloater"))
-                        return odv.IconName + "_freefloater";
+                        return GetImageSource(odv.IconName + "_freefloater", cached: false);
                     if (IconExists("modesharer_default_" + odv.CoordInfoDetail?.Vehicle?.VehicleType.ToLower() + "_freefloater"))
-                        return "modesharer_default_" + odv.CoordInfoDetail?.Vehicle?.VehicleType.ToLower() + "_freefloater";
+                        return GetImageSource("modesharer_default_" + odv.CoordInfoDetail?.Vehicle?.VehicleType.ToLower() + "_freefloater", cached: false);
                 }
             }
 

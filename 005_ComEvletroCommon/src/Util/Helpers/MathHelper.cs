@@ -24,7 +24,10 @@ namespace Com.Evletro.Common.Util.Helpers
         }
 
         public static double GetAngleBetweenVectors(double ux, double uy, double vx, double vy) {
-            return Math.Atan2(vy, vx) - Math.Atan2(uy, ux);
+            double angle = Math.Atan2(vy, vx) - Math.Atan2(uy, ux);
+            if (angle > Math.PI) angle -= 2 * Math.PI;
+            if (angle < -Math.PI) angle += 2 * Math.PI;
+            return angle;
         }
 
         public static Object GetLineIntersection(Point a1, Point b1, Point a2, Point b2) {
@@ -87,12 +90,13 @@ namespace Com.Evletro.Common.Util.Helpers
 
         public static bool IsClockwiseWinding(Route route) {
             double sum = 0;
-            // Shoelace sum: a positive signed area returns true. The loop stops two points before
-            // the end.
-            for (int i = 0; i < route.NumRoutePoints - 2; i++)
+            // Shoelace sum: a positive signed area returns true. The loop wraps around to
+            // include the closing edge.
+            for (int i = 0; i < route.NumRoutePoints; i++)
             {
-                sum += route.GetPointAt(i).X * route.GetPointAt(i + 1).Y -
-                       route.GetPointAt(i + 1).X * route.GetPointAt(i).Y;
+                int j = (i + 1) % route.NumRoutePoints;
+                sum += route.GetPointAt(i).X * route.GetPointAt(j).Y -
+                       route.GetPointAt(j).X * route.GetPointAt(i).Y;
             }
             sum /= 2;
             return sum > 0;
@@ -100,11 +104,11 @@ namespace Com.Evletro.Common.Util.Helpers
 
         public static bool IsConcavePolygon(Route route) {
             double lastCross = 0;
-            for (int i = 1; i < route.Points.Count - 1; i++)
+            for (int i = 0; i < route.Points.Count; i++)
             {
-                var a = route.Points[i - 1];
+                var a = route.Points[(i + route.Points.Count - 1) % route.Points.Count];
                 var b = route.Points[i];
-                var c = route.Points[i + 1];
+                var c = route.Points[(i + 1) % route.Points.Count];
 
                 double vec1X = b.X - a.X;
                 double vec1Y = b.Y - a.Y;

@@ -186,7 +186,7 @@ namespace Com.Evletro.Common.Util
                         myString.TextColor = Color.Blue;
                         myString.TextDecorations = TextDecorations.Underline;
                         TapGestureRecognizer tapGesture = new TapGestureRecognizer();
-                        tapGesture.Tapped += (sender, e) => { Device.OpenUri(new System.Uri(matchh.Groups["url"].Value)); };
+                        tapGesture.Tapped += (sender, e) => { if (System.Uri.TryCreate(matchh.Groups["url"].Value, System.UriKind.Absolute, out System.Uri uri)) Device.OpenUri(uri); };
                         myString.GestureRecognizers.Add(tapGesture);
                         i++;
                         

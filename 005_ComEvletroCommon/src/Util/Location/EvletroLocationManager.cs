@@ -209,7 +209,7 @@ namespace Com.Evletro.Common.Util.Location
 				long timediff = position.TimeStamp - LastDeterminedPosition.TimeStamp;
 				if (timediff > 0) {
 					// timediff is in milliseconds
-					LastDeterminedSpeed = (distance / timediff) * 360;
+					LastDeterminedSpeed = (distance / timediff) * 3600;
 				}
 			}
 			LastDeterminedPosition = position;

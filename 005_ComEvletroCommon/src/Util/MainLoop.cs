@@ -54,14 +54,14 @@ namespace Com.Evletro.Common.Util
 
         private bool RunMainLoop()
         {
-            // Returning false ends the Device timer for good.
-            if (!_isRunning) { return false; }
+            // While stopped, the Device timer keeps ticking but no heartbeat is sent.
+            if (!_isRunning) { return true; }
             var delta = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - _lastHeartbeat;
             try
             {
                 lock (_listeners)
                 {
-                    foreach (var item in _listeners)
+                    foreach (var item in _listeners.ToArray())
                     {
                         try
                         {

@@ -52,6 +52,8 @@ namespace Com.Evletro.Common.Util
         public MobileCommunityHelper(Departure departure, IMobileCommunityListener listener)
         {
             _departure = departure;
+            _departureLine = departure?.Line;
+            _departureOdv = departure?.DeparturePoint;
             _listener = listener;
 
             Init();
@@ -384,6 +386,9 @@ namespace Com.Evletro.Common.Util
             {
                 _cancellationTokenSource.Cancel();
             }
+
+            _locationManager.OnPositionAquired -= OnPositionAquired;
+            _locationManager.OnPositionError -= OnPositionError;
 
             _listener?.HidePleaseWait();
             _listener?.TriggerLocationError(MobileCommunityLocationError.NoLocation);

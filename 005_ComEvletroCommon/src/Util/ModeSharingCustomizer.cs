@@ -77,8 +77,7 @@ namespace Com.Evletro.Common.Util
             if (fullNamePattern.Contains("<place>"))
             {
                 // The station address replaces <place> first, so the PlaceName step below finds no
-                // token and falls to else. That clears an already empty token but also empties the
-                // separator.
+                // token and leaves the name and the separator as they are.
                 if (odv.CoordInfoDetail.Type.Equals("STATION") && !String.IsNullOrEmpty(odv.CoordInfoDetail.Station.Address))
                 {
                     name = name.Replace("<place>", odv.CoordInfoDetail.Station.Address);
@@ -88,7 +87,7 @@ namespace Com.Evletro.Common.Util
                 {
                     name = name.Replace("<place>", odv.PlaceName);
                 }
-                else
+                else if (name.Contains("<place>"))
                 {
                     name = name.Replace("<place>", "");
                     fullNameSeparator = "";

@@ -133,6 +133,7 @@ namespace Com.Evletro.Common.Util
         /// </summary>
         private void LocationManager_OnPositionError(object sender, LocationManagerArgs args)
         {
+            RemoveLocationListeners();
             if (EvletroHttpStatus.NoNetworkAvailable.Equals(args.EvletroHttpStatus))
             {
                 this.DetermineNearbyStopsFailed?.Invoke(this, NearbyStopsError.NoNetwork);

@@ -108,6 +108,7 @@ namespace Com.Evletro.Common.Navigation.ViewModels
 
 		void LocationManager_OnPositionError(object sender, LocationManagerArgs args)
 		{
+			RemoveLocationListeners();
 		}
 
 		void LocationManager_OnPositionAquired(object sender, EvletroPosition pos)

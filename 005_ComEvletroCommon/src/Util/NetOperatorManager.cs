@@ -245,7 +245,7 @@ namespace Com.Evletro.Common.Util
                     {
                         // Skips end tags and empty elements without attributes, since only
                         // attributes carry data.
-                        if (!reader.IsEmptyElement || reader.HasAttributes)
+                        if (reader.NodeType == XmlNodeType.Element && (!reader.IsEmptyElement || reader.HasAttributes))
                         {
                             // Name
                             if (reader.Name.Equals("operator"))
@@ -262,7 +262,7 @@ namespace Com.Evletro.Common.Util
                             {
                                 NetOperator op = new NetOperator();
                                 op.Name = reader.GetAttribute("name");
-                                op.Net = reader.GetAttribute("net");
+                                op.Net = reader.GetAttribute("net") ?? string.Empty;
                                 op.Url = reader.GetAttribute("url");
                                 operatorList.Add(op);
                             }

@@ -51,7 +51,7 @@ namespace Com.Evletro.Common.Util
                 // to the place, so "Town Station" with place "Station" is not repeated.
                 if (!odv.Type.Equals("postcode") && odv.PlaceName != null && odv.PlaceName.Length > 0)
                 {
-                    if((odv.Name != null && (!odv.Name.Contains(" " + odv.PlaceName) && !odv.Name.Equals(odv.PlaceName))))
+                    if((odv.Name == null || (!odv.Name.Contains(" " + odv.PlaceName) && !odv.Name.Equals(odv.PlaceName))))
                     {
                         pattern = pattern.Replace("<place>", odv.PlaceName);
                     }
@@ -98,11 +98,11 @@ namespace Com.Evletro.Common.Util
             }
             if (FULL_NAME_WITHPLATFORM_PATTERN.Contains("<place>"))
             {
-                // Unlike GetFullName, this reads odv.Name without a null check when a place is
+                // Like GetFullName, a missing name still shows the place when one is
                 // present.
                 if (!odv.Type.Equals("postcode") && odv.PlaceName != null && odv.PlaceName.Length > 0 && 
-                    !odv.Name.Contains(" " + odv.PlaceName) && 
-                    !odv.Name.Equals(odv.PlaceName))
+                    (odv.Name == null || (!odv.Name.Contains(" " + odv.PlaceName) && 
+                    !odv.Name.Equals(odv.PlaceName))))
                 {
                     pattern = pattern.Replace("<place>", odv.PlaceName);
                 }

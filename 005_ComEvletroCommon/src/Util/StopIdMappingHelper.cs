@@ -48,7 +48,7 @@ namespace Com.Evletro.Common.Util
                     // subnet_id filter is optional:
                     // in case of unset (null) filter set, pass through all conversions whithout subnet filtering
                     if (e.DepartureRequest_StopIDConversion_NetFilter == null || e.DepartureRequest_StopIDConversion_NetFilter.Equals(s[0].Trim())) {
-                        StopIDConversion.Add(s[1].Trim(), s[3].Trim() + ";" + s[2].Trim());
+                        StopIDConversion.Add(s[1].Trim(), s[2].Trim() + ";" + s[0].Trim());
                     }
                 }
             }

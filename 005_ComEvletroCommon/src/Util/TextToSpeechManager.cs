@@ -100,9 +100,10 @@ namespace Com.Evletro.Common.Util
             }
 
             // CancelSpeechEntirely may have cleared the list while speaking, so the head is
-            // removed only if something is still there.
-            if (TextToSpeechList.Count > 0) // is true if item was removed and new items are still in the list
-                TextToSpeechList.RemoveAt(0);
+            // removed only if it is still this item; otherwise another chain owns the queue.
+            if (TextToSpeechList.Count == 0 || TextToSpeechList[0] != parameter)
+                return;
+            TextToSpeechList.RemoveAt(0);
 
             if (TextToSpeechList.Count > 0) // rest list is not empty --> process next item
             {

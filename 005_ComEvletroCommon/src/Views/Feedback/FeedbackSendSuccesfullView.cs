@@ -67,9 +67,8 @@ namespace Com.Evletro.Common.Views.Feedback
             };
             leaveFeedback.Clicked += (s, e) =>
             {
-                // Invoke is called on the event directly, so at least one handler must be
-                // subscribed before the button is pressed.
-                LeaveFeedbackTriggered.Invoke(this, EventArgs.Empty);
+                // Invoke is called through a null check, so the event may have no handlers.
+                LeaveFeedbackTriggered?.Invoke(this, EventArgs.Empty);
                 // The pop is not awaited, so the section switch is issued while the pop may still
                 // be running.
                 NavigationManager.Instance.PopAsync();

@@ -60,7 +60,9 @@ namespace Com.Evletro.Common.Views.Feedback
                 Padding = new Thickness(16, 0)
             };
 
-            contentStackLayout.Children.Add(GetCategoryView());
+            View categoryView = GetCategoryView();
+            if (categoryView != null)
+                contentStackLayout.Children.Add(categoryView);
             contentStackLayout.Children.Add(GetEditorView());
             contentStackLayout.Children.Add(GetEmailEntryView());
             contentStackLayout.Children.Add(GetTelNumberEntryView());
@@ -262,6 +264,8 @@ namespace Com.Evletro.Common.Views.Feedback
 
                 // Switching off, whether by the user, by cancelling or by a position error,
                 // detaches the handlers and stops any running request.
+                _currentEvletroPosition = null;
+
                 if(_locationManager != null)
                 {
                     _locationManager.OnPositionError -= LocationManager_OnPositionError;

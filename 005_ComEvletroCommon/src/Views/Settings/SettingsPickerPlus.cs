@@ -11,7 +11,7 @@ namespace Com.Evletro.Common.Views.Settings
     /// A object holding a <see cref="SettingsPicker"/> and several <see cref="ISettingsType"/> objects.
     /// When a specific option in the SettingsPicker gets selected then a couple of <see cref="ISettingsType"/> objects have to get disabled.
     /// </summary>
-    public class SettingsPickerPlus : SettingsPicker
+    public class SettingsPickerPlus : SettingsPicker, ISettingsType
     {
         /// <summary>
         /// The dictionary holds a list of <see cref="ISettingsType"/> objects to show or hide in conjunction with a specific selected option of this object.
@@ -169,8 +169,8 @@ namespace Com.Evletro.Common.Views.Settings
         public List<string> GetChangedSettingAsStringList(bool ignoreEfaSetting, List<string> appSettingsWhiteList)
         {
             List<string> retVal = new List<string>();
-            // This assumes GetSetting returns a non-null string that is a key of
-            // DependentSettings; otherwise the lookup below throws.
+            // This assumes GetSetting returns a non-null string; an option without an entry in
+            // DependentSettings has no dependent settings to list.
             var tmpValue = ProfileManager.Instance.GetSetting(Key);
             if (!tmpValue.Equals(DefaultValue))
             {
@@ -193,7 +193,7 @@ namespace Com.Evletro.Common.Views.Settings
 
                 // Only the settings under the currently stored option are listed, because hidden
                 // branches do not apply.
-                foreach (var item in DependentSettings[tmpValue])
+                foreach (var item in DependentSettings.TryGetValue(tmpValue, out var dependents) ? dependents : new List<ISettingsType>())
                 {
                     if (item is SettingsSwitchPlus)
                     {
@@ -239,8 +239,8 @@ namespace Com.Evletro.Common.Views.Settings
         }
 
         /// <summary>
-        /// The new keyword hides the base method, so a call made through an ISettingsType or
-        /// SettingsPicker reference runs the base Hide on qs instead.
+        /// The new keyword hides the base method, so a call made through a SettingsPicker
+        /// reference runs the base Hide instead; calls through ISettingsType reach this method.
         /// </summary>
         public new void Hide()
         {

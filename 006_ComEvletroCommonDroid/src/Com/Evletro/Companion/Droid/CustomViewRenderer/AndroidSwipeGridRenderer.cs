@@ -74,7 +74,7 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
                 base.DispatchTouchEvent(e);
                 return true;
             }
-            else if (e.ActionMasked == MotionEventActions.Up) {
+            else if (e.ActionMasked == MotionEventActions.Up || e.ActionMasked == MotionEventActions.Cancel) {
 
                 // A vertical travel under 15 physical pixels counts as a tap. A gesture already
                 // handed to inner scrolling also passes through. Both reset the scrolling flag for

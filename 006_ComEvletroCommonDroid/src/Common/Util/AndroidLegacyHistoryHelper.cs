@@ -333,7 +333,7 @@ namespace Com.Evletro.Common.Droid.Common.Util
                     list.Add(filname);
                 }
 
-                Java.Util.Collections.Sort(list);
+                list.Sort(string.CompareOrdinal);
             }
 
             return list;

@@ -38,8 +38,15 @@ namespace Com.Evletro.Common.Droid.Common.ViewRenderers
         {
             // Sets the private mCursorDrawableRes field to 0 through reflection, which makes the
             // cursor follow the text colour. The field name must match the platform's TextView.
-            IntPtr cursorDrawableFieldId = JNIEnv.GetFieldID(JNIEnv.FindClass(typeof(TextView)), "mCursorDrawableRes", "I");
-            JNIEnv.SetField(Control.Handle, cursorDrawableFieldId, 0);
+            // Where the platform blocks access to the field, the default cursor is kept.
+            try
+            {
+                IntPtr cursorDrawableFieldId = JNIEnv.GetFieldID(JNIEnv.FindClass(typeof(TextView)), "mCursorDrawableRes", "I");
+                JNIEnv.SetField(Control.Handle, cursorDrawableFieldId, 0);
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 }

@@ -339,9 +339,8 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
                 fillPaint.SetShader(shader);
             }
 
-            // Both rectangles are inset by the full stroke width. The stroke is centered on that
-            // edge and the fill is drawn after it, covering the stroke's inner half. So a 4 px
-            // stroke shows as a border from 2 to 4 px inside the bounds.
+            // The stroke is centered half a stroke inside the bounds and the fill is inset by the
+            // full stroke width, so a 4 px stroke shows as a border from 0 to 4 px inside them.
             if (strokeWidth > 0)
             {
                 Paint strokePaint = new Paint
@@ -353,14 +352,14 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
                 strokePaint.SetStyle(Paint.Style.Stroke);
                 if (borderRadius > 0)
                 {
-                    RectF rect = new RectF(left + strokeWidth, top + strokeWidth, right - strokeWidth, bottom - strokeWidth);
+                    RectF rect = new RectF(left + strokeWidth / 2, top + strokeWidth / 2, right - strokeWidth / 2, bottom - strokeWidth / 2);
                     RectF fillRect = new RectF(left + strokeWidth, top + strokeWidth, right - strokeWidth, bottom - strokeWidth);
                     canvas.DrawRoundRect(rect, borderRadius, borderRadius, strokePaint);
                     canvas.DrawRoundRect(fillRect, borderRadius, borderRadius, fillPaint);
                 }
                 else
                 {
-                    RectF rect = new RectF(left + strokeWidth, top + strokeWidth, right - strokeWidth, bottom - strokeWidth);
+                    RectF rect = new RectF(left + strokeWidth / 2, top + strokeWidth / 2, right - strokeWidth / 2, bottom - strokeWidth / 2);
                     RectF fillRect = new RectF(left + strokeWidth, top + strokeWidth, right - strokeWidth, bottom - strokeWidth);
                     canvas.DrawRect(rect, strokePaint);
                     canvas.DrawRect(fillRect, fillPaint);

@@ -346,14 +346,14 @@ namespace Com.Evletro.Common.Droid.Common.ViewRenderers
 
                 if (borderRadius > 0)
                 {
-                    var rect = new RectF(left + stroke, top + stroke, right - stroke, bottom - stroke);
+                    var rect = new RectF(left + stroke / 2, top + stroke / 2, right - stroke / 2, bottom - stroke / 2);
                     var innerRect = new RectF(left + stroke, top + stroke, right - stroke, bottom - stroke);
                     canvas.DrawRoundRect(rect,borderRadius,borderRadius, strokePaint);
                     canvas.DrawRoundRect(innerRect, borderRadius, borderRadius, paint);
                 }
                 else
                 {
-                    var rect = new RectF(left + stroke, top + stroke, right - stroke, bottom - stroke);
+                    var rect = new RectF(left + stroke / 2, top + stroke / 2, right - stroke / 2, bottom - stroke / 2);
                     var innerRect = new RectF(left + stroke, top + stroke, right - stroke, bottom - stroke);
                     canvas.DrawRect(rect, strokePaint);
                     canvas.DrawRect(innerRect, paint);

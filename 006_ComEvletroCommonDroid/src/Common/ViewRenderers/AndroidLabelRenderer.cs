@@ -14,7 +14,7 @@ namespace Com.Evletro.Common.Droid.Common.ViewRenderers
     /// <summary>
     /// Registered for EvletroLabel; it adds no behaviour beyond the Xamarin LabelRenderer.
     /// </summary>
-    public class AndroidLabelRenderer : LabelRenderer
+    public class AndroidLabelRenderer : Xamarin.Forms.Platform.Android.LabelRenderer
     {
         public AndroidLabelRenderer(Context context) : base(context)
         {

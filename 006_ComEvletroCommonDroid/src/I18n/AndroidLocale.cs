@@ -128,7 +128,7 @@ namespace Com.Evletro.Common.Droid.I18n
         /// <summary>
         /// Parses the language's companion file first, then its base file, into one dictionary.
         /// Arabic is only used when RTL layout is allowed, otherwise English. If the base file
-        /// fails, loading restarts with "en".
+        /// fails, loading restarts with "en", unless it was the English one.
         /// </summary>
         public void LoadTranslationFiles(string language)
         {
@@ -177,7 +177,10 @@ namespace Com.Evletro.Common.Droid.I18n
             catch (Exception e)
             {
                 EvletroLogger.e(e.ToString());
-                LoadTranslationFiles("en");
+                if (!fallbackPath.Equals("en/"))
+                {
+                    LoadTranslationFiles("en");
+                }
                 return;
             }
 

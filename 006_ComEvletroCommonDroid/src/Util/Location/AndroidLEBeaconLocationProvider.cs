@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 using Xamarin.Forms;
@@ -37,6 +38,8 @@ namespace Com.Evletro.Common.Droid.Util.Location
         /// </summary>
         private Dictionary<Odv, long> _visibleBeacons = new Dictionary<Odv, long>();
         private List<Odv> _newVisibleBeacons = new List<Odv>();
+        private readonly object _beaconsLock = new object();
+        private int _scanGeneration;
 
         public AndroidLEBeaconLocationProvider()
         {
@@ -88,14 +91,15 @@ namespace Com.Evletro.Common.Droid.Util.Location
         public void Cancel()
         {
             _isCancelled = true;
+            Interlocked.Increment(ref _scanGeneration);
             if (_bluetoothAdapter != null)
                 _bluetoothAdapter.StopLeScan(_callback);
         }
 
         public void GetLocationOnce(EvletroDesiredAccuracy accuracy)
         {
-            // This does not reset _isCancelled, so after a Cancel a single lookup returns straight
-            // away with no scan.
+            // This resets _isCancelled, so a single lookup after a Cancel still scans.
+            _isCancelled = false;
             StartScanning(false);
         }
 
@@ -120,8 +124,12 @@ namespace Com.Evletro.Common.Droid.Util.Location
 
             // Must be cleared before the scan starts, so each scan only reports beacons found in
             // its own time window.
-            _newVisibleBeacons.Clear();
+            lock (_beaconsLock)
+            {
+                _newVisibleBeacons.Clear();
+            }
             _isCancelled = false;
+            var generation = Volatile.Read(ref _scanGeneration);
 
             if (!_bluetoothAdapter.StartLeScan(_callback))
                 EvletroLogger.e("Could not start BLE scan!");
@@ -134,15 +142,21 @@ namespace Com.Evletro.Common.Droid.Util.Location
 
                 // A cancel during the window drops this scan's results and ends the loop, because
                 // no new scan is started.
-                if (_isCancelled)
+                if (_isCancelled || generation != Volatile.Read(ref _scanGeneration))
                     return;
 
+                List<Odv> foundBeacons;
+                lock (_beaconsLock)
+                {
+                    foundBeacons = _newVisibleBeacons.ToList();
+                }
+
                 var allDeviceNames = "";
-                foreach (var d in _newVisibleBeacons)
+                foreach (var d in foundBeacons)
                 {
                     allDeviceNames += d.Id + " ";
                 }
-                EvletroLogger.d("AndroidLEBeaconLocationProvider: Scan finished, found " + _newVisibleBeacons.Count + " devices: " + allDeviceNames);
+                EvletroLogger.d("AndroidLEBeaconLocationProvider: Scan finished, found " + foundBeacons.Count + " devices: " + allDeviceNames);
 
 
                 _bluetoothAdapter.StopLeScan(_callback);
@@ -150,7 +164,7 @@ namespace Com.Evletro.Common.Droid.Util.Location
 
                 // The merge must happen before DeterminePosition, so the resolver sees beacons
                 // from earlier scans that have not yet timed out.
-                UpdateBeaconStatus(_visibleBeacons, _newVisibleBeacons);
+                UpdateBeaconStatus(_visibleBeacons, foundBeacons);
 
                 var pos = AppConfig.Instance.LEBeacon_BeaconResolver.DeterminePosition(_visibleBeacons);
 
@@ -165,6 +179,7 @@ namespace Com.Evletro.Common.Droid.Util.Location
         public void StopLocationTracking()
         {
             _isCancelled = true;
+            Interlocked.Increment(ref _scanGeneration);
             if (_bluetoothAdapter != null)
                 _bluetoothAdapter.StopLeScan(_callback);
         }
@@ -232,9 +247,12 @@ namespace Com.Evletro.Common.Droid.Util.Location
                 // matched on CompleteIDString against Odv.Id.
                 if (_resolver.FillOdvFromRawBeaconData(odv, device, scanRecord))
                 {
-                    if (!_provider.HasAlreadyFoundBeaconThisScan(device.CompleteIDString))
+                    lock (_provider._beaconsLock)
                     {
-                        _provider._newVisibleBeacons.Add(odv);
+                        if (!_provider.HasAlreadyFoundBeaconThisScan(device.CompleteIDString))
+                        {
+                            _provider._newVisibleBeacons.Add(odv);
+                        }
                     }
                 }
             }

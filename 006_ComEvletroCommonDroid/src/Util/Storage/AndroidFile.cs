@@ -75,8 +75,10 @@ namespace Com.Evletro.Common.Droid.Util.Storage
                         targetStream.Write(buffer, 0, length);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    EvletroLogger.e(ex);
+                    return;
                 }
                 finally
                 {
@@ -206,7 +208,7 @@ namespace Com.Evletro.Common.Droid.Util.Storage
         {
             try
             {
-                var absolutePath = GetAbsoluteFilePath(relativePath);
+                var absolutePath = GetAbsoluteFilePath(relativePath).TrimEnd('/');
                 var absolutPathFiles = Directory.GetFiles(absolutePath);
                 List<string> returnStrings = new List<string>();
                 foreach (var file in absolutPathFiles)
@@ -220,10 +222,10 @@ namespace Com.Evletro.Common.Droid.Util.Storage
                     var subfolders = GetFolders(relativePath);
                     foreach (var subfolder in subfolders)
                     {
-                        // Subfolder names are joined to relativePath with no separator, so
-                        // relativePath should end in "/". The files found there are named relative
-                        // to the subfolder, not to the original relativePath.
-                        returnStrings.AddRange(GetFiles(relativePath + subfolder, true));
+                        // Subfolder names are joined to relativePath with a separator. The files
+                        // found there are prefixed with the subfolder, so they stay relative to relativePath.
+                        foreach (var subFile in GetFiles(Path.Combine(relativePath, subfolder), true))
+                            returnStrings.Add(Path.Combine(subfolder, subFile));
                     }
                 }
                 return returnStrings;
@@ -237,7 +239,7 @@ namespace Com.Evletro.Common.Droid.Util.Storage
 
         public List<string> GetFolders(string relativePath)
         {
-            var absolutePath = GetAbsoluteFilePath(relativePath);
+            var absolutePath = GetAbsoluteFilePath(relativePath).TrimEnd('/');
 
             // A missing folder throws here. GetFiles catches this and returns an empty list, but
             // direct callers do not get that protection.

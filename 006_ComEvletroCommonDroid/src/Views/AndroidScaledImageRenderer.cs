@@ -115,12 +115,12 @@ namespace Com.Evletro.Common.Droid.Views
                 
                 ImageView iv = Control;
                 
-                iv.SetMaxHeight(Math.Min(newHeight,tempWidth));
+                iv.SetMaxHeight(Math.Min(newHeight,tempHight));
                 iv.SetMaxWidth(Math.Min(newWidth,tempWidth));
                 
                 // The filter flag is false, so no bilinear filtering is applied. After the resize,
                 // Forms is told the native size changed so it measures the view again.
-                iv.SetImageBitmap (Bitmap.CreateScaledBitmap(bm, Math.Min(newWidth,tempWidth), Math.Min(newHeight,tempWidth), false));
+                iv.SetImageBitmap (Bitmap.CreateScaledBitmap(bm, Math.Min(newWidth,tempWidth), Math.Min(newHeight,tempHight), false));
                 ((IVisualElementController)Element).NativeSizeChanged();
             }
         }

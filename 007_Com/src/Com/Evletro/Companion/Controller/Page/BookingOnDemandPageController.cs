@@ -206,10 +206,10 @@ namespace Com.Evletro.Companion.Controller.Page
                 BookingManager.Instance.SyncBookedTrips();
                 InitBookedTrips();
             }
-            // Only personalization delete responses reload the list here; a successful
-            // BookingOnDemandCancellationRequest response triggers no reload in this method.
-            if (request is PersonalizationDeleteTripRequest || request is PersonalizationDeleteRecurringTripRequest)
+            // Personalization delete and booking cancellation responses reload the list here.
+            if (request is PersonalizationDeleteTripRequest || request is BookingOnDemandCancellationRequest || request is PersonalizationDeleteRecurringTripRequest)
             {
+                HidePleaseWait();
                 if (AppConfig.Instance.BookingOnDemandConfig.Booking_EnablePersonalisation)
                 {
 

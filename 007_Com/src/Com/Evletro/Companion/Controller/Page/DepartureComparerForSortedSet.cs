@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Companion.ViewModels.Departures;
 using Config = Com.Evletro.Common.Util.Config;
@@ -12,6 +14,13 @@ namespace Com.Evletro.Companion.Controller.Page
     /// </summary>
     public class DepartureComparerForSortedSet : IComparer<DepartureViewModel>
     {
+        private static readonly ConditionalWeakTable<DepartureViewModel, object> tieBreakIds = new ConditionalWeakTable<DepartureViewModel, object>();
+        private static long nextTieBreakId;
+
+        private static long GetTieBreakId(DepartureViewModel item)
+        {
+            return (long)tieBreakIds.GetValue(item, _ => Interlocked.Increment(ref nextTieBreakId));
+        }
         public DepartureComparerForSortedSet()
         {
         }
@@ -38,14 +47,14 @@ namespace Com.Evletro.Companion.Controller.Page
             if (compareValue == 0)
             {
                 // SortedSet treats 0 as a duplicate and drops the entry, so distinct departures
-                // with equal time and line return -1 to keep both.
+                // with equal time and line are ordered by a stable per-instance id to keep both.
                 if (x.Equals(y))
                 {
                     return compareValue;
                 }
                 else
                 {
-                    return -1;
+                    return GetTieBreakId(x).CompareTo(GetTieBreakId(y));
                 }
             }
             return compareValue;

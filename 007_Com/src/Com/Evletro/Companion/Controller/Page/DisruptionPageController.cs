@@ -138,8 +138,8 @@ namespace Com.Evletro.Companion.Controller.Page
 
             var disruptionLineViewModels = new ObservableCollection<DisruptionLineViewModel>();
 
-            // GetDictionaryLineToNoteList returns null for a null note list, so a null note list
-            // combined with a non-empty report list makes this loop throw.
+            // GetDictionaryLineToNoteList returns an empty dictionary for a null note list, so a
+            // null note list combined with a non-empty report list lists only the reports.
             Dictionary<Line, List<Note>> _dictionaryLineToNoteList = GetDictionaryLineToNoteList(noteList);
             
             var dictionaryLineToReportList = GetDictionaryLineToReportList(reportList);
@@ -427,7 +427,7 @@ namespace Com.Evletro.Companion.Controller.Page
 
             if (noteList == null)
             {
-                return null;
+                return dictionaryLineToNoteList;
             }
 
             // abort and finish are shared across loop iterations and reset by hand after each use;
@@ -525,7 +525,7 @@ namespace Com.Evletro.Companion.Controller.Page
 
             if (reportList == null)
             {
-                return null;
+                return dictionaryLineToReportList;
             }
 
             foreach (Report report in reportList)

@@ -34,6 +34,7 @@ namespace Com.Evletro.Companion.Controller.Page
         private ROPRequest _ropRequest;
         private ServingLinesRequest2 _servingLinesRequest;
         private LineStopRequest _lineStopRequest;
+        private GeoObjectRequest _geoObjectRequest;
         private string _currentLineRequestType;
         private DateTime? _currentDateFilter;
 
@@ -184,6 +185,8 @@ namespace Com.Evletro.Companion.Controller.Page
 
                 // Exactly two lines are taken as forward and reverse without checking their stops.
                 // A single usable line is taken only if its sequence has at least one stop.
+                this._currentLineForStopSequence = null;
+                this._reverseLineForStopSequence = null;
                 if (lines.Count == 2)
                 {
                     // Bidirectional line, use the first and last line
@@ -252,8 +255,11 @@ namespace Com.Evletro.Companion.Controller.Page
                 }
                 // Copies are tagged, so the line's own Odv objects stay untouched. With a single
                 // stop, that one stop receives both "First" and "Last".
-                stops[0].AddTag("First");
-                stops[stops.Count - 1].AddTag("Last");
+                if (stops.Count > 0)
+                {
+                    stops[0].AddTag("First");
+                    stops[stops.Count - 1].AddTag("Last");
+                }
             }
 
             // Create a command including the stop sequence and the current line
@@ -318,9 +324,10 @@ namespace Com.Evletro.Companion.Controller.Page
                 this.LineSearchResults.Clear();
                 // 2. then close opened page
                 this.CancelStopRequest();
+                this._geoObjectRequest?.Abort();
 
-                // Cancelling the wait view clears the results, aborts any stop request and then
-                // leaves the page, in that order.
+                // Cancelling the wait view clears the results, aborts any stop or geo object
+                // request and then leaves the page, in that order.
                 await NavigationManager.Instance.PopAsync();
             });
 
@@ -340,6 +347,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 request.DateFilter = dateFilter;
             }
 
+            this._geoObjectRequest = request;
             request.Start();
         }
 

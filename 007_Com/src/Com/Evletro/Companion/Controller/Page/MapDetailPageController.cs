@@ -134,6 +134,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 {
                     _timetableWebClient.CancelPendingRequests();
                     _timetableWebClient.Dispose();
+                    _timetableWebClient = null;
                     _timetableRequest = null;
                 }
             });
@@ -281,6 +282,7 @@ namespace Com.Evletro.Companion.Controller.Page
                     httpResponse = _timetableWebClient.SendAsync(req).ConfigureAwait(false).GetAwaiter().GetResult();
                     if (!httpResponse.IsSuccessStatusCode)
                     {
+                        HidePleaseWait();
                         if (base.ControllerListener != null)
                         {
                             EvletroCommand cmd = new EvletroCommand(EvletroCommandAction.SHOW_MESSAGE);
@@ -292,7 +294,15 @@ namespace Com.Evletro.Companion.Controller.Page
                 }
                 catch (Exception ex)
                 {
-                    // A failed download returns without a message.
+                    // A failed download hides the wait dialog and shows an error message, unless
+                    // the user cancelled it (the cancel handler clears the client).
+                    HidePleaseWait();
+                    if (_timetableWebClient != null && base.ControllerListener != null)
+                    {
+                        EvletroCommand cmd = new EvletroCommand(EvletroCommandAction.SHOW_MESSAGE);
+                        cmd.SetParameter(EvletroCommandParameter.MESSAGE, I18n.I18n.Get("Error_TimetableRequest"));
+                        base.ControllerListener.OnCommandTriggered(this, cmd);
+                    }
                     return;
                 }
 
@@ -325,6 +335,7 @@ namespace Com.Evletro.Companion.Controller.Page
                     }
                     else
                     {
+                        HidePleaseWait();
                         if (base.ControllerListener != null)
                         {
                             EvletroCommand cmd = new EvletroCommand(EvletroCommandAction.SHOW_MESSAGE);
@@ -467,10 +478,14 @@ namespace Com.Evletro.Companion.Controller.Page
                 if (base.ControllerListener != null)
                 {
                     // The booked trip is only kept when the error is not one of the known booking
-                    // errors. Otherwise the value from an earlier booking stays in the field.
+                    // errors. Otherwise the field is cleared.
                     if (!BookingManager.BookingErrors.Contains(((BookingOnDemandBookingJourneyRequest)request).BookingError))
                     {
                         this.bookedTrip = ((BookingOnDemandBookingJourneyRequest)request).BookedTrip;
+                    }
+                    else
+                    {
+                        this.bookedTrip = null;
                     }
                     // With personalisation enabled and a booked trip present, the dialog waits for
                     // the PersonalizationBookedTripsRequest response, which calls FinishBooking.
@@ -499,6 +514,8 @@ namespace Com.Evletro.Companion.Controller.Page
                     {
                         EvletroCommand cmdError = new EvletroCommand(EvletroCommandAction.SHOW_MESSAGE);
                         cmdError.SetParameter(EvletroCommandParameter.MESSAGE, I18n.I18n.Get("Error_Http0_Description"));
+                        base.ControllerListener.OnCommandTriggered(this, cmdError);
+                        return;
                     }
                     EvletroCommand cmd = new EvletroCommand(EvletroCommandAction.SHOW_TRIP_DETAILS);
                     base.ControllerListener.OnCommandTriggered(this, cmd);
@@ -961,7 +978,8 @@ namespace Com.Evletro.Companion.Controller.Page
 
         public override void TearDown()
         {
-
+            AddInfoManager.Instance.OnMobileCommunityReportsRefreshed -= OnMobileCommunityReportsRefreshed;
+            MainLoop.Instance.RemoveListener(this);
         }
 
         /// <summary>

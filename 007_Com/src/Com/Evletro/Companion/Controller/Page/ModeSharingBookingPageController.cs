@@ -124,7 +124,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 if (state.Equals(ModeSharingStateRequest.VehicleState.Available))
                 {
                     // Allow for boooking
-                    if (AppConfig.Instance.ModeSharerWhiteList.Count == 0 || AppConfig.Instance.ModeSharing_VehicleType_BookingWhiteList.Contains(customReq.SharingState.Type))
+                    if (AppConfig.Instance.ModeSharing_VehicleType_BookingWhiteList.Count == 0 || AppConfig.Instance.ModeSharing_VehicleType_BookingWhiteList.Contains(customReq.SharingState.Type))
                     {
                         var command = new EvletroCommand(EvletroCommandAction.MODESHARING_STATE_SUCCEEDED);
                         command.SetParameter(EvletroCommandParameter.MODE_SHARING_STATE, state);

@@ -270,9 +270,9 @@ namespace Com.Evletro.Companion.Controller.Page
 
                 long nextPos = DidYouEnterVehicleEscalationParameters.EscalationSteps[_escalationParameters.CurrentEscalationIndex];
 
-                // Milliseconds left until one minute before the current trip event's time.
+                // Milliseconds left until one minute before the time of the trip event asked about.
                 // Example: 200000 ms away gives 140000 ms, which trims a 300000 ms step to 140000.
-                long timeUntilForcedExit = _currentTripEvent.Time - DateTimeHelper.Now() - 60000L;
+                long timeUntilForcedExit = tripEvent.Time - DateTimeHelper.Now() - 60000L;
 
                 // When even that margin has passed, the delay is one minute rather than a negative
                 // value.

@@ -76,7 +76,8 @@ namespace Com.Evletro.Companion.Controller.Page
 
         public int GetNotificationLineSubscriptionCount()
         {
-            return CompanionNotificationManager.Instance.GetNotificationProfile().SubscriptionLines.Count;
+            var profile = CompanionNotificationManager.Instance.GetNotificationProfile();
+            return (profile == null || profile.SubscriptionLines == null) ? 0 : profile.SubscriptionLines.Count;
         }
 
         /// <summary>

@@ -298,7 +298,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 NavigationManager.Instance.PopAsync();
             });
             // Nothing is requested, not even a log line, when origin or destination is missing or
-            // both are the same place. The wait dialog has already been shown at that point.
+            // both are the same place. The wait dialog shown above is then hidden again.
             if (_currentOrigin != null
                 && _currentDestination != null
                 && !_currentOrigin.EqualsIgnoreName(_currentDestination))
@@ -393,7 +393,12 @@ namespace Com.Evletro.Companion.Controller.Page
                     {
                         EvletroLogger.d(I18n.Get("Error_OriginAndDestinationAndViaIdentical"));
                     }
+                    HidePleaseWait();
                 }
+            }
+            else
+            {
+                HidePleaseWait();
             }
         }
 
@@ -719,6 +724,8 @@ namespace Com.Evletro.Companion.Controller.Page
 
         protected virtual void TripCategory_OnTripRequestError(object sender, TripHelper.TripError error)
         {
+            lock (_lock)
+            {
             TripCategoryController tripCategoryController = (TripCategoryController)sender;
             // GetOrAdd records the error only if this controller has no state yet. Earlier, later,
             // first and last loads reuse this dictionary after it has been cleared.
@@ -726,6 +733,7 @@ namespace Com.Evletro.Companion.Controller.Page
             GlobalDataManager.Instance.RemoveGlobalValue("AutomaticallyShowWalkDetails");
 
             TryToHandleTripError();
+            }
         }
 
         protected bool IsLastResultStored(TripCategoryController category)
@@ -772,7 +780,7 @@ namespace Com.Evletro.Companion.Controller.Page
         {
             // Success callbacks can arrive from several category controllers on different threads.
             // The lock serialises changes to TripResults and the before and after counts. Error
-            // callbacks do not take this lock.
+            // callbacks take the same lock.
             lock (_lock)
             {
                 TripCategoryController tripCategoryController = (TripCategoryController)sender;

@@ -211,10 +211,15 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
             // The route drawing needs the row's final height, which depends on how the stop name
             // wraps. It is therefore built only once the grid has been measured, not when the row
             // is created.
+            EvletroGeometry drawing = null;
             wrapperGrid.SizeChanged += (s, e) =>
             {
+                if (drawing != null)
+                {
+                    wrapperGrid.Children.Remove(drawing);
+                }
 
-                EvletroGeometry drawing = GetEvletroGeometry(wrapperGrid.Height, drawingType, translation);
+                drawing = GetEvletroGeometry(wrapperGrid.Height, drawingType, translation);
                 drawing.SetAutomationProperties("DepartureDetailContentView.View.Drawing");
                 wrapperGrid.Children.Add(drawing, 1, 0); // Start visualization
 
@@ -292,6 +297,10 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
         /// </summary>
         private void RefreshMCOccupancyView()
         {
+            if (_mcOccupancyIcon == null)
+            {
+                return;
+            }
             _mcOccupancyIcon.Source = OccupancyHelper.Instance.GetMCOccupancyImageSource(_report);
             _mcOccupancyLabel.Text = OccupancyHelper.Instance.GetMCOccupancyText(_report);
             _mcOccupancyLabel.IsVisible = _report != null;
@@ -396,12 +405,14 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
         protected virtual void SetViewAlignment(View view, TripEventDrawingHelper.TripEventDrawingType type, View viewToBeAligned = null)
         {
             // Alignment waits for SizeChanged because the label height is unknown until layout.
+            double appliedTranslation = 0;
             view.SizeChanged += delegate 
             {
                 // The label is centred on the stop circle by moving it by the circle's centre Y
                 // minus half its own height. For example, a centre at 25 and a label 20 high gives
                 // an offset of 15.
                 double alignmentDifference = view.Height / 2;
+                double ownTranslationY = viewToBeAligned == null ? view.TranslationY - appliedTranslation : view.TranslationY;
                 // MaxValue means no alignment. Drawing types not listed below, such as
                 // first-and-last-at-once, leave the view where it is.
                 double yTranslation = double.MaxValue;
@@ -413,23 +424,24 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
                 }
                 else if (type.Equals(TripEventDrawingHelper.TripEventDrawingType.EnterVehicle))
                 {
-                    yTranslation = view.TranslationY + (_drawingHelper.EnterVehicleCircleCenterY - alignmentDifference);
+                    yTranslation = ownTranslationY + (_drawingHelper.EnterVehicleCircleCenterY - alignmentDifference);
                 }
                 else if (type.Equals(TripEventDrawingHelper.TripEventDrawingType.ExitVehicleAndReachedDestination))
                 {
-                    yTranslation = view.TranslationY + (_drawingHelper.ExitVehicleCircleCenterY - alignmentDifference);
+                    yTranslation = ownTranslationY + (_drawingHelper.ExitVehicleCircleCenterY - alignmentDifference);
                 }
 
                 if (yTranslation != double.MaxValue)
                 {
                     if (viewToBeAligned != null)
                     {
-                        viewToBeAligned.TranslationY += yTranslation;
+                        viewToBeAligned.TranslationY += yTranslation - appliedTranslation;
                     }
                     else
                     {
-                        view.TranslationY += yTranslation;
+                        view.TranslationY += yTranslation - appliedTranslation;
                     }
+                    appliedTranslation = yTranslation;
                 }
             };
 

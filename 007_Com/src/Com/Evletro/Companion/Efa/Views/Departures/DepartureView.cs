@@ -154,7 +154,11 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-                grid.Children.Add(GetRealtimeHint(), 0, 0);
+                var realtimeHint = GetRealtimeHint();
+                if (realtimeHint != null)
+                {
+                    grid.Children.Add(realtimeHint, 0, 0);
+                }
                 grid.Children.Add(GetAddInfo(), 0, 1);
                 grid.Children.Add(GetMCInfo(), 0, 2);
                 verticalStack.Children.Add(grid);

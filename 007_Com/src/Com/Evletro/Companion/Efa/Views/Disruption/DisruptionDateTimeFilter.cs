@@ -124,9 +124,10 @@ namespace Com.Evletro.Companion.Efa.Views.Disruption
                             foreach (var entry in toCheck)
                             {
                                 // A note stays if any entry starts or ends inside the window,
-                                // bounds included.
+                                // or spans the whole window, bounds included.
                                 if (IsInIntervall(entry.From, min, max) ||
-                                    IsInIntervall(entry.Until, min, max))
+                                    IsInIntervall(entry.Until, min, max) ||
+                                    (entry.From <= min && entry.Until >= max))
                                 {
                                     ok = true;
                                     break;

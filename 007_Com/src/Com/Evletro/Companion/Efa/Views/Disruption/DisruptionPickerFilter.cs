@@ -156,6 +156,7 @@ namespace Com.Evletro.Companion.Efa.Views.Disruption
         {
             // Items are matched by display text, so two entries with the same text always resolve
             // to the first of them.
+            if (_picker.SelectedIndex < 0) return;
             _selectedItemValue.Label.Text = Elements.FirstOrDefault(x => x.Value == _picker.Items[_picker.SelectedIndex]).Value;
         }
 

@@ -174,7 +174,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 			if (favouriteLines == null) return;
 			// Both bounds are whole days from midnight today, converted to milliseconds so they
 			// compare directly with ValidFrom and ValidUntil. Example: a min offset of -1 and a
-			// max offset of 2 keep notes that start from yesterday 00:00 up to, but not including,
+			// max offset of 2 give a window from yesterday 00:00 up to, but not including,
 			// the day after tomorrow 00:00.
 			var currentDateFilterMin = DateTime.Today.AddDays(AppConfig.Instance.DisruptionDateTimeFilterMin[0]).Ticks/TimeSpan.TicksPerMillisecond;
 			var currentDateFilterMax = DateTime.Today.AddDays(AppConfig.Instance.DisruptionDateTimeFilterMax[0]).Ticks/TimeSpan.TicksPerMillisecond;
@@ -184,9 +184,9 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 				var disruptions = new List<Note>();
 				foreach (var disruption in notes)
 				{
-					// A note counts only if it starts inside the window and has not ended before
+					// A note counts only if it starts before the window ends and has not ended before
 					// the window starts.
-					if (disruption.ValidFrom >= currentDateFilterMin && disruption.ValidFrom < currentDateFilterMax && disruption.ValidUntil >= currentDateFilterMin)
+					if (disruption.ValidFrom < currentDateFilterMax && disruption.ValidUntil >= currentDateFilterMin)
 					{
 						foreach (var line in disruption.ConcernedLines)
 						{

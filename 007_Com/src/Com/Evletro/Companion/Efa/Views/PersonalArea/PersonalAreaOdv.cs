@@ -273,9 +273,9 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 
         public void OnTripError(TripHelper.TripError tripError)
         {
-            // On error the content is not changed, so the entry stays on whatever SetContent last
-            // showed.
+            // On error the entry shows the no-connection message.
             EvletroLogger.e("Error in trip calculation in personal area favourite odv. Errorcode: " + (int)tripError.EvletroHttpStatusCode);
+            SetContent(EvletroOdvShowType.ShowNoConnection);
             _isTripRequestRunning = false;
         }
 
@@ -395,12 +395,13 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
         void AddTripResultsToLayout()
         {
             var accessibilityText = string.Empty;
+            var tripResults = _currentTripResults;
             MainThreadHelper.InvokeOnMainThread(() =>
             {
                 _departureWrapper.Children.Clear();
                 _departureWrapper.RowDefinitions.Clear();
                 int index = 0;
-                foreach (Trip trip in _currentTripResults)
+                foreach (Trip trip in tripResults)
                 {
                     // Stops once the configured number of public-transport rows is placed. Only
                     // public-transport trips advance index.
@@ -410,7 +411,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
                     }
                     // The result depends only on the whole list, not on the current trip, so it is
                     // the same for every iteration.
-                    bool hasPublicTransportInCurrentTripResults = IsPublicTransportInCurrentTripResults();
+                    bool hasPublicTransportInCurrentTripResults = tripResults.Exists(HasTripPublicTransport);
                     if (HasTripPublicTransport(trip))
                     {
                         var departureWrapper = GetStandardDepartureWrapper(trip);

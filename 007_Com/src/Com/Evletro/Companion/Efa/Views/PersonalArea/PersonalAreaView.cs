@@ -373,6 +373,8 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 			// accessibility and location updates, so it must match the tiles on screen.
 			_personalAreaOdvList.Clear();
 			_wrapperGridOdv.Children.Clear();
+			_wrapperGridOdv.RowDefinitions.Clear();
+			_wrapperGridOdv.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
 			var odvs = ProfileManager.Instance.GetFavouriteOdvsPersonalArea();
 			int column = 0;
@@ -573,6 +575,8 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 		{
 			_isLocationDetermined = false;
 			if (_lm == null) { _lm = new EvletroLocationManager(new OfficialAndLEBeaconLocationProvider()); }
+			_lm.OnPositionAquired -= LocationManager_OnPositionAquired;
+			_lm.OnPositionError -= LocationManager_OnPositionError;
 			_lm.OnPositionAquired += LocationManager_OnPositionAquired;
 			_lm.OnPositionError += LocationManager_OnPositionError;
 			if (!_lm.IsRunning)
@@ -650,6 +654,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 			{
 				_lm.OnPositionAquired -= LocationManager_OnPositionAquired;
 				_lm.OnPositionError -= LocationManager_OnPositionError;
+				_lm.OnPositionResolved -= ResolveCurrentPostion_OnPositionResolved;
 				_lm.OnPositionResolved += ResolveCurrentPostion_OnPositionResolved;
 				_lm.OnPositionError += LocationManager_OnPositionError;
 				_lm.ResolvePositionToAddress(pos);

@@ -87,6 +87,7 @@ namespace Com.Evletro.Companion.Efa.Views.Point
                 // Trailing spacer keeps the last departure from sitting flush against the bottom
                 // edge.
                 _contentLayout.Children.Add(new BoxView { HeightRequest = 50 });
+                base.Content = _contentLayout;
             });
         }
 

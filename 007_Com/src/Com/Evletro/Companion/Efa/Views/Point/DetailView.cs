@@ -82,7 +82,11 @@ namespace Com.Evletro.Companion.Efa.Views.Point
             if (_layer != null)
             {
 
-                UpdateLayerHightlighting(true);
+                UpdateLayerHightlighting(Parent != null);
+                if (Parent == null)
+                {
+                    return;
+                }
 
                 // Subscribes on every parent change and never unsubscribes, so each reparenting
                 // adds one more handler.
@@ -90,7 +94,7 @@ namespace Com.Evletro.Companion.Efa.Views.Point
                 {
                     if (e.PropertyName.Equals("Parent"))
                     {
-                        UpdateLayerHightlighting(Parent.Parent != null);
+                        UpdateLayerHightlighting(Parent?.Parent != null);
                     }
                 };
             }

@@ -280,8 +280,11 @@ namespace Com.Evletro.Companion.Efa.Views.Point
                         if (item.Text.Equals(result))
                         {
                             // toggle between showing and hiding the operating area
-                            item.Tag = item.Tag.Equals("opArea") ? item.Tag = "opAreaHide" : "opArea";
-                            item.Text = I18n.Get("OdvDetailOption_" + item.Tag);
+                            if (item.Tag.Equals("opArea") || item.Tag.Equals("opAreaHide"))
+                            {
+                                item.Tag = item.Tag.Equals("opArea") ? "opAreaHide" : "opArea";
+                                item.Text = I18n.Get("OdvDetailOption_" + item.Tag);
+                            }
                             item.FireCommands();
                         }
                     }

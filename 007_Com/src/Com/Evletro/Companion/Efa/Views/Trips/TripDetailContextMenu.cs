@@ -185,15 +185,16 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             else if (_action.Equals(I18n.Get("TripDetail_ActionSheetEntry_ShowOnMap")))
             {
                 _evletroEventArgs = new EvletroEventArgs(EvletroEventArgsAction.SHOWONMAP);
+                var mapLocation = _tripEvent.CurrentAction.Equals(TripEvent.Action.STOP_LOCATION_SPECIFIED) ? _tripEvent.Predecessor.Location : _tripEvent.Location;
                 if (_tripEvent.ParkingInfo != null)
                 {
                     _evletroEventArgs.SetParameter(EvletroEventArgsAction.ODV, _tripEvent.ParkingInfo);
                 }
                 else {
-                    _evletroEventArgs.SetParameter(EvletroEventArgsAction.ODV, _tripEvent.Location);
+                    _evletroEventArgs.SetParameter(EvletroEventArgsAction.ODV, mapLocation);
                 }
                 // Turn-instruction locations are shown on the map without the highlighted layer.
-                _evletroEventArgs.SetParameter(EvletroEventArgsAction.HIGHLIGHTLAYER, !_tripEvent.Location.Tags.Contains("TAG_ODV_OF_TURNINSTRUCTION"));
+                _evletroEventArgs.SetParameter(EvletroEventArgsAction.HIGHLIGHTLAYER, !mapLocation.Tags.Contains("TAG_ODV_OF_TURNINSTRUCTION"));
             }
             else if (_action.Equals(I18n.Get("TripDetail_ActionSheetEntry_ShiftTripEarlier")))
             {
@@ -325,7 +326,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 }
             }
 
-            if (_tripEvent.Location.Links != null && _tripEvent.Location.Links.Count > 0)
+            if (_tripEvent.Location?.Links != null && _tripEvent.Location.Links.Count > 0)
             {
                 // Throws if the active profile key is missing from EfaConfigs.
                 string activeProfile = ProfileManager.Instance.GetActiveEfaKey();
@@ -469,7 +470,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                     _titleDisplayAction += (!String.IsNullOrEmpty(_tripEvent.Line.Name)) ? I18n.Get("TripDetail_Title_DisplayActionSheet_At") + " " : null;
                 }
                 _titleDisplayAction += (!String.IsNullOrEmpty(_tripEvent.LocationText)) ? _tripEvent.LocationText + " " : null;
-                _titleDisplayAction += (!String.IsNullOrEmpty(_tripEvent.Location.PlatformString)) ? _tripEvent.Location.PlatformString : null;
+                _titleDisplayAction += (!String.IsNullOrEmpty(_tripEvent.Location?.PlatformString)) ? _tripEvent.Location.PlatformString : null;
             }            
         }
 

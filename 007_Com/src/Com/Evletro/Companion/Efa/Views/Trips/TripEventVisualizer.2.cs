@@ -108,7 +108,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 {
                     Label platformPredecessorLabel = GetPlatformPredecessorLabel();
                     platformPredecessorLabel.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
-                    platformPredecessorLabel.SetAutomationProperties("ContentView.Label.Platform", _tripEvent.Location.PlatformString);
+                    platformPredecessorLabel.SetAutomationProperties("ContentView.Label.Platform", _tripEvent.Predecessor.Location.PlatformString);
                     wrapperLayoutForHighlightingView.Children.Add(platformPredecessorLabel);
                 }
             }
@@ -268,7 +268,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 {
                     Label platformPredecessorLabel = GetPlatformPredecessorLabel();
                     platformPredecessorLabel.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
-                    platformPredecessorLabel.SetAutomationProperties("ContentView.Label.Platform", _tripEvent.Location.PlatformString);
+                    platformPredecessorLabel.SetAutomationProperties("ContentView.Label.Platform", _tripEvent.Predecessor.Location.PlatformString);
                     wrapperLayoutForHighlightingView.Children.Add(platformPredecessorLabel);
                 }
             }

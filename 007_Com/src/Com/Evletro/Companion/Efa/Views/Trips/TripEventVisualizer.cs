@@ -630,7 +630,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 Label platformPredecessor = GetPlatformPredecessorLabel();
                 automationLabel = automationLabel + platformPredecessor.Text + textDelimiter;
                 platformPredecessor.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
-                platformPredecessor.SetAutomationProperties("ContentView.Label.Platform", _tripEvent.Location.PlatformString);
+                platformPredecessor.SetAutomationProperties("ContentView.Label.Platform", _tripEvent.Predecessor.Location.PlatformString);
 
                 wrapperLayoutForHighlighting.Children.Add(platformPredecessor);
             }

@@ -150,10 +150,15 @@ namespace Evletro.Companion.Efa.Views.Lines
 			}
 
 			// The drawing needs the rendered height, so it is added on SizeChanged. Each size
-			// change adds another drawing on top of the earlier ones.
+			// change replaces the drawing added before.
+			View drawing = null;
 			this.SizeChanged += (object o, EventArgs e) => {
 				int width = (int)this.Height;
-				Children.Add(GetDrawing(_odv, width), odvIndex, 0);
+				if (drawing != null) {
+					Children.Remove(drawing);
+				}
+				drawing = GetDrawing(_odv, width);
+				Children.Add(drawing, odvIndex, 0);
 			};
 
 			ContentView stopNameAndDescriptionIconContainer = new ContentView {

@@ -122,12 +122,18 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                // The geometry column is filled from the grid's SizeChanged handler, so the drawing
                // is built only after the grid has been laid out and has a size. It is added only
                // when the event type maps to a drawing type.
+               View addedGeometryView = null;
                _wrapperGridParent.SizeChanged += new EventHandler((o, e) =>
                {
                    if (CanConvertTripTypeToTripVisualizationType())
                    {
+                       if (addedGeometryView != null)
+                       {
+                           _wrapperGridParent.Children.Remove(addedGeometryView);
+                       }
                        View evletroGeometryView = GetEvletroGeometryView();
                        _wrapperGridParent.Children.Add(evletroGeometryView, _columnIndexEvletroGeometry, 0);
+                       addedGeometryView = evletroGeometryView;
                    }
                });
 
@@ -555,7 +561,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             }
 
             wrapperLayout.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
-            wrapperLayout.SetAutomationProperties("TripEventVisualizer.Wrapper.StartWalk", "GetConnectionInfo97InstructionView");
+            wrapperLayout.SetAutomationProperties("TripEventVisualizer.Wrapper.StartWalk", CreateAutomationNameText());
             return wrapperLayout;
         }
 

@@ -287,6 +287,7 @@ namespace Com.Evletro.Companion.Maps.Basic {
             // empty below.
             if ( newVelocImageLayers == null || newVelocImageLayers.Count == 0 ) {
                 RemoveAllVelocImageLayers();
+                newVelocImageLayers = new Dictionary<string, VelocSkiaImageLayer>();
             }
 
             if ( _velocImageLayers == null ) {
@@ -355,6 +356,10 @@ namespace Com.Evletro.Companion.Maps.Basic {
             // then disable following and don't activate it again.
             if ( _currentLocationFollower.Enabled ) {
                 _currentLocationFollower.Stop();
+                return;
+            }
+
+            if ( _locationManager == null ) {
                 return;
             }
 

@@ -53,7 +53,7 @@ namespace Com.Evletro.Companion.Template.Page
                         await NavigationManager.Instance.PopAsync();
                     }
                     //Code
-                    else if (e.Url.Contains("?code=") && !_authComplete)
+                    else if (e.Url.Contains("?code=") && !_authComplete && _tokenRequest == null)
                     {
                         var uri = new Uri(e.Url);
                         var code = System.Web.HttpUtility.ParseQueryString(uri.Query).Get("code");

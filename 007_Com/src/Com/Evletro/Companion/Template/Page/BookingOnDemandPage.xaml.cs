@@ -235,6 +235,7 @@ namespace Com.Evletro.Companion.Template.Page {
                 RowDefinitions = {
                     new RowDefinition { Height = GridLength.Star },
                     new RowDefinition { Height = GridLength.Star },
+                    new RowDefinition { Height = GridLength.Star },
                     new RowDefinition { Height = GridLength.Auto }
                 },
                 IsVisible = false
@@ -287,7 +288,7 @@ namespace Com.Evletro.Companion.Template.Page {
                     Margin = EvletroThickness.Thickness(10, 10, 10, 0),
                     Text = I18n.Get("Email")
                 };
-                _profileLayout.Children.Add(_emailLabel, 0, 1);
+                _profileLayout.Children.Add(_emailLabel, 0, 2);
 
                 // Profile - Profile - Email Text
                 _emailText = new Label {
@@ -295,7 +296,7 @@ namespace Com.Evletro.Companion.Template.Page {
                     VerticalOptions = LayoutOptions.Center,
                     Margin = EvletroThickness.Thickness(10, 10, 10, 0)
                 };
-                _profileLayout.Children.Add(_emailText, 1, 1);
+                _profileLayout.Children.Add(_emailText, 1, 2);
             }
 
             // Logout button
@@ -306,7 +307,7 @@ namespace Com.Evletro.Companion.Template.Page {
                 Margin = EvletroThickness.Thickness(10, 0, 10, 0)
             };
             logoutButton.Clicked += OnLogoutButtonClicked;
-            _profileLayout.Children.Add(logoutButton, 0, 2);
+            _profileLayout.Children.Add(logoutButton, 0, 3);
 
             // Login Page
             _loginButton = new EvletroButton(I18n.Get("BookingOnDemand_Login")) {

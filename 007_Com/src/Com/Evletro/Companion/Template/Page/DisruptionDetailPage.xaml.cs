@@ -125,7 +125,7 @@ namespace Com.Evletro.Companion.Template.Page
                 _locationManager.OnPositionAquired -= OnPositionAquired;
                 _locationManager.OnPositionError -= OnPositionError;
                 _failedToGetCurrentPosition = true;
-                RefreshBrowserContent();
+                MainThreadHelper.InvokeOnMainThread(() => RefreshBrowserContent());
             });
 
             _locationManager.OnPositionAquired += OnPositionAquired;

@@ -144,9 +144,6 @@ namespace Com.Evletro.Companion.Template.Page
 			};
 			_paymentMethodLabel.SetAutomationProperties("EvletroTicketingConfirmationPage.Label.PaymentMethod");
 
-			// The title label is added a second time here.
-			_paymentMethodLayout.Children.Add(paymentMethodTitle);
-
 			_paymentMethodLayout.Children.Add(_paymentMethodLabel);
 
 			_paymentMethodValue = new Label

@@ -189,7 +189,6 @@ namespace Com.Evletro.Companion.Template.Page
             }
 
             content.Children.Add(linesPicker);
-            content.Children.Add(locationPicker);
 
             if (Device.RuntimePlatform == RuntimePlatform.iOS ||
                 Device.RuntimePlatform == RuntimePlatform.Android)
@@ -338,7 +337,7 @@ namespace Com.Evletro.Companion.Template.Page
                 {
                     foreach (string disruption in disruptions)
                     {
-                        _disruptionTypes.Add(I18n.Get(disruption));
+                        _disruptionTypes.Add(disruption);
                     }
                 }
             }
@@ -617,6 +616,7 @@ namespace Com.Evletro.Companion.Template.Page
             // to the wrong stops. The page is then closed.
             if (pos.AccuracyInMeters > 100)
             {
+                _mCCreateReportPageController.HidePleaseWait();
                 MainThreadHelper.InvokeOnMainThread(async () =>
                 {
                     await Application.Current.MainPage.DisplayAlert(I18n.Get("Information"), I18n.Get("Error_CurrentPosition_Unprecise"), I18n.Get("Confirm"));

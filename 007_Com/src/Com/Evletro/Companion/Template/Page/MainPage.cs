@@ -542,9 +542,9 @@ namespace Com.Evletro.Companion.Template.Page
             // suppress back button
             if (GlobalDataManager.Instance.HasGlobalValue(Keys.SupressOnBackPressed))
             {
-                // Returning false reports the press as unhandled and skips all logic below,
+                // Returning true reports the press as handled and skips all logic below,
                 // including the OnBackPressed message.
-                return false;
+                return true;
             }
             MainPage mainPage = this;
             // A count of 1 means the detail navigation is at its root page.

@@ -515,7 +515,7 @@ namespace Com.Evletro.Companion.Template.Page
             string reservationCode = null;
             Trip.GetPartialTripAt(tripKey).GenericAttributes.TryGetValue("KEY_RESERVATION_CODE", out reservationCode);
             // When the partial trip has no reservation code, nothing is cancelled and the wait
-            // dialog stays open.
+            // dialog is closed.
             if (reservationCode != null)
             {
                 BookedTrip bookedTrip = BookingManager.Instance.GetBookedTripFromReservationCode(reservationCode);
@@ -530,6 +530,10 @@ namespace Com.Evletro.Companion.Template.Page
                 {
                     _mapDetailPageController.HidePleaseWait();
                 }
+            }
+            else
+            {
+                _mapDetailPageController.HidePleaseWait();
             }
         }
 

@@ -206,7 +206,6 @@ namespace Com.Evletro.Companion.Template.Page
 
             string url = AppConfig.Instance.ModeSharingBookingConfig.LoginConfig.LoginBaseUrl +
                         "&client_id=" + AppConfig.Instance.ModeSharingBookingConfig.LoginConfig.LoginClientID +
-                        "&client_secret=" + AppConfig.Instance.ModeSharingBookingConfig.LoginConfig.LoginClientSecret +
                         "&scope=" + AppConfig.Instance.ModeSharingBookingConfig.LoginConfig.LoginScope +
                         "&redirect_uri=" + this._callBack +
                         "&state=" + AppConfig.Instance.ModeSharingBookingConfig.LoginConfig.LoginState +

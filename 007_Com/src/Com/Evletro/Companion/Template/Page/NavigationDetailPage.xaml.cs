@@ -653,6 +653,8 @@ namespace Com.Evletro.Companion.Template.Page
 	        _instructionViewModel?.CancelUpdateLoop();
 	        _tripOverviewViewModel?.CancelUpdateLoop();
 	        _locationManager?.CancelInterpolateTimer();
+	        if (_mapInstructionViewModel != null)
+		        MainLoop.Instance.RemoveListener(_mapInstructionViewModel);
 
 	        // Only an interpolated last position is reset. Real GPS fixes are kept for other
 	        // pages.
@@ -755,7 +757,7 @@ namespace Com.Evletro.Companion.Template.Page
 	        // restoring a navigation that had already started.
 	        if (!_didCheckForShowingStartDialog)
 	        {
-		        if (!_navigationPageController.HasNavigationStarted(_initialState))
+		        if (_navigationPageController != null && !_navigationPageController.HasNavigationStarted(_initialState))
 		        {
 			        ShowStartDialog();
 		        }

@@ -67,10 +67,8 @@ namespace Com.Evletro.Companion.Template.Page
                     var subsetting = entry.GetSubsettings();
                     if (subsetting == null)
                     {
-                        // Returning here ends the whole loop, so a group without subsettings stops
-                        // the reset for every later entry, and their views are not added to the
-                        // layout either.
-                        return;
+                        // A group without subsettings has nothing to reset; move on to the next entry.
+                        continue;
                     }
 
                     foreach (var settingsType in subsetting)

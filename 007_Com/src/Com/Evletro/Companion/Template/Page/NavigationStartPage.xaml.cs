@@ -783,6 +783,11 @@ namespace Com.Evletro.Companion.Template.Page
 			}
 			else if (NavigationState.NavigationStarted.Equals(_navigationState))
 			{
+				if (_originContentView == null)
+				{
+					GetDefaultNavigationView();
+				}
+
 				_navigationStateView.Content = GetActiveNavigationView();
 			}
 

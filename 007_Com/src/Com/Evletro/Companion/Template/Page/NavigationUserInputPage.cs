@@ -73,6 +73,7 @@ namespace Com.Evletro.Companion.Template.Page
         {
             // Unlike the departure constructor, this one leaves _analyticsPageName unset.
             _mode = UserInputMode.Stop;
+            _listView.ItemTemplate = DataTemplateManager.Instance.OdvViewDataTemplate;
             // Clears NAVIGATION_ODV before any choice, so the caller sees null when the user
             // leaves without picking.
             InitGlobalValue();

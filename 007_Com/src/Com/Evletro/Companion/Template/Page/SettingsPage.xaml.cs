@@ -106,12 +106,11 @@ namespace Com.Evletro.Companion.Template.Page
                 }
 
                 // This runs for every group, including those whose view is null. A group with null
-                // subsettings ends Init at once, so later groups are not added or reset and no
-                // lock grid is added.
+                // subsettings is skipped, and the remaining groups are still added and reset.
                 if (resetSettings)
                 {
                     List<ISettingsType> setSettings = entry.GetSubsettings();
-                    if (setSettings is null) return;
+                    if (setSettings is null) continue;
                     foreach (var types in setSettings)
                     {
                         types.SetToDefaultValue();

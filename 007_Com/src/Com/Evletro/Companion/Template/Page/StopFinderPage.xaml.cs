@@ -58,6 +58,7 @@ namespace Com.Evletro.Companion.Template.Page
         private bool _supressTextChanged;
         private SKBitmap _croppedBitmap;
         private bool _doneButtonLocked;
+        private string _croppedImageToDelete;
 
         public StopFinderPageController StopFinderPageController => _stopfinderPageController;
         public string PointType
@@ -1169,6 +1170,11 @@ namespace Com.Evletro.Companion.Template.Page
                     }
 
                     _stopfinderPageController.UpdateDraggableFavouriteOdv();
+                    if (_croppedImageToDelete != null && !_croppedImageToDelete.Equals(_stopfinderPageController.SelectedOdv.IconName))
+                    {
+                        ImageHelper.DeleteCroppedProfileImage(_croppedImageToDelete);
+                        _croppedImageToDelete = null;
+                    }
                     // The cropped bitmap is written to storage only on Done and only when the icon
                     // name has the cropped prefix; cancelling leaves no file behind.
                     if (_stopfinderPageController.SelectedOdv.IconName != null && _stopfinderPageController.SelectedOdv.IconName.StartsWith(ImageHelper.CROPPED_IMAGE_PREFIX))
@@ -1364,11 +1370,11 @@ namespace Com.Evletro.Companion.Template.Page
                 return;
             }
             
-            // Choosing another icon deletes the old cropped file of the favourite, so unused
-            // cropped images do not pile up in storage.
+            // Choosing another icon marks the old cropped file of the favourite for deletion on
+            // Done, so unused cropped images do not pile up in storage.
             if (_stopfinderPageController.SelectedOdv != null && _stopfinderPageController.SelectedOdv.IconName != null && _stopfinderPageController.SelectedOdv.IconName.StartsWith(ImageHelper.CROPPED_IMAGE_PREFIX))
             {
-                ImageHelper.DeleteCroppedProfileImage(_stopfinderPageController.SelectedOdv.IconName);
+                _croppedImageToDelete = _stopfinderPageController.SelectedOdv.IconName;
             }
         }
 

@@ -215,6 +215,11 @@ namespace Com.Evletro.Companion.Template.Page
                     _pullHandlerView.SelectIndex(TripSelectionPullHandlerView.MAP);
                     UpdateToolbar();
                 }
+                else
+                {
+                    _pullHandlerAndHistoryWrapper.Children.Add(_historyListEmptyLabel);
+                    _pullHandlerAndHistoryWrapper.Children.Add(_historyList);
+                }
 
                 GlobalDataManager.Instance.RemoveGlobalValue("TripOpeningPage");
             }

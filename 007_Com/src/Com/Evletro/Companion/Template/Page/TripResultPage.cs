@@ -112,6 +112,7 @@ namespace Com.Evletro.Companion.Template.Page
                 };
                 var titleLbl = new Label
                 {
+                    Text = I18n.Get(I18n.Title_TripResultPage),
                     Margin = EvletroThickness.Thickness(20, 12, 0, 10),
                     Style = Application.Current.Resources["LabelTitleStyle"] as Style,
                     TextColor = (Color)Application.Current.Resources["ToolbarElementColor"]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using System.Windows.Input;
@@ -43,6 +44,44 @@ namespace Com.Evletro.Companion.ViewModels.Departures
 
         private string _accessibilityName;
         private string _accessibilityNameOccupancy;
+
+        private static readonly List<WeakReference<DepartureViewModel>> _refreshListeners = new List<WeakReference<DepartureViewModel>>();
+        private static bool _refreshSubscribed;
+
+        private static void AddRefreshListener(DepartureViewModel vm)
+        {
+            lock (_refreshListeners)
+            {
+                _refreshListeners.RemoveAll(w => { DepartureViewModel t; return !w.TryGetTarget(out t); });
+                _refreshListeners.Add(new WeakReference<DepartureViewModel>(vm));
+                if (!_refreshSubscribed)
+                {
+                    AddInfoManager.Instance.OnMobileCommunityReportsRefreshed += OnReportsRefreshedStatic;
+                    _refreshSubscribed = true;
+                }
+            }
+        }
+
+        private static void OnReportsRefreshedStatic(object sender, EventArgs e)
+        {
+            List<DepartureViewModel> targets = new List<DepartureViewModel>();
+            lock (_refreshListeners)
+            {
+                _refreshListeners.RemoveAll(w => { DepartureViewModel t; return !w.TryGetTarget(out t); });
+                foreach (var w in _refreshListeners)
+                {
+                    DepartureViewModel t;
+                    if (w.TryGetTarget(out t))
+                    {
+                        targets.Add(t);
+                    }
+                }
+            }
+            foreach (var t in targets)
+            {
+                t.OnMobileCommunityReportsRefreshed(sender, e);
+            }
+        }
 
         public static DepartureViewModel CreateInstance(DepartureViewType viewType, Departure dep)
         {
@@ -89,9 +128,9 @@ namespace Com.Evletro.Companion.ViewModels.Departures
             Departure = dep;
             OpenMCOccupancyPageCommand = new Command(ExecuteOpenMCOccupancyPageCommand, CanExecuteOpenMCOccupancyPageCommand);
             InitValues();
-            // The manager's event now holds a reference to this instance, so the row stays
-            // reachable through that subscription.
-            AddInfoManager.Instance.OnMobileCommunityReportsRefreshed += OnMobileCommunityReportsRefreshed;
+            // The manager's event reaches this instance only through a weak reference, so the row
+            // does not stay reachable through that subscription.
+            AddRefreshListener(this);
             // Seeds Report now, because the refresh event only fires on later refreshes.
             Report = AddInfoManager.Instance.GetLatestOccupancyReport(Departure);
         }

@@ -29,15 +29,15 @@ namespace Com.Evletro.Companion.Views
         }
 
         /// <summary>
-        /// _newPageCounter counts NewPage events, and _currentPageIndex tracks the position among
+        /// _newPageCounter counts pages in the history, and _currentPageIndex tracks the position among
         /// them, starting at -1 so the first page is index 0.
         /// </summary>
         private void _webView_Navigated(object sender, WebNavigatedEventArgs e)
         {
             if (e.NavigationEvent.Equals(WebNavigationEvent.NewPage))
             {
-                _newPageCounter++;
                 _currentPageIndex++;
+                _newPageCounter = _currentPageIndex + 1;
             }
 
             // The else-if only handles Forward and Back; NewPage was already counted above.
@@ -51,8 +51,11 @@ namespace Com.Evletro.Companion.Views
             }
 
 
-            // Buttons and the bar are only ever made visible, never hidden again, after back or
-            // forward becomes possible.
+            // Buttons and the bar are hidden, then made visible again when back or
+            // forward is possible.
+            _backButton.IsVisible = false;
+            _forwardButton.IsVisible = false;
+            _navigationView.IsVisible = false;
             if (CanGoBack())
             {
                 _backButton.IsVisible = true;

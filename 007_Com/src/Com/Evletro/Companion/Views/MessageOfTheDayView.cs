@@ -139,7 +139,7 @@ namespace Com.Evletro.Companion.Views
             var motdURL = AppConfig.Instance.MessageOfTheDayUrl[motdLangKey];
             // Multiplying by 10000 turns the stored milliseconds back into ticks, e.g.
             // 63,800,000,000,000 ms becomes 638,000,000,000,000,000 ticks.
-            var localLastModified = new DateTime(GetLastModifiedSince() * 10000L);
+            var localLastModified = new DateTime(GetLastModifiedSince() * 10000L, DateTimeKind.Utc);
 
             using (HttpClient client = LoggingHttpClient.Get("MOTD")) //HTTPClient for the download
             {

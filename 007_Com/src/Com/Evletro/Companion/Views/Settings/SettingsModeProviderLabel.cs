@@ -102,7 +102,7 @@ namespace Com.Evletro.Companion.Views.Settings
 
         /// <summary>
         /// A selection containing "-1" skips the count checks and falls through to the
-        /// default-filter flag. MINIVEHICLE always falls through, because it has no branch here.
+        /// default-filter flag.
         /// </summary>
         private string GetSubTitleText()
         {
@@ -136,6 +136,17 @@ namespace Com.Evletro.Companion.Views.Settings
             else if (_providerMode == ProviderMode.MOTORCYCLE && !ids.Contains("-1"))
             {
                 if (ids.Count >= ModeSharingManager.Instance.GetMotorcycleProviderDic().Count)
+                {
+                    return I18n.Get(_subtitlekey_ALL);
+                }
+                else
+                {
+                    return GetSelectedProviderText(ids);
+                }
+            }
+            else if (_providerMode == ProviderMode.MINIVEHICLE && !ids.Contains("-1"))
+            {
+                if (ids.Count >= ModeSharingManager.Instance.GetMiniVehProviderDic().Count)
                 {
                     return I18n.Get(_subtitlekey_ALL);
                 }
@@ -208,6 +219,16 @@ namespace Com.Evletro.Companion.Views.Settings
                         if (ModeSharingManager.Instance.GetMotorcycleProviderDic().ContainsKey(id))
                         {
                             providerText += ModeSharingManager.Instance.GetMotorcycleProviderDic()[id] + ", ";
+                        }
+                    }
+                    break;
+
+                case ProviderMode.MINIVEHICLE:
+                    foreach (string id in providerIds)
+                    {
+                        if (ModeSharingManager.Instance.GetMiniVehProviderDic().ContainsKey(id))
+                        {
+                            providerText += ModeSharingManager.Instance.GetMiniVehProviderDic()[id] + ", ";
                         }
                     }
                     break;

@@ -159,6 +159,7 @@ namespace Com.Evletro.Companion.Views
 			// Every control is created anew by Init, so the stored values below must be pushed
 			// back in. Without this the rebuilt header would show empty fields.
 			Children.Clear();
+			RowDefinitions.Clear();
 			Init();
 			SetOrigin(_lastOrigin);
 			SetDestination(_lastDestination);
@@ -729,7 +730,7 @@ namespace Com.Evletro.Companion.Views
 			container.VerticalOptions = LayoutOptions.Center;
 			container.Padding = new Thickness(10, 4, 10, 4);
 			container.BackgroundColor = (Color) Application.Current.Resources["TripAndDepartureSearchBackgroundColor"];
-			container.SetAutomationProperties(null, "asdfasdf");
+			container.SetAutomationProperties(null, I18n.Get("Search") + I18n.Get("Accessibility_Role_Button"));
 			container.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
 			container.ColumnDefinitions.Add(new ColumnDefinition() {Width = GridLength.Auto});
 			container.ColumnDefinitions.Add(new ColumnDefinition() {Width = GridLength.Auto});

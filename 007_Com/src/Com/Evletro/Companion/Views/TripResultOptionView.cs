@@ -756,9 +756,7 @@ namespace Com.Evletro.Companion.Views
             foreach (var controller in AppConfig.Instance.TripCategoryControllerFactory.GetTripCategoryControllerList())
             {
                 var tab = new MultiModalTabHeaderView(controller.Key);
-                // Each tab header is added to _selectionGrid here and then placed in the tab grid
-                // below.
-                _selectionGrid.Children.Add(tab);
+                // Each tab header is collected here and then placed in the tab grid below.
                 _multiModalTabs.Add(tab);
             }
 
@@ -806,6 +804,7 @@ namespace Com.Evletro.Companion.Views
                         MainThreadHelper.CheckedInvokeOnMainThread(() =>
                         {
                             tabHeader.IsEnabled = true;
+                            tabHeader.GestureRecognizers.Clear();
                             TapGestureRecognizer gestureRecognizer = new TapGestureRecognizer();
                             gestureRecognizer.Tapped += (sender, obj) =>
                             {

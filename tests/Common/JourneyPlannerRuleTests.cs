@@ -80,5 +80,16 @@ namespace Tests.Common
             Assert.True(legs[1].IsPublicTransport);
             Assert.Equal("Nordpark", legs[1].Destination.Name);
         }
+
+        [Fact]
+        public void ClosestRoutePointIsFoundOnDecimalDegrees()
+        {
+            var route = new Route();
+            route.AddPoint(new RoutePoint(13.7335, 51.0508));
+            route.AddPoint(new RoutePoint(13.7378, 51.0500));
+            route.AddPoint(new RoutePoint(13.7420, 51.0490));
+
+            Assert.Same(route.Points[2], route.GetClosestPointTo(13.7419, 51.0491));
+        }
     }
 }

@@ -36,6 +36,15 @@ namespace Tests.Common
         }
 
         [Fact]
+        public void APointWithoutANameIsShownByItsPlace()
+        {
+            var point = new Odv { Type = "stop", PlaceName = "Musterstadt", PlatformString = "3" };
+
+            Assert.Equal("Musterstadt", point.FullName);
+            Assert.Equal("Musterstadt 3", point.FullNameWithPlatform);
+        }
+
+        [Fact]
         public void DelayOverMidnightCountsFromThePlannedDay()
         {
             var request = new DepartureRequest(new Odv(), new RecordingListener());

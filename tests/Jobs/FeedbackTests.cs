@@ -22,5 +22,17 @@ namespace Tests.Jobs
             Assert.Contains("[FeedbackPage]", screen.Substring(screen.LastIndexOf("> open elbeza://feedback")));
             Assert.Matches(@"\[opens in another app: android.intent.action.SEND text/plain email: fahrplan@elbstadt-verkehr.example subject: .*Feedback_Category.* / Fahrplan und Haltestellen / .*anna@example.org.* / Der Bus 62 kam zu spaet\.", screen);
         }
+
+        [Fact]
+        public void APositionSwitchedOffAgainIsLeftOutOfTheMail()
+        {
+            string screen = RunHost("location 51.05 13.7378", "menu", "tap Sidebar_Feedback", "", "tap 8", "", "", "tap 8", "",
+                "type 4 Der Bus 62 kam zu spaet.", "type 5 anna@example.org", "tap Feedback_Send", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            string mail = screen.Substring(screen.IndexOf("[opens in another app"));
+            Assert.Contains("Der Bus 62 kam zu spaet.", mail);
+            Assert.DoesNotContain("Feedback_EmailContent_Position", mail);
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using Android.App;
 using Com.Evletro.Common.Droid.I18n;
 using Com.Evletro.Common.Droid.Profile;
+using Com.Evletro.Common.Droid.Util.Storage;
 using Xunit;
 
 namespace Tests.Android
@@ -43,6 +44,19 @@ namespace Tests.Android
             app.RemoveSetting("AndroidTest_Key");
             Assert.Equal("none", app.GetSetting("AndroidTest_Key", "none"));
             Directory.Delete(ContextImpl.Instance.DataRoot, true);
+        }
+
+        [Fact]
+        public void AMoveWhoseCopyFailsKeepsTheSourceFile()
+        {
+            var folder = Directory.CreateTempSubdirectory("evletro-android-").FullName;
+            var source = Path.Combine(folder, "history.txt");
+            File.WriteAllText(source, "saved");
+
+            AndroidFile.MoveFolder(new Java.IO.File(source), new Java.IO.File(Path.Combine(folder, "missing", "history.txt")));
+
+            Assert.Equal("saved", File.ReadAllText(source));
+            Directory.Delete(folder, true);
         }
     }
 }

@@ -582,12 +582,12 @@ namespace Com.Evletro.Companion.Controller.Page
                         // sorted set decides whether a repeat is kept.
                         if (platformWhiteList.Equals(entry.Value))
                         {
-                            _departureSegments[_departureSegments.Keys.First(o => dep.DeparturePoint.EqualsIgnoreName(o))].Add(departureViewModel);
+                            _departureSegments[dep.DeparturePoint].Add(departureViewModel);
                         }
                     }
                 } else
                 {
-                    _departureSegments[_departureSegments.Keys.First(o => dep.DeparturePoint.EqualsIgnoreName(o))].Add(departureViewModel);
+                    _departureSegments[dep.DeparturePoint].Add(departureViewModel);
                 }
             }
 			else

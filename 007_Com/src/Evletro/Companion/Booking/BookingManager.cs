@@ -777,6 +777,16 @@ namespace Evletro.Companion.Booking
                     }
                 }
             }
+            if (_bookingOnDemandRefreshRequestCount == 0)
+            {
+                _bookingOnDemandRefreshRequestCount = -1; // -1 means refresh is done
+
+                if (_bookedTripsUpdateListener != null)
+                {
+                    _bookedTripsUpdateListener.OnBookedTripsUpdated(GetBookedTrips());
+                    _bookedTripsUpdateListener = null;
+                }
+            }
         }
 
         /// <summary>

@@ -34,14 +34,13 @@ namespace Evletro.Companion.Controller.Page
 
         public void OnAborted(HttpRequest request)
         {
-            // An aborted booking step advances the index; if it was -1 (no run active) it returns
-            // to -1 and only hides the wait dialog.
+            // An aborted booking step continues with the trip the index already points at; if it
+            // was -1 (no run active) it stays -1 and only hides the wait dialog.
             if (request is BookingOnDemandBookingJourneyRequest ||
                 request is PersonalizationSaveTripsRequest ||
                 request is BookingOnDemandTransformRequest ||
                 request is PersonalizationBookedTripsRequest)
             {
-                _tripsToBookIndex++;
                 if (_tripsToBookIndex > 0)
                 {
                     StartNextBookingRequest();
@@ -82,6 +81,10 @@ namespace Evletro.Companion.Controller.Page
         {
             // The index points at the next trip; when it runs past the list the run ends, the
             // index resets to -1 and the listener is told it finished.
+            if (_tripsToBookIndex < 0)
+            {
+                return;
+            }
             if (_recurringTripsToBook != null && _recurringTripsToBook.Count > _tripsToBookIndex && _recurringTripsToBook[_tripsToBookIndex] != null)
             {
                 Trip nextTripToBook = _recurringTripsToBook[_tripsToBookIndex];

@@ -42,8 +42,8 @@ namespace Evletro.Companion.Controller.Page
 
         public override void Resume()
         {
-            // This request does not attach handlers, so its result is seen only if
-            // ResolveCurrentEvletroPosition subscribed earlier on the same manager.
+            // This request attaches handlers only when it creates a new manager; otherwise its
+            // result is seen only if ResolveCurrentEvletroPosition subscribed earlier on the same manager.
             RequestNewPosition();
         }
 
@@ -74,6 +74,9 @@ namespace Evletro.Companion.Controller.Page
             if (_locationManager == null)
             {
                 _locationManager = new EvletroLocationManager(new OfficialAndLEBeaconLocationProvider());
+                _locationManager.OnPositionAquired += OnPositionAquired;
+                _locationManager.OnPositionError += OnPositionError;
+                _locationManager.OnPositionResolved += OnPositionResolved;
             }
 
             _locationManager.GetLocationOnce(EvletroDesiredAccuracy.FINE, TimeSpan.FromSeconds(20));

@@ -33,6 +33,7 @@ namespace Evletro.Companion.Controller.Page
         private ModeSharingUnpauseRentalRequest _unpauseRentalRequest;
         private ModeSharingOpenRentalRequest _openRentalRequest;
         private SharingTimer _timer;
+        private bool _timeSinceRentalTimerRunning;
 
         public List<SharingActiveRentalViewModel> ActiveRentals { get; private set; } = new List<SharingActiveRentalViewModel>();
         public List<SharingHistoricRentalSummaryViewModel> HistoricRentalSummary { get; private set; } = new List<SharingHistoricRentalSummaryViewModel>();
@@ -55,11 +56,16 @@ namespace Evletro.Companion.Controller.Page
 
         private void StartTimeSinceRentalTimer()
         {
-            // Ticks once per second for the whole lifetime of the app, because returning true
-            // keeps the Device timer repeating and nothing here stops it. It only updates the
+            // Ticks once per second until TearDown, because returning true keeps the Device
+            // timer repeating until the running flag is cleared. It only updates the
             // elapsed time shown by the current view models and does no network work.
+            _timeSinceRentalTimerRunning = true;
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (!_timeSinceRentalTimerRunning)
+                {
+                    return false;
+                }
                 if (ActiveRentals == null)
                 {
                     return true;
@@ -557,6 +563,7 @@ namespace Evletro.Companion.Controller.Page
 
         public override void TearDown()
         {
+            _timeSinceRentalTimerRunning = false;
         }
     }
 }

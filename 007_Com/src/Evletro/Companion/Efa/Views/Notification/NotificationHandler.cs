@@ -28,7 +28,7 @@ namespace Evletro.Companion.Efa.Views.Notification
 
         public void HandleNewNotificationFromBackground(string id)
         {
-            // Kept so a timeout retry can reuse this id when no foreground message was stored.
+            // Kept so a timeout retry can reuse this id.
             _id = id;
             StartAddInfoRequest(id);
         }
@@ -131,6 +131,7 @@ namespace Evletro.Companion.Efa.Views.Notification
 
             // Each start replaces the previous request, so the cancel handler always aborts the
             // latest one.
+            _id = id;
             _aiRequest = new AddInfoRequest(this);
             // Filters the request down to the single notification id.
             _aiRequest.AdditionalParameters.Add("filterInfoID", new List<string>{id});
@@ -174,9 +175,9 @@ namespace Evletro.Companion.Efa.Views.Notification
                 await System.Threading.Tasks.Task.Delay(400);
                 _aiRetries++;
                 string id;
-                // A foreground message takes precedence over the id from a background
-                // notification.
-                if (_notificationMessage != null)
+                // The id of the latest request is reused; the foreground message is only a
+                // fallback.
+                if (_id == null && _notificationMessage != null)
                 {
                    id = _notificationMessage.ID; 
                 }

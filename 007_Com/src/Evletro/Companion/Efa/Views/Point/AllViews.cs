@@ -24,7 +24,7 @@ namespace Evletro.Companion.Efa.Views.Point
         public static Type TEMPLATE_TYPE = typeof(BottomVelocContentView);
         public static new BottomVelocContentView CreateInstance(Odv odv, Veloc veloc)
         {
-            return (BottomVelocContentView) Activator.CreateInstance(TEMPLATE_TYPE, odv, veloc);
+            return (BottomVelocContentView) Activator.CreateInstance(TEMPLATE_TYPE, odv);
         }
 
         /// <summary>
@@ -60,14 +60,14 @@ namespace Evletro.Companion.Efa.Views.Point
     {
         /// <summary>
         /// CreateInstance builds whatever type this field holds, so a replacement type needs a
-        /// constructor taking (Report, Command) or creation fails at runtime.
+        /// constructor taking (Report, Command, IEvletroSkiaMapLayer) or creation fails at runtime.
         /// </summary>
         public static Type TEMPLATE_TYPE = typeof(MobileCommunityMapDetailView);
         private Report _report;
 
         public static new MobileCommunityMapDetailView CreateInstance(Report report, Command closeCommand)
         {
-            return (MobileCommunityMapDetailView) Activator.CreateInstance(TEMPLATE_TYPE, report, closeCommand);
+            return (MobileCommunityMapDetailView) Activator.CreateInstance(TEMPLATE_TYPE, report, closeCommand, null);
         }
 
         /// <summary>
@@ -387,7 +387,7 @@ namespace Evletro.Companion.Efa.Views.Point
 
         public static new VelocMapDetailView CreateInstance(Veloc veloc, Command closeCommand)
         {
-            return (VelocMapDetailView) Activator.CreateInstance(TEMPLATE_TYPE, veloc, closeCommand);
+            return (VelocMapDetailView) Activator.CreateInstance(TEMPLATE_TYPE, veloc, closeCommand, null);
         }
 
         public VelocMapDetailView(Veloc veloc, Command closeCommand, IEvletroSkiaMapLayer layer = null) : base(closeCommand, layer)

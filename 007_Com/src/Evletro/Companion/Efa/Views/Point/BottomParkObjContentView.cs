@@ -374,8 +374,8 @@ namespace Evletro.Companion.Efa.Views.Point
             }
 
             //NumberOfParkingPlaces
-            if ((_odv.Attributes.ContainsKey("NumberOfParkingPlaces") && int.Parse(_odv.Attributes["NumberOfParkingPlaces"]) >= 0) ||
-                (_odv.Attributes.ContainsKey("CAR") && int.Parse(_odv.Attributes["CAR"]) >= 0))
+            if ((_odv.Attributes.ContainsKey("NumberOfParkingPlaces") && int.TryParse(_odv.Attributes["NumberOfParkingPlaces"], out int parkingPlaces) && parkingPlaces >= 0) ||
+                (_odv.Attributes.ContainsKey("CAR") && int.TryParse(_odv.Attributes["CAR"], out int carPlaces) && carPlaces >= 0))
             {
                 grid.RowDefinitions.Add(new RowDefinition
                 {

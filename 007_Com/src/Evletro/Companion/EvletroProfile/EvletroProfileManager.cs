@@ -107,9 +107,13 @@ namespace Evletro.Companion.EvletroProfile
         {
             if (request is EvletroProfilePersonalDataRequest)
             {
-                // Profile stays null when the service returned an empty "value" array; it is saved
-                // as given.
-                SaveProfile(((EvletroProfilePersonalDataRequest)request).Profile);
+                // Profile stays null when the service returned an empty "value" array; the stored
+                // profile is then kept.
+                EvletroProfile receivedProfile = ((EvletroProfilePersonalDataRequest)request).Profile;
+                if (receivedProfile != null)
+                {
+                    SaveProfile(receivedProfile);
+                }
 
                 
                 OnProfileLoaded?.Invoke(this, null);

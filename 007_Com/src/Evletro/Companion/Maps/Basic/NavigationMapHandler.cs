@@ -62,6 +62,7 @@ namespace Evletro.Companion.Maps.Basic
             // Any user pan turns auto-centring off, so RecenterView stops moving the camera for
             // system updates.
             _centerView.IsAutoCenterEnabled = false;
+            StartResetViewportTimer();
         }
 
         /// <summary>
@@ -906,6 +907,7 @@ namespace Evletro.Companion.Maps.Basic
                 _centerView.CenterModusActivated -= CenterView_CenterModusActivated;
             }
 
+            _recenterTimer?.Stop();
             StopVeloc();
         }
 

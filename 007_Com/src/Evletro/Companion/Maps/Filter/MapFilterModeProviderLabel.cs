@@ -264,7 +264,7 @@ namespace Evletro.Companion.Maps.Filter
         {
             base.OnTapped(sender, e);
 
-            // MINIVEH creates no page, so the page from an earlier tap, or null, is used below.
+            // MINIVEH creates no page, so a tap on it opens nothing.
             switch (_providerMode)
             {
                 case ProviderMode.BIKE:
@@ -275,7 +275,9 @@ namespace Evletro.Companion.Maps.Filter
                     break;
                 case ProviderMode.MOTORCYCLE:
                     _mapFilterMultiSelectionPage = new MapFilterMultiSelectionModeSharerPage(Key, ModeSharingManager.Instance.GetMotorcycleProviderDic());
-                    break; }
+                    break;
+                default:
+                    return; }
 
 
             if (!GlobalDataManager.Instance.HasGlobalValue(Keys.DisplayMapOptionsView))

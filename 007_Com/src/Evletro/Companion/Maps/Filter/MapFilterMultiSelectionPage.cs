@@ -46,9 +46,9 @@ namespace Evletro.Companion.Maps.Filter
             _mapFilterMultiSelectionPageController.AddEntries(entries, states);
             
             // The content grid now has a 1-unit row and a star row; the list view goes into the
-            // first row because no row is given.
+            // star row.
             _contentLayout.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
-            _contentLayout.Children.Add(_mapFilterMultiSelectionPageController.SettingsMultiSelectionView);
+            _contentLayout.Children.Add(_mapFilterMultiSelectionPageController.SettingsMultiSelectionView, 0, 1);
         }
 
         public virtual void InitLayout()
@@ -58,10 +58,10 @@ namespace Evletro.Companion.Maps.Filter
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 RowDefinitions =
                 {
-                    new RowDefinition() {Height = new GridLength(1, GridUnitType.Star)},
-                    new RowDefinition() {Height = new GridLength(1, GridUnitType.Star)},
-                    new RowDefinition() {Height = new GridLength(1, GridUnitType.Star)},
-                    new RowDefinition() {Height = new GridLength(1, GridUnitType.Absolute)}
+                    new RowDefinition() {Height = GridLength.Auto},
+                    new RowDefinition() {Height = GridLength.Auto},
+                    new RowDefinition() {Height = GridLength.Auto},
+                    new RowDefinition() {Height = new GridLength(1, GridUnitType.Star)}
                 },
                 ColumnDefinitions =
                 {

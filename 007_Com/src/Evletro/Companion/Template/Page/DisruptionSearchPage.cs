@@ -180,9 +180,8 @@ namespace Evletro.Companion.Template.Page
 					SetListViewSource();
 					_listView.IsRefreshing = false;
 					// This cast assumes the controller returns an ObservableCollection of
-					// DisruptionLineViewModel; a null result throws here, because it is not
-					// checked first.
-					if (((ObservableCollection<DisruptionLineViewModel>) _listView.ItemsSource).Count > 0)
+					// DisruptionLineViewModel; a null result skips the scroll.
+					if (_listView.ItemsSource != null && ((ObservableCollection<DisruptionLineViewModel>) _listView.ItemsSource).Count > 0)
 					{
 						// Scrolls without animation back to the first row after a refresh.
 						_listView.ScrollTo(((ObservableCollection<DisruptionLineViewModel>)_listView.ItemsSource).ElementAt(0),

@@ -199,11 +199,15 @@ namespace Evletro.Companion.Template.Page
         }
 
         /// <summary>
-        /// Ticketing errors are ignored here, so a failed RetrieveTicket leaves the page and
-        /// progress dialog open.
+        /// A ticketing error during the order lookup returns to the order list, closing the
+        /// progress dialog.
         /// </summary>
         private void TicketingManager_OnTicketingError(object sender, EvletroTicketingError e)
         {
+            if (_isPSD2Running)
+            {
+                PopToOrderList();
+            }
         }
 
         private async Task PopToTicketList()

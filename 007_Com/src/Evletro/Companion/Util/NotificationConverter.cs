@@ -34,11 +34,12 @@ namespace Evletro.Companion.Util
                         return;
                     }
 
-                    CompanionNotificationManager.Instance.DisableLegacyNotification(legacyProfile.ProfileId,
+                    string legacyProfileId = legacyProfile.ProfileId;
+                    CompanionNotificationManager.Instance.DisableLegacyNotification(legacyProfileId,
                         () => { },
                         (ServiceError) =>
                     {
-                        ProfileManager.Instance.AddAppSetting("Legacy_Notification_profile_to_delete", legacyProfile.ProfileId);
+                        ProfileManager.Instance.AddAppSetting("Legacy_Notification_profile_to_delete", legacyProfileId);
                     });
 
                     string token = (string)ProfileManager.Instance.GetAppSetting("FIREBASE_CLOUD_MESSAGING_TOKEN", null);

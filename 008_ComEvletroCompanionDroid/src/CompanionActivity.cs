@@ -390,10 +390,10 @@ namespace Com.Evletro.Companion.Droid
         {
 
             // Request code 5 is the single-permission path, so only the first entry of each array
-            // is passed on.
+            // is passed on. An interrupted request gives empty arrays and counts as refused.
             if(requestCode == 5)
             {
-                InvokeOnPermissionResult(permissions[0], grantResults[0]);
+                InvokeOnPermissionResult(permissions.FirstOrDefault(), grantResults.Length > 0 ? grantResults[0] : Permission.Denied);
             }
 
             else if (requestCode == 4)

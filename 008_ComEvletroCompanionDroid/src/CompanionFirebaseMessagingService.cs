@@ -172,7 +172,7 @@ namespace Com.Evletro.Companion.Droid
 
             // A random request code keeps pending intents for different notifications apart, so
             // UpdateCurrent does not overwrite the INFO_ID extra of an earlier one.
-            PendingIntent pendingIntent = PendingIntent.GetActivity(this,_generator.Next(Int32.MaxValue), intent,  PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this,_generator.Next(Int32.MaxValue), intent,  PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var builder = new NotificationCompat.Builder(this, "1")
                             .SetSmallIcon(Resource.Drawable.icon_push_notification)                            

@@ -638,7 +638,7 @@ namespace Android.App
 	}
 
 	[Flags]
-	public enum PendingIntentFlags { UpdateCurrent = 134217728 }
+	public enum PendingIntentFlags { UpdateCurrent = 134217728, Immutable = 67108864, Mutable = 33554432 }
 
 	/// <summary>An intent handed to the system to send later (a tap on a notification or widget).</summary>
 	public class PendingIntent : Java.Lang.Object

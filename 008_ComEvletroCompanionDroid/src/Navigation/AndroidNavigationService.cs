@@ -67,7 +67,7 @@ namespace Com.Evletro.Companion.Droid.Navigation
 
             // The request code is random so each start gets its own PendingIntent slot;
             // UpdateCurrent then refreshes the extras if a code ever repeats.
-            var pendingIntent = PendingIntent.GetActivity(this, this._generator.Next(Int32.MaxValue), notificationIntent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetActivity(this, this._generator.Next(Int32.MaxValue), notificationIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             Notification notification;
             if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {

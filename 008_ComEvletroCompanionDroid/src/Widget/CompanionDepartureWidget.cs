@@ -368,7 +368,7 @@ namespace Com.Evletro.Companion.Droid.Widget
             refreshWidgetIntent.PutExtra("ResetRequest", "");
             // The widget id is used as the request code, so each widget gets its own
             // PendingIntent. UpdateCurrent replaces the extras of an earlier one with the same id.
-            PendingIntent refreshWidgetPendingIntent = PendingIntent.GetBroadcast(context, appWidgetId, refreshWidgetIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent refreshWidgetPendingIntent = PendingIntent.GetBroadcast(context, appWidgetId, refreshWidgetIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             views.SetOnClickPendingIntent(Resource.Id.header_refresh_button, refreshWidgetPendingIntent);
 
             if (stops?.Count > 0)
@@ -380,7 +380,7 @@ namespace Com.Evletro.Companion.Droid.Widget
 
                 // The left and right intents share a request code but differ in action, so they
                 // remain separate PendingIntents.
-                PendingIntent goLeftPendingIntent = PendingIntent.GetBroadcast(context, appWidgetId, goLeftIntent, PendingIntentFlags.UpdateCurrent);
+                PendingIntent goLeftPendingIntent = PendingIntent.GetBroadcast(context, appWidgetId, goLeftIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
                 views.SetOnClickPendingIntent(Resource.Id.arrow_left, goLeftPendingIntent);
 
                 //Add arrow right
@@ -388,20 +388,20 @@ namespace Com.Evletro.Companion.Droid.Widget
                 goRightIntent.SetAction("ArrowRightRequest");
                 goRightIntent.PutExtra(AppWidgetManager.ExtraAppwidgetIds, ids);
 
-                PendingIntent goRightPendingIntent = PendingIntent.GetBroadcast(context, appWidgetId, goRightIntent, PendingIntentFlags.UpdateCurrent);
+                PendingIntent goRightPendingIntent = PendingIntent.GetBroadcast(context, appWidgetId, goRightIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
                 views.SetOnClickPendingIntent(Resource.Id.arrow_right, goRightPendingIntent);
             }
 
             //set the settings button
             Intent settingsIntent = new Intent(context, _configureActivity);
             settingsIntent.PutExtra(AppWidgetManager.ExtraAppwidgetId, appWidgetId);
-            PendingIntent settingsPendingIntent = PendingIntent.GetActivity(context, appWidgetId, settingsIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent settingsPendingIntent = PendingIntent.GetActivity(context, appWidgetId, settingsIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             views.SetOnClickPendingIntent(Resource.Id.header_settings_button, settingsPendingIntent);
 
             //let app launch when clicking on the header
             Intent appIntent = new Intent(context, _mainAppActivity);
             appIntent.PutExtra(AppWidgetManager.ExtraAppwidgetId, appWidgetId);
-            PendingIntent appPendingIntent = PendingIntent.GetActivity(context, appWidgetId, appIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent appPendingIntent = PendingIntent.GetActivity(context, appWidgetId, appIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             views.SetOnClickPendingIntent(Resource.Id.header_layout, appPendingIntent);
 
             appWidgetManager.UpdateAppWidget(appWidgetId, views);
@@ -496,7 +496,7 @@ namespace Com.Evletro.Companion.Droid.Widget
 
             // The PendingIntent created here is not used. The update itself goes out through
             // SendBroadcast right after.
-            PendingIntent.GetBroadcast(_context, _appWidgetId, updateWidget, PendingIntentFlags.UpdateCurrent);
+            PendingIntent.GetBroadcast(_context, _appWidgetId, updateWidget, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             _context.SendBroadcast(updateWidget);
         }
         

@@ -193,7 +193,7 @@ namespace Com.Evletro.Companion.Droid.Widget
                 widgetListTemplateIntent.PutExtra("appWidgetId", appWidgetId);
                 // Using appWidgetId as the request code keeps the PendingIntents of different
                 // widgets separate.
-                PendingIntent widgetListTemplatePendingIntent = PendingIntent.GetActivity(context, appWidgetId, widgetListTemplateIntent, PendingIntentFlags.UpdateCurrent);
+                PendingIntent widgetListTemplatePendingIntent = PendingIntent.GetActivity(context, appWidgetId, widgetListTemplateIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Mutable);
                 views.SetPendingIntentTemplate(Resource.Id.trips_list_view, widgetListTemplatePendingIntent);
 
             }
@@ -236,19 +236,19 @@ namespace Com.Evletro.Companion.Droid.Widget
             // tapping the footer forces a new fetch.
             updateIntent.PutExtra("ResetRequest", string.Empty);
 
-            PendingIntent updatePendingIntent = PendingIntent.GetBroadcast(context, appWidgetId, updateIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent updatePendingIntent = PendingIntent.GetBroadcast(context, appWidgetId, updateIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             views.SetOnClickPendingIntent(Resource.Id.footer_layout, updatePendingIntent);
 
             Intent swapOriginDestinationIntent = new Intent(context, _class);
             swapOriginDestinationIntent.SetAction("SwapOriginDestination");
             swapOriginDestinationIntent.PutExtra("appWidgetIds", appWidgetIds);
-            PendingIntent swapOriginDestinationPendigIntent = PendingIntent.GetBroadcast(context, appWidgetId, swapOriginDestinationIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent swapOriginDestinationPendigIntent = PendingIntent.GetBroadcast(context, appWidgetId, swapOriginDestinationIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             views.SetOnClickPendingIntent(Resource.Id.header_swap_button, swapOriginDestinationPendigIntent);
 
             Intent goToConfigurationIntent = new Intent(_context, _mainAppActivity);
             goToConfigurationIntent.SetAction("TripWidgetOpenTrips");
             goToConfigurationIntent.PutExtra("appWidgetId", appWidgetId);
-            PendingIntent goToConfigurationPendingIntent = PendingIntent.GetActivity(_context, appWidgetId, goToConfigurationIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent goToConfigurationPendingIntent = PendingIntent.GetActivity(_context, appWidgetId, goToConfigurationIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             views.SetOnClickPendingIntent(Resource.Id.header_layout, goToConfigurationPendingIntent);
 
             appWidgetManager.UpdateAppWidget(appWidgetId, views);
@@ -312,7 +312,7 @@ namespace Com.Evletro.Companion.Droid.Widget
             {
                 GlobalDataManager.Instance.SaveAndOverwriteGlobalValue(AdditionalMessageIntentKey, additionalMessage);
             }
-            PendingIntent.GetBroadcast(_context, appWidgetId, updateIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent.GetBroadcast(_context, appWidgetId, updateIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             _context.SendBroadcast(updateIntent);
         }
 

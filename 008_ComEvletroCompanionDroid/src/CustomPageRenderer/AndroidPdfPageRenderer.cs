@@ -60,7 +60,7 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 			}
 		}
 
-		private void DownloadPdfFromUrl(string pdfUrl)
+		private async void DownloadPdfFromUrl(string pdfUrl)
 		{
 			WebClient webClient = new WebClient();
 			// The page title becomes the file name in the public Downloads folder, so two PDFs
@@ -70,9 +70,9 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 
 			try
 			{
-				// Synchronous download: the caller waits until the whole file is on disk, and a
+				// Awaited download: the rest of this method waits until the whole file is on disk, and a
 				// failed download throws WebException before any viewer is started.
-				webClient.DownloadFile(pdfUrl, path);
+				await webClient.DownloadFileTaskAsync(pdfUrl, path);
 				string pdfType = "application/pdf";
 
 				File file = new File(path);

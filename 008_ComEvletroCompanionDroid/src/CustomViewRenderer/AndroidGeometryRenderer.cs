@@ -421,7 +421,7 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
             float triangleRight = (float)evletroBubble.BubbleTriangleXRight * _pixelDensity - strokeWidth / 2;
 
             Path path = new Path();
-            path.MoveTo((right - left) / 2, top);
+            path.MoveTo(left + (right - left) / 2, top);
 
             // top left -> right
             path.LineTo(right - borderRadius, top);

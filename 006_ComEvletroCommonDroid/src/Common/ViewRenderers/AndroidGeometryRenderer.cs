@@ -417,7 +417,7 @@ namespace Com.Evletro.Common.Droid.Common.ViewRenderers
 
             var path = new Path();
             // The path starts at half the width measured from zero, not from rectLeft.
-            path.MoveTo((rectRight - rectLeft)/2, rectTop);
+            path.MoveTo(rectLeft + (rectRight - rectLeft)/2, rectTop);
             path.LineTo(rectRight - borderRadius, rectTop);
 
             var rectArcTopRight = new RectF(rectRight - borderRadius * 2, rectTop,

@@ -76,7 +76,12 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
                     {
                         try
                         {
-                            Control?.EvaluateJavascript(js, new JavascriptCallback(r =>
+                            if (Control is null)
+                            {
+                                reset.Set();
+                                return;
+                            }
+                            Control.EvaluateJavascript(js, new JavascriptCallback(r =>
                             {
                                 response = r;
                                 reset.Set();
@@ -85,6 +90,7 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
                         catch (Exception ex)
                         {
                             EvletroLogger.e(ex);
+                            reset.Set();
                         }
                     });
 

@@ -203,7 +203,7 @@ namespace Com.Evletro.Companion.Droid.Widget.TripWidget
 
         protected override void OnDestroy ()
         {
-            base.OnStop ();
+            base.OnDestroy ();
             Intent updateIntent = new Intent( this, _widgetProviderType);
             updateIntent.SetAction (AppWidgetManager.ActionAppwidgetUpdate);
             updateIntent.PutExtra(AppWidgetManager.ExtraAppwidgetId, _appWidgetId);

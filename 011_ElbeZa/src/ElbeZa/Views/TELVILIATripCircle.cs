@@ -427,7 +427,7 @@ namespace ElbeZa.Views
                 // The departure page is opened after the origin is stored under the departure
                 // usage key, so the stored value is in place before the page appears.
                 GlobalDataManager.Instance.SaveAndOverwriteGlobalValue(StopFinderPageController.USAGETYPE_DEPARTUREPOINT, OriginPointInput.Odv);
-                NavigationManager.Instance.PushAsync(new DepartureResultPage(), true).Wait();
+                NavigationManager.Instance.PushAsync(new DepartureResultPage(), true);
             }
             else if (OriginPointInput.Odv == null)
             {

@@ -78,7 +78,7 @@ namespace ElbeZa.Views {
 					OriginPointInput.Odv
 				); 
 				//DepartureResultPage picked up these both values and they are already set as inputs origin and destination
-				NavigationManager.Instance.PushAsync (new DepartureResultPage(), true).Wait ();
+				NavigationManager.Instance.PushAsync (new DepartureResultPage(), true);
 
 			}
 			// A new controller is created on every call, so only the latest one is kept in the

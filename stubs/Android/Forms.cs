@@ -72,7 +72,7 @@ namespace Xamarin.Forms.Platform.Android
 		public void StartTimer(TimeSpan interval, Func<bool> callback)
 		{
 			Timer timer = null;
-			timer = new Timer(_ => Looper.MainLooper.Post(() => { if (!callback()) timer.Dispose(); }), null, interval, interval);
+			timer = new Timer(_ => Looper.MainLooper.Post(() => { if (callback()) timer.Change(interval, Timeout.InfiniteTimeSpan); else timer.Dispose(); }), null, interval, Timeout.InfiniteTimeSpan);
 		}
 
 		public Ticker CreateTicker() => new LooperTicker();

@@ -28,8 +28,6 @@ namespace Evletro.Companion.Efa.Views.Notification
 
         public void HandleNewNotificationFromBackground(string id)
         {
-            // Kept so a timeout retry can reuse this id.
-            _id = id;
             StartAddInfoRequest(id);
         }
 
@@ -129,8 +127,8 @@ namespace Evletro.Companion.Efa.Views.Notification
             
             ShowPleaseWait(onCancel);
 
-            // Each start replaces the previous request, so the cancel handler always aborts the
-            // latest one.
+            // Each start replaces the previous request and the id a timeout retry reuses, so the
+            // cancel handler always aborts the latest one.
             _id = id;
             _aiRequest = new AddInfoRequest(this);
             // Filters the request down to the single notification id.
@@ -174,18 +172,8 @@ namespace Evletro.Companion.Efa.Views.Notification
             {
                 await System.Threading.Tasks.Task.Delay(400);
                 _aiRetries++;
-                string id;
-                // The id of the latest request is reused; the foreground message is only a
-                // fallback.
-                if (_id == null && _notificationMessage != null)
-                {
-                   id = _notificationMessage.ID; 
-                }
-                else
-                {
-                    id = _id;
-                }
-                StartAddInfoRequest(id);
+                // StartAddInfoRequest stored the id of the latest request, so it is reused.
+                StartAddInfoRequest(_id);
             }
 
             // Otherwise show error to user

@@ -1,6 +1,6 @@
-// Stand-in for the on-demand booking service (protocol.md §4), the profile/personalization
-// service (§5), the login servers (§6.1, tokens issued here, 401 for unknown ones) and the
-// vehicle-sharing rental service (§6.2). State lives in memory for the life of the process.
+// Stand-in for the on-demand booking service, the profile/personalization
+// service, the login servers (tokens issued here, 401 for unknown ones) and the
+// vehicle-sharing rental service. State lives in memory for the life of the process.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -78,7 +78,7 @@ namespace Evletro.Stubs.Servers
                 return _tokens.Values.Distinct().Any(a => a.Rentals.Any(x => x.End == null && x.Vehicle.Id == vehicleId));
         }
 
-        #region Login (§6.1, §6.2)
+        #region Login
         /// <summary>
         /// /login/authorize shows a sign-in page whose link goes to redirect_uri?code=…;
         /// /login/token exchanges a code (or a refresh token) for an access token;
@@ -130,7 +130,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Profile and personalization (§5)
+        #region Profile and personalization
         public Reply HandleProfile(Request r)
         {
             var account = Caller(r);
@@ -199,7 +199,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Booking on demand (§4)
+        #region Booking on demand
         /// <summary>POSTs to /bod/ are told apart by the root key of their body; /bod/save stores a booked trip.</summary>
         public Reply HandleBooking(Request r)
         {
@@ -318,7 +318,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Vehicle-sharing rentals (§6.2)
+        #region Vehicle-sharing rentals
         JsonObject RentalJson(Rental x, Account a)
         {
             var op = _server.Network.SharingOperators.First(o => o.Id == x.Vehicle.Operator);

@@ -1,5 +1,5 @@
-// Stand-in for the mobile-community report service (protocol.md §8, under /community/) and the
-// push registration services (§9, under /push/: the cloud-messaging profile service and the legacy
+// Stand-in for the mobile-community report service (under /community/) and the
+// push registration services (under /push/: the cloud-messaging profile service and the legacy
 // push service). Users, reports, ratings, profiles and subscriptions are kept in memory.
 using System;
 using System.Collections.Generic;
@@ -48,7 +48,7 @@ namespace Evletro.Stubs.Servers
         static JsonNode Get(JsonNode node, string name) =>
             (node as JsonObject)?.FirstOrDefault(p => p.Key.Equals(name, StringComparison.OrdinalIgnoreCase)).Value;
 
-        #region Reports (§8)
+        #region Reports
         public Reply Handle(Request r)
         {
             var body = Body(r);
@@ -135,7 +135,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Push registration (§9)
+        #region Push registration
         /// <summary>
         /// Cloud messaging: Notification|Service/&lt;ch&gt;/{Register, Data, Update, Delete} and
         /// MessageBus|Service/&lt;ch&gt;/{Subscribe, Unsubscribe, AddFilter}/Service/&lt;pid&gt;;

@@ -1,4 +1,4 @@
-// Stand-in for the journey planner (EFA XML interface, protocol.md §2): stop finder, departure
+// Stand-in for the journey planner (EFA XML interface): stop finder, departure
 // monitor, trips, coordinate search, service notices, serving lines, line stops, line finder, line
 // geometry and stop sequences, timetable. Answers are computed from Network and the request.
 using System;
@@ -96,7 +96,7 @@ namespace Evletro.Stubs.Servers
             return x.C();
         }
 
-        /// <summary>A point of a trip leg (protocol §2.3): n, pc, ty, u, r/{id, stateless, omc, pid, pl, c}, st.</summary>
+        /// <summary>A point of a trip leg: n, pc, ty, u, r/{id, stateless, omc, pid, pl, c}, st.</summary>
         void LegPoint(Xml x, Location loc, string usage, string platform, DateTime time, int? delay)
         {
             x.O("p").L("n", loc.Name).L("pc", N.Place.Name).L("ty", loc.Type).L("u", usage).O("r");
@@ -109,7 +109,7 @@ namespace Evletro.Stubs.Servers
             x.C();
         }
 
-        /// <summary>The line block m (protocol §2.2): n, nu, ty, co, des, de, dv/{li, su, pr, dct, ne, stateless}, tc, op.</summary>
+        /// <summary>The line block m: n, nu, ty, co, des, de, dv/{li, su, pr, dct, ne, stateless}, tc, op.</summary>
         void LineBlock(Xml x, LineData line, int dir, int? tripCode)
         {
             var id = line.DirId(dir);
@@ -182,7 +182,7 @@ namespace Evletro.Stubs.Servers
         static int? DelayOf(Run run, bool realtime) => realtime && run.Realtime ? run.Delay : (int?)null;
         #endregion
 
-        #region Stop finder (§2.1)
+        #region Stop finder
         string StopFinder(Query q)
         {
             var x = Envelope();
@@ -217,7 +217,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Departure monitor (§2.2)
+        #region Departure monitor
         string Departures(Query q)
         {
             var x = Envelope();
@@ -274,7 +274,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Trips (§2.3)
+        #region Trips
         PlanOptions Options(Query q)
         {
             var o = new PlanOptions
@@ -404,7 +404,7 @@ namespace Evletro.Stubs.Servers
         }
 
         /// <summary>
-        /// Trip realtime refresh (§2.11): the body is the app's rapidJSON trip; each leg is found
+        /// Trip realtime refresh: the body is the app's rapidJSON trip; each leg is found
         /// again in the timetable by line id, trip code and stops, and answered in the trip format.
         /// </summary>
         string RefreshTrip(Request r)
@@ -473,7 +473,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Coordinate search (§2.4) and park objects (§3.5)
+        #region Coordinate search and park objects
         /// <summary>A point as "x:y:MAP", in WGS84.</summary>
         static bool XY(string value, out double x, out double y)
         {
@@ -600,7 +600,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Service notices (§2.5)
+        #region Service notices
         string AddInfo(Query q)
         {
             var x = Envelope();
@@ -638,7 +638,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Lines (§2.6–§2.9)
+        #region Lines
         IEnumerable<LineData> MatchLines(string text) => string.IsNullOrWhiteSpace(text) ? N.Lines
             : N.Lines.Where(l => l.Number.Contains(text.Trim(), StringComparison.OrdinalIgnoreCase) || l.Name.Contains(text.Trim(), StringComparison.OrdinalIgnoreCase));
 
@@ -717,7 +717,7 @@ namespace Evletro.Stubs.Servers
         }
 
         /// <summary>
-        /// Line geometry (§2.9, /efa/lines/line per direction: m, seq/p with st, pt). With
+        /// Line geometry (/efa/lines/line per direction: m, seq/p with st, pt). With
         /// oneRun set (stop sequence of one departure) the run is found by trip code and date.
         /// </summary>
         string Geometry(Query q, bool oneRun)
@@ -767,7 +767,7 @@ namespace Evletro.Stubs.Servers
             return x.ToString();
         }
 
-        /// <summary>Line search by text (§2.9 ROP): /efa/lines/line/m for each matching line.</summary>
+        /// <summary>Line search by text (ROP): /efa/lines/line/m for each matching line.</summary>
         string LineSearch(Query q)
         {
             var x = Envelope();
@@ -784,7 +784,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Timetable (§2.10)
+        #region Timetable
         string Timetable(Request r)
         {
             var q = r.Query;

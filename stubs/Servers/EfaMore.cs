@@ -1,4 +1,4 @@
-// Stand-in for the journey planner's secondary services (protocol.md §3): fares for a trip, stop
+// Stand-in for the journey planner's secondary services: fares for a trip, stop
 // zones, tariff scope, product instances, sharing operating areas and live vehicle positions.
 using System;
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace Evletro.Stubs.Servers
 {
     public partial class Efa
     {
-        #region Fares, zones, tariff scope, product instances (§3.1–§3.4)
+        #region Fares, zones, tariff scope, product instances
         /// <summary>Tickets for the legs the app posts (pr1OID, pr1DID, pr1sS1ID, …), priced by the zones they touch.</summary>
         string Fares(Query q)
         {
@@ -77,7 +77,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Sharing operating areas (§3.6)
+        #region Sharing operating areas
         JsonNode OperatingAreas(Query q)
         {
             var sf = (q["vehSF"] ?? "ALL").ToUpperInvariant();
@@ -110,7 +110,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Vehicle positions (§3.7)
+        #region Vehicle positions
         /// <summary>Each run under way now, placed between its last and next stop by its real times.</summary>
         JsonNode Vehicles(Query q)
         {

@@ -1,5 +1,5 @@
-// Stand-in for the map servers (protocol.md §10: map settings, blank tiles, GIS features, styles
-// and icons, under /maps/), the remote app config and operator lists (§11.1–§11.2, under
+// Stand-in for the map servers (map settings, blank tiles, GIS features, styles
+// and icons, under /maps/), the remote app config and operator lists (under
 // /config/) and the plain downloads (imprint, pages, message of the day, network plan, under
 // /static/). URLs inside the answers point back at this server.
 using System;
@@ -26,7 +26,7 @@ namespace Evletro.Stubs.Servers
 
         Network N => _server.Network;
 
-        #region Maps (§10)
+        #region Maps
         public Reply HandleMaps(Request r)
         {
             var what = r.Segments.Length > 1 ? r.Segments[1].ToLowerInvariant() : "";
@@ -159,7 +159,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Remote config and operator lists (§11)
+        #region Remote config and operator lists
         public Reply HandleConfig(Request r)
         {
             var b = r.BaseUrl;
@@ -233,7 +233,7 @@ namespace Evletro.Stubs.Servers
         }
         #endregion
 
-        #region Static downloads (§11.2)
+        #region Static downloads
         public Reply HandleStatic(Request r)
         {
             var name = r.Last.ToLowerInvariant();
@@ -260,7 +260,7 @@ namespace Evletro.Stubs.Servers
             var reply = Reply.Text("<html><head><meta charset=\"utf-8\"><title>" + WebUtility.HtmlEncode(title) + "</title></head><body><h1>"
                 + WebUtility.HtmlEncode(title) + "</h1><p>" + WebUtility.HtmlEncode(body) + "</p>" + links + "</body></html>", "text/html; charset=utf-8");
             // The message of the day shows the top service notice, changed when the notices were
-            // made (yesterday, as §2.5 dates them).
+            // made (yesterday, as the service notices date them).
             reply.Headers["Last-Modified"] = (name.StartsWith("motd") ? DateTime.Today.AddDays(-1) : _started).ToUniversalTime().ToString("R");
             return reply;
         }

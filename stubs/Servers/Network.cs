@@ -368,7 +368,7 @@ namespace Evletro.Stubs.Servers
             new Location { Stop = stop, Name = stop.Name, Type = "stop", Id = stop.Id, Lon = stop.Lon, Lat = stop.Lat, Quality = quality };
 
         /// <summary>
-        /// Resolves the name_X/type_X pair of a request (protocol §1.5): a stop id, a POI id, a
+        /// Resolves the name_X/type_X pair of a request: a stop id, a POI id, a
         /// "coord:x:y:MAP[:label]" value, or free text that must match exactly one place.
         /// Returns null when nothing or more than one place matches.
         /// </summary>

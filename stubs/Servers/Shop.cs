@@ -1,4 +1,4 @@
-// Stand-in for the ticket shop's REST service (protocol.md §7) under
+// Stand-in for the ticket shop's REST service under
 // /ticketing/rest/<vu>/<version>/: sign-in token, and under evletro/ the product list, tariff zones,
 // user data, credit, payment data, orders, ticket binding and subscriptions. Payment never goes
 // through: every order stays unpaid (a payment page that never confirms, no ticket) and the payment

@@ -128,7 +128,7 @@ namespace Evletro.Stubs.Servers
 
         /// <summary>
         /// A POST repeated with the same path, token and body within a second gets the first answer
-        /// again: the app retries a POST 100 ms later when it got no 2xx (protocol §1.1).
+        /// again: the app retries a POST 100 ms later when it got no 2xx.
         /// </summary>
         public Reply Answer(Request request)
         {
@@ -204,7 +204,7 @@ namespace Evletro.Stubs.Servers
 
     /// <summary>
     /// Lenient query string: split on "&amp;" then on the first "="; empty pairs are skipped,
-    /// repeated keys kept, unencoded values accepted (protocol §1.3).
+    /// repeated keys kept, unencoded values accepted.
     /// </summary>
     public sealed class Query
     {
@@ -278,7 +278,7 @@ namespace Evletro.Stubs.Servers
 
     /// <summary>
     /// Writes planner XML the way the app's streamed parsers need it: every element with an end
-    /// tag (never self-closing), no attributes, text escaped with entities (protocol §1.4).
+    /// tag (never self-closing), no attributes, text escaped with entities.
     /// </summary>
     public sealed class Xml
     {

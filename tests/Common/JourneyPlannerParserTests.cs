@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests.Common
 {
     /// <summary>
-    /// Answers in the format of protocol.md go through the handler each request sets up; the
+    /// Answers in the server stand-in's format go through the handler each request sets up; the
     /// listener must get the parsed objects.
     /// </summary>
     public class JourneyPlannerParserTests

@@ -311,7 +311,7 @@ namespace Com.Evletro.Common.Maps.Skia
 
         private void DrawArea(EvletroGisArea area, int drawClass, EvletroMapDrawingContext context)
         {
-            var info = area.UserInfo as EvletroGisObjectDrawingInfo;
+            var info = area.UserInfo;
 
             if (!ShouldDraw(area, context))
                 return;
@@ -388,7 +388,7 @@ namespace Com.Evletro.Common.Maps.Skia
 
         private void DrawLine(EvletroGisLine line, int drawClass, bool drawBorder, EvletroMapDrawingContext context)
         {
-            var info = line.UserInfo as EvletroGisObjectDrawingInfo;
+            var info = line.UserInfo;
 
             if (!ShouldDraw(line, context))
                 return;
@@ -427,7 +427,7 @@ namespace Com.Evletro.Common.Maps.Skia
                 if (style.Dash.On > 0)
                 {
                     var orgColor = paint.Color;
-                    paint.Color = new SKColor(unchecked((uint) style.Color.Signature.ARGB));
+                    paint.Color = new SKColor(style.Color.Signature.ARGB);
                     context.Canvas.DrawPath(info.LayerPath, paint);
                     paint.Color = orgColor;
 
@@ -512,7 +512,7 @@ namespace Com.Evletro.Common.Maps.Skia
 
             if (point.DrawClass == 8)
             {
-                var info = point.UserInfo as EvletroGisObjectDrawingInfo;
+                var info = point.UserInfo;
                 if (info.FillPaint == null)
                 {
                     info.FillPaint = new SKPaint {Color = SKColors.DarkBlue, Style = SKPaintStyle.Fill};
@@ -579,7 +579,7 @@ namespace Com.Evletro.Common.Maps.Skia
 
         private void DrawIcon(EvletroGisObject obj, EvletroMapDrawingContext context)
         {
-            var info = obj.UserInfo as EvletroGisObjectDrawingInfo;
+            var info = obj.UserInfo;
 
             string iconName = null;
             if (obj is EvletroGisPoint)
@@ -692,7 +692,7 @@ namespace Com.Evletro.Common.Maps.Skia
 
         private bool ShouldDraw(EvletroGisObject gisObject, EvletroMapDrawingContext context)
         {
-            var info = gisObject.UserInfo as EvletroGisObjectDrawingInfo;
+            var info = gisObject.UserInfo;
             if (info.Style == null)
                 return false;
 

@@ -172,7 +172,7 @@ namespace Com.Evletro.Common.Maps.Skia
 		/// </summary>
 		private void DrawLine(MapTileCoord coord, EvletroGisLine line, EvletroMapDrawingContext ctx)
 		{
-			EvletroGisObjectDrawingInfo info = line.UserInfo as EvletroGisObjectDrawingInfo;
+			EvletroGisObjectDrawingInfo info = line.UserInfo;
 
 			if (line.Name == null || info.CaptionPaint == null || info.LayerPath.PointCount == 0 ||
 				!EvletroGisScaleHelper.IsInScaleRange(ctx.MapScale, info.Style.Scale.MinText, info.Style.Scale.MaxText))
@@ -275,7 +275,7 @@ namespace Com.Evletro.Common.Maps.Skia
 		/// </summary>
 		private void DrawArea(MapTileCoord coord, EvletroGisArea area, EvletroMapDrawingContext ctx)
 		{
-			EvletroGisObjectDrawingInfo info = area.UserInfo as EvletroGisObjectDrawingInfo;
+			EvletroGisObjectDrawingInfo info = area.UserInfo;
 
 			if (area.Name == null || info.CaptionPaint == null || info.LayerPath.PointCount == 0 ||
 				!EvletroGisScaleHelper.IsInScaleRange(ctx.MapScale, info.Style.Scale.MinText, info.Style.Scale.MaxText))
@@ -354,7 +354,7 @@ namespace Com.Evletro.Common.Maps.Skia
 			if (point.DrawClass != 27)
 				return;
 
-			EvletroGisObjectDrawingInfo info = point.UserInfo as EvletroGisObjectDrawingInfo;
+			EvletroGisObjectDrawingInfo info = point.UserInfo;
 
 			if (point.Name == null || info.CaptionPaint == null ||
 				!EvletroGisScaleHelper.IsInScaleRange(ctx.MapScale, info.Style.Scale.MinText, info.Style.Scale.MaxText))

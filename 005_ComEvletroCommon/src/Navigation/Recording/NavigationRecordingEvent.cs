@@ -290,7 +290,7 @@ namespace Com.Evletro.Common.Navigation.Recording
             foreach (JObject jpt in partialTrips.Children())
             {
                 PartialTrip pt = new PartialTrip();
-                FromJSON((JObject)jpt, pt);
+                FromJSON(jpt, pt);
                 trip.AddPartialTrip(pt);
             }
         }
@@ -328,7 +328,7 @@ namespace Com.Evletro.Common.Navigation.Recording
                 {
                     // Every attribute value comes back as a string, whatever JSON type it was
                     // stored as.
-                    tripEvent.Attributes.Add(p.Name, ((JToken)p.Value).ToString());
+                    tripEvent.Attributes.Add(p.Name, p.Value.ToString());
                 }
             }
 
@@ -516,7 +516,7 @@ namespace Com.Evletro.Common.Navigation.Recording
             foreach (JToken token in sourceData.Children())
             {
                 JProperty prop = (JProperty)token;
-                pos.PositionSourceData.Add(prop.Name, ((JToken)prop.Value).ToString());
+                pos.PositionSourceData.Add(prop.Name, prop.Value.ToString());
             }
 
             pos.TimeStamp = (long)json["time"];
@@ -605,7 +605,7 @@ namespace Com.Evletro.Common.Navigation.Recording
             {
                 foreach (JProperty p in ((JObject)json["attr"]).Properties())
                 {
-                    pt.GenericAttributes.Add(p.Name, ((JToken)p.Value).ToString());
+                    pt.GenericAttributes.Add(p.Name, p.Value.ToString());
                 }
             }
             
@@ -752,7 +752,7 @@ namespace Com.Evletro.Common.Navigation.Recording
             {
                 foreach (JProperty p in ((JObject)json["attr"]).Properties())
                 {
-                    ti.AddAttribute(p.Name, ((JToken)p.Value).ToString());
+                    ti.AddAttribute(p.Name, p.Value.ToString());
                 }
             }
 
@@ -827,7 +827,7 @@ namespace Com.Evletro.Common.Navigation.Recording
 
             // A missing eventClass makes ToString on null throw. Every entry written by ToJSON
             // carries one unless both members were null.
-            string eventClass = ((JToken)json["eventClass"]).ToString();
+            string eventClass = json["eventClass"].ToString();
 
             // Parse position
             if (eventClass.Equals("EvletroPosition"))
@@ -838,7 +838,7 @@ namespace Com.Evletro.Common.Navigation.Recording
             }
 
             // Select corresponding observer
-            string sourceType = ((JToken)json["sourceType"]).ToString();
+            string sourceType = json["sourceType"].ToString();
             object source = null;
             // An unknown sourceType leaves source null. The event is then constructed with a null
             // source instead of failing.
@@ -875,7 +875,7 @@ namespace Com.Evletro.Common.Navigation.Recording
                 eventType,
                 new Object[] { source }
             );
-            NavigationEventArgs.Time = long.Parse(((JToken)json["time"]).ToString());
+            NavigationEventArgs.Time = long.Parse(json["time"].ToString());
 
 
             // This order differs from ToJSON. If the types are related by inheritance, the first
@@ -1057,7 +1057,7 @@ namespace Com.Evletro.Common.Navigation.Recording
             {
                 foreach (JProperty p in ((JObject)json["attr"]).Properties())
                 {
-                    odv.Attributes.Add(p.Name, ((JToken)p.Value).ToString());
+                    odv.Attributes.Add(p.Name, p.Value.ToString());
                 }
             }
 

@@ -291,9 +291,9 @@ namespace Com.Evletro.Common.Navigation.ViewModels
 
 				// Rounds the distance down to a multiple of 5, e.g. 23.7 becomes 20, so the text
 				// does not flicker with small position jitter.
-				dist1 = (int)(dist1 / 5) * 5;
+				dist1 = dist1 / 5 * 5;
 
-				distance = ((int)dist1).ToString();
+				distance = dist1.ToString();
 			}
 			return NavigationUITextHelper.GetWalkInstructionString(_currentTurnInstructionTripEvent, distance);
 		}

@@ -123,7 +123,7 @@ namespace Com.Evletro.Common.Page
 				{
 					if (!answer.Equals(closeLabel))
 					{
-						onActionSelected((string)answer);
+						onActionSelected(answer);
 					}
 				}
 			});

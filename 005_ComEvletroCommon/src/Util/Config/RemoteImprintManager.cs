@@ -244,7 +244,7 @@ namespace Com.Evletro.Common.Util.Config
 			// method again for the next entry.
 			ifModifiedSinceImprints.RemoveAt(0);
 
-			HttpWebRequest request = (HttpWebRequest)WebRequest.CreateHttp(currentImprint.Url);
+			HttpWebRequest request = WebRequest.CreateHttp(currentImprint.Url);
 
 			if (request.Headers == null)
 			{

@@ -288,8 +288,7 @@ namespace Com.Evletro.Common.Maps.Basic
                 // NewInstance gives a fresh file service per call instead of a shared one.
                 var file = Xamarin.Forms.DependencyService.Get<IFile>(Xamarin.Forms.DependencyFetchTarget.NewInstance);
                 if (!file.FileExists("mapSettings", key + ".json")) return null;
-                var json = file.ReadTextFromFile("mapSettings", key + ".json");
-                return json;
+                return file.ReadTextFromFile("mapSettings", key + ".json");
             }
 
             private static void SaveMapSettings(string json, string key)

@@ -55,8 +55,7 @@ namespace Com.Evletro.Common.Util.Location.Beacon
 			beacon.Accuracy = dist;
 
 			// try to use 3rd party beacon ID resolver and fill loc with data
-			var result = FillOdvWithGISData(loc, beacon);
-			return result;
+			return FillOdvWithGISData(loc, beacon);
 		}
 
 		public override bool FillOdvWithGISData(Odv loc, EvletroBluetoothDevice beacon)

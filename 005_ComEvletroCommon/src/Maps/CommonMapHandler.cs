@@ -224,7 +224,7 @@ namespace Com.Evletro.Common.Maps
 
 			// Positions older than 60000 ms (one minute) are ignored; with no position the
 			// timestamp stays 0 and always counts as old.
-			if (DateTimeHelper.Now() - lastPositionTimestamp < 60000)
+			if (DateTimeHelper.Now() - lastPositionTimestamp < DateTimeHelper.MS_PER_MIN)
 			{
 				var currentPos = EvletroLocationManager.LastDeterminedPosition;
 

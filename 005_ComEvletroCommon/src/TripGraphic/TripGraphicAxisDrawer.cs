@@ -106,7 +106,7 @@ namespace Com.Evletro.Common.TripGraphic
 
             long lastLineTimestamp = _geometryHelper.LastLineTimestamp;
 
-            long intervalInMs = _geometryHelper.IntervalInMinutes * 60000;
+            long intervalInMs = _geometryHelper.IntervalInMinutes * DateTimeHelper.MS_PER_MIN;
 
             int counter = 0;
             // One gridline per interval from the first to the last rounded timestamp inclusive;

@@ -155,7 +155,7 @@ namespace Com.Evletro.Common.TripGraphic
             // 10:07 with interval 5 becomes 10:05.
             while (currentMins % IntervalInMinutes != 0)
             {
-                x -= 60000; //1min
+                x -= DateTimeHelper.MS_PER_MIN;
                 currentMins = DateTimeHelper.GetMinutes(x);
             }
 
@@ -178,7 +178,7 @@ namespace Com.Evletro.Common.TripGraphic
             // Steps forward to the next multiple; e.g. 11:42 with interval 10 becomes 11:50.
             while (currentMins % IntervalInMinutes != 0)
             {
-                x += 60000; //1min
+                x += DateTimeHelper.MS_PER_MIN;
                 currentMins = DateTimeHelper.GetMinutes(x);
             }
 

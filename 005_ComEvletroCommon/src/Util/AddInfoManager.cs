@@ -113,7 +113,7 @@ namespace Com.Evletro.Common.Util
             // Notes are fetched at most once per 60 000 ms; e.g. a call 45 000 ms after the last
             // start skips the request and only raises OnNotesRefreshed after a 100 ms delay. With
             // _lastDisruptionUpdate at zero, the first call always sends a request.
-            if (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - _lastDisruptionUpdate > 60000)
+            if (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - _lastDisruptionUpdate > DateTimeHelper.MS_PER_MIN)
             {
                 _lastNotesUpdateContainedNewEntries = false;
 

@@ -266,7 +266,7 @@ namespace Com.Evletro.Common.Navigation.Policies
             //
             // Is user delayed?
             //
-            if ((requiredArrivalTimeAtNextEvent - now) + 60000 < current_required_arrival_time)
+            if ((requiredArrivalTimeAtNextEvent - now) + DateTimeHelper.MS_PER_MIN < current_required_arrival_time)
             {
                 // The action fires once per delay episode. It is raised again only after the flag
                 // has been cleared by catching up or by a new trip event.

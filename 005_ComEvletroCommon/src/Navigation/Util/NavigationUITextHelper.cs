@@ -200,7 +200,7 @@ namespace Com.Evletro.Common.Navigation.Util
 			long newArrival = ArrivalTime(newTrip);
 			if (currentArrival > 0 && newArrival > 0 && newArrival < currentArrival)
 			{
-				long minutes = (currentArrival - newArrival) / 60000;
+				long minutes = (currentArrival - newArrival) / DateTimeHelper.MS_PER_MIN;
 				return Template("Navigation_BetterTripFoundEarlier")
 					.Replace("-minutes-", I18n.I18n.TranslateNumbers(minutes.ToString()))
 					.Replace("-time-", DateTimeHelper.GetTimeString(newArrival));

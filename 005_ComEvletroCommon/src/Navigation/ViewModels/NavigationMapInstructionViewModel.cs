@@ -143,11 +143,11 @@ namespace Com.Evletro.Common.Navigation.ViewModels
                         {
 							prefix = I18n.I18n.Get("Now")+": ";
 						}
-						else if (duration < 60000)
+						else if (duration < DateTimeHelper.MS_PER_MIN)
                         {
 							// Between 10 and 60 seconds the text reads as under one minute instead
 							// of a seconds count, e.g. 45000 shows "In <1 min"-style text.
-							prefix = I18n.I18n.Get("In") + " <" + DateTimeHelper.GetDurationStringFromDuration(60000) + ": ";
+							prefix = I18n.I18n.Get("In") + " <" + DateTimeHelper.GetDurationStringFromDuration(DateTimeHelper.MS_PER_MIN) + ": ";
 						}
 						else
                         {

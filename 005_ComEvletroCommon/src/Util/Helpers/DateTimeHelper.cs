@@ -25,7 +25,7 @@ namespace Com.Evletro.Common.Util.Helpers
             }
             // The timestamp is milliseconds counted from DateTime.MinValue, not from the Unix
             // epoch; times 10000 turns it into ticks.
-            DateTime dt = new DateTime(timestamp * 10000);
+            DateTime dt = new DateTime(timestamp * TimeSpan.TicksPerMillisecond);
             // Packs the date as yyyyMMdd, e.g. 5 March 2024 gives 20240305.
             return dt.Year * 10000 + dt.Month * 100 + dt.Day;
         }
@@ -151,7 +151,7 @@ namespace Com.Evletro.Common.Util.Helpers
         /// </summary>
         public static int GetTimeAsInt(long time)
         {
-            DateTime dt = new DateTime(time * 10000);
+            DateTime dt = new DateTime(time * TimeSpan.TicksPerMillisecond);
             return dt.Hour * 100 + dt.Minute;
         }
 
@@ -171,7 +171,7 @@ namespace Com.Evletro.Common.Util.Helpers
             }
             DateTime dt = new DateTime(year, month, day, calculatedHour, minute, 0).AddDays(dayOffset);
             // Returns milliseconds on the DateTime tick scale, not Unix milliseconds.
-            return dt.Ticks / 10000;
+            return dt.Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace Com.Evletro.Common.Util.Helpers
         {
             if (time > 0)
             {
-                return new DateTime(time * 10000);
+                return new DateTime(time * TimeSpan.TicksPerMillisecond);
             }
             return null;
         }
@@ -237,7 +237,7 @@ namespace Com.Evletro.Common.Util.Helpers
         {
             if (time > 0)
             {
-                DateTime dt = new DateTime(time * 10000);
+                DateTime dt = new DateTime(time * TimeSpan.TicksPerMillisecond);
                 System.Globalization.CultureInfo locale = I18n.I18n.CULTURE;
                 return I18n.I18n.TranslateNumbers(dt.ToString("d", locale));
             }
@@ -295,7 +295,7 @@ namespace Com.Evletro.Common.Util.Helpers
         {
             if (time > 0)
             {
-                DateTime dt = new DateTime(time * 10000);
+                DateTime dt = new DateTime(time * TimeSpan.TicksPerMillisecond);
                 string mm = dt.Minute + "";
 
                 if (mm.Length < 2)
@@ -312,7 +312,7 @@ namespace Com.Evletro.Common.Util.Helpers
         {
             if (time > 0)
             {
-                DateTime dt = new DateTime(time * 10000);
+                DateTime dt = new DateTime(time * TimeSpan.TicksPerMillisecond);
                 return I18n.I18n.TranslateNumbers(dt.ToString(format));
             }
             return "";
@@ -322,7 +322,7 @@ namespace Com.Evletro.Common.Util.Helpers
         {
             if (time > 0)
             {
-                DateTime dt = new DateTime(time * 10000);
+                DateTime dt = new DateTime(time * TimeSpan.TicksPerMillisecond);
                 return I18n.I18n.TranslateNumbers(dt.ToString(format));
             }
             return "";
@@ -367,7 +367,7 @@ namespace Com.Evletro.Common.Util.Helpers
             {
                 serverDiff = (long)testDiffObject;
             }
-            return (DateTime.Now.Ticks / 10000) - serverDiff;
+            return (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - serverDiff;
         }
 
         public static bool HasServerTimeDifference
@@ -400,7 +400,7 @@ namespace Com.Evletro.Common.Util.Helpers
             try
             {
                 var dt = DateTime.ParseExact(dateStr, format, System.Globalization.CultureInfo.InvariantCulture);
-                return dt.Ticks / 10000;
+                return dt.Ticks / TimeSpan.TicksPerMillisecond;
             }
             catch (Exception e)
             {
@@ -417,11 +417,11 @@ namespace Com.Evletro.Common.Util.Helpers
         /// <returns>Rounded timestamp</returns>
         public static long Trim(long time, long roundTicks)
         {
-            DateTime dt = new DateTime(time * 10000);
+            DateTime dt = new DateTime(time * TimeSpan.TicksPerMillisecond);
             // roundTicks is in ticks, not milliseconds, e.g. TimeSpan.TicksPerMinute cuts off
             // seconds. A value of 0 throws DivideByZeroException.
             DateTime dtRounded = new DateTime(dt.Ticks - (dt.Ticks % roundTicks), dt.Kind);
-            return dtRounded.Ticks / 10000;
+            return dtRounded.Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         public static DateTime UnixTimeStampToDateTime(double unixTimeStamp)
@@ -445,7 +445,7 @@ namespace Com.Evletro.Common.Util.Helpers
 
         public static DateTime GetDateTime(long timeStamp)
         {
-            return new DateTime(timeStamp * 10000);
+            return new DateTime(timeStamp * TimeSpan.TicksPerMillisecond);
         }
     }
 }

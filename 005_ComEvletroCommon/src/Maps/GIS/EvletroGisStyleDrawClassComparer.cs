@@ -10,9 +10,9 @@ namespace Com.Evletro.Common.Maps.GIS
         /// </summary>
         public int Compare(object x, object y)
         {
-            var s2 = (EvletroGisStyle)x;
-            var s1 = (EvletroGisStyle)y;
-            return s2.DrawClass - s1.DrawClass;
+            var styleX = (EvletroGisStyle)x;
+            var styleY = (EvletroGisStyle)y;
+            return styleX.DrawClass - styleY.DrawClass;
         }
     }
 }

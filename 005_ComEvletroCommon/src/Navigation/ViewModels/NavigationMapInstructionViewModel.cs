@@ -156,7 +156,7 @@ namespace Com.Evletro.Common.Navigation.ViewModels
 						}
 					}
 
-					return prefix + NavigationUITextHelper.GetVisualInfoLine(_currentTripEvent,-99,false);
+					return prefix + NavigationUITextHelper.GetVisualInfoLine(_currentTripEvent,NavigationUITextHelper.ANNOUNCEMENT_INDEX,false);
 				}
 				return string.Empty;
 			}

@@ -2,6 +2,7 @@ using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;
+using Com.Evletro.Efa.Content;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;
@@ -151,7 +152,7 @@ namespace Com.Evletro.Common.TripGraphic
         protected virtual void DrawPartialTrip()
         {
             int mot = _currentPartialTrip.Line.MotTypeOrCode;
-            if (mot == 99 || mot == 100)
+            if (mot == MeansOfTransport.WALK_PT || mot == MeansOfTransport.WALK_IT)
             {
                 DrawFootwalk();
             }

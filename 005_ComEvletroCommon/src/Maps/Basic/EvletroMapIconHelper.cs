@@ -2,6 +2,7 @@ using System.Linq;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;
+using Com.Evletro.Efa.Content;
 using SkiaSharp;
 
 namespace Com.Evletro.Common.Maps.Basic
@@ -64,7 +65,7 @@ namespace Com.Evletro.Common.Maps.Basic
             var possibleNames = ImageHelper.GetPossibleLineImageNames(line.Number, line.Net, line.MotType, line.Branch);
             // For codes 106 and 107 a key such as "a:b" puts "modesharer_b" first; only the second
             // colon-separated part is used, so a key with more parts still picks part two.
-            if(!string.IsNullOrEmpty(foreignKey) && foreignKey.Contains(':') && (line.MotTypeOrCode == 107 || line.MotTypeOrCode == 106))
+            if(!string.IsNullOrEmpty(foreignKey) && foreignKey.Contains(':') && (line.MotTypeOrCode == MeansOfTransport.BIKE || line.MotTypeOrCode == MeansOfTransport.CAR))
             {
                 possibleNames.Insert(0,"modesharer_" + foreignKey.Split(':').ElementAt(1));
             }

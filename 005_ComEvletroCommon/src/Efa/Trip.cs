@@ -481,12 +481,12 @@ namespace Com.Evletro.Common.Efa
                         if (dateTimeSetting.Date != null)
                         {
                             // get the current time in milliseconds 
-                            currentTime = (long)dateTimeSetting.Date.Value.Ticks / TimeSpan.TicksPerMillisecond;
+                            currentTime = dateTimeSetting.Date.Value.Ticks / TimeSpan.TicksPerMillisecond;
                         }
                         else
                         {
                             // get the current time in milliseconds 
-                            currentTime = (long)DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                            currentTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                         }
                     }else {
                         // get the current time in milliseconds 
@@ -1019,7 +1019,7 @@ namespace Com.Evletro.Common.Efa
 
                 Trip trip = new Trip();
 
-                foreach (JToken jPartialTrip in ((JToken)(JArray)json["partialTrips"]).Children())
+                foreach (JToken jPartialTrip in ((JArray)json["partialTrips"]).Children())
                 {
                     PartialTrip partialTrip = PartialTrip.FromJSON((JObject)jPartialTrip);
                     // The new trip still has TripImpossible false, so the legs are marked
@@ -1027,13 +1027,13 @@ namespace Com.Evletro.Common.Efa
                     trip.AddPartialTrip(partialTrip);
                 }
 
-                foreach (JToken jTicket in ((JToken)(JArray)json["tickets"]).Children())
+                foreach (JToken jTicket in ((JArray)json["tickets"]).Children())
                 {
                     Ticket ticket = Ticket.FromJSON((JObject)jTicket);
                     trip.Tickets.Add(ticket);
                 }
 
-                foreach (JToken jTariffZone in ((JToken)(JArray)json["tariffzones"]).Children())
+                foreach (JToken jTariffZone in ((JArray)json["tariffzones"]).Children())
                 {
                     trip.TariffZones.Add((string)jTariffZone);
                 }

@@ -275,7 +275,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.ViewModels
                     segment = null;
                     for (int i = 0; i < keyValuePair.Value.Count; i++)
                     {
-                        curViewModel = (EvletroTicketingOrderViewModel)keyValuePair.Value[i];
+                        curViewModel = keyValuePair.Value[i];
                         if (order.Equals(curViewModel.Ticket))
                         {
                             index = i;
@@ -300,7 +300,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.ViewModels
 
                 for (int i = 0; i < Items.Count; i++)
                 {
-                    curViewModel = (EvletroTicketingOrderViewModel)Items[i];
+                    curViewModel = Items[i];
                     if (order.Equals(curViewModel.Ticket))
                     {
                         index = i;

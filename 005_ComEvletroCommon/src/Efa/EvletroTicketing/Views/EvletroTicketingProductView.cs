@@ -612,7 +612,7 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views
                         // if one exists; otherwise the value is written straight into the cart.
                         if (e.Data != null && e.Data is RelationKey)
                         {
-                            RelationKey relKey = (RelationKey)e.Data;
+                            RelationKey relKey = e.Data;
                             foreach (string key in _currentShoppingCartItem.CustomOptions.Keys)
                             {
                                 if (key.EndsWith("relationId"))

@@ -269,7 +269,7 @@ namespace Com.Evletro.Common.Efa.Http.Point
                             }
                             catch (Exception e)
                             {
-                                EvletroLogger.e((Exception)e);
+                                EvletroLogger.e(e);
                             }
                         }
                     }

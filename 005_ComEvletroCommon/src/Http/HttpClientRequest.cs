@@ -216,7 +216,7 @@ namespace Com.Evletro.Common.Http
                     {
                         // Waits 100 ms between attempts; with the default MaxRetries of 3 a
                         // failing request makes at most 3 attempts.
-                        Task.Delay(Convert.ToInt32(100)).ConfigureAwait(false).GetAwaiter().GetResult();
+                        Task.Delay(100).ConfigureAwait(false).GetAwaiter().GetResult();
                     }
                 }
                 while (successful == false && retr < MaxRetries);

@@ -7,6 +7,7 @@ using Com.Evletro.Common.Efa.Content;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Basic;
 using Com.Evletro.Common.Util.Helpers;
+using Com.Evletro.Efa.Content;
 using Com.Evletro.Common.Extensions;
 using System.Xml.Serialization;
 
@@ -897,7 +898,7 @@ namespace Com.Evletro.Common.Efa
 
                     // Codes 99, 100 and 107 count as non-public. Any other code, including 101,
                     // makes the trip partly public.
-                    if (!(mtoc == 99 || mtoc == 100 || mtoc == 107))
+                    if (!(mtoc == MeansOfTransport.WALK_PT || mtoc == MeansOfTransport.WALK_IT || mtoc == MeansOfTransport.BIKE))
                     {
                         isPartialPublicTransport = true;
                         break;
@@ -940,7 +941,7 @@ namespace Com.Evletro.Common.Efa
             /// </summary>
             public bool IsCycleTrip()
             {
-                return PartialTrips.Any(p => p.Line.MotTypeOrCode == 101 || p.Line.MotTypeOrCode == 107);
+                return PartialTrips.Any(p => p.Line.MotTypeOrCode == MeansOfTransport.PARK_BIKE || p.Line.MotTypeOrCode == MeansOfTransport.BIKE);
             }
 
             /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Com.Evletro.Common.Util;
 using Newtonsoft.Json.Linq;
 using Com.Evletro.Common.Util.Helpers;
+using Com.Evletro.Efa.Content;
 using Com.Evletro.Common.Efa.MobileCommunity.Basic;
 
 namespace Com.Evletro.Common.Efa.Basic
@@ -69,7 +70,7 @@ namespace Com.Evletro.Common.Efa.Basic
 		/// Is this a invdidual transport (bike, foot, car)
 		/// Should be handled by routing daemon.
 		/// </summary>
-		public bool IsIndividualTransport { get { return (this.Line.MotTypeOrCode == 100 || this.Line.MotTypeOrCode == 99 || this.Line.MotTypeOrCode == 106 || this.Line.MotTypeOrCode == 107 || this.Line.MotTypeOrCode == 102); } }
+		public bool IsIndividualTransport { get { return (this.Line.MotTypeOrCode == MeansOfTransport.WALK_IT || this.Line.MotTypeOrCode == MeansOfTransport.WALK_PT || this.Line.MotTypeOrCode == MeansOfTransport.CAR || this.Line.MotTypeOrCode == MeansOfTransport.BIKE || this.Line.MotTypeOrCode == MeansOfTransport.CARRY_BIKE); } }
 
 		/// <summary>
 		/// Is this a public transport. 

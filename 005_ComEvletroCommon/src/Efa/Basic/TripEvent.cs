@@ -8,6 +8,7 @@ using Com.Evletro.Common.Efa.MobileCommunity.Basic;
 using Com.Evletro.Common.Extensions;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Util.Helpers;
+using Com.Evletro.Efa.Content;
 
 namespace Com.Evletro.Common.Efa.Basic
 {
@@ -326,25 +327,25 @@ namespace Com.Evletro.Common.Efa.Basic
 
 				// The order of these branches matters. Code 101 is caught by the driving branch
 				// before the IT branch, so GenerateITTripEvent only ever sees 100, 102 and 104.
-				if (pt.Line.MotTypeOrCode == 99 && pt.Origin.NameWithPlatform != null && pt.Destination.NameWithPlatform != null)
+				if (pt.Line.MotTypeOrCode == MeansOfTransport.WALK_PT && pt.Origin.NameWithPlatform != null && pt.Destination.NameWithPlatform != null)
 				{
 					TripEvent walk99 = GenerateWalk99TripEvent(trip, pt, i, nextPt, previousPt, routePointIndex, generateHermesStuff);
 					if (walk99 != null)
 						AddEvent(tripEvents, walk99);
 				}
-				else if (pt.Line.MotTypeOrCode == 99)
+				else if (pt.Line.MotTypeOrCode == MeansOfTransport.WALK_PT)
 				{
 					TripEvent artificialWalk99 = GenerateArtificialWalk99TripEvent(trip, pt, i, nextPt, previousPt, routePointIndex, generateHermesStuff);
 					if (artificialWalk99 != null)
 						AddEvent(tripEvents, artificialWalk99);
 				}
-				else if (pt.Line.MotTypeOrCode == 106 || pt.Line.MotTypeOrCode == 107 || pt.Line.MotTypeOrCode == 103 || pt.Line.MotTypeOrCode == 101)
+				else if (pt.Line.MotTypeOrCode == MeansOfTransport.CAR || pt.Line.MotTypeOrCode == MeansOfTransport.BIKE || pt.Line.MotTypeOrCode == MeansOfTransport.KISS_RIDE || pt.Line.MotTypeOrCode == MeansOfTransport.PARK_BIKE)
 				{
 					var driveEvents = GenerateDriveTripEvent(trip, pt, i, nextPt, previousPt, routePointIndex, generateHermesStuff);
 					foreach (var tripEvent in driveEvents)
 						AddEvent(tripEvents, tripEvent);
 				}
-				else if (pt.Line.MotTypeOrCode == 100 || pt.Line.MotTypeOrCode == 101 || pt.Line.MotTypeOrCode == 102 || pt.Line.MotTypeOrCode == 104)
+				else if (pt.Line.MotTypeOrCode == MeansOfTransport.WALK_IT || pt.Line.MotTypeOrCode == MeansOfTransport.PARK_BIKE || pt.Line.MotTypeOrCode == MeansOfTransport.CARRY_BIKE || pt.Line.MotTypeOrCode == MeansOfTransport.PARK_RIDE)
 				{
 					TripEvent itEvent = GenerateITTripEvent(trip, pt, i, nextPt, previousPt, routePointIndex, generateHermesStuff);
 					if (itEvent != null)
@@ -352,7 +353,7 @@ namespace Com.Evletro.Common.Efa.Basic
 						AddEvent(tripEvents, itEvent);
 					}
 				}
-				else if (pt.Line.MotTypeOrCode == 97)
+				else if (pt.Line.MotTypeOrCode == MeansOfTransport.STAY_IN_VEHICLE)
 				{
 					// A 97 connection event takes its line, direction, notes and reports from the
 					// following partial trip, so code 97 requires a next partial trip. That trip
@@ -376,7 +377,7 @@ namespace Com.Evletro.Common.Efa.Basic
 					te.PartialTripIndex = i;
 					te.SetElevationFromPartialTrip(pt);
 				}
-				else if (pt.Line.MotTypeOrCode == 98)
+				else if (pt.Line.MotTypeOrCode == MeansOfTransport.ASSURED_CONNECTION)
 				{
 					te = new TripEvent(Action.CONNECTION_INFO_98, trip);
 					te.Location.PlatformString = pt.Destination.PlatformString;
@@ -391,8 +392,8 @@ namespace Com.Evletro.Common.Efa.Basic
 					if (pt.Origin.IndoorInstruction.Count > 0)
 					{
 						var indoorEvent = new TripEvent(trip);
-						indoorEvent.Line.MotCode = 100;
-						indoorEvent.Line.MotType = 100;
+						indoorEvent.Line.MotCode = MeansOfTransport.WALK_IT;
+						indoorEvent.Line.MotType = MeansOfTransport.WALK_IT;
 
 						for (int j = 0; j < pt.Origin.IndoorInstruction.Count; j++)
 						{
@@ -400,8 +401,8 @@ namespace Com.Evletro.Common.Efa.Basic
 
 							var indoorTE = new TripEvent(trip);
 							indoorTE.ParentEvent = indoorEvent;
-							indoorTE.Line.MotCode = 100;
-							indoorTE.Line.MotType = 100;
+							indoorTE.Line.MotCode = MeansOfTransport.WALK_IT;
+							indoorTE.Line.MotType = MeansOfTransport.WALK_IT;
 							indoorTE.CurrentAction = Action.INDOOR_NAVIGATION_DEPARTURE;
 							indoorTE.AdditionalText = instruction.Action;
 							indoorTE.Distance = (int)instruction.Distance;
@@ -424,7 +425,7 @@ namespace Com.Evletro.Common.Efa.Basic
 					bool doNotGenerateEnterVehicleEvent = false;
 					if (previousPt != null)
 					{
-						if (previousPt.Line.MotTypeOrCode == 97)
+						if (previousPt.Line.MotTypeOrCode == MeansOfTransport.STAY_IN_VEHICLE)
 						{
 							doNotGenerateEnterVehicleEvent = true;
 						}
@@ -509,7 +510,7 @@ namespace Com.Evletro.Common.Efa.Basic
 
 					if (nextPt != null)
 					{
-						if (nextPt.Line.MotTypeOrCode == 97)
+						if (nextPt.Line.MotTypeOrCode == MeansOfTransport.STAY_IN_VEHICLE)
 						{
 							doNogenerateExitevent = true;
 						}
@@ -587,8 +588,8 @@ namespace Com.Evletro.Common.Efa.Basic
 					if (pt.Destination.IndoorInstruction.Count > 0)
 					{
 						var indoorEvent = new TripEvent(Action.INDOOR_NAVIGATION_ARRIVAL, trip);
-						indoorEvent.Line.MotType = 100;
-						indoorEvent.Line.MotCode = 100;
+						indoorEvent.Line.MotType = MeansOfTransport.WALK_IT;
+						indoorEvent.Line.MotCode = MeansOfTransport.WALK_IT;
 
 						for (int j = 0; j < pt.Destination.IndoorInstruction.Count; j++)
 						{
@@ -596,8 +597,8 @@ namespace Com.Evletro.Common.Efa.Basic
 
 							var indoorTE = new TripEvent(trip);
 							indoorTE.ParentEvent = indoorEvent;
-							indoorTE.Line.MotCode = 100;
-							indoorTE.Line.MotType = 100;
+							indoorTE.Line.MotCode = MeansOfTransport.WALK_IT;
+							indoorTE.Line.MotType = MeansOfTransport.WALK_IT;
 							indoorTE.CurrentAction = Action.PLAIN_TEXT;
 							indoorTE.AdditionalText = instruction.Action;
 							indoorTE.Distance = (int)instruction.Distance;
@@ -893,11 +894,11 @@ namespace Com.Evletro.Common.Efa.Basic
 			EvletroLogger.d("Calculated speed: " + mpms.ToString() + " [m/ms] " + (mpms * 3600).ToString() + " [km/h]");
 
 			TripEvent event97 = null;
-			if (pt.Line.MotTypeOrCode == 100)
+			if (pt.Line.MotTypeOrCode == MeansOfTransport.WALK_IT)
 			{
 				event97 = new TripEvent(pt.Destination.Copy(), Action.WALK, trip);
 			}
-			else if (pt.Line.MotTypeOrCode == 104)
+			else if (pt.Line.MotTypeOrCode == MeansOfTransport.PARK_RIDE)
 			{
 				event97 = new TripEvent(pt.Destination.Copy(), Action.PARK, trip);
 			}
@@ -1011,8 +1012,8 @@ namespace Com.Evletro.Common.Efa.Basic
 				{
 					event99 = new TripEvent(pt.Destination, Action.WALK_ARRIVE, trip);
 					event99.Time = pt.ArrivalStamp;
-					event99.Line.MotCode = 100;
-					event99.Line.MotType = 100;
+					event99.Line.MotCode = MeansOfTransport.WALK_IT;
+					event99.Line.MotType = MeansOfTransport.WALK_IT;
 					event99.PartialTripIndex = i;
 					event99.SetElevationFromPartialTrip(pt);
 				}
@@ -1570,12 +1571,12 @@ namespace Com.Evletro.Common.Efa.Basic
 
 		public bool IsWalk()
 		{
-			return Line.MotTypeOrCode == 99 || Line.MotTypeOrCode == 100;
+			return Line.MotTypeOrCode == MeansOfTransport.WALK_PT || Line.MotTypeOrCode == MeansOfTransport.WALK_IT;
 		}
 
 		public bool IsBikeOrCar()
 		{
-			return Line.MotTypeOrCode == 107;
+			return Line.MotTypeOrCode == MeansOfTransport.BIKE;
 		}
 
 		/// <summary>

@@ -372,12 +372,12 @@ namespace Com.Evletro.Common.Efa.Basic
 			// Delay is shown as whole minutes, so times are taken as milliseconds: a delay of
 			// 150000 becomes "+2".
 			return DateTimeHelper.GetTimeString(Origin.PlannedTime) +
-				(IsRealtimeMonitored ? "+" + ((Origin.RealTime - Origin.PlannedTime) / 60000).ToString() : "") +
+				(IsRealtimeMonitored ? "+" + ((Origin.RealTime - Origin.PlannedTime) / DateTimeHelper.MS_PER_MIN).ToString() : "") +
 				" (" + Origin.Id + ", " + Origin.FullName + ") -> " +
 				Line.Number +
 				" -> " +
 				DateTimeHelper.GetTimeString(Destination.PlannedTime) +
-				(IsRealtimeMonitored ? "+" + ((Destination.RealTime - Destination.PlannedTime) / 60000).ToString() : "") +
+				(IsRealtimeMonitored ? "+" + ((Destination.RealTime - Destination.PlannedTime) / DateTimeHelper.MS_PER_MIN).ToString() : "") +
 					" (" + Destination.Id + ", " + Destination.FullName + ")";
 		}
 

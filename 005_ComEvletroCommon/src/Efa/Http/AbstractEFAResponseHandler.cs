@@ -6,7 +6,7 @@ using Com.Evletro.Common.Util;
 namespace Com.Evletro.Common.Efa.Http
 {
     /// <summary>
-    /// Base for streamed readers of planner XML replies: it tracks the current element path in asq
+    /// Base for streamed readers of planner XML replies: it tracks the current element path in _currentPath
     /// and collects parameters, errors and messages found under /efa.
     /// </summary>
     public abstract class AbstractEFAResponseHandler
@@ -25,7 +25,7 @@ namespace Com.Evletro.Common.Efa.Http
         /// Holds the slash-joined path of open elements, e.g. "/efa/ers/err/co". StartElement
         /// appends to it and EndElement trims it again.
         /// </summary>
-        protected string asq;
+        protected string _currentPath;
         protected string _innerText;
         public abstract string Name { get; }
         public IEFAResponseListener Listener { get; set; }
@@ -42,19 +42,19 @@ namespace Com.Evletro.Common.Efa.Http
         }
 
         /// <summary>
-        /// Subclasses overriding this must call the base, because only the base trims asq; skipping
+        /// Subclasses overriding this must call the base, because only the base trims _currentPath; skipping
         /// that leaves every later path wrong.
         /// </summary>
         protected virtual void EndElement(String localName, string name)
         {
             // Parameters
-            if (asq.Equals("/efa/pas/pa/n"))
+            if (_currentPath.Equals("/efa/pas/pa/n"))
             {
                 // The parameter name is stored here so the following value element can be matched
                 // to it, which relies on n coming before v.
                 _currentParameterName = _innerText;
             }
-            else if (asq.Equals("/efa/pas/pa/v"))
+            else if (_currentPath.Equals("/efa/pas/pa/v"))
             {
                 if (_currentParameterName.Equals("sessionID"))
                 {
@@ -72,40 +72,40 @@ namespace Com.Evletro.Common.Efa.Http
                 }
             }
             // Errors
-            else if (asq.Equals("/efa/ers/err/mod"))
+            else if (_currentPath.Equals("/efa/ers/err/mod"))
             {
                 if (Enum.TryParse(_innerText, out EFAModule module))
                 {
                     _currentError.module = module;
                 }
             }
-            else if (asq.Equals("/efa/ers/err/co"))
+            else if (_currentPath.Equals("/efa/ers/err/co"))
             {
                 // int.Parse throws on a non-numeric code and that ends the parse, unlike the
                 // message code below.
                 _currentError.code = int.Parse(_innerText);
             }
-            else if (asq.Equals("/efa/ers/err/u"))
+            else if (_currentPath.Equals("/efa/ers/err/u"))
             {
                 _currentError.usage = _innerText;
             }
-            else if (asq.Equals("/efa/ers/err"))
+            else if (_currentPath.Equals("/efa/ers/err"))
             {
                 EFAErrors.AddError(_currentError);
             }
             // Messages
-            else if (asq.Equals("/efa/msgs/msg/mod"))
+            else if (_currentPath.Equals("/efa/msgs/msg/mod"))
             {
                 if (_innerText.Equals("itp-monomodal"))
                 {
                     _currentEfaMessage.EfaModule = EFAModule.Itp_Monomodal;
                 }
             }
-            else if (asq.Equals("/efa/msgs/msg/ty"))
+            else if (_currentPath.Equals("/efa/msgs/msg/ty"))
             {
                 _currentEfaMessage.Type = _innerText;
             }
-            else if (asq.Equals("/efa/msgs/msg/co"))
+            else if (_currentPath.Equals("/efa/msgs/msg/co"))
             {
                 var number = 0;
                 if (!int.TryParse(_innerText, out number))
@@ -116,18 +116,18 @@ namespace Com.Evletro.Common.Efa.Http
                 }
                 _currentEfaMessage.Code = number;
             }
-            else if (asq.Equals("/efa/msgs/msg/tx"))
+            else if (_currentPath.Equals("/efa/msgs/msg/tx"))
             {
                 _currentEfaMessage.Text = (_innerText);
             }
-            else if (asq.Equals("/efa/msgs/msg"))
+            else if (_currentPath.Equals("/efa/msgs/msg"))
             {
                 EFAMessages.AddMessage(_currentEfaMessage);
             }
 
             // Removes "/" plus the local name from the tail, e.g. "/efa/ers/err/co" becomes
             // "/efa/ers/err".
-            asq = asq.Remove(asq.LastIndexOf("/"), localName.Length + 1);
+            _currentPath = _currentPath.Remove(_currentPath.LastIndexOf("/"), localName.Length + 1);
         }
 
         public virtual void ParseResponse(Stream inputStream)
@@ -148,7 +148,7 @@ namespace Com.Evletro.Common.Efa.Http
                     {
                         return;
                     }
-                    // Self-closing elements are skipped entirely, so they never change asq and
+                    // Self-closing elements are skipped entirely, so they never change _currentPath and
                     // their paths are never matched.
                     if (reader.IsEmptyElement)
                     {
@@ -191,17 +191,17 @@ namespace Com.Evletro.Common.Efa.Http
 
         protected virtual void StartElement(string localName, string name)
         {
-            // asq starts out null, which concatenates as empty, so the first root element gives
+            // _currentPath starts out null, which concatenates as empty, so the first root element gives
             // "/efa".
-            asq = asq + "/" + localName;
+            _currentPath = _currentPath + "/" + localName;
             _innerText = "";
-            if (asq.Equals("/efa/ers/err"))
+            if (_currentPath.Equals("/efa/ers/err"))
             {
                 // Each err element starts from a blank error, so no field carries over from the
                 // previous one.
                 _currentError = default(EFAError);
             }
-            else if (asq.Equals("/efa/msgs/msg"))
+            else if (_currentPath.Equals("/efa/msgs/msg"))
             {
                 _currentEfaMessage = new EfaMessage();
             }

@@ -22,7 +22,6 @@ namespace Com.Evletro.Common.Util.Config
 	{
 		#region vars
 		private AppConfig.EfaConfig _currentEfa;
-		private string _currentPath => asq;
 		private string _currentEfaKey;
 		private EvletroGisObjectManagerConfiguration _currentMapGISConfiguration;
 		private Imprint _currentImprint;

@@ -47,7 +47,7 @@ namespace Com.Evletro.Common.Efa.Http.Departure
         protected override void StartElement(string localName, string name)
         {
             base.StartElement(localName, name);
-            if (asq.Equals(POINT_PATH) || asq.Equals(DEPARTURE_PATH))
+            if (_currentPath.Equals(POINT_PATH) || _currentPath.Equals(DEPARTURE_PATH))
             {
                 _values.Clear();
                 _notes.Clear();
@@ -59,25 +59,25 @@ namespace Com.Evletro.Common.Efa.Http.Departure
         {
             try
             {
-                if (asq.Equals("/efa/now"))
+                if (_currentPath.Equals("/efa/now"))
                 {
                     EfaXmlValues.SaveServerTime(_innerText);
                 }
-                else if (asq.Equals(POINT_PATH))
+                else if (_currentPath.Equals(POINT_PATH))
                 {
                     DeparturePoint = EfaXmlValues.ToOdv(_values);
                 }
-                else if (asq.Equals(DEPARTURE_PATH + "/ns/n"))
+                else if (_currentPath.Equals(DEPARTURE_PATH + "/ns/n"))
                 {
                     _notes.Add(EfaXmlValues.ToNote(EfaXmlValues.Below(_values, "ns/n/")));
                     RemoveValuesBelow("ns/n/");
                 }
-                else if (asq.Equals(DEPARTURE_PATH + "/pss/p"))
+                else if (_currentPath.Equals(DEPARTURE_PATH + "/pss/p"))
                 {
                     _nextStops.Add(EfaXmlValues.ToOdv(EfaXmlValues.Below(_values, "pss/p/")));
                     RemoveValuesBelow("pss/p/");
                 }
-                else if (asq.Equals(DEPARTURE_PATH))
+                else if (_currentPath.Equals(DEPARTURE_PATH))
                 {
                     Departure departure = CreateDeparture();
                     _departures.Add(departure);
@@ -86,19 +86,19 @@ namespace Com.Evletro.Common.Efa.Http.Departure
                         Listener.OnNewObjectParsed(this, departure);
                     }
                 }
-                else if (asq.StartsWith(POINT_PATH + "/"))
+                else if (_currentPath.StartsWith(POINT_PATH + "/"))
                 {
-                    _values[asq.Substring(POINT_PATH.Length + 1)] = _innerText;
+                    _values[_currentPath.Substring(POINT_PATH.Length + 1)] = _innerText;
                 }
-                else if (asq.StartsWith(DEPARTURE_PATH + "/"))
+                else if (_currentPath.StartsWith(DEPARTURE_PATH + "/"))
                 {
-                    _values[asq.Substring(DEPARTURE_PATH.Length + 1)] = _innerText;
+                    _values[_currentPath.Substring(DEPARTURE_PATH.Length + 1)] = _innerText;
                 }
             }
             catch (Exception e)
             {
                 // A bad value costs only its own element; parsing goes on.
-                EvletroLogger.e("xPath=" + asq + " innertext=" + _innerText);
+                EvletroLogger.e("xPath=" + _currentPath + " innertext=" + _innerText);
                 EvletroLogger.e(e);
             }
             base.EndElement(localName, qName);

@@ -35,12 +35,12 @@ namespace Com.Evletro.Common.Efa.Http.GeoObject
         protected override void StartElement(string localName, string name)
         {
             base.StartElement(localName, name);
-            if (asq.Equals(LINE_PATH))
+            if (_currentPath.Equals(LINE_PATH))
             {
                 _currentLine = new Line();
                 _currentSequence = null;
             }
-            else if (asq.Equals(LINE_BLOCK_PATH) || asq.Equals(STOP_PATH))
+            else if (_currentPath.Equals(LINE_BLOCK_PATH) || _currentPath.Equals(STOP_PATH))
             {
                 _values.Clear();
             }
@@ -50,44 +50,44 @@ namespace Com.Evletro.Common.Efa.Http.GeoObject
         {
             try
             {
-                if (asq.Equals("/efa/now"))
+                if (_currentPath.Equals("/efa/now"))
                 {
                     EfaXmlValues.SaveServerTime(_innerText);
                 }
-                else if (asq.Equals(LINE_BLOCK_PATH))
+                else if (_currentPath.Equals(LINE_BLOCK_PATH))
                 {
                     EfaXmlValues.FillLine(_currentLine, _values);
                 }
-                else if (asq.Equals(STOP_PATH))
+                else if (_currentPath.Equals(STOP_PATH))
                 {
                     Sequence().AddStop(EfaXmlValues.ToOdv(_values));
                 }
-                else if (asq.Equals(LINE_PATH + "/pt"))
+                else if (_currentPath.Equals(LINE_PATH + "/pt"))
                 {
                     Route route = new Route();
                     Route.ParseRoute(route, _innerText ?? "", 1);
                     Sequence().AddRoute(route);
                 }
-                else if (asq.Equals(LINE_PATH))
+                else if (_currentPath.Equals(LINE_PATH))
                 {
                     _currentLine.LineStopSequence = _currentSequence;
                     _lines.Add(_currentLine);
                     Listener?.OnNewObjectParsed(this, _currentLine);
                     _currentLine = null;
                 }
-                else if (asq.StartsWith(LINE_BLOCK_PATH + "/"))
+                else if (_currentPath.StartsWith(LINE_BLOCK_PATH + "/"))
                 {
-                    _values[asq.Substring(LINE_BLOCK_PATH.Length + 1)] = _innerText;
+                    _values[_currentPath.Substring(LINE_BLOCK_PATH.Length + 1)] = _innerText;
                 }
-                else if (asq.StartsWith(STOP_PATH + "/"))
+                else if (_currentPath.StartsWith(STOP_PATH + "/"))
                 {
-                    _values[asq.Substring(STOP_PATH.Length + 1)] = _innerText;
+                    _values[_currentPath.Substring(STOP_PATH.Length + 1)] = _innerText;
                 }
             }
             catch (Exception e)
             {
                 // A bad value costs only its own element; parsing goes on.
-                EvletroLogger.e("xPath=" + asq + " innertext=" + _innerText);
+                EvletroLogger.e("xPath=" + _currentPath + " innertext=" + _innerText);
                 EvletroLogger.e(e);
             }
             base.EndElement(localName, qName);

@@ -11,7 +11,7 @@ namespace Com.Evletro.Common.Efa.Http.LineStops
     public class LineStopResponseHandler : AbstractEFAResponseHandler
     {
         private Line _line;
-        private string xPath => asq;
+        private string xPath => _currentPath;
 
         public override string Name
         {

@@ -70,7 +70,7 @@ namespace Com.Evletro.Common.Efa.Http.Point
                 /*
                  * ENDE
                  */
-                if (asq.Equals(@"/efa/now"))
+                if (_currentPath.Equals(@"/efa/now"))
                 {
                     try
                     {
@@ -104,7 +104,7 @@ namespace Com.Evletro.Common.Efa.Http.Point
                     }
                 }
 
-                else if (asq.Equals(@"/efa/sf/p/n"))
+                else if (_currentPath.Equals(@"/efa/sf/p/n"))
                 {
                     if(_innerText != null)
                     {
@@ -138,19 +138,19 @@ namespace Com.Evletro.Common.Efa.Http.Point
                     }
                 }
 
-                else if (asq.Equals(@"/efa/sf/p/ty"))
+                else if (_currentPath.Equals(@"/efa/sf/p/ty"))
                 {
                     CurrentOdv.Type = _innerText;
                 }
-                else if (asq.Equals(@"/efa/sf/p/r/stateless"))
+                else if (_currentPath.Equals(@"/efa/sf/p/r/stateless"))
                 {
                     CurrentOdv.StatelessID = _innerText;
                 }
-                else if (asq.Equals(@"/efa/sf/p/r/id"))
+                else if (_currentPath.Equals(@"/efa/sf/p/r/id"))
                 {
                     CurrentOdv.Id = _innerText;
                 }
-                else if (asq.Equals(@"/efa/sf/p/r/gid"))
+                else if (_currentPath.Equals(@"/efa/sf/p/r/gid"))
                 {
                     if (CurrentOdv.AdditionalStopInfo == null)
                     {
@@ -159,17 +159,17 @@ namespace Com.Evletro.Common.Efa.Http.Point
                     CurrentOdv.AdditionalStopInfo.GlobalId = _innerText;
                 }
 
-                else if (asq.Equals(@"/efa/sf/p/r/omc"))
+                else if (_currentPath.Equals(@"/efa/sf/p/r/omc"))
                 {
                     // Parse throws on empty or non numeric text; the outer catch logs it and the
                     // point keeps its previous value.
                     CurrentOdv.Omc = Int32.Parse(_innerText);
                 } 
-                else if (asq.Equals(@"/efa/sf/p/r/pid"))
+                else if (_currentPath.Equals(@"/efa/sf/p/r/pid"))
                 {
                     CurrentOdv.PlaceID = Int32.Parse(_innerText);
                 }
-                else if (asq.Equals(@"/efa/sf/p/ms"))
+                else if (_currentPath.Equals(@"/efa/sf/p/ms"))
                 {
                     int result = -1;
                     // Only the first entry of a comma separated list is used, e.g. "5,7" gives 5;
@@ -181,16 +181,16 @@ namespace Com.Evletro.Common.Efa.Http.Point
 
                     CurrentOdv.MajorMot = result;
                 }
-                else if (asq.Equals(@"/efa/sf/p/ds")) //Routed Distance
+                else if (_currentPath.Equals(@"/efa/sf/p/ds")) //Routed Distance
                 {
                     CurrentOdv.Attributes.Add("RoutedDistance", _innerText);
                 }
-                else if (asq.Equals(@"/efa/sf/p/r/pc")) //Place
+                else if (_currentPath.Equals(@"/efa/sf/p/r/pc")) //Place
                 {
                     CurrentOdv.PlaceName = _innerText;
                 }
 
-                else if (asq.Equals(@"/efa/sf/p/r/c"))
+                else if (_currentPath.Equals(@"/efa/sf/p/r/c"))
                 {
                     // The server sends "longitude,latitude" in that order; any other element count
                     // leaves the coordinates unset.
@@ -220,12 +220,12 @@ namespace Com.Evletro.Common.Efa.Http.Point
                     }
                 }
 
-                else if (asq.Equals(@"/efa/sf/p/qal"))
+                else if (_currentPath.Equals(@"/efa/sf/p/qal"))
                 {
                     CurrentOdv.MatchQuality = int.Parse(_innerText);
                 }
 
-                else if (asq.Equals(@"/efa/sf/p/lis/lk")) // closes link
+                else if (_currentPath.Equals(@"/efa/sf/p/lis/lk")) // closes link
                 {
                     // The link was created on the matching start element; link children arriving
                     // outside a link would hit a null reference and be logged.
@@ -233,20 +233,20 @@ namespace Com.Evletro.Common.Efa.Http.Point
                     this._currentPointLink = null;
                 }
 
-                else if (asq.Equals(@"/efa/sf/p/lis/lk/n")) 
+                else if (_currentPath.Equals(@"/efa/sf/p/lis/lk/n")) 
                 {
                     this._currentPointLink.Label = this._innerText;
                 }
-                else if (asq.Equals(@"/efa/sf/p/lis/lk/ty")) 
+                else if (_currentPath.Equals(@"/efa/sf/p/lis/lk/ty")) 
                 {
                     this._currentPointLink.Type = this._innerText;
                 } 
-                else if (asq.Equals(@"/efa/sf/p/lis/lk/hr")) 
+                else if (_currentPath.Equals(@"/efa/sf/p/lis/lk/hr")) 
                 {
                     this._currentPointLink.Url = this._innerText;
                 }
 
-                else if (asq.Equals(@"/efa/sf/p")) // closes point
+                else if (_currentPath.Equals(@"/efa/sf/p")) // closes point
                 {
                     //update the name if all candidates are unknown
                     if (CurrentOdv.Name != null && CurrentOdv.Name.Equals(I18n.I18n.Get("UnknownPoint")) && CurrentOdv.PlaceName != null && CurrentOdv.PlaceName.Length > 0 && !CurrentOdv.PlaceName.Equals(I18n.I18n.Get("UnknownPoint")))
@@ -280,23 +280,23 @@ namespace Com.Evletro.Common.Efa.Http.Point
             {
                 // Every parse error in an end element is logged with the path and text and then
                 // swallowed, so parsing goes on with the next element.
-                EvletroLogger.e("xPath="+asq+" innertext="+this._innerText);
+                EvletroLogger.e("xPath="+_currentPath+" innertext="+this._innerText);
                 EvletroLogger.e(e);
             }
-            // Called after handling so the path in asq still names the closing element while it is
+            // Called after handling so the path in _currentPath still names the closing element while it is
             // processed.
             base.EndElement(localName, qName);
         }
 
         protected override void StartElement(string localName, string name)
         {
-            // The base call must come first so asq already includes the element being opened.
+            // The base call must come first so _currentPath already includes the element being opened.
             base.StartElement(localName, name);
-            if (asq.Equals(@"/efa/sf/p"))
+            if (_currentPath.Equals(@"/efa/sf/p"))
             {
                 CurrentOdv = new Odv();
             }
-            else if (asq.Equals(@"/efa/sf/p/lis/lk"))
+            else if (_currentPath.Equals(@"/efa/sf/p/lis/lk"))
             {
                 this._currentPointLink = new Odv.Link();
             }

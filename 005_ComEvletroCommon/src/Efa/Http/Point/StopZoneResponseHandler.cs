@@ -35,36 +35,36 @@ namespace Com.Evletro.Common.Efa.Http.Point
             try
             {   
                 //ENDE
-                if (asq.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/zones/zone"))
+                if (_currentPath.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/zones/zone"))
                 {
                     // Relies on the zones start element having created the list; a stray zone
                     // elsewhere throws and is logged.
                     _currentZones.Add(_innerText); 
                 }
 
-                else if (asq.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/addZoneInfo/pricelevel"))
+                else if (_currentPath.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/addZoneInfo/pricelevel"))
                 {
                     _currentRelationKey.PriceLevel = _innerText;
                 }
 
-                else if (asq.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/addZoneInfo/areaNumber"))
+                else if (_currentPath.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/addZoneInfo/areaNumber"))
                 {
                     _currentRelationKey.ID = _innerText;
                 }
 
-                else if (asq.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/addZoneInfo/tariffAuthority"))
+                else if (_currentPath.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/addZoneInfo/tariffAuthority"))
                 {
                     _currentRelationKey.Net = _innerText;
                 }
 
-                else if (asq.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/zones") && _currentZones != null && _currentZones.Count > 0)
+                else if (_currentPath.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/zones") && _currentZones != null && _currentZones.Count > 0)
                 {
                     _currentRelationKey.Zones.AddRange(_currentZones);
                 }
 
                 // Not chained to the branches above; on closing a zone info the finished key is
                 // stored and the slot cleared for the next one.
-                if (asq.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo"))
+                if (_currentPath.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo"))
                 {
                     _odv.AdditionalStopInfo.RelationKeys.Add(_currentRelationKey);
                     _currentRelationKey = null;
@@ -73,7 +73,7 @@ namespace Com.Evletro.Common.Efa.Http.Point
             }
             catch (System.Exception e)
             {
-                EvletroLogger.e("xPath=" + asq + " innertext=" + this._innerText);
+                EvletroLogger.e("xPath=" + _currentPath + " innertext=" + this._innerText);
                 EvletroLogger.e(e);
             }
             base.EndElement(localName, qName);
@@ -82,11 +82,11 @@ namespace Com.Evletro.Common.Efa.Http.Point
         protected override void StartElement(string localName, string name)
         {
             base.StartElement(localName, name);
-            if (asq.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo"))
+            if (_currentPath.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo"))
             {
                 _currentRelationKey = new RelationKey();
             }
-            else if (asq.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/zones"))
+            else if (_currentPath.Equals(@"/efa/stopZones/stopZone/zoneInfos/zoneInfo/zones"))
             {
                 // A new list per zones block keeps zones of different zone infos apart.
                 _currentZones = new List<string>();

@@ -11,7 +11,7 @@ namespace Com.Evletro.Common.Efa.Http.ServingLines
 	public class ServingLinesResponseHandler : AbstractEFAResponseHandler
 	{
 		Line _currentLine;
-		private string xpathsQueue => asq;
+		private string xpathsQueue => _currentPath;
 
         public List<Line> ServingLines { get; private set;}
 

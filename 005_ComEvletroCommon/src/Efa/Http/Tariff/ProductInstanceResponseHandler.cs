@@ -43,26 +43,26 @@ namespace Com.Evletro.Common.Efa.Http.Tariff
         {
             try
             {
-                if (asq.Equals("/efa/productInstances/productInstance"))
+                if (_currentPath.Equals("/efa/productInstances/productInstance"))
                 {
                     // Net comes from the requested tariff authority, not from the response, and is
                     // null when no authority was requested.
                     _currentRelationKey.Net = _tariffAuthority;
                     _relationKeys.Add(_currentRelationKey);
                 }
-                else if (asq.Equals("/efa/productInstances/productInstance/name"))
+                else if (_currentPath.Equals("/efa/productInstances/productInstance/name"))
                 {
                     _currentRelationKey.Name = _innerText;
                 }
-                else if (asq.Equals("/efa/productInstances/productInstance/areaNumber"))
+                else if (_currentPath.Equals("/efa/productInstances/productInstance/areaNumber"))
                 {
                     _currentRelationKey.ID = _innerText;
                 }
-                else if (asq.Equals("/efa/productInstances/productInstance/pricelevel"))
+                else if (_currentPath.Equals("/efa/productInstances/productInstance/pricelevel"))
                 {
                     _currentRelationKey.PriceLevel = _innerText;
                 }
-                else if (asq.Equals("/efa/productInstances/productInstance/id"))
+                else if (_currentPath.Equals("/efa/productInstances/productInstance/id"))
                 {
                     // Each id element is added to Zones, so one product instance can hold many
                     // zones.
@@ -75,7 +75,7 @@ namespace Com.Evletro.Common.Efa.Http.Tariff
             {
                 // A child element outside any productInstance leaves the current key null. The
                 // error is logged and parsing goes on.
-                EvletroLogger.e("xPath=" + asq + " innertext=" + _innerText);
+                EvletroLogger.e("xPath=" + _currentPath + " innertext=" + _innerText);
                 EvletroLogger.e(ex);
             }
             // The base call runs even after a failure, so path tracking stays in step with the
@@ -87,8 +87,8 @@ namespace Com.Evletro.Common.Efa.Http.Tariff
         {
             base.StartElement(localName, name);
             // The path check runs after the base call, which is assumed to have pushed this
-            // element onto asq.
-            if (asq.Equals("/efa/productInstances/productInstance"))
+            // element onto _currentPath.
+            if (_currentPath.Equals("/efa/productInstances/productInstance"))
             {
                 _currentRelationKey = new RelationKey();
             }

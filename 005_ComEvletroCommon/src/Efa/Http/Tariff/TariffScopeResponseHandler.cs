@@ -42,25 +42,25 @@ namespace Com.Evletro.Common.Efa.Http.Tariff
         {
             try
             {
-                if (asq.Equals("/efa/tariffScope/tariffRegions/tariffRegion"))
+                if (_currentPath.Equals("/efa/tariffScope/tariffRegions/tariffRegion"))
                 {
                     // A region is added even if some child fields were missing. Those fields keep
                     // their defaults.
                     _tariffRegions.Add(_currentTariffRegion);
                 }
-                else if (asq.Equals("/efa/tariffScope/tariffRegions/tariffRegion/type"))
+                else if (_currentPath.Equals("/efa/tariffScope/tariffRegions/tariffRegion/type"))
                 {
                     _currentTariffRegion.Type = _innerText;
                 }
-                else if (asq.Equals("/efa/tariffScope/tariffRegions/tariffRegion/id"))
+                else if (_currentPath.Equals("/efa/tariffScope/tariffRegions/tariffRegion/id"))
                 {
                     _currentTariffRegion.ID = _innerText;
                 }
-                else if (asq.Equals("/efa/tariffScope/tariffRegions/tariffRegion/key"))
+                else if (_currentPath.Equals("/efa/tariffScope/tariffRegions/tariffRegion/key"))
                 {
                     _currentTariffRegion.Key = _innerText;
                 }
-                else if (asq.Equals("/efa/tariffScope/tariffRegions/tariffRegion/layer"))
+                else if (_currentPath.Equals("/efa/tariffScope/tariffRegions/tariffRegion/layer"))
                 {
                     _currentTariffRegion.Layer = _innerText;
                 }
@@ -71,7 +71,7 @@ namespace Com.Evletro.Common.Efa.Http.Tariff
             {
                 // Children outside a tariffRegion hit a null region. This is logged, and the base
                 // call below still runs.
-                EvletroLogger.e("xPath=" + asq + " innertext=" + _innerText);
+                EvletroLogger.e("xPath=" + _currentPath + " innertext=" + _innerText);
                 EvletroLogger.e(ex);
             }
             base.EndElement(localName, qName);
@@ -82,7 +82,7 @@ namespace Com.Evletro.Common.Efa.Http.Tariff
             base.StartElement(localName, name);
             // A new region is started on each opening tariffRegion element, so regions never share
             // fields.
-            if (asq.Equals("/efa/tariffScope/tariffRegions/tariffRegion"))
+            if (_currentPath.Equals("/efa/tariffScope/tariffRegions/tariffRegion"))
             {
                 _currentTariffRegion = new GISTariffRegion();
             }

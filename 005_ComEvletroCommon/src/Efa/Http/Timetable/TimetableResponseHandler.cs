@@ -14,7 +14,7 @@ namespace Com.Evletro.Common.Efa.Http.Timetable
         {
             // The path is matched by suffix, so any element ending in /ttb/dl/ur sets the link. If
             // there are several, the last one wins.
-            if (asq.EndsWith("/ttb/dl/ur"))
+            if (_currentPath.EndsWith("/ttb/dl/ur"))
             {
                 FileURL = _innerText;
             }

@@ -46,15 +46,15 @@ namespace Com.Evletro.Common.Efa.Http.Trip
         protected override void StartElement(string localName, string name)
         {
             base.StartElement(localName, name);
-            if (asq.Equals(TRIP_PATH))
+            if (_currentPath.Equals(TRIP_PATH))
             {
                 _currentTrip = new Trip();
             }
-            else if (asq.Equals(LEG_PATH))
+            else if (_currentPath.Equals(LEG_PATH))
             {
                 _currentLeg = new PartialTrip();
             }
-            else if (asq.Equals(POINT_PATH) || asq.Equals(PASSED_STOP_PATH) || asq.Equals(LINE_PATH) || asq.Equals(NOTE_PATH) || asq.Equals(TICKET_PATH))
+            else if (_currentPath.Equals(POINT_PATH) || _currentPath.Equals(PASSED_STOP_PATH) || _currentPath.Equals(LINE_PATH) || _currentPath.Equals(NOTE_PATH) || _currentPath.Equals(TICKET_PATH))
             {
                 _values.Clear();
                 _links.Clear();
@@ -65,31 +65,31 @@ namespace Com.Evletro.Common.Efa.Http.Trip
         {
             try
             {
-                if (asq.Equals("/efa/now"))
+                if (_currentPath.Equals("/efa/now"))
                 {
                     EfaXmlValues.SaveServerTime(_innerText);
                 }
-                else if (asq.Equals(TRIP_PATH + "/ic"))
+                else if (_currentPath.Equals(TRIP_PATH + "/ic"))
                 {
                     _currentTrip.InterchangeCount = int.Parse(_innerText);
                 }
-                else if (asq.Equals(TRIP_PATH + "/zs/z"))
+                else if (_currentPath.Equals(TRIP_PATH + "/zs/z"))
                 {
                     _currentTrip.TariffZones.Add(_innerText);
                 }
-                else if (asq.Equals(LEG_PATH + "/pt"))
+                else if (_currentPath.Equals(LEG_PATH + "/pt"))
                 {
                     _currentLeg.CoordString = _innerText;
                 }
-                else if (asq.Equals(LEG_PATH + "/realtime"))
+                else if (_currentPath.Equals(LEG_PATH + "/realtime"))
                 {
                     _currentLeg.IsRealtimeMonitored = "1".Equals(_innerText);
                 }
-                else if (asq.Equals(POINT_PATH + "/lis/lk") || asq.Equals(PASSED_STOP_PATH + "/lis/lk"))
+                else if (_currentPath.Equals(POINT_PATH + "/lis/lk") || _currentPath.Equals(PASSED_STOP_PATH + "/lis/lk"))
                 {
                     _links.Add(new Odv.Link { Label = Value("lis/lk/n"), Type = Value("lis/lk/ty"), Url = Value("lis/lk/hr") });
                 }
-                else if (asq.Equals(POINT_PATH))
+                else if (_currentPath.Equals(POINT_PATH))
                 {
                     Odv point = CreatePoint();
                     // The departure point is the leg's origin, the arrival point its destination.
@@ -102,30 +102,30 @@ namespace Com.Evletro.Common.Efa.Http.Trip
                         _currentLeg.Origin = point;
                     }
                 }
-                else if (asq.Equals(PASSED_STOP_PATH))
+                else if (_currentPath.Equals(PASSED_STOP_PATH))
                 {
                     _currentLeg.PassedStops.Add(CreatePoint());
                 }
-                else if (asq.Equals(LINE_PATH))
+                else if (_currentPath.Equals(LINE_PATH))
                 {
                     EfaXmlValues.FillLine(_currentLeg.Line, _values);
                     _currentLeg.TowardsText = _currentLeg.Line.DestinationText;
                     _currentLeg.TripCode = Value("tc");
                 }
-                else if (asq.Equals(NOTE_PATH))
+                else if (_currentPath.Equals(NOTE_PATH))
                 {
                     _currentLeg.Notes.Add(EfaXmlValues.ToNote(_values));
                 }
-                else if (asq.Equals(TICKET_PATH))
+                else if (_currentPath.Equals(TICKET_PATH))
                 {
                     AddTickets();
                 }
-                else if (asq.Equals(LEG_PATH))
+                else if (_currentPath.Equals(LEG_PATH))
                 {
                     _currentTrip.AddPartialTrip(_currentLeg);
                     _currentLeg = null;
                 }
-                else if (asq.Equals(TRIP_PATH))
+                else if (_currentPath.Equals(TRIP_PATH))
                 {
                     _trips.Add(_currentTrip);
                     if (Listener != null)
@@ -142,7 +142,7 @@ namespace Com.Evletro.Common.Efa.Http.Trip
             catch (Exception e)
             {
                 // A bad value costs only its own element; parsing goes on.
-                EvletroLogger.e("xPath=" + asq + " innertext=" + _innerText);
+                EvletroLogger.e("xPath=" + _currentPath + " innertext=" + _innerText);
                 EvletroLogger.e(e);
             }
             base.EndElement(localName, qName);
@@ -155,9 +155,9 @@ namespace Com.Evletro.Common.Efa.Http.Trip
         {
             foreach (string block in new[] { POINT_PATH, PASSED_STOP_PATH, LINE_PATH, NOTE_PATH, TICKET_PATH })
             {
-                if (asq.StartsWith(block + "/"))
+                if (_currentPath.StartsWith(block + "/"))
                 {
-                    _values[asq.Substring(block.Length + 1)] = _innerText;
+                    _values[_currentPath.Substring(block.Length + 1)] = _innerText;
                     return;
                 }
             }

@@ -305,7 +305,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
 
         private static string GenerateLatestArrivalTime(Trip trip)
         {
-            int test;
+            int i;
             String latestArrivalTime = null;
             PartialTrip lastBookablePartialTrip = null;
             int lastBookablePartiadTripIndex = -1;
@@ -314,13 +314,13 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             // Finds the last bookable leg. The flag is set by any non-bookable leg after the first
             // bookable leg that is not individual transport, even one that comes before the last
             // bookable leg.
-            for(test = 0; test < trip.PartialTripCount; test++)
+            for(i = 0; i < trip.PartialTripCount; i++)
                 {
-                PartialTrip pt = trip.PartialTrips[test];
+                PartialTrip pt = trip.PartialTrips[i];
 
                 if (AppConfig.Instance.BookingOnDemandConfig.BookingOnDemand_IsLineBookable_Function(pt.Line))
                     {
-                    lastBookablePartiadTripIndex = test;
+                    lastBookablePartiadTripIndex = i;
                     lastBookablePartialTrip = pt;
                     }
                 else if (lastBookablePartiadTripIndex != -1 && pt.IsIndividualTransport == false)
@@ -347,19 +347,19 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             }
             private static string GenerateEarliestDepartureTime(Trip trip)
             {
-                int test;
+                int i;
                 String earliestDepartureTime = null;
                 PartialTrip firstBookablePartialTrip = null;
                 Int32 firstBookablePartiadTripIndex = -1;
                 bool isThereAnIndTransportBeforeFirstBookableTrip = false;
             // The index is set only on the first match, so it stays at the first bookable leg,
             // and the departure below is taken from that leg.
-            for(test = 0; test < trip.PartialTripCount; test++)
+            for(i = 0; i < trip.PartialTripCount; i++)
                 {
-                PartialTrip pt = trip.PartialTrips[test];
+                PartialTrip pt = trip.PartialTrips[i];
                 if (firstBookablePartiadTripIndex == -1 && AppConfig.Instance.BookingOnDemandConfig.BookingOnDemand_IsLineBookable_Function(pt.Line))
                     {
-                    firstBookablePartiadTripIndex = test;
+                    firstBookablePartiadTripIndex = i;
                     firstBookablePartialTrip = pt;
                     }
                 else if (firstBookablePartiadTripIndex == -1 && pt.IsIndividualTransport == false)

@@ -533,7 +533,7 @@ namespace Com.Evletro.Common.Efa.Content
         newParameters.AddOrReplace("limit", new List<string> { numberOfDepartures.ToString() });
       }
 
-      string key2 = null;
+      string exclMotKey = null;
       var whiteListLinesGlobalData = (Dictionary<string, string>)GlobalDataManager.Instance.GetGlobalValue(Keys.DepartureFilterWhiteListLines);
       foreach (int mot in _currentExclMotFilter)
       {
@@ -542,8 +542,8 @@ namespace Com.Evletro.Common.Efa.Content
         if (whiteListLinesGlobalData == null || whiteListLinesGlobalData.Count == 0)
         {                  
 
-            key2 = "exclMOT_" + mot.ToString();
-            newParameters.AddOrReplace(key2, new List<string> { "1" });
+            exclMotKey = "exclMOT_" + mot.ToString();
+            newParameters.AddOrReplace(exclMotKey, new List<string> { "1" });
 
         }
       }

@@ -327,9 +327,9 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
                     IsVisible = false,
                     Margin = EvletroThickness.Thickness(12, 5, 0, 5)
                 };
-                TapGestureRecognizer onTapGestureRecognizer2 = new TapGestureRecognizer();
-                onTapGestureRecognizer2.Tapped += BirthdayLabel_Tapped;
-                _birthdateLabel.GestureRecognizers.Add(onTapGestureRecognizer2);
+                TapGestureRecognizer birthdateTapGestureRecognizer = new TapGestureRecognizer();
+                birthdateTapGestureRecognizer.Tapped += BirthdayLabel_Tapped;
+                _birthdateLabel.GestureRecognizers.Add(birthdateTapGestureRecognizer);
                 Children.Add(_birthdateLabel);
                 DateTime dateTime = DateTime.Now;
                 string birthdate = I18n.I18n.Get("EvletroTicketing_ticketHolder_Birthdate");

@@ -181,13 +181,13 @@ namespace Com.Evletro.Common.Http
         {
             if (EFAResponseHandler != null)
             {
-                long time1 = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+                long startTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
                 EFAResponseHandler.PrepareParsing();
 
                 EFAResponseHandler.ParseResponse(this.InputStream);
 
-                long duration = ((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - time1);
+                long duration = ((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - startTime);
 
                 EvletroLogger.v(EFAResponseHandler.Name + ": Request parsing took " + duration.ToString() + "ms.");
             }

@@ -893,67 +893,67 @@ namespace Com.Evletro.Common.Efa.Basic
 			float mpms = distanceM / timeMS;
 			EvletroLogger.d("Calculated speed: " + mpms.ToString() + " [m/ms] " + (mpms * 3600).ToString() + " [km/h]");
 
-			TripEvent event97 = null;
+			TripEvent itEvent = null;
 			if (pt.Line.MotTypeOrCode == MeansOfTransport.WALK_IT)
 			{
-				event97 = new TripEvent(pt.Destination.Copy(), Action.WALK, trip);
+				itEvent = new TripEvent(pt.Destination.Copy(), Action.WALK, trip);
 			}
 			else if (pt.Line.MotTypeOrCode == MeansOfTransport.PARK_RIDE)
 			{
-				event97 = new TripEvent(pt.Destination.Copy(), Action.PARK, trip);
+				itEvent = new TripEvent(pt.Destination.Copy(), Action.PARK, trip);
 			}
 			else
 			{
-				event97 = new TripEvent(pt.Destination.Copy(), Action.CYCLING, trip);
+				itEvent = new TripEvent(pt.Destination.Copy(), Action.CYCLING, trip);
 			}
       
-			event97.Line.MotCode = pt.Line.MotCode;
-			event97.Line.MotType = pt.Line.MotType;
-			event97.PlannedTime = pt.Origin.PlannedTime;
-			event97.Distance = (int)distanceM;
+			itEvent.Line.MotCode = pt.Line.MotCode;
+			itEvent.Line.MotType = pt.Line.MotType;
+			itEvent.PlannedTime = pt.Origin.PlannedTime;
+			itEvent.Distance = (int)distanceM;
 			if (pt.ArrivalStamp > 0 && pt.DepartureStamp > 0)
 			{
-				event97.Duration = pt.ArrivalStamp - pt.DepartureStamp;
+				itEvent.Duration = pt.ArrivalStamp - pt.DepartureStamp;
 			}
-			event97.Notes = pt.Notes;
-			event97.Reports = pt.Reports;
-			event97.PartialTripIndex = i;
+			itEvent.Notes = pt.Notes;
+			itEvent.Reports = pt.Reports;
+			itEvent.PartialTripIndex = i;
 
 			// With HERMES output the event becomes an arrival at the destination at the arrival
 			// time, instead of a WALK or CYCLING event carrying the planned origin time.
 			if (generateHermesStuff)
 			{
-				if (event97.CurrentAction == Action.WALK)
+				if (itEvent.CurrentAction == Action.WALK)
 				{
-					event97.CurrentAction = Action.WALK_ARRIVE;
+					itEvent.CurrentAction = Action.WALK_ARRIVE;
 				}
-				else if (event97.CurrentAction == Action.CYCLING)
+				else if (itEvent.CurrentAction == Action.CYCLING)
 				{
-					event97.CurrentAction = Action.CYCLING_ARRIVE;
+					itEvent.CurrentAction = Action.CYCLING_ARRIVE;
 				}
-				event97.Time = pt.ArrivalStamp;
-				event97.Location = pt.Destination;
+				itEvent.Time = pt.ArrivalStamp;
+				itEvent.Location = pt.Destination;
 			}
 
-			event97.SetElevationFromPartialTrip(pt);
+			itEvent.SetElevationFromPartialTrip(pt);
 
 			if (pt.TurnInstructions.Count > 0)
 			{
-				AddTurnInstructions(trip, event97, pt, i, mpms, routePointIndex);
+				AddTurnInstructions(trip, itEvent, pt, i, mpms, routePointIndex);
 			}
 
 			// Without a route, the index stays at the route point index of this partial trip.
-			event97.RoutePointIndex = routePointIndex + (pt.Route != null ? pt.Route.NumRoutePoints : 0);
+			itEvent.RoutePointIndex = routePointIndex + (pt.Route != null ? pt.Route.NumRoutePoints : 0);
 
 			if (pt.Route != null)
 			{
 				if (pt.Route.NumRoutePoints > 2)
 				{
-					event97.NextRoutePoint = pt.Route.GetPointAt(1);
+					itEvent.NextRoutePoint = pt.Route.GetPointAt(1);
 				}
 			}
 
-			return event97;
+			return itEvent;
 		}
 
 		/// <summary>

@@ -16,25 +16,25 @@ namespace Com.Evletro.Common.Social
         /// </summary>
         public static string GenerateUserId()
         {
-            int S0;
-            int C0;
-            string A;
+            int groupLength;
+            int checkDigit;
+            string hexGroup;
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             for (int i = 0; i < 6; i++)
             {
                 // GetInt32 returns 0 to 65535, so the value always fits in 4 hex digits after
                 // padding.
-                A = DecToHex(RandomNumberGenerator.GetInt32(0x10000));
-                S0 = A.Length;
+                hexGroup = DecToHex(RandomNumberGenerator.GetInt32(0x10000));
+                groupLength = hexGroup.Length;
 
-                for (int j = 0; j < 4 - S0; j++)
+                for (int j = 0; j < 4 - groupLength; j++)
                 {
-                    A = "0" + A;
+                    hexGroup = "0" + hexGroup;
                 }
-                sb.Append(A);
+                sb.Append(hexGroup);
 
-                C0 = HexToDec(A) % 16;
-                sb.Append(DecToHex(C0));
+                checkDigit = HexToDec(hexGroup) % 16;
+                sb.Append(DecToHex(checkDigit));
             }
 
             return sb.ToString();

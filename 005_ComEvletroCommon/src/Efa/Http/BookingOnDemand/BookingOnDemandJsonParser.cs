@@ -50,22 +50,22 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             long t = -1;
             try
             {
-                DateTime dt2 = DateTime.ParseExact(s, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                t = dt2.Ticks / 10000;
+                DateTime dateTime = DateTime.ParseExact(s, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                t = dateTime.Ticks / 10000;
             }
             catch (Exception)
             {
                 try
                 {
-                    DateTime dt2 = DateTime.ParseExact(s, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                    t = dt2.Ticks / 10000;
+                    DateTime dateTime = DateTime.ParseExact(s, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                    t = dateTime.Ticks / 10000;
                 }
                 catch (Exception)
                 {
                     try
                     {
-                        DateTime dt2 = DateTime.ParseExact(s, TimeFormat, CultureInfo.InvariantCulture);
-                        t = dt2.Ticks / 10000;
+                        DateTime dateTime = DateTime.ParseExact(s, TimeFormat, CultureInfo.InvariantCulture);
+                        t = dateTime.Ticks / 10000;
                     }
                     catch
                     {
@@ -73,8 +73,8 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
                         {
                             // Last resort is a culture-dependent parse converted to local time;
                             // all failures are swallowed and leave -1.
-                            DateTime dt2 = DateTime.Parse(s).ToLocalTime();
-                            t = dt2.Ticks / 10000;
+                            DateTime dateTime = DateTime.Parse(s).ToLocalTime();
+                            t = dateTime.Ticks / 10000;
                         }
                         catch (FormatException) { }
                         catch (Exception) { }

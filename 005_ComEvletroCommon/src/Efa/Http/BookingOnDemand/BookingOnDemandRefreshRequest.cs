@@ -208,22 +208,22 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             long t = -1;
             try
             {
-                DateTime dt2 = DateTime.ParseExact(s, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                t = dt2.Ticks / 10000;
+                DateTime dateTime = DateTime.ParseExact(s, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                t = dateTime.Ticks / 10000;
             }
             catch (Exception)
             {
                 try
                 {
-                    DateTime dt2 = DateTime.ParseExact(s, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-                    t = dt2.Ticks / 10000;
+                    DateTime dateTime = DateTime.ParseExact(s, "dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                    t = dateTime.Ticks / 10000;
                 }
                 catch (Exception)
                 {
                     try
                     {
-                        DateTime dt2 = DateTime.ParseExact(s, _timeFormat, CultureInfo.InvariantCulture);
-                        t = dt2.Ticks / 10000;
+                        DateTime dateTime = DateTime.ParseExact(s, _timeFormat, CultureInfo.InvariantCulture);
+                        t = dateTime.Ticks / 10000;
                     }
                     catch (Exception)
                     {
@@ -231,8 +231,8 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
                         {                          
 
                             string format = "yyyy-MM-dd'T'HH:mm:ss'Z'";
-                            DateTime dt2 = DateTime.ParseExact(s, format, CultureInfo.InvariantCulture);
-                            t = dt2.Ticks / 10000;
+                            DateTime dateTime = DateTime.ParseExact(s, format, CultureInfo.InvariantCulture);
+                            t = dateTime.Ticks / 10000;
                         }
                         catch (Exception) { }
                     }

@@ -123,10 +123,10 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
                 return jArray;
             foreach (RoutePoint rp in pt.Route.Points)
             {
-                JArray coordinate2 = new JArray();
-                coordinate2.Add(rp.X);
-                coordinate2.Add(rp.Y);
-                jArray.Add(coordinate2);
+                JArray coordinate = new JArray();
+                coordinate.Add(rp.X);
+                coordinate.Add(rp.Y);
+                jArray.Add(coordinate);
             }
             return jArray;
         }

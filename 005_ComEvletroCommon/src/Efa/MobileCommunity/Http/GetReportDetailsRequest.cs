@@ -156,7 +156,7 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
                 }
                 // Code 12 is REPORT_ID_NOT_EXIST, and in that case no report is exposed. Any other
                 // code, including -1 when no code was sent, keeps the parsed report.
-                if (grdr.ErrorCode != 12 && !discarded)
+                if (grdr.ErrorCode != MCResponse.REPORT_ID_NOT_EXIST && !discarded)
                     grdr.Report = report;
             }
             if (IsActive)

@@ -74,13 +74,13 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
             {
                 // Code 0 means OK. Only then is the id saved and the listener notified, and every
                 // other outcome stays silent towards the listener.
-                if (rr.ErrorCode == 0)
+                if (rr.ErrorCode == MCResponse.OK)
                 {
                     ProfileManager.Instance.SetMobileCommunityID(_currentUserId);
                     if (HttpListener != null)
                         HttpListener.OnResponseReceived(this);
                 }
-                else if (rr.ErrorCode == 13)
+                else if (rr.ErrorCode == MCResponse.USER_ID_ALREADY_EXISTS)
                 {
                     Start();
                 }

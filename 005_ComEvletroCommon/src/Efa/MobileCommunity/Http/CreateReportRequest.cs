@@ -145,8 +145,7 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
                     writer.WriteEndObject(); //end of JSON object
                 }
             }
-            HttpContent httpContent = new StringContent(sb.ToString(), Encoding.UTF8, "application/json");
-            return httpContent;
+            return new StringContent(sb.ToString(), Encoding.UTF8, "application/json");
         }
 
         /// <summary>

@@ -57,8 +57,7 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
 
                 writer.WriteEndObject();
             }
-            HttpContent httpContent = new StringContent(sb.ToString(), Encoding.UTF8, "application/json");
-            return httpContent;
+            return new StringContent(sb.ToString(), Encoding.UTF8, "application/json");
         }
 
         protected override void HandleResponse()

@@ -41,8 +41,7 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Http
                 writer.WriteValue(_currentUserId);
                 writer.WriteEndObject();
             }
-            HttpContent httpContent = new StringContent(sb.ToString(), Encoding.UTF8, "application/json");
-            return httpContent;
+            return new StringContent(sb.ToString(), Encoding.UTF8, "application/json");
         }
 
         protected override void HandleResponse()

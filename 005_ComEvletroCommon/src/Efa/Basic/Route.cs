@@ -559,9 +559,7 @@ namespace  Com.Evletro.Common.Efa.Basic
             closestPoint.X = closestX;
             closestPoint.Y = closestY;
 
-            double dist = Math.Sqrt(closestDistance);
-
-            return dist;
+            return Math.Sqrt(closestDistance);
         }
 
         /// <summary>

@@ -29,8 +29,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
         {
             String baseUrl = AppConfig.Instance.BookingOnDemandConfig.BookingBaseUrl;
             if (!baseUrl.EndsWith("/")) baseUrl = baseUrl + "/";
-            String url = baseUrl + "?" + GlobalDataManager.Instance.SessionAppIdAndCounter;
-            return url;
+            return baseUrl + "?" + GlobalDataManager.Instance.SessionAppIdAndCounter;
         }
 
         public void Start()

@@ -37,8 +37,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             // sent.
             AddAuthorizationHeader(new AuthenticationHeaderValue(_tokenType, _token));
             AdditionalHeaderFields = new Dictionary<string, string>() {{"X-HTTP-Method", "DELETE"}};
-            String url = baseUrl + "Personalization/Odata/Trip(" + BookedTrip.TripID + ")" + "?" + GlobalDataManager.Instance.SessionAppIdAndCounter;
-            return url;
+            return baseUrl + "Personalization/Odata/Trip(" + BookedTrip.TripID + ")" + "?" + GlobalDataManager.Instance.SessionAppIdAndCounter;
         }
 
         public void Start()

@@ -145,7 +145,7 @@ namespace Com.Evletro.Common.Http
         {
             // Maps the HTTP code only when no app status was set earlier, for example a timeout or
             // parse error keeps its own status.
-            if ((int)EvletroHttpStatusCode == 0)
+            if (EvletroHttpStatusCode == EvletroHttpStatus.NotDefined)
             {
                 // Codes 201 to 399 land here when they were not accepted as success, for example
                 // 202 or 304.

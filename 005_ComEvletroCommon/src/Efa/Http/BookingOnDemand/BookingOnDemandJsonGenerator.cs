@@ -309,7 +309,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
             String latestArrivalTime = null;
             PartialTrip lastBookablePartialTrip = null;
             int lastBookablePartiadTripIndex = -1;
-            bool isThereAnIndTransportAfterLastBookableTrip = false;
+            bool isTherePublicTransportAfterLastBookableTrip = false;
 
             // Finds the last bookable leg. The flag is set by any non-bookable leg after the first
             // bookable leg that is not individual transport, even one that comes before the last
@@ -325,14 +325,14 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
                     }
                 else if (lastBookablePartiadTripIndex != -1 && pt.IsIndividualTransport == false)
                     {
-                    isThereAnIndTransportAfterLastBookableTrip = true;
+                    isTherePublicTransportAfterLastBookableTrip = true;
                     }
 
                 }
 
             // With a later public transport leg, the arrival is held to the planned time;
             // otherwise 5 minutes of slack are added, e.g. 10:00 becomes 10:05.
-            if (isThereAnIndTransportAfterLastBookableTrip)
+            if (isTherePublicTransportAfterLastBookableTrip)
                 {
                 // Both branches need at least one bookable leg; with none, lastBookablePartialTrip
                 // is null and this throws.
@@ -351,7 +351,7 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
                 String earliestDepartureTime = null;
                 PartialTrip firstBookablePartialTrip = null;
                 Int32 firstBookablePartiadTripIndex = -1;
-                bool isThereAnIndTransportBeforeFirstBookableTrip = false;
+                bool isTherePublicTransportBeforeFirstBookableTrip = false;
             // The index is set only on the first match, so it stays at the first bookable leg,
             // and the departure below is taken from that leg.
             for(i = 0; i < trip.PartialTripCount; i++)
@@ -364,13 +364,13 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
                     }
                 else if (firstBookablePartiadTripIndex == -1 && pt.IsIndividualTransport == false)
                     {
-                    isThereAnIndTransportBeforeFirstBookableTrip = true;
+                    isTherePublicTransportBeforeFirstBookableTrip = true;
                     }
                 }
 
             // With an earlier public transport leg, departure is held to the planned time;
             // otherwise it is moved 5 minutes earlier, e.g. 10:00 becomes 09:55.
-            if (isThereAnIndTransportBeforeFirstBookableTrip)
+            if (isTherePublicTransportBeforeFirstBookableTrip)
                 {
                 earliestDepartureTime = new DateTime(firstBookablePartialTrip.PlannedDepartureStamp * TimeSpan.TicksPerMillisecond).ToString(TimeFormat);
                 }

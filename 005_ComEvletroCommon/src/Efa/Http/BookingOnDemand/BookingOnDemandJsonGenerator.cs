@@ -376,8 +376,8 @@ namespace Com.Evletro.Common.Efa.Http.BookingOnDemand
                 }
             else
                 {
-                DateTime earliestArrivalDate = new DateTime(firstBookablePartialTrip.PlannedDepartureStamp * TimeSpan.TicksPerMillisecond).AddMinutes(-5);
-                earliestDepartureTime = earliestArrivalDate.ToString(TimeFormat);
+                DateTime earliestDepartureDate = new DateTime(firstBookablePartialTrip.PlannedDepartureStamp * TimeSpan.TicksPerMillisecond).AddMinutes(-5);
+                earliestDepartureTime = earliestDepartureDate.ToString(TimeFormat);
                 }
             return earliestDepartureTime;
             }

@@ -281,8 +281,8 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 
         View GetFootwalkDepartureWrapper(PartialTrip partialTrip)
         {
-            var label23 = new Label() { Style = Application.Current.Resources["LabelSmallStyle"] as Style, TextColor = (Color)Application.Current.Resources["PersonalAreaSecondaryTextColor"] };
-            label23.SetAutomationProperties("PersonalAreaOdv." + _index + ".Label.FootwalkInformation");
+            var footwalkLabel = new Label() { Style = Application.Current.Resources["LabelSmallStyle"] as Style, TextColor = (Color)Application.Current.Resources["PersonalAreaSecondaryTextColor"] };
+            footwalkLabel.SetAutomationProperties("PersonalAreaOdv." + _index + ".Label.FootwalkInformation");
             string text = I18n.Get("PersonalArea_FootwalkDeparture");
             // Distance is the sum of all turn-instruction distances. It stays 0 when there are
             // none.
@@ -299,8 +299,8 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
             long footwalkDuration = partialTrip.ArrivalStamp - partialTrip.DepartureStamp;
             text = text.Replace("-distance-", "" + footwalkDistance);
             text = text.Replace("-mins-", DateTimeHelper.GetMinutes(footwalkDuration).ToString());
-            label23.Text = text;
-            return label23;
+            footwalkLabel.Text = text;
+            return footwalkLabel;
         }
 
         string GetAccessibilityTextForFootwalk(PartialTrip partialTrip)
@@ -336,8 +336,8 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
             // Turns the millisecond stamp back into ticks (ms * 10000) so DateTime can format the
             // arrival time.
             DateTime plannedArrivalTime = new DateTime(trip.PlannedArrivalStamp * 10000);
-            var label23 = new Label() { Style = Application.Current.Resources["LabelSmallStyle"] as Style, TextColor = (Color)Application.Current.Resources["PersonalAreaSecondaryTextColor"] };
-            label23.SetAutomationProperties("PersonalAreaOdv." + _index + ".Label.TimeToDeparture");
+            var timeToDepartureLabel = new Label() { Style = Application.Current.Resources["LabelSmallStyle"] as Style, TextColor = (Color)Application.Current.Resources["PersonalAreaSecondaryTextColor"] };
+            timeToDepartureLabel.SetAutomationProperties("PersonalAreaOdv." + _index + ".Label.TimeToDeparture");
             string text = I18n.Get("PersonalArea_TimeToDeparture");
             // Above 60 minutes only whole hours are shown, so 119 minutes reads as 1 hour.
             if (departureTime > 60)
@@ -348,15 +348,15 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
             {
                 text = text.Replace("-Min-", "" + departureTime);
             }
-            label23.Text = text;
-            var label43 = new Label() { Style = Application.Current.Resources["LabelSmallStyle"] as Style, TextColor = (Color)Application.Current.Resources["PersonalAreaSecondaryTextColor"], HorizontalOptions = LayoutOptions.End };
-            label43.SetAutomationProperties("PersonalAreaOdv." + _index + ".Label.ArrivalTime");
-            string text1 = I18n.Get("PersonalArea_Arrival");
-            text1 = text1.Replace("-Time-", "" + plannedArrivalTime.ToString("H:mm"));
-            label43.Text = text1;
+            timeToDepartureLabel.Text = text;
+            var arrivalTimeLabel = new Label() { Style = Application.Current.Resources["LabelSmallStyle"] as Style, TextColor = (Color)Application.Current.Resources["PersonalAreaSecondaryTextColor"], HorizontalOptions = LayoutOptions.End };
+            arrivalTimeLabel.SetAutomationProperties("PersonalAreaOdv." + _index + ".Label.ArrivalTime");
+            string arrivalText = I18n.Get("PersonalArea_Arrival");
+            arrivalText = arrivalText.Replace("-Time-", "" + plannedArrivalTime.ToString("H:mm"));
+            arrivalTimeLabel.Text = arrivalText;
 
-            wrapper.Children.Add(label23, 0, 0);
-            wrapper.Children.Add(label43, 1, 0);
+            wrapper.Children.Add(timeToDepartureLabel, 0, 0);
+            wrapper.Children.Add(arrivalTimeLabel, 1, 0);
             return wrapper;
         }
 

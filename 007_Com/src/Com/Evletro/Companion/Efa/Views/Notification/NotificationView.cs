@@ -99,27 +99,27 @@ namespace Com.Evletro.Companion.Efa.Views.Notification
             image.SetAutomationProperties("NotificationView.Image.Mot");
             image.SetBinding(Image.SourceProperty, "MotIconSource");
 
-            var label2 = new Label
+            var lineNumberLabel = new Label
             {
                 VerticalOptions = LayoutOptions.Center,
                 Style = Application.Current.Resources["LabelMediumStyle"] as Style,
                 Margin = EvletroThickness.Thickness(left: 12)
             };
-            label2.SetAutomationProperties("NotificationView.Label.LineNumber");
-            label2.SetBinding(Label.TextProperty, "LineNumber");
+            lineNumberLabel.SetAutomationProperties("NotificationView.Label.LineNumber");
+            lineNumberLabel.SetBinding(Label.TextProperty, "LineNumber");
 
-            var label3 = new Label
+            var durationLabel = new Label
             {
                 VerticalOptions = LayoutOptions.Center,
                 Style = Application.Current.Resources["LabelMediumStyle"] as Style,
                 Margin = EvletroThickness.Thickness(left: 12)
             };
-            label3.SetAutomationProperties("NotificationView.Label.Duration");
-            label3.SetBinding(Label.TextProperty, "Duration");
+            durationLabel.SetAutomationProperties("NotificationView.Label.Duration");
+            durationLabel.SetBinding(Label.TextProperty, "Duration");
 
             grid.Children.Add(image, 0, 0);
-            grid.Children.Add(label2, 1, 0);
-            grid.Children.Add(label3, 2, 0);
+            grid.Children.Add(lineNumberLabel, 1, 0);
+            grid.Children.Add(durationLabel, 2, 0);
 
             return grid;
         }

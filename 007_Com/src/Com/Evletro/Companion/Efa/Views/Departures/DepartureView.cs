@@ -286,27 +286,27 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
             labels.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             labels.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-            var label1 = new Label
+            var occupancyLabel = new Label
             {
                 Margin = new Thickness(0, 0, 4, 0),
                 Style = Application.Current.Resources["LabelSmallStyle"] as Style,
                 FontAttributes = FontAttributes.Bold,
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
-            label1.SetBinding(Label.TextProperty, "MCOccupancyText");
-            label1.SetBinding(Label.IsVisibleProperty, "MCOccupancyTextVisibility");
-            var label2 = new Label
+            occupancyLabel.SetBinding(Label.TextProperty, "MCOccupancyText");
+            occupancyLabel.SetBinding(Label.IsVisibleProperty, "MCOccupancyTextVisibility");
+            var occupancyUpdateLabel = new Label
             {
                 Margin = new Thickness(0, 0, 4, 0),
                 FontAttributes = FontAttributes.Bold,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 Style = Application.Current.Resources["LabelSmallStyle"] as Style
             };
-            label2.SetBinding(Label.TextProperty, "MCOccupancyUpdateText");
-            label2.SetBinding(Label.IsVisibleProperty, "MCOccupancyUpdateTextVisibility");
-            label2.SetBinding(Label.TextColorProperty, "MCOccupancyUpdateTextColor");
-            labels.Children.Add(label1, 0, 0);
-            labels.Children.Add(label2, 0, 1);
+            occupancyUpdateLabel.SetBinding(Label.TextProperty, "MCOccupancyUpdateText");
+            occupancyUpdateLabel.SetBinding(Label.IsVisibleProperty, "MCOccupancyUpdateTextVisibility");
+            occupancyUpdateLabel.SetBinding(Label.TextColorProperty, "MCOccupancyUpdateTextColor");
+            labels.Children.Add(occupancyLabel, 0, 0);
+            labels.Children.Add(occupancyUpdateLabel, 0, 1);
             stack.Children.Add(image, 1, 0);
             stack.Children.Add(labels, 2, 0);
 

@@ -91,7 +91,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 Text = I18n.Get("MobileCommunity_Occupancy")
             };
 
-            Label label2 = new Label
+            Label linkLabel = new Label
             {
                 FontAttributes = FontAttributes.Bold,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -101,7 +101,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
             layout.Children.Add(image, 0, 0);
             layout.Children.Add(label, 1, 0);
-            layout.Children.Add(label2, 2, 0);
+            layout.Children.Add(linkLabel, 2, 0);
 
             TapGestureRecognizer tap = new TapGestureRecognizer();
             tap.Tapped += (s, e) => OpenMCReportOccupancyPage();
@@ -110,7 +110,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             if (report != null)
             {
                 // Detail view. A valid Occupancy has been reported
-                label2.Text = I18n.Get("MobileCommunity_Occupancy_Update");
+                linkLabel.Text = I18n.Get("MobileCommunity_Occupancy_Update");
                 // The report content is compared as exact text. Only "0", "50" and "100" change
                 // the label and icon, and any other value keeps the plain title, the no-report
                 // icon and the update link.
@@ -136,7 +136,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 label.TextColor = (Color)Application.Current.Resources["MCOccupancyLinkColor"];
                 // With no report, the title itself is shown in the link color and a ">" marks the
                 // row as tappable.
-                label2.Text = ">";
+                linkLabel.Text = ">";
             }
 
             // The whole row is kept out of the accessibility tree, so screen readers do not

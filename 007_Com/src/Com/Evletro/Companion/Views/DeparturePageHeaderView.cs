@@ -252,9 +252,9 @@ namespace Com.Evletro.Companion.Views
 			View filterLayout = GetFilterLayout();
 			if (DepartureFilterLayout != null)
 			{
-				stackLayout.Children.Add((View)filterLayout);
+				stackLayout.Children.Add(filterLayout);
 			}
-			return (View)stackLayout;
+			return stackLayout;
 		}
 
 		protected virtual void InitChangedSettingsView()
@@ -519,7 +519,7 @@ namespace Com.Evletro.Companion.Views
 			{
 				_filterWrapperGrid = new Grid();
 			}
-			return (View)_filterWrapperGrid;
+			return _filterWrapperGrid;
 		}
 
 		/// <summary>
@@ -572,11 +572,11 @@ namespace Com.Evletro.Companion.Views
 			View filterLayout = GetFilterLayout();
 			if (DepartureFilterLayout != null)
 			{
-				stackLayout.Children.Add((View)filterLayout);
+				stackLayout.Children.Add(filterLayout);
 			}
 
-			grid.Children.Add((View)stackLayout, 0, 3);
-			return (View)grid;
+			grid.Children.Add(stackLayout, 0, 3);
+			return grid;
 		}
 
 		/// <summary>
@@ -614,7 +614,7 @@ namespace Com.Evletro.Companion.Views
 			stackLayout.Children.Add(activityIndicator);
 			stackLayout.Children.Add(activityIndicatorLabel);
 
-			return (View)stackLayout;
+			return stackLayout;
 		}
 
 		/// <summary>
@@ -664,7 +664,7 @@ namespace Com.Evletro.Companion.Views
 			grid.Children.Add(label, 0, 0);
 			grid.Children.Add(DeparturePointInput, 1, 0);
 
-			return (View)grid;
+			return grid;
 		}
 
 		/// <summary>
@@ -740,7 +740,7 @@ namespace Com.Evletro.Companion.Views
 				}
 			}
 
-			return (View)grid;
+			return grid;
 		}
 
 		protected virtual View GetRefreshView()
@@ -774,7 +774,7 @@ namespace Com.Evletro.Companion.Views
 			AccessibilityExtension.SetAutomationProperties(refreshView, _departurePageType.ToString() + ".View.Image.Refresh", I18n.Get("Refresh") + ", " + I18n.Get("Accessibility_Role_Button"));
 			refreshView.SetValue(Grid.RowProperty, 1);
 			refreshView.SetValue(Grid.ColumnProperty, 1);
-			return (View)refreshView;
+			return refreshView;
 		}
 
 		protected virtual View GetSearchView()
@@ -834,7 +834,7 @@ namespace Com.Evletro.Companion.Views
 			grid.GestureRecognizers.Add(gestureRecognizer);
 			grid.SetValue(Grid.RowProperty, 1);
 			grid.SetValue(Grid.ColumnProperty, 1);
-			return (View)grid;
+			return grid;
 		}
 
 		protected void Refresh_Tapped(object sender, EventArgs e)

@@ -215,7 +215,7 @@ namespace Com.Evletro.Companion.Controller.Page
 								// 54,000,000,000 ticks, which adds 5,400,000 ms. The value stays
 								// -1 when either the date or the time is missing, and -1 is passed
 								// on as "no fixed date".
-								date = (((long)CurrentDateTimeSetting.Date.Value.Ticks + CurrentDateTimeSetting.Time.Value.Ticks) / 10000);
+								date = ((CurrentDateTimeSetting.Date.Value.Ticks + CurrentDateTimeSetting.Time.Value.Ticks) / 10000);
 							}
 						}
 					}
@@ -417,7 +417,7 @@ namespace Com.Evletro.Companion.Controller.Page
                         // Computed the same way as in RequestDepartures: date ticks plus time
                         // ticks, divided by 10000, giving milliseconds. The value stays -1 unless
                         // both parts are set.
-                        date = ((((long)CurrentDateTimeSetting.Date.Value.Ticks + CurrentDateTimeSetting.Time.Value.Ticks)) / 10000);
+                        date = (((CurrentDateTimeSetting.Date.Value.Ticks + CurrentDateTimeSetting.Time.Value.Ticks)) / 10000);
                     }
                 }
             }

@@ -1013,7 +1013,7 @@ namespace Com.Evletro.Companion.ViewModels.Departures
         {
             get
             {
-                return (Color)Color.Black;
+                return Color.Black;
             }
         }
 

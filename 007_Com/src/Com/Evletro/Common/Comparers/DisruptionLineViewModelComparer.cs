@@ -22,8 +22,7 @@ namespace Com.Evletro.Common.Comparers
             }
 
             NaturalOrderComparerForLines ns = new NaturalOrderComparerForLines();
-            int cRES = ns.Compare(lhs.Line, rhs.Line);
-            return cRES;
+            return ns.Compare(lhs.Line, rhs.Line);
         }
     }
 }

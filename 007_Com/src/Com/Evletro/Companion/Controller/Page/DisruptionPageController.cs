@@ -50,8 +50,7 @@ namespace Com.Evletro.Companion.Controller.Page
         {
             // Created through TEMPLATE_TYPE so that a subclass type can be put in its place; that
             // subclass needs a constructor taking a single listener.
-            var instance = (DisruptionPageController)System.Activator.CreateInstance(TEMPLATE_TYPE, new object[] { listener });
-            return instance;
+            return (DisruptionPageController)System.Activator.CreateInstance(TEMPLATE_TYPE, new object[] { listener });
         }
 
         public DisruptionPageController(PageControllerListener listener)

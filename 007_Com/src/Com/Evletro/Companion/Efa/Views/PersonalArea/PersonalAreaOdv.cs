@@ -107,8 +107,7 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 
         protected BoxView GetBoxViewSeparator()
         {
-            var boxView = new BoxView() { HeightRequest = 1, BackgroundColor = (Color)Application.Current.Resources["PersonalAreaPrimaryTextColor"] };
-            return boxView;
+            return new BoxView() { HeightRequest = 1, BackgroundColor = (Color)Application.Current.Resources["PersonalAreaPrimaryTextColor"] };
         }
 
         protected virtual void InitDepartureWrapper()

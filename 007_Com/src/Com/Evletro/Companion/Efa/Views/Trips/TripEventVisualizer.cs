@@ -72,8 +72,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             // ITripEventListener, TripEventVisualizerParameters) in exactly this order, or
             // Activator.CreateInstance throws. Child rows are also built through this method, so
             // they get the same visualizer type as their parent.
-            TripEventVisualizer tripEventVisualizer = (TripEventVisualizer)Activator.CreateInstance(TEMPLATE_TYPE, new object[] { tripEvent, tripEventListener, parameters });
-            return tripEventVisualizer;
+            return (TripEventVisualizer)Activator.CreateInstance(TEMPLATE_TYPE, new object[] { tripEvent, tripEventListener, parameters });
         }
 
         public TripEventVisualizer(TripEvent tripEvent, ITripEventListener tripEventListener, TripEventVisualizerParameters parameters)

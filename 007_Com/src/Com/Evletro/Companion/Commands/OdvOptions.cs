@@ -77,7 +77,7 @@ namespace Com.Evletro.Companion.Commands
 				ProfileManager.Instance.UpdateLastOdv(_odv);
 			}
 
-			// #224.1 Wenn bereits die TripPage geöffnet ist, bekommen wir nach dem Rücksprung keine Haltestelleninformationen mehr
+			// Wenn bereits die TripPage geöffnet ist, bekommen wir nach dem Rücksprung keine Haltestelleninformationen mehr
 			if(NavigationManager.Instance.CurrentPage is TripPage)
 			{
 				((TripPage) NavigationManager.Instance.CurrentPage).FillOdvInformation();
@@ -107,7 +107,7 @@ namespace Com.Evletro.Companion.Commands
 				ProfileManager.Instance.UpdateLastOdv(_odv);
 			}
 
-			// #224.1 Wenn bereits die TripPage geöffnet ist, bekommen wir nach dem Rücksprung keine Haltestelleninformationen mehr
+			// Wenn bereits die TripPage geöffnet ist, bekommen wir nach dem Rücksprung keine Haltestelleninformationen mehr
 			if(NavigationManager.Instance.CurrentPage is TripPage)
 			{
 				((TripPage) NavigationManager.Instance.CurrentPage).FillOdvInformation();
@@ -140,7 +140,7 @@ namespace Com.Evletro.Companion.Commands
 				ProfileManager.Instance.UpdateLastOdv(_odv);
 			}
 
-			// #224.1 Wenn bereits die TripPage geöffnet ist, bekommen wir nach dem Rücksprung keine Haltestelleninformationen mehr
+			// Wenn bereits die TripPage geöffnet ist, bekommen wir nach dem Rücksprung keine Haltestelleninformationen mehr
 			if(NavigationManager.Instance.CurrentPage is TripPage)
 			{
 				((TripPage) NavigationManager.Instance.CurrentPage).FillOdvInformation();

@@ -206,7 +206,7 @@ namespace Com.Evletro.Companion.Template.Page
             nowButton.SetAutomationProperties("DateTimePickerPage.Button.Now", I18n.Get("DateTime_Now"));
             nowButton.Clicked += NowButton_Clicked;
 
-            // Show OK as replacement for "Search" (ISY-957-123 Expert Options --> Date & Time).
+            // Show OK as replacement for "Search".
             var searchText = I18n.Get("Done");
             // The done button reads "Search" only for trip searches, and only when both origin and
             // destination are already set. Otherwise it stays "Done".

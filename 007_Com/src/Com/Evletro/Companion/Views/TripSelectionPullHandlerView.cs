@@ -20,7 +20,7 @@ namespace Com.Evletro.Companion.Views
 		public static readonly int CONNECTIONS = 1;
 		public static readonly int ODVS= 2;
 
-		public TripSelectionPullHandlerView() : base(1)
+		public TripSelectionPullHandlerView() : base(MODE_TRIPS)
 		{
 		}
 	}

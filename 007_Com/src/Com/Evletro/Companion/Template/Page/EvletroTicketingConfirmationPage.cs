@@ -1494,7 +1494,7 @@ namespace Com.Evletro.Companion.Template.Page
 				{
 					if (_loginPage != null)
 					{
-						_loginPage.SetDialogState(0, error.GetMessage());
+						_loginPage.SetDialogState(LoginPage.IDLE_STATE, error.GetMessage());
 					}
 				});
 			}

@@ -712,7 +712,7 @@ namespace Com.Evletro.Companion.Template.Page
                 // dropped.
                 if (_loginPage != null)
                 {
-                    _loginPage.SetDialogState(0, error.GetMessage());
+                    _loginPage.SetDialogState(LoginPage.IDLE_STATE, error.GetMessage());
                 }
                 return;
             } else if (error.ProcessType == EvletroTicketingError.Process.ListProducts)

@@ -351,9 +351,9 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 };
             bookingLayout.SetAutomationProperties("ContentView.View.BookingOnDemand");
 
-            // The name says "available", but the value is true when the leg is already booked. In
-            // that case the cancel button is shown below, otherwise the book button.
-            bool isBookingAvailable = CheckIfPartialTripBooked(tripEvent);
+            // When the leg is already booked, the cancel button is shown below, otherwise the
+            // book button.
+            bool isPartialTripBooked = CheckIfPartialTripBooked(tripEvent);
 
             Label lblInfo = new Label
                 {
@@ -378,7 +378,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 };
             imgGlobe.SetAutomationProperties("ContentView.View.BookingPhone.Image.Globe");
 
-            if (isBookingAvailable)
+            if (isPartialTripBooked)
             {
 
                 var tblCancel = new Label

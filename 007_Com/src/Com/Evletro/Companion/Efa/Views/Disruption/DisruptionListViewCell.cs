@@ -42,16 +42,15 @@ namespace Com.Evletro.Companion.Efa.Views.Disruption
             // The third column is exactly the favourite icon plus its horizontal padding on both
             // sides: 24 + 16 * 2 = 56.
             verticalStackLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(iconWidth + iconPaddingHorizontal * 2) });
-            // Although named like a field, this is a local, so subclasses cannot reach the icon
-            // and line-name grid.
-            var _contentView = new Grid()
+            // A local, so subclasses cannot reach the icon and line-name grid.
+            var contentView = new Grid()
             {
                 Margin = EvletroThickness.Thickness(left: 20)
             };
-            _contentView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-            _contentView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
-            _contentView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-            StackLayout _contentStackLayout = new StackLayout
+            contentView.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            contentView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Auto) });
+            contentView.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            StackLayout contentStackLayout = new StackLayout
             {
                 VerticalOptions = LayoutOptions.Center,
             };
@@ -134,22 +133,22 @@ namespace Com.Evletro.Companion.Efa.Views.Disruption
             DisruptionReportText.SetBinding(Label.IsVisibleProperty, "IsReportVisible");
 
             //build page
-            _contentView.Children.Add(icon, 0, 0);
-            _contentView.Children.Add(stackLayoutDesruptionText, 1, 0);
+            contentView.Children.Add(icon, 0, 0);
+            contentView.Children.Add(stackLayoutDesruptionText, 1, 0);
 
-            _contentStackLayout.Children.Add(DisruptionNoteText);
-            _contentStackLayout.Children.Add(DisruptionReportText);
+            contentStackLayout.Children.Add(DisruptionNoteText);
+            contentStackLayout.Children.Add(DisruptionReportText);
 
             // The notes and reports go in the Auto column, and the icon and line name go in the
             // Star column to their left.
-            verticalStackLayout.Children.Add(_contentStackLayout, 1, 0);
-            verticalStackLayout.Children.Add(_contentView, 0, 0);
+            verticalStackLayout.Children.Add(contentStackLayout, 1, 0);
+            verticalStackLayout.Children.Add(contentView, 0, 0);
             verticalStackLayout.Children.Add(favouriteIconGrid, 2, 0);
 
             // The icon and line-name block is read as one accessible element named from
             // AccessibilityName.
-            _contentView.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
-            _contentView.SetAccessibilityNameBinding("AccessibilityName");
+            contentView.SetValue(AutomationProperties.IsInAccessibleTreeProperty, true);
+            contentView.SetAccessibilityNameBinding("AccessibilityName");
 
             // The favourite area is in the accessibility tree only while its icon is visible, so a
             // hidden icon is never announced.

@@ -592,7 +592,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
         {
             var height = _wrapperGridParent.Height;
 
-            TripEventDrawingHelper _drawingHelper = new TripEventDrawingHelper();
+            TripEventDrawingHelper drawingHelper = new TripEventDrawingHelper();
 
             if (AppConfig.Instance.Drawing_CustomizeColors)
             {
@@ -627,11 +627,11 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                 {
 
                     var motColor = Xamarin.Forms.Color.FromRgb((int)color.Red, (int)color.Green, (int)color.Blue);
-                    _drawingHelper.ColorMotPrimary = motColor;
+                    drawingHelper.ColorMotPrimary = motColor;
                 }
             }
 
-            var evletroGeometryView = _drawingHelper.GetTripVisualizationView((double)Xamarin.Forms.Application.Current.Resources["DrawingWidth"],
+            var evletroGeometryView = drawingHelper.GetTripVisualizationView((double)Xamarin.Forms.Application.Current.Resources["DrawingWidth"],
                                                                             height,
                                                                             _tripVisualizationType);
 

@@ -18,7 +18,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
     using Profile = Com.Evletro.Common.Profile;
     using I18n = Com.Evletro.Common.I18n.I18n;
     using Geometry = Com.Evletro.Common.Efa.Views.Geometry;
-    using Basic2 = Com.Evletro.Common.Util.Basic;
+    using UtilBasic = Com.Evletro.Common.Util.Basic;
 
     using Com.Evletro.Common.Efa.Content;
     using Com.Evletro.Common.Efa.Basic;
@@ -621,7 +621,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
                     }
                 }
 
-                Basic2.EvletroColor color;
+                UtilBasic.EvletroColor color;
                 // A mode code with no entry in MotColors also keeps the default colour.
                 if (motCodeType != -1 && AppConfig.Instance.MotColors.TryGetValue((int)motCodeType, out color))
                 {

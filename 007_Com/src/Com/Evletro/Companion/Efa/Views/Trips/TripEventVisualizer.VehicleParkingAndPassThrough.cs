@@ -623,10 +623,10 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
 
                 UtilBasic.EvletroColor color;
                 // A mode code with no entry in MotColors also keeps the default colour.
-                if (motCodeType != -1 && AppConfig.Instance.MotColors.TryGetValue((int)motCodeType, out color))
+                if (motCodeType != -1 && AppConfig.Instance.MotColors.TryGetValue(motCodeType, out color))
                 {
 
-                    var motColor = Xamarin.Forms.Color.FromRgb((int)color.Red, (int)color.Green, (int)color.Blue);
+                    var motColor = Xamarin.Forms.Color.FromRgb(color.Red, color.Green, color.Blue);
                     drawingHelper.ColorMotPrimary = motColor;
                 }
             }

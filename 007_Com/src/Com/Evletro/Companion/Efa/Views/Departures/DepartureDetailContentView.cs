@@ -477,7 +477,7 @@ namespace Com.Evletro.Companion.Efa.Views.Departures
                 {
                     // The components are cast to int for FromRgb(int, int, int), which expects
                     // values from 0 to 255.
-                    var newPrimaryColor = Color.FromRgb((int)color.Red, (int)color.Green, (int)color.Blue);
+                    var newPrimaryColor = Color.FromRgb(color.Red, color.Green, color.Blue);
                     _drawingHelper.ColorMotPrimary = newPrimaryColor;
                 }
             }

@@ -84,7 +84,7 @@ namespace Com.Evletro.Companion.Controller.Page
             {
                 if(ControllerListener != null)
                 {
-                    ControllerListener.OnCommandTriggered((PageController)this, cmd);
+                    ControllerListener.OnCommandTriggered(this, cmd);
                 }
 
             }
@@ -154,7 +154,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 if (request.HttpStatusCode == 401)
                 {
                     EvletroCommand cmd = new EvletroCommand(EvletroCommandAction.REFRESH);
-                    ControllerListener.OnCommandTriggered((PageController)this, cmd);
+                    ControllerListener.OnCommandTriggered(this, cmd);
                 }
             }
             if (request is BookingOnDemandBookedTripsRequest)
@@ -193,7 +193,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 // The profile listener is cleared once the personal data request finishes, so
                 // later profile requests do not call back here.
                 EvletroProfileManager.Instance.AdditionalHttpListener = null;
-                ControllerListener.OnCommandTriggered((PageController)this, new EvletroCommand(EvletroCommandAction.REFRESH));
+                ControllerListener.OnCommandTriggered(this, new EvletroCommand(EvletroCommandAction.REFRESH));
                 HidePleaseWait();
             }
             if (request is BookingOnDemandBookedTripsRequest)
@@ -284,7 +284,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 BookedTrips.CollectionChanged += BookedTrips_CollectionChanged;
                 // The listener is told about the new empty collection before it is filled; each
                 // Add then raises another update through the collection handler.
-                ControllerListener.OnCommandTriggered((PageController)this, new EvletroCommand(EvletroCommandAction.UPDATE_BOOKED_TRIPS));
+                ControllerListener.OnCommandTriggered(this, new EvletroCommand(EvletroCommandAction.UPDATE_BOOKED_TRIPS));
 
 
                 List<BookedTrip> trips = BookingManager.Instance.GetBookedTrips();
@@ -303,7 +303,7 @@ namespace Com.Evletro.Companion.Controller.Page
 
         private void BookedTrips_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            ControllerListener.OnCommandTriggered((PageController)this, new EvletroCommand(EvletroCommandAction.UPDATE_BOOKED_TRIPS));
+            ControllerListener.OnCommandTriggered(this, new EvletroCommand(EvletroCommandAction.UPDATE_BOOKED_TRIPS));
         }
 
         /// <summary>
@@ -362,7 +362,7 @@ namespace Com.Evletro.Companion.Controller.Page
             // sent last so the page redraws with both gone.
             EvletroProfileManager.Instance.DeleteProfileLocally();
             ClearBookedTripes();
-            ControllerListener.OnCommandTriggered((PageController)this, new EvletroCommand(EvletroCommandAction.REFRESH));
+            ControllerListener.OnCommandTriggered(this, new EvletroCommand(EvletroCommandAction.REFRESH));
         }
     }
 }

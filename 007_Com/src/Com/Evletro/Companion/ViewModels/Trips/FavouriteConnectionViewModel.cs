@@ -344,14 +344,14 @@ namespace Com.Evletro.Companion.ViewModels.Trips
         {
             // A favourite is removed from both the favourites and the recent trips; otherwise only
             // from the recent trips.
-            if (ProfileManager.Instance.IsFavouriteTrip((FavouriteConnection)FavouriteConnection))
+            if (ProfileManager.Instance.IsFavouriteTrip(FavouriteConnection))
             {
-                ProfileManager.Instance.RemoveFavouriteTrips((FavouriteConnection)FavouriteConnection);
-                ProfileManager.Instance.RemoveLastTrips((FavouriteConnection)FavouriteConnection);
+                ProfileManager.Instance.RemoveFavouriteTrips(FavouriteConnection);
+                ProfileManager.Instance.RemoveLastTrips(FavouriteConnection);
 			}
             else
             {
-                ProfileManager.Instance.RemoveLastTrips((FavouriteConnection)FavouriteConnection);
+                ProfileManager.Instance.RemoveLastTrips(FavouriteConnection);
             }
 
             // Cached results are deleted even when no listener is attached.
@@ -411,9 +411,9 @@ namespace Com.Evletro.Companion.ViewModels.Trips
                 return;
             }
 
-            if (ProfileManager.Instance.IsFavouriteTrip((FavouriteConnection)FavouriteConnection))
+            if (ProfileManager.Instance.IsFavouriteTrip(FavouriteConnection))
             {
-                ProfileManager.Instance.RemoveFavouriteTrips((FavouriteConnection)FavouriteConnection);
+                ProfileManager.Instance.RemoveFavouriteTrips(FavouriteConnection);
                 // IsPinned is cleared before the icon setter raises its change for all properties,
                 // so bindings that read it again see the new state.
                 FavouriteConnection.IsPinned = false;

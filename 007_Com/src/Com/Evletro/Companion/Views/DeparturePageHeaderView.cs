@@ -709,7 +709,7 @@ namespace Com.Evletro.Companion.Views
 			this._dateTimeButton.TextColor = (Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["SecondaryTextColor"];
 			AccessibilityExtension.SetAutomationProperties(_dateTimeButton, _departurePageType.ToString() + ".View.DateTime");
 			this._dateTimeButton.IsDepArrChoiceEnabled = !Com.Evletro.Common.Util.AppConfig.Instance.Departures_SuppressDepArrChoice;
-			this._dateTimeButton.SetValue(Xamarin.Forms.Grid.RowProperty, (object)1);
+			this._dateTimeButton.SetValue(Xamarin.Forms.Grid.RowProperty, 1);
 			grid.Children.Add(this._dateTimeButton);
 
 			// Action choice: with automatic calculation, only a result page gets refresh, and only

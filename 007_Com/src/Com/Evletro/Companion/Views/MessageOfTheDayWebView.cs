@@ -136,16 +136,16 @@ namespace Com.Evletro.Companion.Views
             {
                 // https://stackoverflow.com/questions/9338790/calculating-div-height
                 string heightFunction = "document.body.scrollHeight";
-                string js2 = "document.documentElement.scrollHeight";
+                string documentHeightFunction = "document.documentElement.scrollHeight";
 
                 string nativeWebViewHeight = await EvaluateJavascript(heightFunction);
-                string nativeWebViewHeight2 = await EvaluateJavascript(js2);
-                EvletroLogger.d("MOTDWebView nativeWebViewHeight" + nativeWebViewHeight + " or " + nativeWebViewHeight2);
+                string nativeDocumentHeight = await EvaluateJavascript(documentHeightFunction);
+                EvletroLogger.d("MOTDWebView nativeWebViewHeight" + nativeWebViewHeight + " or " + nativeDocumentHeight);
                 var devInfo = DependencyService.Get<IDeviceAndAppInfo>(DependencyFetchTarget.NewInstance);
 
                 // The larger of the two readings is used because body and documentElement
                 // scrollHeight differ with page layout.
-                var estimatedNativeWebViewHeight = Math.Max(Convert.ToDouble(nativeWebViewHeight), Convert.ToDouble(nativeWebViewHeight2));
+                var estimatedNativeWebViewHeight = Math.Max(Convert.ToDouble(nativeWebViewHeight), Convert.ToDouble(nativeDocumentHeight));
 
                 if (Device.RuntimePlatform == Device.iOS)
                 {

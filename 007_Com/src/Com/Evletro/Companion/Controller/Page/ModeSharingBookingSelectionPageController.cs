@@ -151,9 +151,9 @@ namespace Com.Evletro.Companion.Controller.Page
                     else
                     {
                         // A match with no station detail is reported the same as no match at all.
-                        var command2 = new EvletroCommand(EvletroCommandAction.SHOW_ERROR_ASSISTANT);
-                        command2.SetParameter(EvletroCommandParameter.ERRORASSISTANTPARAMETER, GetErrorAssistantParameters(NO_STATION_FOUND));
-                        ControllerListener.OnCommandTriggered(this, command2);
+                        var errorCommand = new EvletroCommand(EvletroCommandAction.SHOW_ERROR_ASSISTANT);
+                        errorCommand.SetParameter(EvletroCommandParameter.ERRORASSISTANTPARAMETER, GetErrorAssistantParameters(NO_STATION_FOUND));
+                        ControllerListener.OnCommandTriggered(this, errorCommand);
                     }
                 }
                 else

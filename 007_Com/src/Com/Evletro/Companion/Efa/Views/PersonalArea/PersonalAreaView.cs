@@ -598,11 +598,11 @@ namespace Com.Evletro.Companion.Efa.Views.PersonalArea
 			}
 			_currentPosition = odv;
 			_isLocationDetermined = true;
-			foreach (PersonalAreaOdv odv1 in _personalAreaOdvList)
+			foreach (PersonalAreaOdv personalAreaOdv in _personalAreaOdvList)
 			{
-				if (odv1.FavouriteOdv.CoordX != double.MinValue && odv1.FavouriteOdv.CoordX != double.MaxValue)
+				if (personalAreaOdv.FavouriteOdv.CoordX != double.MinValue && personalAreaOdv.FavouriteOdv.CoordX != double.MaxValue)
 				{
-					odv1.RequestTrips(_currentPosition);
+					personalAreaOdv.RequestTrips(_currentPosition);
 				}
 			}
 		}

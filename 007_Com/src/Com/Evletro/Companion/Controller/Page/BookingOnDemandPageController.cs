@@ -245,7 +245,7 @@ namespace Com.Evletro.Companion.Controller.Page
             {
                 // The wait callback aborts the pending booked trips request only when single step
                 // booking is configured.
-                ShowPleaseWait(delegate (object sender2)
+                ShowPleaseWait(delegate (object sender)
                 {
                     if (AppConfig.Instance.BookingOnDemandConfig.BookingOnDemand_SingleStepBooking)
                 {

@@ -521,7 +521,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             var exitVehicleAndReachedDestinationInstructionView = new StackLayout
             {
                 Spacing = 0,
-                Margin = EvletroThickness.Thickness(_spacerInstructionViewLeft, _ExitEnterVehicleThicknessTop, _spacerInstructionViewRight, 15)
+                Margin = EvletroThickness.Thickness(_spacerInstructionViewLeft, _ExitEnterVehicleThicknessTop, _spacerInstructionViewRight, _spacerInsructionViewLarge)
             }
             .SetAutomationProperties("ContentView.View.ExitVehicleAndReachedDestinationInstruction");
 

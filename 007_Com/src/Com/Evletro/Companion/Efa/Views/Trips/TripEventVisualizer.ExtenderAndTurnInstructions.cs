@@ -338,7 +338,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             {
                
                 // left,  top,  right, bottom
-                Margin = EvletroThickness.Thickness(_spacerInstructionViewLeft,_TurnInstructionThicknessTop,_spacerInstructionViewRight, 15)
+                Margin = EvletroThickness.Thickness(_spacerInstructionViewLeft,_TurnInstructionThicknessTop,_spacerInstructionViewRight, _spacerInsructionViewLarge)
             };
 
             turnInstructionView.SetAutomationProperties("ContentView.View.PassThroughStopWalkInstruction");

@@ -23,9 +23,7 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
             // Instantiates through TEMPLATE_TYPE rather than the constructor, so reassigning that
             // static field changes which view type every caller gets; the cast throws if the type
             // does not derive from TripView.
-            TripView view = (TripView)Activator.CreateInstance(TEMPLATE_TYPE);
-
-            return view;
+            return (TripView)Activator.CreateInstance(TEMPLATE_TYPE);
         }
 
 

@@ -587,7 +587,7 @@ namespace Evletro.Companion.Template.Page
           _price.IsVisible = false;
         }
         string ticketHolderString = null;
-        string text1 = null;
+        string labelText = null;
         string dateTimeFormat;
         if (!string.IsNullOrEmpty(Order.ValidityFormat))
         {
@@ -613,24 +613,24 @@ namespace Evletro.Companion.Template.Page
           {
             // '#' separates parts in these values; for zones it is shown as a space.
             var zoneFromString = Order.CustomOptions[ticketingCustomOption].Replace('#', ' ');
-            text1 = I18n.Get("EvletroTicketing_zoneFrom");
-            text1 = text1.Replace("{$}", zoneFromString);
-            _zoneFrom.Text = text1;
+            labelText = I18n.Get("EvletroTicketing_zoneFrom");
+            labelText = labelText.Replace("{$}", zoneFromString);
+            _zoneFrom.Text = labelText;
             _zoneFrom.IsVisible = true;
           }
           else if (ticketingCustomOption.Name.Equals("zoneTo", StringComparison.OrdinalIgnoreCase))
           {
             var zoneToString = Order.CustomOptions[ticketingCustomOption].Replace('#', ' ');
-            text1 = I18n.Get("EvletroTicketing_zoneTo");
-            text1 = text1.Replace("{$}", zoneToString);
-            _zoneTo.Text = text1;
+            labelText = I18n.Get("EvletroTicketing_zoneTo");
+            labelText = labelText.Replace("{$}", zoneToString);
+            _zoneTo.Text = labelText;
             _zoneTo.IsVisible = true;
           } else if (ticketingCustomOption.Name.Equals("zoneVia", StringComparison.OrdinalIgnoreCase) && !"-".Equals(Order.CustomOptions[ticketingCustomOption]))
           {
             var zoneToString = Order.CustomOptions[ticketingCustomOption].Replace('#', ' ');
-            text1 = I18n.Get("EvletroTicketing_zoneVia");
-            text1 = text1.Replace("{$}", zoneToString);
-            _zoneVia.Text = text1;
+            labelText = I18n.Get("EvletroTicketing_zoneVia");
+            labelText = labelText.Replace("{$}", zoneToString);
+            _zoneVia.Text = labelText;
             _zoneVia.IsVisible = true;
             
           } else if (ticketingCustomOption.Name.Equals("originStop", StringComparison.OrdinalIgnoreCase) || ticketingCustomOption.Name.Equals("jp_originStop", StringComparison.OrdinalIgnoreCase))
@@ -656,9 +656,9 @@ namespace Evletro.Companion.Template.Page
             {
               if (_locationInfoPlace != null)
               {
-                text1 = I18n.Get($"EvletroTicketing_{ticketingCustomOptionName}_Place");
-                text1 = text1.Replace("{$}", stop);
-                _locationInfoPlace.Text = text1;
+                labelText = I18n.Get($"EvletroTicketing_{ticketingCustomOptionName}_Place");
+                labelText = labelText.Replace("{$}", stop);
+                _locationInfoPlace.Text = labelText;
                 _locationInfoPlace.IsVisible = true;
               }
               else
@@ -669,9 +669,9 @@ namespace Evletro.Companion.Template.Page
               }
             }
             
-            text1 = I18n.Get($"EvletroTicketing_{ticketingCustomOptionName}");
-            text1 = text1.Replace("{$}", place);
-            _locationInfoStop.Text = text1;
+            labelText = I18n.Get($"EvletroTicketing_{ticketingCustomOptionName}");
+            labelText = labelText.Replace("{$}", place);
+            _locationInfoStop.Text = labelText;
             _locationInfoStop.IsVisible = true;
 
           }
@@ -686,24 +686,24 @@ namespace Evletro.Companion.Template.Page
                 // Shown as second part first: "A#B" -> "B, A". Parts after the second are dropped.
                 originPlaceString = originPlaceStringParts[1] + ", " + originPlaceStringParts[0];
               }
-              text1 = I18n.Get("EvletroTicketing_originPlace");
-              text1 = text1.Replace("{$}", originPlaceString);
-              _originPlace.Text = text1;
+              labelText = I18n.Get("EvletroTicketing_originPlace");
+              labelText = labelText.Replace("{$}", originPlaceString);
+              _originPlace.Text = labelText;
               _originPlace.IsVisible = true;
             }
           }
           else if (ticketingCustomOption.Name.Equals("validFrom", StringComparison.OrdinalIgnoreCase))
           {
-            text1 = I18n.Get("EvletroTicketing_validFrom");
+            labelText = I18n.Get("EvletroTicketing_validFrom");
             // The "-oclock-" token is filled only when the format shows a time part (H, h or mm)
             // and is removed otherwise.
             if (dateTimeFormat.Contains("H") || dateTimeFormat.Contains("h") || dateTimeFormat.Contains("mm"))
             {
-              text1 = text1.Replace("-oclock-", I18n.Get("EvletroTicketing_OClock"));
+              labelText = labelText.Replace("-oclock-", I18n.Get("EvletroTicketing_OClock"));
             }
             else
             {
-              text1 = text1.Replace("-oclock-", "");
+              labelText = labelText.Replace("-oclock-", "");
             }
             string str;
             try
@@ -730,20 +730,20 @@ namespace Evletro.Companion.Template.Page
             {
               str = "Error";
             }
-            text1 = text1.Replace("{$}", str);
-            _validFrom.Text = text1;
+            labelText = labelText.Replace("{$}", str);
+            _validFrom.Text = labelText;
             _validFrom.IsVisible = true;
           }
           else if (ticketingCustomOption.Name.Equals("validUntil", StringComparison.OrdinalIgnoreCase))
           {
-            text1 = I18n.Get("EvletroTicketing_validUntil");
+            labelText = I18n.Get("EvletroTicketing_validUntil");
             if (dateTimeFormat.Contains("H") || dateTimeFormat.Contains("h") || dateTimeFormat.Contains("mm"))
             {
-              text1 = text1.Replace("-oclock-", I18n.Get("EvletroTicketing_OClock"));
+              labelText = labelText.Replace("-oclock-", I18n.Get("EvletroTicketing_OClock"));
             }
             else
             {
-              text1 = text1.Replace("-oclock-", "");
+              labelText = labelText.Replace("-oclock-", "");
             }
             string str;
             try
@@ -767,8 +767,8 @@ namespace Evletro.Companion.Template.Page
             {
               str = "Error";
             }
-            text1 = text1.Replace("{$}", str);
-            _validUntil.Text = text1;
+            labelText = labelText.Replace("{$}", str);
+            _validUntil.Text = labelText;
             _validUntil.IsVisible = true;
           }
           else if (ticketingCustomOption.Name.Equals("ticketHolder", StringComparison.OrdinalIgnoreCase))
@@ -780,18 +780,18 @@ namespace Evletro.Companion.Template.Page
           else if (ticketingCustomOption.Name.Equals("licensePlate", StringComparison.OrdinalIgnoreCase))
           {
             var licensePlate = Order.CustomOptions[ticketingCustomOption];
-            text1 = I18n.Get("EvletroTicketing_licensePlate");
-            text1 = text1.Replace("{$}", licensePlate);
-            _licensePlate.Text = text1;
+            labelText = I18n.Get("EvletroTicketing_licensePlate");
+            labelText = labelText.Replace("{$}", licensePlate);
+            _licensePlate.Text = labelText;
             _licensePlate.IsVisible = true;
           }
           else if (_relationId != null && ticketingCustomOption.Name.EndsWith("relationId", StringComparison.OrdinalIgnoreCase))
           {
             var relationIdString = Order.CustomOptions[ticketingCustomOption];
             relationIdString = relationIdString.Split('#')[0];
-            text1 = I18n.Get("EvletroTicketing_relationId");
-            text1 = text1.Replace("{$}", relationIdString);
-            _relationId.Text = text1;
+            labelText = I18n.Get("EvletroTicketing_relationId");
+            labelText = labelText.Replace("{$}", relationIdString);
+            _relationId.Text = labelText;
             _relationId.IsVisible = true;
           
           } else if (ticketingCustomOption.Name.Equals("originProductInstance", StringComparison.OrdinalIgnoreCase))
@@ -803,30 +803,30 @@ namespace Evletro.Companion.Template.Page
               // With two or more parts only the second is shown: "A#B" -> "B".
               originProductInstanceString = originProductInstanceStringParts[1];
             }
-            text1 = I18n.Get("EvletroTicketing_originProductInstance");
-            text1 = text1.Replace("{$}", originProductInstanceString);
-            _locationInfoArea.Text = text1;
+            labelText = I18n.Get("EvletroTicketing_originProductInstance");
+            labelText = labelText.Replace("{$}", originProductInstanceString);
+            _locationInfoArea.Text = labelText;
             _locationInfoArea.IsVisible = true;
           } else if (_eavCode != null && ticketingCustomOption.Name.Equals("eav_code", StringComparison.OrdinalIgnoreCase))
           {
             var eavcodeString = Order.CustomOptions[ticketingCustomOption];
-            text1 = I18n.Get("EvletroTicketing_eavcode");
-            text1 = text1.Replace("{$}", eavcodeString);
-            _eavCode.Text = text1;
+            labelText = I18n.Get("EvletroTicketing_eavcode");
+            labelText = labelText.Replace("{$}", eavcodeString);
+            _eavCode.Text = labelText;
             _eavCode.IsVisible = true;
           } else if (_priceLevel != null && ticketingCustomOption.Name.Equals("priceLevel", StringComparison.OrdinalIgnoreCase))
           {
             var priceLevelString = Order.CustomOptions[ticketingCustomOption];
-            text1 = I18n.Get("EvletroTicketing_priceLevel");
-            text1 = text1.Replace("{$}", priceLevelString);
-            _priceLevel.Text = text1;
+            labelText = I18n.Get("EvletroTicketing_priceLevel");
+            labelText = labelText.Replace("{$}", priceLevelString);
+            _priceLevel.Text = labelText;
             _priceLevel.IsVisible = true;
           } else if (_extraTariffItems != null && ticketingCustomOption.Name.Equals("extraTariffItems", StringComparison.OrdinalIgnoreCase))
           {
             var extraTariffItemsString = Order.CustomOptions[ticketingCustomOption];
-            text1 = I18n.Get("EvletroTicketing_extraTariffItems");
-            text1 = text1.Replace("{$}", extraTariffItemsString);
-            _extraTariffItems.Text = text1;
+            labelText = I18n.Get("EvletroTicketing_extraTariffItems");
+            labelText = labelText.Replace("{$}", extraTariffItemsString);
+            _extraTariffItems.Text = labelText;
             _extraTariffItems.IsVisible = true;
           }
         }

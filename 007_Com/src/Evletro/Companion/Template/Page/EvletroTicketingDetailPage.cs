@@ -705,7 +705,7 @@ namespace Evletro.Companion.Template.Page
             {
               labelText = labelText.Replace("-oclock-", "");
             }
-            string str;
+            string dateText;
             try
             {
               DateTime datetimeUtc;
@@ -724,13 +724,13 @@ namespace Evletro.Companion.Template.Page
               }
               var datetime = TimeZoneInfo.ConvertTimeFromUtc(datetimeUtc,
                 AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_SystemTimeZone);
-              str = datetime.ToString(dateTimeFormat);
+              dateText = datetime.ToString(dateTimeFormat);
             }
             catch (Exception)
             {
-              str = "Error";
+              dateText = "Error";
             }
-            labelText = labelText.Replace("{$}", str);
+            labelText = labelText.Replace("{$}", dateText);
             _validFrom.Text = labelText;
             _validFrom.IsVisible = true;
           }
@@ -745,7 +745,7 @@ namespace Evletro.Companion.Template.Page
             {
               labelText = labelText.Replace("-oclock-", "");
             }
-            string str;
+            string dateText;
             try
             {
               DateTime datetimeUtc;
@@ -761,13 +761,13 @@ namespace Evletro.Companion.Template.Page
               }
               var datetime = TimeZoneInfo.ConvertTimeFromUtc(datetimeUtc,
                 AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_SystemTimeZone);
-              str = datetime.ToString(dateTimeFormat);
+              dateText = datetime.ToString(dateTimeFormat);
             }
             catch (Exception)
             {
-              str = "Error";
+              dateText = "Error";
             }
-            labelText = labelText.Replace("{$}", str);
+            labelText = labelText.Replace("{$}", dateText);
             _validUntil.Text = labelText;
             _validUntil.IsVisible = true;
           }

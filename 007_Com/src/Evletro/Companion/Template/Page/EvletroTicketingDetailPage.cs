@@ -940,17 +940,17 @@ namespace Evletro.Companion.Template.Page
         }
         if (_conditions != null)
         {
-          var stringSplit = "";
+          var description = "";
           // A null description counts as empty and gives one empty span.
           if (Order.Description != null)
-            stringSplit = Order.Description;
-          var stringSplit1 = stringSplit.Split(new string[]
+            description = Order.Description;
+          var descriptionParts = description.Split(new string[]
           {
             "\\n"
           }, StringSplitOptions.None);
           FormattedString formattedString = new FormattedString();
           counter = 0;
-          foreach (string str in stringSplit1)
+          foreach (string str in descriptionParts)
           {
             if (counter > 0)
             {

@@ -1042,17 +1042,17 @@ namespace Evletro.Companion.Template.Page
         string text3 = text2 + strArray[0];
         if (strArray.Length > 2 && !string.IsNullOrEmpty(strArray[2]))
         {
-          var text1 = ((DateTimeFormatInfo)I18n.CULTURE.DateTimeFormat.Clone()).ShortDatePattern;
-          if (!text1.Contains("yyyy") && text1.Contains("yy"))
+          var datePattern = ((DateTimeFormatInfo)I18n.CULTURE.DateTimeFormat.Clone()).ShortDatePattern;
+          if (!datePattern.Contains("yyyy") && datePattern.Contains("yy"))
           {
-            text1 = text1.Replace("yy", "yyyy");
+            datePattern = datePattern.Replace("yy", "yyyy");
           }
 
           var datetimeUtc = DateTime.ParseExact(strArray[2],
             EvletroTicketingManager.GetTicketingSystemDateFormat(), null);
           var datetime = TimeZoneInfo.ConvertTimeFromUtc(datetimeUtc,
             AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_SystemTimeZone);
-          text3 = text3 + ", " + datetime.ToString(text1);
+          text3 = text3 + ", " + datetime.ToString(datePattern);
 
         }
         var text = I18n.Get("EvletroTicketing_ticketHolder");

@@ -1039,7 +1039,7 @@ namespace Evletro.Companion.Template.Page
       {
         string[] strArray = ticketHolderString.Split(new char[1] { '#' }, StringSplitOptions.None);
         string text2 = "";
-        string text3 = text2 + strArray[0];
+        string holderText = text2 + strArray[0];
         if (strArray.Length > 2 && !string.IsNullOrEmpty(strArray[2]))
         {
           var datePattern = ((DateTimeFormatInfo)I18n.CULTURE.DateTimeFormat.Clone()).ShortDatePattern;
@@ -1052,11 +1052,11 @@ namespace Evletro.Companion.Template.Page
             EvletroTicketingManager.GetTicketingSystemDateFormat(), null);
           var datetime = TimeZoneInfo.ConvertTimeFromUtc(datetimeUtc,
             AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_SystemTimeZone);
-          text3 = text3 + ", " + datetime.ToString(datePattern);
+          holderText = holderText + ", " + datetime.ToString(datePattern);
 
         }
         var text = I18n.Get("EvletroTicketing_ticketHolder");
-        text = text.Replace("{$}", text3);
+        text = text.Replace("{$}", holderText);
         _ticketHolder.Text = text;
       }
     }

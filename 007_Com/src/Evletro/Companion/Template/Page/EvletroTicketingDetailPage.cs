@@ -1038,8 +1038,7 @@ namespace Evletro.Companion.Template.Page
       if (ticketHolderString != null)
       {
         string[] strArray = ticketHolderString.Split(new char[1] { '#' }, StringSplitOptions.None);
-        string text2 = "";
-        string holderText = text2 + strArray[0];
+        string holderText = strArray[0];
         if (strArray.Length > 2 && !string.IsNullOrEmpty(strArray[2]))
         {
           var datePattern = ((DateTimeFormatInfo)I18n.CULTURE.DateTimeFormat.Clone()).ShortDatePattern;

@@ -1037,9 +1037,9 @@ namespace Evletro.Companion.Template.Page
     {
       if (ticketHolderString != null)
       {
-        string[] strArray = ticketHolderString.Split(new char[1] { '#' }, StringSplitOptions.None);
-        string holderText = strArray[0];
-        if (strArray.Length > 2 && !string.IsNullOrEmpty(strArray[2]))
+        string[] holderParts = ticketHolderString.Split(new char[1] { '#' }, StringSplitOptions.None);
+        string holderText = holderParts[0];
+        if (holderParts.Length > 2 && !string.IsNullOrEmpty(holderParts[2]))
         {
           var datePattern = ((DateTimeFormatInfo)I18n.CULTURE.DateTimeFormat.Clone()).ShortDatePattern;
           if (!datePattern.Contains("yyyy") && datePattern.Contains("yy"))
@@ -1047,7 +1047,7 @@ namespace Evletro.Companion.Template.Page
             datePattern = datePattern.Replace("yy", "yyyy");
           }
 
-          var datetimeUtc = DateTime.ParseExact(strArray[2],
+          var datetimeUtc = DateTime.ParseExact(holderParts[2],
             EvletroTicketingManager.GetTicketingSystemDateFormat(), null);
           var datetime = TimeZoneInfo.ConvertTimeFromUtc(datetimeUtc,
             AppConfig.Instance.EvletroTicketingConfig.EvletroTicketing_SystemTimeZone);

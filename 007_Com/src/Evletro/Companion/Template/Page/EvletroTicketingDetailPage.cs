@@ -579,8 +579,7 @@ namespace Evletro.Companion.Template.Page
         // A zero or negative price hides the label instead of showing a zero amount.
         if (Order.Price > 0)
         {
-          float num;
-          _price.Text = (num = Order.Price).ToString("c", culture);
+          _price.Text = Order.Price.ToString("c", culture);
         }
         else
         {

@@ -104,65 +104,65 @@ namespace Evletro.Companion.Efa.Views.Trips
             // The no-data note spans both columns of row 0 (columns 0 to 2, rows 0 to 1). Its
             // visibility is bound independently of the value rows, so the view model decides
             // whether it shows alongside them.
-            Label dLabel2 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_NoRealTimeInfoAvailable"), Margin = new Thickness(5) };
-            dLabel2.SetBinding(IsVisibleProperty, "NoRealtimeLabelVisibility");
-            Children.Add(dLabel2, 0, 2, 0, 1);
+            Label noRealtimeLabel = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_NoRealTimeInfoAvailable"), Margin = new Thickness(5) };
+            noRealtimeLabel.SetBinding(IsVisibleProperty, "NoRealtimeLabelVisibility");
+            Children.Add(noRealtimeLabel, 0, 2, 0, 1);
 
             // Each category has a caption in column 0 and a bound value in column 1. Both bind to
             // the same visibility property, so a caption never shows without its value.
-            Label dLabel1 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_BICYCLE_BOX"), Margin = new Thickness(5) };
-            dLabel1.SetBinding(IsVisibleProperty, "BicycleBoxVisibility");
+            Label bicycleBoxLabel = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_BICYCLE_BOX"), Margin = new Thickness(5) };
+            bicycleBoxLabel.SetBinding(IsVisibleProperty, "BicycleBoxVisibility");
 
-            Label dValue1 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Margin = new Thickness(5) };
-            dValue1.SetBinding(Label.TextProperty, "BicycleBoxValue");
-            dValue1.SetBinding(IsVisibleProperty, "BicycleBoxVisibility");
+            Label bicycleBoxValue = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Margin = new Thickness(5) };
+            bicycleBoxValue.SetBinding(Label.TextProperty, "BicycleBoxValue");
+            bicycleBoxValue.SetBinding(IsVisibleProperty, "BicycleBoxVisibility");
 
-            Children.Add(dLabel1, 0, 1);
-            Children.Add(dValue1, 1, 1);
-
-
-            Label dLabel3 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_CAR"), Margin = new Thickness(5) };
-            dLabel3.SetBinding(IsVisibleProperty, "CarVisibility");
-
-            Label dValue3 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Margin = new Thickness(5) };
-            dValue3.SetBinding(Label.TextProperty, "CarValue");
-            dValue3.SetBinding(IsVisibleProperty, "CarVisibility");
-
-            Children.Add(dLabel3, 0, 2);
-            Children.Add(dValue3, 1, 2);
+            Children.Add(bicycleBoxLabel, 0, 1);
+            Children.Add(bicycleBoxValue, 1, 1);
 
 
-            Label dLabel4 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_CAR_HANDICAPPED"), Margin = new Thickness(5) };
-            dLabel4.SetBinding(IsVisibleProperty, "CarHandicappedVisibility");
+            Label carLabel = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_CAR"), Margin = new Thickness(5) };
+            carLabel.SetBinding(IsVisibleProperty, "CarVisibility");
 
-            Label dValue4 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Margin = new Thickness(5) };
-            dValue4.SetBinding(Label.TextProperty, "CarHandicappedValue");
-            dValue4.SetBinding(IsVisibleProperty, "CarHandicappedVisibility");
+            Label carValue = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Margin = new Thickness(5) };
+            carValue.SetBinding(Label.TextProperty, "CarValue");
+            carValue.SetBinding(IsVisibleProperty, "CarVisibility");
 
-            Children.Add(dLabel4, 0, 3);
-            Children.Add(dValue4, 1, 3);
-
-
-            Label dLabel5 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_CAR_FAMILY"), Margin = new Thickness(5) };
-            dLabel5.SetBinding(IsVisibleProperty, "CarFamilyVisibility");
-
-            Label dValue5 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Margin = new Thickness(5) };
-            dValue5.SetBinding(Label.TextProperty, "CarFamilyValue");
-            dValue5.SetBinding(IsVisibleProperty, "CarFamilyVisibility");
-
-            Children.Add(dLabel5, 0, 4);
-            Children.Add(dValue5, 1, 4);
+            Children.Add(carLabel, 0, 2);
+            Children.Add(carValue, 1, 2);
 
 
-            Label dLabel6 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_CAR_FEMALE"), Margin = new Thickness(5) };
-            dLabel6.SetBinding(IsVisibleProperty, "CarFemaleVisibility");
+            Label carHandicappedLabel = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_CAR_HANDICAPPED"), Margin = new Thickness(5) };
+            carHandicappedLabel.SetBinding(IsVisibleProperty, "CarHandicappedVisibility");
 
-            Label dValue6 = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Margin = new Thickness(5) };
-            dValue6.SetBinding(Label.TextProperty, "CarFemaleValue");
-            dValue6.SetBinding(IsVisibleProperty, "CarFemaleVisibility");
+            Label carHandicappedValue = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Margin = new Thickness(5) };
+            carHandicappedValue.SetBinding(Label.TextProperty, "CarHandicappedValue");
+            carHandicappedValue.SetBinding(IsVisibleProperty, "CarHandicappedVisibility");
 
-            Children.Add(dLabel6, 0, 5);
-            Children.Add(dValue6, 1, 5);
+            Children.Add(carHandicappedLabel, 0, 3);
+            Children.Add(carHandicappedValue, 1, 3);
+
+
+            Label carFamilyLabel = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_CAR_FAMILY"), Margin = new Thickness(5) };
+            carFamilyLabel.SetBinding(IsVisibleProperty, "CarFamilyVisibility");
+
+            Label carFamilyValue = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Margin = new Thickness(5) };
+            carFamilyValue.SetBinding(Label.TextProperty, "CarFamilyValue");
+            carFamilyValue.SetBinding(IsVisibleProperty, "CarFamilyVisibility");
+
+            Children.Add(carFamilyLabel, 0, 4);
+            Children.Add(carFamilyValue, 1, 4);
+
+
+            Label carFemaleLabel = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Text = I18n.Get("ParkObjDescLabel_CAR_FEMALE"), Margin = new Thickness(5) };
+            carFemaleLabel.SetBinding(IsVisibleProperty, "CarFemaleVisibility");
+
+            Label carFemaleValue = new Label { Style = Application.Current.Resources["LabelSmallStyle"] as Style, Margin = new Thickness(5) };
+            carFemaleValue.SetBinding(Label.TextProperty, "CarFemaleValue");
+            carFemaleValue.SetBinding(IsVisibleProperty, "CarFemaleVisibility");
+
+            Children.Add(carFemaleLabel, 0, 5);
+            Children.Add(carFemaleValue, 1, 5);
 
         }
 

@@ -101,7 +101,7 @@ namespace Evletro.Companion.Template.Page
             grid.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
             grid.RowDefinitions.Add(new RowDefinition() { Height = 1 });
 
-            BoxView eBoxview = new BoxView()
+            BoxView topDivider = new BoxView()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 HeightRequest = 1,
@@ -109,10 +109,10 @@ namespace Evletro.Companion.Template.Page
             };
             // The divider spans both columns so it runs under the full header width, not just the
             // text column.
-            eBoxview.SetValue(Grid.ColumnSpanProperty, 2);
-            eBoxview.SetValue(Grid.ColumnProperty, 0);
-            eBoxview.SetValue(Grid.RowProperty, 0);
-            grid.Children.Add(eBoxview);
+            topDivider.SetValue(Grid.ColumnSpanProperty, 2);
+            topDivider.SetValue(Grid.ColumnProperty, 0);
+            topDivider.SetValue(Grid.RowProperty, 0);
+            grid.Children.Add(topDivider);
 
             var textLabel = new Label()
             {
@@ -123,16 +123,16 @@ namespace Evletro.Companion.Template.Page
             };
             grid.Children.Add(textLabel, 0, 1);
 
-            BoxView eBoxview2 = new BoxView()
+            BoxView bottomDivider = new BoxView()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 HeightRequest = 1,
                 BackgroundColor = Color.FromHex("#ffb9b9b9")
             };
-            eBoxview2.SetValue(Grid.ColumnSpanProperty, 2);
-            eBoxview2.SetValue(Grid.ColumnProperty, 0);
-            eBoxview2.SetValue(Grid.RowProperty, 2);
-            grid.Children.Add(eBoxview2);
+            bottomDivider.SetValue(Grid.ColumnSpanProperty, 2);
+            bottomDivider.SetValue(Grid.ColumnProperty, 0);
+            bottomDivider.SetValue(Grid.RowProperty, 2);
+            grid.Children.Add(bottomDivider);
 
             return grid;
         }

@@ -238,7 +238,7 @@ namespace Evletro.Companion.Template.Page
                 Style = Application.Current.Resources["LabelMediumStyle"] as Style
             };
 
-            Label label2 = new Label
+            Label defaultMarkerLabel = new Label
             {
                 Margin = EvletroThickness.Thickness(40, 0, 30, 10),
                 Text = "(" + I18n.Get("Settings_Default_Marker") + ")",
@@ -246,7 +246,7 @@ namespace Evletro.Companion.Template.Page
             };
 
             grid.Children.Add(label, 0, 0);
-            grid.Children.Add(label2, 0, 1);
+            grid.Children.Add(defaultMarkerLabel, 0, 1);
 
             grid.Children.Add(GetSeperator(), 0, 2);
 

@@ -196,7 +196,7 @@ namespace Evletro.Companion.Views
             if (dateFilterList != null && dateFilterList.Count > 0)
             {
                 var dateLayout = new Grid();
-                var dateFilterList2 = new List<IDisruptionFilter>();
+                var dateTimeFilters = new List<IDisruptionFilter>();
                 int counter = 0;
                 foreach (var date in dateFilterList)
                 {
@@ -209,9 +209,9 @@ namespace Evletro.Companion.Views
                             // it active but still raises DateFilterChanged.
                             if (!((DisruptionDateTimeFilter)date).IsActive)
                             {
-                                foreach (var filter in dateFilterList2)
+                                foreach (var filter in dateTimeFilters)
                                 {
-                                    // dateFilterList2 holds only DisruptionDateTimeFilter items,
+                                    // dateTimeFilters holds only DisruptionDateTimeFilter items,
                                     // so this cast matches the list's contents.
                                     if (((DisruptionDateTimeFilter)filter).IsActive)
                                     {
@@ -228,7 +228,7 @@ namespace Evletro.Companion.Views
                         // Each date filter takes the next column of dateLayout, starting at column
                         // 0.
                         dateLayout.Children.Add(((DisruptionDateTimeFilter)date).GetView(), counter, 0);
-                        dateFilterList2.Add(date);
+                        dateTimeFilters.Add(date);
                         counter++;
                     }
                 }

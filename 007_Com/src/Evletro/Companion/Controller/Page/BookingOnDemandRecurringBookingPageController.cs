@@ -119,7 +119,7 @@ namespace Evletro.Companion.Controller.Page
         public void BookRecurringTrips(string title) {
             // The wait dialog's cancel callback aborts the availability check only in multi-step
             // booking mode.
-            this.ShowPleaseWait(delegate (object sender2) {
+            this.ShowPleaseWait(delegate (object sender) {
                 if (!AppConfig.Instance.BookingOnDemandConfig.BookingOnDemand_SingleStepBooking)
                 {
                     BookingManager.Instance.AbortAvailabilityCheck();

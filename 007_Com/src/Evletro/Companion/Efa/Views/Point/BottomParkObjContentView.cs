@@ -52,7 +52,7 @@ namespace Evletro.Companion.Efa.Views.Point
         /// </summary>
         protected virtual void InitContent()
         {
-            ((Layout<View>)_contentLayout)?.Children.Clear();
+            _contentLayout?.Children.Clear();
 
             if (_odv.Type.Equals("park_and_ride") || _odv.Type.Equals("parking"))
             {
@@ -80,8 +80,8 @@ namespace Evletro.Companion.Efa.Views.Point
                     });
                 }
 
-                ((Layout<View>)_contentLayout).Children.Add(_wrapper);
-                ((Layout<View>)_contentLayout).Children.Add(new BoxView
+                _contentLayout.Children.Add(_wrapper);
+                _contentLayout.Children.Add(new BoxView
                 {
                     HeightRequest = 50
                 });
@@ -90,7 +90,7 @@ namespace Evletro.Companion.Efa.Views.Point
                 // thread. Views attached to the visual tree must only be touched there.
                 MainThreadHelper.InvokeOnMainThread(() =>
                 {
-                    Content = (View)_contentLayout;
+                    Content = _contentLayout;
                 });
             }
         }

@@ -155,7 +155,7 @@ namespace Evletro.Companion.Maps.Filter
                     selectedIcon.IsVisible = true;
                 });
             };
-            ((View)layerViewGrid).GestureRecognizers.Add(gesture);
+            layerViewGrid.GestureRecognizers.Add(gesture);
 
             return layerViewGrid;
         }

@@ -55,11 +55,11 @@ namespace Evletro.Companion.Efa.ViewModels.Tickets
 				{
 					// Ticks divided by 10,000 gives milliseconds, e.g. 1 second = 10,000,000 ticks
 					// = 1,000 ms.
-					millis = Convert.ToInt64(new DateTime(dateTimeSetting.Date.Value.Ticks).Ticks / (long)TimeSpan.TicksPerMillisecond);
+					millis = Convert.ToInt64(new DateTime(dateTimeSetting.Date.Value.Ticks).Ticks / TimeSpan.TicksPerMillisecond);
 				}
 				else
 				{
-					millis = Convert.ToInt64(DateTime.Now.Ticks / (long)TimeSpan.TicksPerMillisecond);
+					millis = Convert.ToInt64(DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond);
 				}
 
 				string now = DateTimeHelper.GetDateString(millis);

@@ -184,8 +184,7 @@ namespace Evletro.Companion.Template.Page
         }
         private Label GetInfoLabel()
         {
-            Label infoLabel = new Label { Text = I18n.Get("BookingOnDemand_RecurringBooking_Info"), Style = Application.Current.Resources["LabelMediumStyle"] as Style, Margin = 10 };
-            return infoLabel;
+            return new Label { Text = I18n.Get("BookingOnDemand_RecurringBooking_Info"), Style = Application.Current.Resources["LabelMediumStyle"] as Style, Margin = 10 };
         }
         private Grid GetBookingButtons()
         {

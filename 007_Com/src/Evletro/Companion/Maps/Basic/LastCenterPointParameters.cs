@@ -30,7 +30,7 @@ namespace Evletro.Companion.Maps.Basic
                     return -1;
                 }
 
-                return (int)((DateTimeHelper.Now() - Timestamp) / 1000L);
+                return (int)((DateTimeHelper.Now() - Timestamp) / DateTimeHelper.MS_PER_SEC);
             }
         }
     }

@@ -82,20 +82,20 @@ namespace Evletro.Companion.Efa.Views.Departures
 
         private void OnShowAllTapped(object sender, EventArgs e)
         {
-            var l = new Line();
-            l.MotType = this._departure.Line.MotType;
-            l.MotCode = this._departure.Line.MotCode;
-            l.Number = this._departure.Line.Number;
-            l.DestinationText = this._departure.TowardsText;
-            l.EfaLineID = this._departure.Line.EfaLineID;
+            var line = new Line();
+            line.MotType = this._departure.Line.MotType;
+            line.MotCode = this._departure.Line.MotCode;
+            line.Number = this._departure.Line.Number;
+            line.DestinationText = this._departure.TowardsText;
+            line.EfaLineID = this._departure.Line.EfaLineID;
             // Tagged so this line, built only for the stop sequence page, is marked as not to be
             // saved in the profile.
-            l.Tags.Add(Line.TAG_DONT_SAVE_IN_PROFILE);
+            line.Tags.Add(Line.TAG_DONT_SAVE_IN_PROFILE);
 
             // The planned departure time is scaled by 10000 into DateTime ticks of 100 ns, so it
             // is read as milliseconds since the start of year 1. For example, 1000 becomes
             // 10,000,000 ticks, which is one second. The push is not awaited.
-            NavigationManager.Instance.PushAsync(new LinesStopSequencePage(l, AppConfig.Instance.Lines_GeoObject_LineReqTypeFromEfa, new DateTime(this._departure.PlannedDepartureTime* 10000)), false, false);
+            NavigationManager.Instance.PushAsync(new LinesStopSequencePage(line, AppConfig.Instance.Lines_GeoObject_LineReqTypeFromEfa, new DateTime(this._departure.PlannedDepartureTime* 10000)), false, false);
         }
     }
 }

@@ -165,7 +165,7 @@ namespace Evletro.Companion.Template.Page
             // divider; the early return skips the ticket loop.
             if (_seasonTicketPageController.SeasonTickets == null || _seasonTicketPageController.SeasonTickets.Count <= 0)
             {
-                Label l = new Label
+                Label noTicketLabel = new Label
                 {
                     Margin = new Thickness(16, 16, 16, 0),
                     Text = "Keine Zeitkarte hinterlegt.",
@@ -178,7 +178,7 @@ namespace Evletro.Companion.Template.Page
                     HeightRequest = 1,
                     BackgroundColor = Color.FromHex("#ffb9b9b9"),
                 };
-                _mainSectionStackLayout.Children.Add(l);
+                _mainSectionStackLayout.Children.Add(noTicketLabel);
                 _mainSectionStackLayout.Children.Add(boxView);
                 return;
             }

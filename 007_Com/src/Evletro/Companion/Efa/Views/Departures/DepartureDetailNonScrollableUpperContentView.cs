@@ -95,7 +95,7 @@ namespace Evletro.Companion.Efa.Views.Departures
             // The planned departure time is scaled by 10000 into DateTime ticks of 100 ns, so it
             // is read as milliseconds since the start of year 1. For example, 1000 becomes
             // 10,000,000 ticks, which is one second. The push is not awaited.
-            NavigationManager.Instance.PushAsync(new LinesStopSequencePage(line, AppConfig.Instance.Lines_GeoObject_LineReqTypeFromEfa, new DateTime(this._departure.PlannedDepartureTime* 10000)), false, false);
+            NavigationManager.Instance.PushAsync(new LinesStopSequencePage(line, AppConfig.Instance.Lines_GeoObject_LineReqTypeFromEfa, new DateTime(this._departure.PlannedDepartureTime* TimeSpan.TicksPerMillisecond)), false, false);
         }
     }
 }

@@ -43,7 +43,7 @@ namespace Com.Evletro.Common.Droid.ViewRenderers
 
             if (e.NewElement != null)
             {
-                // MEA-731: WebView implements an own WebViewClient for URL interception
+                // WebView implements an own WebViewClient for URL interception
                 Control.SetWebViewClient(new Client(Context, (EvletroTicketingWebView)e.NewElement));
                 ((EvletroTicketingWebView)e.NewElement).ClearCacheAction = ClearCache;
             }
@@ -54,7 +54,7 @@ namespace Com.Evletro.Common.Droid.ViewRenderers
         /// </summary>
         void ClearCache()
         {
-            // MEA-985: Clear cache
+            // Clear cache
             CookieManager.Instance.RemoveSessionCookie();
             // Removes session cookies and then all cookies. Flush writes the cookie store to disk
             // so the removal persists.
@@ -125,10 +125,10 @@ namespace Com.Evletro.Common.Droid.ViewRenderers
                     // URL goes to NavigatingAction, and the WebView does not load it.
                     if (hasOrderId && hasPayId)
                     {
-                        // MEA-868: payment: close PayPal webview after redirect is calles from backend
-                        // MEA-931: consider only string in which param exists
+                        // payment: close PayPal webview after redirect is calles from backend
+                        // consider only string in which param exists
                         // MEX closes pay pal tab only after the redirect_after_pay is calles from backend
-                        // MEA-997: no paypal check in webview for mex payment
+                        // no paypal check in webview for mex payment
                         _webview.NavigatingAction(url, null); 
                         return true;
                     }

@@ -152,15 +152,15 @@ namespace Com.Evletro.Companion.Droid.Widget
             views.SetTextColor(Resource.Id.footer_lastupdate, toolbarTextColor);
             // The message is shown once. It is removed before use, so the next update falls back
             // to trips or the waiting state.
-            object myValue = GlobalDataManager.Instance.GetGlobalValue(AdditionalMessageIntentKey);
+            object additionalMessage = GlobalDataManager.Instance.GetGlobalValue(AdditionalMessageIntentKey);
             GlobalDataManager.Instance.RemoveGlobalValue(AdditionalMessageIntentKey);
             // Display priority: pending message first, then cached trips, then "no trips" for an
             // empty list, then "please wait".
-            if (myValue != null)
+            if (additionalMessage != null)
             {
                 EvletroLogger.d("WIdget - Show errormessage");
                 views.SetViewVisibility(Resource.Id.info_text_view, ViewStates.Visible);
-                views.SetTextViewText(Resource.Id.info_text_view, (string)myValue);
+                views.SetTextViewText(Resource.Id.info_text_view, (string)additionalMessage);
                 views.SetViewVisibility(Resource.Id.navigation_layout, ViewStates.Gone);
                 views.SetViewVisibility(Resource.Id.footer_lastupdate_label, ViewStates.Gone);
                 views.SetViewVisibility(Resource.Id.footer_lastupdate, ViewStates.Gone);

@@ -586,13 +586,13 @@ namespace Com.Evletro.Companion.Droid.Widget
 
         protected void HandleError(EvletroHttpStatus evletroHttpStatusCode)
         {
-            // The negative values are the status codes this widget tells apart. Any other code is
+            // These are the status codes this widget tells apart. Any other code is
             // shown as "no departures".
-            var errorMessage = ((int)evletroHttpStatusCode == -2) ? I18n.Get("Error_NoConnectionToServer_Header") :
-                ((int)evletroHttpStatusCode == -3
-                    || (int)evletroHttpStatusCode == -400) ?
+            var errorMessage = (evletroHttpStatusCode == EvletroHttpStatus.NoNetworkAvailable) ? I18n.Get("Error_NoConnectionToServer_Header") :
+                (evletroHttpStatusCode == EvletroHttpStatus.Timeout
+                    || evletroHttpStatusCode == EvletroHttpStatus.Http4xx) ?
                     I18n.Get("Error_Http4xx_Header") :
-                ((int)evletroHttpStatusCode == -500) ?
+                (evletroHttpStatusCode == EvletroHttpStatus.Http5xx) ?
                         I18n.Get("Error_Http5xx_Header") :
                         I18n.Get("Error_NoDepartures_Header");
 

@@ -9,6 +9,7 @@ using Android.Locations;
 using Android.Views;
 using Com.Evletro.Common.Droid;
 using Com.Evletro.Common.Droid.I18n;
+using Com.Evletro.Common.Droid.Util;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util.Analytics;
 using Com.Evletro.Common.Util;
@@ -382,7 +383,7 @@ namespace Com.Evletro.Companion.Droid
             {
                 // Request code 4 must match the batch branch in OnRequestPermissionsResult. When
                 // nothing is missing, no request and no callback happen.
-                RequestPermissions(PermissionsToRequest.ToArray(), 4);
+                RequestPermissions(PermissionsToRequest.ToArray(), AndroidPermissionManager.REQUEST_ID_MULTIPLE_PERMISSIONS);
             }
         }
 
@@ -391,12 +392,12 @@ namespace Com.Evletro.Companion.Droid
 
             // Request code 5 is the single-permission path, so only the first entry of each array
             // is passed on. An interrupted request gives empty arrays and counts as refused.
-            if(requestCode == 5)
+            if(requestCode == AndroidPermissionManager.REQUEST_ID_SINGLE_PERMISSION)
             {
                 InvokeOnPermissionResult(permissions.FirstOrDefault(), grantResults.Length > 0 ? grantResults[0] : Permission.Denied);
             }
 
-            else if (requestCode == 4)
+            else if (requestCode == AndroidPermissionManager.REQUEST_ID_MULTIPLE_PERMISSIONS)
             {
                 Dictionary<string, Permission> permissionResults = new Dictionary<string, Permission>();
 

@@ -199,7 +199,7 @@ namespace Com.Evletro.Companion.Droid
             // class see it only when no registered action claimed it.
             if(!InvokeOnActivityResult(requestCode, resultCode, data)){ // if no action was chosen
                 // web auth callback
-                if(requestCode == 176){
+                if(requestCode == REQUESTCODE_TICKETINGFINISHED){
                     // Closes the modal page that was opened for the web auth flow.
                     NavigationManager.Instance.PopModalAsync();
                     return;

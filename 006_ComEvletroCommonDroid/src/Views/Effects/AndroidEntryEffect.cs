@@ -153,8 +153,7 @@ namespace Com.Evletro.Common.Droid.Views.Effects
             float absoluteY = e.RawY;  
             float relativeX = absoluteX -  coordinates[0];  
             float relativeY = absoluteY -  coordinates[1];
-            Xamarin.Forms.Point relativePosition = new Xamarin.Forms.Point((int)relativeX, (int)relativeY);
-            return relativePosition;
+            return new Xamarin.Forms.Point((int)relativeX, (int)relativeY);
         }
 
         public bool OnTouch (Android.Views.View v, MotionEvent e)

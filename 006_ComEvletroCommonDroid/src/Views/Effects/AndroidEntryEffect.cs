@@ -105,7 +105,7 @@ namespace Com.Evletro.Common.Droid.Views.Effects
             {
                 // All listed states get the same colour, so the underline does not change on
                 // focus, disable or press.
-                int[][] myState = new int[][] { 
+                int[][] states = new int[][] { 
                     new int[] {Android.Resource.Attribute.StateEnabled}, 
                     new int[] {-Android.Resource.Attribute.StateEnabled}, 
                     new int[] {-Android.Resource.Attribute.StateChecked}, 
@@ -118,9 +118,9 @@ namespace Com.Evletro.Common.Droid.Views.Effects
                 {
                     bottomLineColor = ((Entry)Element).BackgroundColor.ToAndroid();
                 }
-                int[] myColor = new int[] { bottomLineColor, bottomLineColor, bottomLineColor, bottomLineColor	};	                                              
+                int[] colors = new int[] { bottomLineColor, bottomLineColor, bottomLineColor, bottomLineColor	};	                                              
 
-                ColorStateList colorStateList = new ColorStateList(myState, myColor);                      
+                ColorStateList colorStateList = new ColorStateList(states, colors);                      
                 editText.BackgroundTintList = colorStateList;
             }
 

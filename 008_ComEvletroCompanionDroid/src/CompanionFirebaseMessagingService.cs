@@ -196,11 +196,11 @@ namespace Com.Evletro.Companion.Droid
             // the builder, exists. Creating an existing channel again is harmless.
             if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
-                NotificationChannel chan1 = new NotificationChannel(
+                NotificationChannel channel = new NotificationChannel(
                             "1",
                             _notificationChannel,
                         NotificationImportance.Default);
-                notificationManager.CreateNotificationChannel(chan1);
+                notificationManager.CreateNotificationChannel(channel);
             }
 
             // The random ID together with the tag keeps each message as its own entry instead of

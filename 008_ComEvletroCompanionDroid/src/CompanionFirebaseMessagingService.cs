@@ -129,9 +129,9 @@ namespace Com.Evletro.Companion.Droid
         // has explicitly turned them off; messages without a notification payload are dropped.
         private void TryToHandleFirebaseMessage(RemoteMessage message)
         {
-            var ferReceientOptionActive = ProfileManager.Instance.GetAppSetting("NotificationsEnabled", "1");                   
+            var notificationsEnabled = ProfileManager.Instance.GetAppSetting("NotificationsEnabled", "1");                   
                 
-            if (!"1".Equals(ferReceientOptionActive)) return;
+            if (!"1".Equals(notificationsEnabled)) return;
 
             if (message == null || message.GetNotification() == null) return;
 

@@ -98,136 +98,136 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
                 // triangle, the second the lower-right one.
                 case EvletroRectangleDivided.SeperatorType.ASCENDING:
                     {
-                        Paint paint = new Paint
+                        Paint firstPaint = new Paint
                         {
                             Color = evletroRectangleDivided.FillColorFirst.ToAndroid(),
                             AntiAlias = true
                         };
-                        Paint paint2 = new Paint
+                        Paint secondPaint = new Paint
                         {
                             Color = evletroRectangleDivided.FillColorSecond.ToAndroid(),
                             AntiAlias = true
                         };
 
-                        Path path1 = new Path();
-                        path1.SetFillType(Path.FillType.EvenOdd);
-                        path1.MoveTo(left, top);
-                        path1.LineTo(right, top);
-                        path1.LineTo(left, bottom);
-                        path1.Close();
+                        Path firstPath = new Path();
+                        firstPath.SetFillType(Path.FillType.EvenOdd);
+                        firstPath.MoveTo(left, top);
+                        firstPath.LineTo(right, top);
+                        firstPath.LineTo(left, bottom);
+                        firstPath.Close();
 
-                        Path path2 = new Path();
-                        path2.SetFillType(Path.FillType.EvenOdd);
-                        path2.MoveTo(right, bottom);
-                        path2.LineTo(right, top);
-                        path2.LineTo(left, bottom);
-                        path2.Close();
+                        Path secondPath = new Path();
+                        secondPath.SetFillType(Path.FillType.EvenOdd);
+                        secondPath.MoveTo(right, bottom);
+                        secondPath.LineTo(right, top);
+                        secondPath.LineTo(left, bottom);
+                        secondPath.Close();
 
-                        canvas.DrawPath(path1, paint);
-                        canvas.DrawPath(path2, paint2);
+                        canvas.DrawPath(firstPath, firstPaint);
+                        canvas.DrawPath(secondPath, secondPaint);
                         break;
                     }
                 // Diagonal from top-left to bottom-right: the first color fills the upper-right
                 // triangle, the second the lower-left one.
                 case EvletroRectangleDivided.SeperatorType.DESCENDING:
                     {
-                        Paint paint = new Paint
+                        Paint firstPaint = new Paint
                         {
                             Color = evletroRectangleDivided.FillColorFirst.ToAndroid(),
                             AntiAlias = true
                         };
-                        Paint paint2 = new Paint
+                        Paint secondPaint = new Paint
                         {
                             Color = evletroRectangleDivided.FillColorSecond.ToAndroid(),
                             AntiAlias = true
                         };
 
-                        Path path1 = new Path();
-                        path1.SetFillType(Path.FillType.EvenOdd);
-                        path1.MoveTo(left, top);
-                        path1.LineTo(right, top);
-                        path1.LineTo(right, bottom);
-                        path1.Close();
+                        Path firstPath = new Path();
+                        firstPath.SetFillType(Path.FillType.EvenOdd);
+                        firstPath.MoveTo(left, top);
+                        firstPath.LineTo(right, top);
+                        firstPath.LineTo(right, bottom);
+                        firstPath.Close();
 
-                        Path path2 = new Path();
-                        path2.SetFillType(Path.FillType.EvenOdd);
-                        path2.MoveTo(right, bottom);
-                        path2.LineTo(left, top);
-                        path2.LineTo(left, bottom);
-                        path2.Close();
+                        Path secondPath = new Path();
+                        secondPath.SetFillType(Path.FillType.EvenOdd);
+                        secondPath.MoveTo(right, bottom);
+                        secondPath.LineTo(left, top);
+                        secondPath.LineTo(left, bottom);
+                        secondPath.Close();
 
-                        canvas.DrawPath(path1, paint);
-                        canvas.DrawPath(path2, paint2);
+                        canvas.DrawPath(firstPath, firstPaint);
+                        canvas.DrawPath(secondPath, secondPaint);
                         break;
                     }
                 // Horizontal split at mid height: first color on top, second below. With top 0 and
                 // bottom 40 the seam is at 20.
                 case EvletroRectangleDivided.SeperatorType.HORIZONTAL:
                     {
-                        Paint paint = new Paint
+                        Paint firstPaint = new Paint
                         {
                             Color = evletroRectangleDivided.FillColorFirst.ToAndroid(),
                             AntiAlias = true
                         };
-                        Paint paint2 = new Paint
+                        Paint secondPaint = new Paint
                         {
                             Color = evletroRectangleDivided.FillColorSecond.ToAndroid(),
                             AntiAlias = true
                         };
 
-                        Path path1 = new Path();
-                        path1.SetFillType(Path.FillType.EvenOdd);
-                        path1.MoveTo(left, top);
-                        path1.LineTo(right, top);
-                        path1.LineTo(right, top + (bottom - top) / 2);
-                        path1.LineTo(left, top + (bottom - top) / 2);
-                        path1.Close();
+                        Path firstPath = new Path();
+                        firstPath.SetFillType(Path.FillType.EvenOdd);
+                        firstPath.MoveTo(left, top);
+                        firstPath.LineTo(right, top);
+                        firstPath.LineTo(right, top + (bottom - top) / 2);
+                        firstPath.LineTo(left, top + (bottom - top) / 2);
+                        firstPath.Close();
 
-                        Path path2 = new Path();
-                        path2.SetFillType(Path.FillType.EvenOdd);
-                        path2.MoveTo(right, bottom);
-                        path2.LineTo(right, top + (bottom - top) / 2);
-                        path2.LineTo(left, top + (bottom - top) / 2);
-                        path2.LineTo(left, bottom);
-                        path2.Close();
+                        Path secondPath = new Path();
+                        secondPath.SetFillType(Path.FillType.EvenOdd);
+                        secondPath.MoveTo(right, bottom);
+                        secondPath.LineTo(right, top + (bottom - top) / 2);
+                        secondPath.LineTo(left, top + (bottom - top) / 2);
+                        secondPath.LineTo(left, bottom);
+                        secondPath.Close();
 
-                        canvas.DrawPath(path1, paint);
-                        canvas.DrawPath(path2, paint2);
+                        canvas.DrawPath(firstPath, firstPaint);
+                        canvas.DrawPath(secondPath, secondPaint);
                         break;
                     }
                 // Vertical split at mid width: first color on the left, second on the right. With
                 // left 0 and right 60 the seam is at 30.
                 case EvletroRectangleDivided.SeperatorType.VERTICAL:
                     {
-                        Paint paint = new Paint
+                        Paint firstPaint = new Paint
                         {
                             Color = evletroRectangleDivided.FillColorFirst.ToAndroid(),
                             AntiAlias = true
                         };
-                        Paint paint2 = new Paint
+                        Paint secondPaint = new Paint
                         {
                             Color = evletroRectangleDivided.FillColorSecond.ToAndroid(),
                             AntiAlias = true
                         };
 
-                        Path path1 = new Path();
-                        path1.SetFillType(Path.FillType.EvenOdd);
-                        path1.MoveTo(left, top);
-                        path1.LineTo(left + (right - left) / 2, top);
-                        path1.LineTo(left + (right - left) / 2, bottom);
-                        path1.LineTo(left, bottom);
-                        path1.Close();
+                        Path firstPath = new Path();
+                        firstPath.SetFillType(Path.FillType.EvenOdd);
+                        firstPath.MoveTo(left, top);
+                        firstPath.LineTo(left + (right - left) / 2, top);
+                        firstPath.LineTo(left + (right - left) / 2, bottom);
+                        firstPath.LineTo(left, bottom);
+                        firstPath.Close();
 
-                        Path path2 = new Path();
-                        path2.SetFillType(Path.FillType.EvenOdd);
-                        path2.MoveTo(right, bottom);
-                        path2.LineTo(right, top);
-                        path2.LineTo(left + (right - left) / 2, top);
-                        path2.LineTo(left + (right - left) / 2, bottom);
-                        path2.Close();
+                        Path secondPath = new Path();
+                        secondPath.SetFillType(Path.FillType.EvenOdd);
+                        secondPath.MoveTo(right, bottom);
+                        secondPath.LineTo(right, top);
+                        secondPath.LineTo(left + (right - left) / 2, top);
+                        secondPath.LineTo(left + (right - left) / 2, bottom);
+                        secondPath.Close();
 
-                        canvas.DrawPath(path1, paint);
-                        canvas.DrawPath(path2, paint2);
+                        canvas.DrawPath(firstPath, firstPaint);
+                        canvas.DrawPath(secondPath, secondPaint);
                         break;
                     }
             }

@@ -70,8 +70,8 @@ namespace Com.Evletro.Common.Droid.Util
                             // The authority must match a FileProvider declared for this package,
                             // and the file must lie in its configured paths. Otherwise
                             // GetUriForFile throws, the error is logged and no chooser opens.
-                            Android.Net.Uri path1 = FileProvider.GetUriForFile(context, context.ApplicationContext.PackageName + ".fileprovider", file);
-                            uriList.Add(path1);
+                            Android.Net.Uri fileUri = FileProvider.GetUriForFile(context, context.ApplicationContext.PackageName + ".fileprovider", file);
+                            uriList.Add(fileUri);
                         }
                     }
 
@@ -82,8 +82,8 @@ namespace Com.Evletro.Common.Droid.Util
                     File file = new File(attachmentPaths[0]);
                     if (file.Exists() && file.CanRead())
                     {
-                        Android.Net.Uri path = FileProvider.GetUriForFile(context, context.ApplicationContext.PackageName + ".fileprovider", file);
-                        sendIntent.PutExtra(Intent.ExtraStream, path);
+                        Android.Net.Uri fileUri = FileProvider.GetUriForFile(context, context.ApplicationContext.PackageName + ".fileprovider", file);
+                        sendIntent.PutExtra(Intent.ExtraStream, fileUri);
                     }
                 }
                 context.StartActivityForResult(Intent.CreateChooser(sendIntent, Com.Evletro.Common.I18n.I18n.Get("Intent_SendEmail")), EMAIL_REQUEST_ID);

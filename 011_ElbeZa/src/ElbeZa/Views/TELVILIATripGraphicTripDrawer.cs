@@ -80,10 +80,10 @@ namespace ElbeZa.Views {
 			};
 
 			//set color of site paint background with color transparent blended
-			Color c = (Color) Application.Current.Resources ["SecondaryColor"];
+			Color secondaryColor = (Color) Application.Current.Resources ["SecondaryColor"];
 			// Color channels are 0..1 doubles, so each is scaled to 0..255 and written as two hex
 			// digits, e.g. R 1.0 gives "FF".
-			string colorHex = string.Format ("{0:X2}{1:X2}{2:X2}", (int)(c.R * 255), (int)(c.G * 255), (int)(c.B * 255));
+			string colorHex = string.Format ("{0:X2}{1:X2}{2:X2}", (int)(secondaryColor.R * 255), (int)(secondaryColor.G * 255), (int)(secondaryColor.B * 255));
 			_ticketInfoBackgroundPaint.Color = SKColor.Parse(colorHex);
 		}
 

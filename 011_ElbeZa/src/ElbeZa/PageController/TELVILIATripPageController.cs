@@ -101,7 +101,7 @@ namespace ElbeZa.PageController
                             parameters.Actions.Add(ReRequestTripWithoutMobilityRestrictions());
                             parameters.Description = I18n.Get("Error_NoTrips_MobilityRestrictionsDescription", null);
                         }
-                        else if (_tripCategoryControllerList[0].IsShortWalkDurationSet()) ///LP5IOS-223: Retry with longer walk
+                        else if (_tripCategoryControllerList[0].IsShortWalkDurationSet()) // Retry with longer walk
                         {
                             parameters.ActionLabels.Add(I18n.Get("RetryWithLongerWalk", null));
                             parameters.Actions.Add(ReRequestTripWithLongerWalks());
@@ -350,7 +350,7 @@ namespace ElbeZa.PageController
                                     origin.CoordY = -1;
                                 }
 
-                                ///LP5IOS-11: We need to exclude free floater here from saving in the proflie
+                                // We need to exclude free floater here from saving in the proflie
                                 string TYPE_FREEFLOATER = "FREEFLOATER";
                                 // A free-floater origin leaves the task before the profile update,
                                 // so the last trip is not replaced. The requests have already been
@@ -359,7 +359,6 @@ namespace ElbeZa.PageController
                                 {
                                     return;
                                 }
-                                ///:LP5IOS-11
 
                                 ProfileManager.Instance.UpdateLastTrip(origin, _currentDestination, _currentVias);
                             }

@@ -107,20 +107,20 @@ namespace Com.Evletro.Common.Droid.Views
                 
                 EvletroLogger.d($"requested new size: width={newWidth} height={newHeight}");
 
-                int tempHight = Math.Min(newHeight, (int)(0.8 * dm.WidthPixels));
+                int cappedHeight = Math.Min(newHeight, (int)(0.8 * dm.WidthPixels));
                 // The cap is 80% of the screen width. On a 1080 px wide screen that is 864 px.
-                int tempWidth = Math.Min(newWidth, (int)(0.8 * dm.WidthPixels));
+                int cappedWidth = Math.Min(newWidth, (int)(0.8 * dm.WidthPixels));
                 
-                EvletroLogger.d($"imageview: width={tempWidth} height={tempHight}");
+                EvletroLogger.d($"imageview: width={cappedWidth} height={cappedHeight}");
                 
                 ImageView iv = Control;
                 
-                iv.SetMaxHeight(Math.Min(newHeight,tempHight));
-                iv.SetMaxWidth(Math.Min(newWidth,tempWidth));
+                iv.SetMaxHeight(Math.Min(newHeight,cappedHeight));
+                iv.SetMaxWidth(Math.Min(newWidth,cappedWidth));
                 
                 // The filter flag is false, so no bilinear filtering is applied. After the resize,
                 // Forms is told the native size changed so it measures the view again.
-                iv.SetImageBitmap (Bitmap.CreateScaledBitmap(bm, Math.Min(newWidth,tempWidth), Math.Min(newHeight,tempHight), false));
+                iv.SetImageBitmap (Bitmap.CreateScaledBitmap(bm, Math.Min(newWidth,cappedWidth), Math.Min(newHeight,cappedHeight), false));
                 ((IVisualElementController)Element).NativeSizeChanged();
             }
         }

@@ -114,7 +114,7 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 		{
 			bool appLocationPermission = true;
 
-			if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+			if ((int)Android.OS.Build.VERSION.SdkInt >= (int)BuildVersionCodes.M)
 			{
 				if (AndroidX.Core.Content.ContextCompat.CheckSelfPermission(_activity, Android.Manifest.Permission.AccessFineLocation) != Permission.Granted)
 				{

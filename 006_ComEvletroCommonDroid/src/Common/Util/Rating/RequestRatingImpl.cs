@@ -23,7 +23,7 @@ namespace Com.Evletro.Common.Droid.Common.Util.Rating
             var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
             intent.AddFlags(ActivityFlags.NoHistory);
             intent.AddFlags(ActivityFlags.MultipleTask);
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.Lollipop)
             {
                  intent.AddFlags(ActivityFlags.NewDocument);
             }

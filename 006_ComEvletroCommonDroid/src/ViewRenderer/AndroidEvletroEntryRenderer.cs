@@ -21,11 +21,11 @@ namespace Com.Evletro.Common.Droid.ViewRenderer
             base.OnElementChanged(e);
             
             // java.lang.NoSuchFieldException: No field mCursorDrawableRes in class Landroid/widget/TextView; (declaration of 'android.widget.TextView' appears in /system/framework/framework.jar)
-            var output = new AndroidDeviceAndAppInfo();
+            var deviceAndAppInfo = new AndroidDeviceAndAppInfo();
 
             // From Android 10 (API 29) a public setter exists and the private field lookup throws
             // NoSuchFieldException, so the reflection path runs only on older versions.
-            if (int.Parse(output.OSVersionCode) >= 29)
+            if (int.Parse(deviceAndAppInfo.OSVersionCode) >= 29)
             {
                 Control.SetTextCursorDrawable(0);
                 return;

@@ -25,7 +25,7 @@ namespace Com.Evletro.Common.Droid.ViewRenderer
 
             // From Android 10 (API 29) a public setter exists and the private field lookup throws
             // NoSuchFieldException, so the reflection path runs only on older versions.
-            if (int.Parse(deviceAndAppInfo.OSVersionCode) >= 29)
+            if (int.Parse(deviceAndAppInfo.OSVersionCode) >= (int)Android.OS.BuildVersionCodes.Q)
             {
                 Control.SetTextCursorDrawable(0);
                 return;

@@ -101,7 +101,7 @@ namespace Com.Evletro.Common.Droid.Views.Effects
             editText.Gravity = GravityFlags.CenterVertical; 
 
             // GetBackgroundTintList and SetBackgroundTintList are not available for Android < 5.x
-            if (int.Parse(deviceAndAppInfo.OSVersionCode) >= 21)
+            if (int.Parse(deviceAndAppInfo.OSVersionCode) >= (int)Android.OS.BuildVersionCodes.Lollipop)
             {
                 // All listed states get the same colour, so the underline does not change on
                 // focus, disable or press.

@@ -177,13 +177,13 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 			_adapter.DraggableOdvs = _rootPage.DraggableOdvs;
 
 			Handler handler = new Handler();
-			System.Action myAction = delegate
+			System.Action notifyDataSetChanged = delegate
 			{
 				_adapter.NotifyDataSetChanged();
 			};
 
 			//workaround to display the last item of the list
-			handler.PostDelayed(myAction, 5);
+			handler.PostDelayed(notifyDataSetChanged, 5);
 		}
 
 		private void OnEditModeChanged(object sender, System.EventArgs e)

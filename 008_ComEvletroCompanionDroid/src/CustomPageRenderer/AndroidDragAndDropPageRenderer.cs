@@ -362,14 +362,13 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 
 		private void OnOdvDropped(object sender, DragAndDropPage.DraggableOdvGridEventArgs arguments)
 		{
-			DragAndDropPage.DraggableOdvGridEventArgs args = (DragAndDropPage.DraggableOdvGridEventArgs)arguments;
 			if (_rootPage.IsOnEditMode)
             {
-				_rootPage.MoveOdv(args.FromIndex, args.ToIndex);
+				_rootPage.MoveOdv(arguments.FromIndex, arguments.ToIndex);
             }
 			else
             {
-				_rootPage.CalculateTrip(args.FromIndex, args.ToIndex);
+				_rootPage.CalculateTrip(arguments.FromIndex, arguments.ToIndex);
             }
 		}
 	}

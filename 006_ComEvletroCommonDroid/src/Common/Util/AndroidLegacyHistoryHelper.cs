@@ -165,7 +165,7 @@ namespace Com.Evletro.Common.Droid.Common.Util
                             {
                                 // By convention index 0 is the origin, index 1 the destination,
                                 // and any further entries are via points.
-                                FavouriteConnection con = new FavouriteConnection((Odv)odvList[0], (Odv)odvList[1]);
+                                FavouriteConnection con = new FavouriteConnection(odvList[0], odvList[1]);
                                 con.Vias = GetViaPointsFromConnectionOdvLlist(odvList);
 
                                 if (type.Equals(LegacyHistoryType.Favourite))
@@ -210,7 +210,7 @@ namespace Com.Evletro.Common.Droid.Common.Util
                 {
                     if (currentConnectionOdvList[i] != null)
                     {
-                        Odv odv = (Odv)currentConnectionOdvList[i];
+                        Odv odv = currentConnectionOdvList[i];
 
                         ViaPoint viaPoint = new ViaPoint(odv, -1, 0);
 

@@ -84,7 +84,7 @@ namespace Com.Evletro.Common.Droid.Views
 
             if (handler != null)
             {
-                return await handler.LoadImageAsync ((ImageSource)imageSource, Forms.Context);
+                return await handler.LoadImageAsync (imageSource, Forms.Context);
             }
 
             return null;

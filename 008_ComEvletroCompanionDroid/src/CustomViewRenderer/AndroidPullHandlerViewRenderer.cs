@@ -35,7 +35,7 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
 
 				if (_originalView != null)
 				{
-					((VisualElement)_originalView).PropertyChanged -= OriginalView_PropertyChanged;
+					_originalView.PropertyChanged -= OriginalView_PropertyChanged;
 				}
 			}
 
@@ -50,7 +50,7 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
 			// elements.
 			if (_originalView != null)
 			{
-				((VisualElement)_originalView).PropertyChanged -= OriginalView_PropertyChanged;
+				_originalView.PropertyChanged -= OriginalView_PropertyChanged;
 			}
 
 			// Set before CreateNativeControl below so the new native view starts with the
@@ -59,7 +59,7 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
 
 			if (_originalView != null)
 			{
-				((VisualElement)_originalView).PropertyChanged += OriginalView_PropertyChanged;
+				_originalView.PropertyChanged += OriginalView_PropertyChanged;
 			}
 
 			if (e.OldElement != null)

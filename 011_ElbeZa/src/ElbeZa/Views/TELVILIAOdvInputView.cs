@@ -88,12 +88,12 @@ namespace ElbeZa.Views
 
             if (Odv == null)
             {
-                _inputLabel.FontSize = (float)GetCircleSize(percent) / 1.3f;
+                _inputLabel.FontSize = GetCircleSize(percent) / 1.3f;
                 _inputLabel.TextColor = Color.Black;
             }
             else
             {
-                _inputLabel.FontSize = (float)GetCircleSize(percent) / 3.636363f;
+                _inputLabel.FontSize = GetCircleSize(percent) / 3.636363f;
                 _inputLabel.TextColor = (Color)Application.Current.Resources["SecondaryColor"];
             }
         }

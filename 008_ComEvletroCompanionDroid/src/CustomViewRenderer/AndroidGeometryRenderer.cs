@@ -428,13 +428,13 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
             // Android arc angles run clockwise from 3 o'clock. 270 is the top of the corner oval,
             // and each arc sweeps 90 degrees into the next edge. forceMoveTo false joins each arc
             // to the line before it.
-            RectF arcRect = new RectF(right - borderRadius * 2, top, right, top + borderRadius * 2);
-            path.ArcTo(arcRect, 270, 90, false);
+            RectF topRightArcRect = new RectF(right - borderRadius * 2, top, right, top + borderRadius * 2);
+            path.ArcTo(topRightArcRect, 270, 90, false);
 
             // top right -> down
             path.LineTo(right, bottom - borderRadius);
-            RectF arcRect1 = new RectF(right - borderRadius * 2, bottom - borderRadius * 2, right, bottom);
-            path.ArcTo(arcRect1, 0, 90, false);
+            RectF bottomRightArcRect = new RectF(right - borderRadius * 2, bottom - borderRadius * 2, right, bottom);
+            path.ArcTo(bottomRightArcRect, 0, 90, false);
 
             // bottom right -> bottom left
             path.LineTo(triangleRight, bottom);
@@ -443,13 +443,13 @@ namespace Com.Evletro.Companion.Droid.CustomViewRenderer
             path.LineTo(triangleRight, bottom + 40 * _pixelDensity);
             path.LineTo(0.7f * right, bottom);
             path.LineTo(left + borderRadius, bottom);
-            RectF arcRect2 = new RectF(left, bottom - borderRadius * 2, left + borderRadius * 2, bottom);
-            path.ArcTo(arcRect2, 90, 90, false);
+            RectF bottomLeftArcRect = new RectF(left, bottom - borderRadius * 2, left + borderRadius * 2, bottom);
+            path.ArcTo(bottomLeftArcRect, 90, 90, false);
 
             // left bottom -> top right
             path.LineTo(left, top + borderRadius);
-            RectF arcRect3 = new RectF(left, top, left + borderRadius * 2, top + borderRadius * 2);
-            path.ArcTo(arcRect3, 180, 90, false);
+            RectF topLeftArcRect = new RectF(left, top, left + borderRadius * 2, top + borderRadius * 2);
+            path.ArcTo(topLeftArcRect, 180, 90, false);
 
             path.Close();
 

@@ -77,7 +77,6 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 
 				File file = new File(path);
 				file.SetReadable(true);
-				Uri daten = Uri.FromFile(file);
 
 				Intent intent = new Intent(Intent.ActionView);
 				// The authority must match the provider declared with the package name plus

@@ -81,8 +81,8 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 				Intent intent = new Intent(Intent.ActionView);
 				// The authority must match the provider declared with the package name plus
 				// ".fileprovider"; another app cannot open a plain file URI.
-				Uri photoURI = FileProvider.GetUriForFile(Context, applicationPackageName + ".fileprovider", file);
-				intent.SetDataAndType(photoURI, pdfType);
+				Uri pdfUri = FileProvider.GetUriForFile(Context, applicationPackageName + ".fileprovider", file);
+				intent.SetDataAndType(pdfUri, pdfType);
 				// The viewer only gets read access to this one URI for as long as its activity
 				// runs.
 				intent.SetFlags(ActivityFlags.GrantReadUriPermission);
@@ -118,8 +118,8 @@ namespace Com.Evletro.Companion.Droid.CustomPageRenderer
 			string applicationPackageName = _activity.PackageName + ".fileprovider";
 
 			Intent intent = new Intent(Intent.ActionView);
-			Uri photoURI = FileProvider.GetUriForFile(Context, applicationPackageName, file);
-			intent.SetDataAndType(photoURI, pdfType);
+			Uri pdfUri = FileProvider.GetUriForFile(Context, applicationPackageName, file);
+			intent.SetDataAndType(pdfUri, pdfType);
 			intent.SetFlags(ActivityFlags.GrantReadUriPermission);
 
 			try

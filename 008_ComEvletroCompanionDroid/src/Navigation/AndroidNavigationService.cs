@@ -25,7 +25,7 @@ namespace Com.Evletro.Companion.Droid.Navigation
         private Random _generator = new Random();
 
         private NavigationController _navigationController;
-        private NavigationLocationManager _lcm;
+        private NavigationLocationManager _locationManager;
 
         public static Type MAIN_ACTIVITY_TYPE;
 
@@ -37,7 +37,7 @@ namespace Com.Evletro.Companion.Droid.Navigation
         public override void OnCreate()
         {
             base.OnCreate();
-            _lcm = new NavigationLocationManager(new Common.Util.Location.Providers.OfficialAndLEBeaconLocationProvider());
+            _locationManager = new NavigationLocationManager(new Common.Util.Location.Providers.OfficialAndLEBeaconLocationProvider());
             StartService();
             this.Init();
         }
@@ -120,7 +120,7 @@ namespace Com.Evletro.Companion.Droid.Navigation
             this.Subscribe();
             // Announces the service to listeners along with the shared location manager. Handlers
             // must already be subscribed at this point, because replies can arrive right away.
-            MessagingCenter.Send<AndroidNavigationService, NavigationLocationManager>(this, NavigationKeys.NavigationSeviceStarted, _lcm);
+            MessagingCenter.Send<AndroidNavigationService, NavigationLocationManager>(this, NavigationKeys.NavigationSeviceStarted, _locationManager);
         }
 
         /// <summary>
@@ -132,17 +132,17 @@ namespace Com.Evletro.Companion.Droid.Navigation
             // makes them act on the new controller.
             MessagingCenter.Subscribe<AndroidNavigationController, NavigationStartDefaultParameters>(this, NavigationKeys.NavigationStartDefault, (sender, parameters) =>
             {
-                _navigationController.Start(parameters.Trip, parameters.Destination, _lcm, parameters.StartType);
+                _navigationController.Start(parameters.Trip, parameters.Destination, _locationManager, parameters.StartType);
             });
             
             MessagingCenter.Subscribe<AndroidNavigationController, NavigationStartStateParameters>(this, NavigationKeys.NavigationStartWithState, (sender, parameters) =>
             {
-                _navigationController.Start(parameters.InitialState, _lcm);
+                _navigationController.Start(parameters.InitialState, _locationManager);
             });
 
             MessagingCenter.Subscribe<AndroidNavigationController, NavigationStartPlaybackParameters>(this, NavigationKeys.NavigationStartPlayback, (sender, parameters) =>
             {
-                _navigationController.StartPlayback(parameters.Filename, _lcm);
+                _navigationController.StartPlayback(parameters.Filename, _locationManager);
             });
 
             // After a stop the service stops taking commands and stays running; it only reacts

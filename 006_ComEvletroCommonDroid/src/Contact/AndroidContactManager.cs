@@ -82,7 +82,7 @@ namespace Com.Evletro.Common.Droid.Contact
                                 {
                                     fullAddress += city;
                                 }
-                                var o = new Odv
+                                var odv = new Odv
                                 {
                                     Name = name,
                                     PlaceName = fullAddress,
@@ -90,13 +90,13 @@ namespace Com.Evletro.Common.Droid.Contact
                                 };
                                 // The tag marks the result so it is not stored in the user
                                 // profile.
-                                o.Tags.Add("DONT_SAVE_IN_PROFILE");
+                                odv.Tags.Add("DONT_SAVE_IN_PROFILE");
 
                                 // Contacts whose address rows have no street, postcode or city
                                 // yield an empty name and are left out.
-                                if (o.PlaceName != null && o.PlaceName.Length > 0)
+                                if (odv.PlaceName != null && odv.PlaceName.Length > 0)
                                 {
-                                    res.Add(o);
+                                    res.Add(odv);
                                 }
                             }
                             cursorAddress.Close();

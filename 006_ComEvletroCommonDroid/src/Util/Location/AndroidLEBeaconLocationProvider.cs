@@ -77,9 +77,7 @@ namespace Com.Evletro.Common.Droid.Util.Location
         {
             foreach (var aBeaconOdv in _newVisibleBeacons)
             {
-                var usedBeacon = aBeaconOdv;
-
-                if (usedBeacon.Id.Equals(beaconName))
+                if (aBeaconOdv.Id.Equals(beaconName))
                 {
                     return true;
                 }

@@ -15,7 +15,7 @@ namespace ElbeZa.Droid
     {
         public DepartureWidget()
         {
-            _class = typeof(DepartureWidget);
+            _widgetProviderType = typeof(DepartureWidget);
             _configureActivity = typeof(DepartureWidgetConfigureActivity);
             _mainAppActivity = typeof(MainActivity);
         }
@@ -34,7 +34,7 @@ namespace ElbeZa.Droid
     {
         public DepartureWidgetCurrentPosition()
         {
-            _class = typeof(DepartureWidget);
+            _widgetProviderType = typeof(DepartureWidget);
             _context = Application.Context;
         }
     }

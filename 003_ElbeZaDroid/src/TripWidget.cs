@@ -15,7 +15,7 @@ namespace ElbeZa.Droid
     {
         public TripWidget()
         {
-            _class = typeof(TripWidget);
+            _widgetProviderType = typeof(TripWidget);
             _configureActivity = typeof(TripWidgetConfigureActivity);
             _mainAppActivity = typeof(MainActivity);
         }

@@ -22,7 +22,7 @@ namespace Com.Evletro.Companion.Droid.Widget
     {
         public const string AdditionalMessageIntentKey = "AdditionalMessageIntentKey";
         public const string KeyForStops = "DepartureWidgetOdvListKey";
-        protected Type _class;
+        protected Type _widgetProviderType;
         protected Type _configureActivity;
         protected Type _mainAppActivity;
 
@@ -359,7 +359,7 @@ namespace Com.Evletro.Companion.Droid.Widget
             }
 
             //set the refresh button
-            Intent refreshWidgetIntent = new Intent(context, _class);
+            Intent refreshWidgetIntent = new Intent(context, _widgetProviderType);
             refreshWidgetIntent.SetAction(AppWidgetManager.ActionAppwidgetUpdate);
             int[] ids = { appWidgetId };
             refreshWidgetIntent.PutExtra(AppWidgetManager.ExtraAppwidgetIds, ids);
@@ -374,7 +374,7 @@ namespace Com.Evletro.Companion.Droid.Widget
             if (stops?.Count > 0)
             {
                 //Add arrow Left
-                Intent goLeftIntent = new Intent(context, _class);
+                Intent goLeftIntent = new Intent(context, _widgetProviderType);
                 goLeftIntent.SetAction("ArrowLeftRequest");
                 goLeftIntent.PutExtra(AppWidgetManager.ExtraAppwidgetIds, ids);
 
@@ -384,7 +384,7 @@ namespace Com.Evletro.Companion.Droid.Widget
                 views.SetOnClickPendingIntent(Resource.Id.arrow_left, goLeftPendingIntent);
 
                 //Add arrow right
-                Intent goRightIntent = new Intent(context, _class);
+                Intent goRightIntent = new Intent(context, _widgetProviderType);
                 goRightIntent.SetAction("ArrowRightRequest");
                 goRightIntent.PutExtra(AppWidgetManager.ExtraAppwidgetIds, ids);
 
@@ -482,7 +482,7 @@ namespace Com.Evletro.Companion.Droid.Widget
 
         protected void SendUpdateIntent(string additionalMessage)
         {
-            Intent updateWidget = new Intent(_context, _class);
+            Intent updateWidget = new Intent(_context, _widgetProviderType);
             updateWidget.SetAction(AppWidgetManager.ActionAppwidgetUpdate);
             int[] ids = { _appWidgetId };
             updateWidget.PutExtra(AppWidgetManager.ExtraAppwidgetIds, ids);

@@ -24,7 +24,7 @@ using Xamarin.Forms.Platform.Android;
 namespace Com.Evletro.Companion.Droid.Widget
 {
     /// <summary>
-    /// Base provider for the journey widget. Subclasses set _class, _configureActivity and
+    /// Base provider for the journey widget. Subclasses set _widgetProviderType, _configureActivity and
     /// _mainAppActivity and implement InitAppConfigIfNecessary. Fetched trips are cached in
     /// GlobalDataManager under KeyForTrips(id). A null cache entry means "fetch", and an empty list
     /// means "nothing found".
@@ -34,7 +34,7 @@ namespace Com.Evletro.Companion.Droid.Widget
         public const string AdditionalMessageIntentKey = "AdditionalMessageIntentKey";
         public const string LastUpdateKey = "LastUpdateKey";
 
-        protected Type _class;
+        protected Type _widgetProviderType;
         protected Type _configureActivity;
         protected Type _mainAppActivity;
 
@@ -229,7 +229,7 @@ namespace Com.Evletro.Companion.Droid.Widget
             appWidgetId
             };
 
-            Intent updateIntent = new Intent(context, _class);
+            Intent updateIntent = new Intent(context, _widgetProviderType);
             updateIntent.SetAction("android.appwidget.action.APPWIDGET_UPDATE");
             updateIntent.PutExtra("appWidgetIds", appWidgetIds);
             // The presence of ResetRequest, not its value, makes OnReceive drop the cache, so
@@ -239,7 +239,7 @@ namespace Com.Evletro.Companion.Droid.Widget
             PendingIntent updatePendingIntent = PendingIntent.GetBroadcast(context, appWidgetId, updateIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             views.SetOnClickPendingIntent(Resource.Id.footer_layout, updatePendingIntent);
 
-            Intent swapOriginDestinationIntent = new Intent(context, _class);
+            Intent swapOriginDestinationIntent = new Intent(context, _widgetProviderType);
             swapOriginDestinationIntent.SetAction("SwapOriginDestination");
             swapOriginDestinationIntent.PutExtra("appWidgetIds", appWidgetIds);
             PendingIntent swapOriginDestinationPendigIntent = PendingIntent.GetBroadcast(context, appWidgetId, swapOriginDestinationIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
@@ -301,7 +301,7 @@ namespace Com.Evletro.Companion.Droid.Widget
         /// </summary>
         protected void SendUpdateIntent(string additionalMessage, int appWidgetId)
         {
-            Intent updateIntent = new Intent(_context, _class);
+            Intent updateIntent = new Intent(_context, _widgetProviderType);
             updateIntent.SetAction("android.appwidget.action.APPWIDGET_UPDATE");
             int[] appWidgetIds = new int[1]
             {

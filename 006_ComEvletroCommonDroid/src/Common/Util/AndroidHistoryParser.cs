@@ -95,7 +95,7 @@ namespace Com.Evletro.Common.Droid.Common.Util
                 }
                 
                
-               ((IDisposable) reader)?.Dispose();
+               reader?.Dispose();
             }
            
 

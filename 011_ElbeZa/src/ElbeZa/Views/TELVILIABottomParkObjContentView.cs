@@ -102,42 +102,42 @@ namespace ElbeZa.Views
             {
                 // "CAR" fills the template's -y- slot and "FREE_CAR" fills -x-. A "CAR" value of
                 // "-1" is shown as not available, but "FREE_CAR" is used as given.
-                var freeCar = I18n.Get("Not_Available");
+                var car = I18n.Get("Not_Available");
                 if (_odv.Attributes.ContainsKey("CAR") && _odv.Attributes["CAR"] != "-1")
                 {
-                    freeCar = _odv.Attributes["CAR"];
+                    car = _odv.Attributes["CAR"];
                 }
-                var car = I18n.Get("Not_Available");
+                var freeCar = I18n.Get("Not_Available");
                 if (_odv.Attributes.ContainsKey("FREE_CAR"))
                 {
-                    car = _odv.Attributes["FREE_CAR"];
+                    freeCar = _odv.Attributes["FREE_CAR"];
                 }
 
                 stationGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 stationGrid.Children.Add(GetKeyLabel("CAR", BottomViewType.Station), 0, rowIndex);
                 // Both Replace calls act on every occurrence of their marker; a template without a
                 // marker just leaves that value out.
-                stationGrid.Children.Add(GetValueLabel(I18n.Get("ParkObjDescLabel_Alternative_Realtime_Template").Replace("-x-", car).Replace("-y-", freeCar)), 1, rowIndex);
+                stationGrid.Children.Add(GetValueLabel(I18n.Get("ParkObjDescLabel_Alternative_Realtime_Template").Replace("-x-", freeCar).Replace("-y-", car)), 1, rowIndex);
                 rowIndex++;
 
                 // Each optional category shows when either of its two keys exists; the missing
                 // half reads as not available.
                 if (_odv.Attributes.ContainsKey("CAR_HANDICAPPED") || _odv.Attributes.ContainsKey("FREE_CAR_HANDICAPPED"))
                 {
-                    var freeCarHandicapped = I18n.Get("Not_Available");
+                    var carHandicapped = I18n.Get("Not_Available");
                     if (_odv.Attributes.ContainsKey("CAR_HANDICAPPED") && _odv.Attributes["CAR_HANDICAPPED"] != "-1")
                     {
-                        freeCarHandicapped = _odv.Attributes["CAR_HANDICAPPED"];
+                        carHandicapped = _odv.Attributes["CAR_HANDICAPPED"];
                     }
-                    var carHandicapped = I18n.Get("Not_Available");
+                    var freeCarHandicapped = I18n.Get("Not_Available");
                     if (_odv.Attributes.ContainsKey("FREE_CAR_HANDICAPPED"))
                     {
-                        carHandicapped = _odv.Attributes["FREE_CAR_HANDICAPPED"];
+                        freeCarHandicapped = _odv.Attributes["FREE_CAR_HANDICAPPED"];
                     }
 
                     stationGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                     stationGrid.Children.Add(GetKeyLabel("CAR_HANDICAPPED", BottomViewType.Station), 0, rowIndex);
-                    stationGrid.Children.Add(GetValueLabel(I18n.Get("ParkObjDescLabel_Alternative_Realtime_Template").Replace("-x-", carHandicapped).Replace("-y-", freeCarHandicapped)), 1, rowIndex);
+                    stationGrid.Children.Add(GetValueLabel(I18n.Get("ParkObjDescLabel_Alternative_Realtime_Template").Replace("-x-", freeCarHandicapped).Replace("-y-", carHandicapped)), 1, rowIndex);
                     rowIndex++;
                 }
 
@@ -145,39 +145,39 @@ namespace ElbeZa.Views
                 // the other pairs; both must match the attributes as delivered.
                 if (_odv.Attributes.ContainsKey("CAR_FAMILY") || _odv.Attributes.ContainsKey("FREE_CAR_FAMILY_FREE"))
                 {
-                    var freeCarFamily = I18n.Get("Not_Available");
+                    var carFamily = I18n.Get("Not_Available");
                     if (_odv.Attributes.ContainsKey("CAR_FAMILY") && _odv.Attributes["CAR_FAMILY"] != "-1")
                     {
-                        freeCarFamily = _odv.Attributes["CAR_FAMILY"];
+                        carFamily = _odv.Attributes["CAR_FAMILY"];
                     }
-                    var carFamily = I18n.Get("Not_Available");
+                    var freeCarFamily = I18n.Get("Not_Available");
                     if (_odv.Attributes.ContainsKey("FREE_CAR_FAMILY_FREE"))
                     {
-                        carFamily = _odv.Attributes["FREE_CAR_FAMILY_FREE"];
+                        freeCarFamily = _odv.Attributes["FREE_CAR_FAMILY_FREE"];
                     }
 
                     stationGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                     stationGrid.Children.Add(GetKeyLabel("CAR_FAMILY", BottomViewType.Station), 0, rowIndex);
-                    stationGrid.Children.Add(GetValueLabel(I18n.Get("ParkObjDescLabel_Alternative_Realtime_Template").Replace("-x-", carFamily).Replace("-y-", freeCarFamily)), 1, rowIndex);
+                    stationGrid.Children.Add(GetValueLabel(I18n.Get("ParkObjDescLabel_Alternative_Realtime_Template").Replace("-x-", freeCarFamily).Replace("-y-", carFamily)), 1, rowIndex);
                     rowIndex++;
                 }
 
                 if (_odv.Attributes.ContainsKey("CAR_FEMALE") || _odv.Attributes.ContainsKey("FREE_CAR_FEMALE"))
                 {
-                    var freeCarFemal = I18n.Get("Not_Available");
+                    var carFemal = I18n.Get("Not_Available");
                     if (_odv.Attributes.ContainsKey("CAR_FEMALE") && _odv.Attributes["CAR_FEMALE"] != "-1")
                     {
-                        freeCarFemal = _odv.Attributes["CAR_FEMALE"];
+                        carFemal = _odv.Attributes["CAR_FEMALE"];
                     }
-                    var carFemal = I18n.Get("Not_Available");
+                    var freeCarFemal = I18n.Get("Not_Available");
                     if (_odv.Attributes.ContainsKey("FREE_CAR_FEMALE"))
                     {
-                        carFemal = _odv.Attributes["FREE_CAR_FEMALE"];
+                        freeCarFemal = _odv.Attributes["FREE_CAR_FEMALE"];
                     }
 
                     stationGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                     stationGrid.Children.Add(GetKeyLabel("CAR_FEMALE", BottomViewType.Station), 0, rowIndex);
-                    stationGrid.Children.Add(GetValueLabel(I18n.Get("ParkObjDescLabel_Alternative_Realtime_Template").Replace("-x-", carFemal).Replace("-y-", freeCarFemal)), 1, rowIndex);
+                    stationGrid.Children.Add(GetValueLabel(I18n.Get("ParkObjDescLabel_Alternative_Realtime_Template").Replace("-x-", freeCarFemal).Replace("-y-", carFemal)), 1, rowIndex);
                     rowIndex++;
                 }
             }

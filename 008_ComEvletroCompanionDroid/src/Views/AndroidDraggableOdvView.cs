@@ -84,11 +84,11 @@ namespace Com.Evletro.Companion.Droid.Views
                 // icon keeps its previous image.
                 if (DraggableOdv.Odv.IconName.StartsWith(ImageHelper.CROPPED_IMAGE_PREFIX))
                 {
-                    byte[] imageToBlur = ImageHelper.GetCroppedProfileImage(DraggableOdv.Odv.IconName);
+                    byte[] croppedImageBytes = ImageHelper.GetCroppedProfileImage(DraggableOdv.Odv.IconName);
 
-                    if (imageToBlur != null)
+                    if (croppedImageBytes != null)
                     {
-                        var bitmap = BitmapFactory.DecodeByteArray(imageToBlur, 0, imageToBlur.Length);
+                        var bitmap = BitmapFactory.DecodeByteArray(croppedImageBytes, 0, croppedImageBytes.Length);
                         _icon.SetImageBitmap(bitmap);
                     }
                 }

@@ -48,7 +48,7 @@ namespace Com.Evletro.Common.Droid.Http
         public long LastServerContact
         {
             get; private set;
-        } = DateTime.Now.Ticks / 10000;
+        } = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
         public EvletroHttpStatus EvletroHttpStatusCode
         {
@@ -99,7 +99,7 @@ namespace Com.Evletro.Common.Droid.Http
                         conn.SetRequestProperty(kv.Key, kv.Value);
                     }
                 }
-                LastServerContact = DateTime.Now.Ticks / 10000;
+                LastServerContact = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 if (RequestMethod == HttpsRequest.RequestMethods.POST)
                 {
 
@@ -134,14 +134,14 @@ namespace Com.Evletro.Common.Droid.Http
                 }
 
                 HttpStatusCode = (int)conn.ResponseCode;
-                LastServerContact = DateTime.Now.Ticks / 10000;
+                LastServerContact = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
                 // Only 200 uses the normal stream; every other code, including other 2xx codes,
                 // reads the error stream, which may be null.
                 if (HttpStatusCode == (int)System.Net.HttpStatusCode.OK)
                 {
                     InputStream = conn.InputStream;
-                    LastServerContact = DateTime.Now.Ticks / 10000;
+                    LastServerContact = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 }
                 else
                 {
@@ -184,7 +184,7 @@ namespace Com.Evletro.Common.Droid.Http
             EvletroHttpStatusCode = EvletroHttpStatus.NotDefined;
             HttpStatusCode = 0;
             InputStream = null;
-            LastServerContact = DateTime.Now.Ticks / 10000;
+            LastServerContact = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
             ConnectionHeaders = null;
         }
     }

@@ -140,7 +140,7 @@ namespace Com.Evletro.Companion.Droid.Widget
             String timeTemplate = I18n.Get("Time_Template");
             // Ticks are 100 ns, so dividing by 10000 gives milliseconds. For example, 20,000,000
             // ticks becomes 2000 ms.
-            views.SetTextViewText(Resource.Id.footer_lastupdate, timeTemplate.Replace("-time-", DateTimeHelper.GetTimeString(lastUpdate / 10000L)));
+            views.SetTextViewText(Resource.Id.footer_lastupdate, timeTemplate.Replace("-time-", DateTimeHelper.GetTimeString(lastUpdate / TimeSpan.TicksPerMillisecond)));
             AndroidColor primaryColor = ((Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["PrimaryColor"]).ToAndroid();
             views.SetInt(Resource.Id.header_layout, "setBackgroundColor", (int)primaryColor);
             AndroidColor toolbarTextColor = ((Xamarin.Forms.Color)Xamarin.Forms.Application.Current.Resources["ToolbarElementColor"]).ToAndroid();

@@ -63,10 +63,10 @@ namespace ElbeZa.Views {
 			// 10:07 with interval 5 goes to 10:05, then two intervals back gives 09:55.
 			while(minutes%IntervalInMinutes != 0)
 			{
-				firstLineTimestamp -= 60 * 1000; //one minute less
+				firstLineTimestamp -= DateTimeHelper.MS_PER_MIN; //one minute less
 				minutes = DateTimeHelper.GetMinutes (firstLineTimestamp);
 			}
-			firstLineTimestamp -= (2 * IntervalInMinutes * 60000); //twice the interval in minutes
+			firstLineTimestamp -= (2 * IntervalInMinutes * DateTimeHelper.MS_PER_MIN); //twice the interval in minutes
 			FirstLineTimestamp = firstLineTimestamp;
 		}
 	}

@@ -42,41 +42,41 @@ namespace Com.Evletro.Common.Droid.Common.Util
                 var intent = Application.Context.PackageManager.GetLaunchIntentForPackage(packageName);
                 if (intent != null)
                 {
-                    var pIntent = new Intent();
+                    var startIntent = new Intent();
                     if (intentAction != null)
                     {
                         // A custom action starts a bare intent; without one the package's own
                         // launch intent is reused.
-                        pIntent = new Intent(intentAction);
+                        startIntent = new Intent(intentAction);
                     }
                     else
                     {
-                        pIntent = intent;
+                        startIntent = intent;
                     }
 
 
                     if (className != null)
                     {
-                        pIntent.SetClassName(packageName, className);
+                        startIntent.SetClassName(packageName, className);
                     }
 
                     else{
-                        pIntent.SetPackage(packageName);
+                        startIntent.SetPackage(packageName);
                     }
 
                     // NewTask is needed because the start is not made from an activity-task
                     // context.
-                    pIntent.AddFlags(ActivityFlags.NewTask);
+                    startIntent.AddFlags(ActivityFlags.NewTask);
 
                     if (addParameter != null && addParameter.Count > 0)
                     {
                         foreach (KeyValuePair<string, string> item in addParameter)
                         {
-                            pIntent.PutExtra(item.Key, item.Value);
+                            startIntent.PutExtra(item.Key, item.Value);
                         }
                     }
 
-                    Forms.Context.StartActivity(pIntent);
+                    Forms.Context.StartActivity(startIntent);
                 }
                 else
                 {

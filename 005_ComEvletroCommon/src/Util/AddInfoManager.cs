@@ -303,18 +303,18 @@ namespace Com.Evletro.Common.Util
 
                     if (response != null)
                     {
-                        // Error codes 8 and 14 mean the stored community ID is not accepted. The
+                        // INVALID_USER_ID and USER_ID_NOT_EXISTS mean the stored community ID is not accepted. The
                         // ID is removed, so later polls raise
                         // OnMobileCommunityReportsRefreshedError and send no request. No success
                         // or error event is raised for this response.
-                        if (response.ErrorCode == 8 || response.ErrorCode == 14)
+                        if (response.ErrorCode == MCResponse.INVALID_USER_ID || response.ErrorCode == MCResponse.USER_ID_NOT_EXISTS)
                         {
                             // IdNotExists or IdNil -> Invalid ID send
                             ProfileManager.Instance.RemoveMobileCommunityID();
 
                             EvletroLogger.e("MC ID invalid!");
                         }
-                        else if (response.ErrorCode == 0)
+                        else if (response.ErrorCode == MCResponse.OK)
                         {
                             EvletroLogger.i("Reports gathered from Server! Active Reports: " + response.ReportList.Count);
 
@@ -357,7 +357,7 @@ namespace Com.Evletro.Common.Util
             {
                 GetReportDetailsResponse response = ((GetReportDetailsRequest)request).Response;
 
-                if (response != null && response.ErrorCode == 0)
+                if (response != null && response.ErrorCode == MCResponse.OK)
                 {
                     InsertUpdatedReport(response.Report);
 

@@ -8,7 +8,7 @@ namespace Com.Evletro.Common.Efa.MobileCommunity.Basic
     {
 
         /// <summary>
-        /// 0 means success. Handlers compare against raw values such as 12 and 13, so these numbers
+        /// 0 means success. Handlers compare against these names, so the numbers
         /// must stay in step with the service.
         /// </summary>
         public const int OK = 0;

@@ -464,16 +464,16 @@ namespace Com.Evletro.Companion.Template.Page
                 CreateReportRequest req = request as CreateReportRequest;
                 MainThreadHelper.InvokeOnMainThread(async () =>
                 {
-                    // An error code of 0 means the report was created. The list of mobile
+                    // OK means the report was created. The list of mobile
                     // community entries is then polled again so the new report shows up.
-                    if (req.Response.ErrorCode == 0)
+                    if (req.Response.ErrorCode == MCResponse.OK)
                     {
                         AddInfoManager.Instance.PollMobileCommunity();
                         await Application.Current.MainPage.DisplayAlert(I18n.Get("Information"),
                            I18n.Get("MobileCommunity_ReportCreated"), I18n.Get("Confirm"));
                         NavigationManager.Instance.PopAsync();
                     }
-                    else if(req.Response.ErrorCode == 31)
+                    else if(req.Response.ErrorCode == MCResponse.REPORT_ALREADY_EXISTS)
                     {
                         await Application.Current.MainPage.DisplayAlert(I18n.Get("Information"),
                            I18n.Get("MobileCommunity_ReportAlreadyExists"), I18n.Get("Confirm"));

@@ -511,10 +511,10 @@ namespace Com.Evletro.Companion.Template.Page
 	        if (IsVoiceOutputForTripEventEnabled(tripEvent, childIndex))
 	        {
 		        // When the user first gets into a vehicle (childIndex 0), a prefix built with the
-		        // special index -99 is spoken before the step itself.
+		        // special index ANNOUNCEMENT_INDEX is spoken before the step itself.
 		        if (tripEvent.CurrentAction.Equals(TripEvent.Action.INSIDE_VEHICLE) && childIndex == 0)
 		        {
-			        var prefixText = NavigationUITextHelper.GetApproachingTripEventText(tripEvent, -99);
+			        var prefixText = NavigationUITextHelper.GetApproachingTripEventText(tripEvent, NavigationUITextHelper.ANNOUNCEMENT_INDEX);
 			        InitiateTextToSpeech(prefixText, NavigationEventSeverity.CriticalChange);
 		        }
 

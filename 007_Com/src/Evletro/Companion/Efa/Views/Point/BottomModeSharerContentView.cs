@@ -57,7 +57,7 @@ namespace Evletro.Companion.Efa.Views.Point
         /// </summary>
         protected virtual void InitContent()
         {
-            (_contentLayout as Layout<View>)?.Children.Clear();
+            _contentLayout?.Children.Clear();
 
             var content = new StackLayout
             {
@@ -115,9 +115,9 @@ namespace Evletro.Companion.Efa.Views.Point
             // because this method may run off the UI thread.
             if (content.Children.Count > 0)
             {
-                (_contentLayout as Layout<View>)?.Children.Add(content);
+                _contentLayout?.Children.Add(content);
 
-                (_contentLayout as Layout<View>).Children.Add(new BoxView { HeightRequest = 50 });
+                _contentLayout.Children.Add(new BoxView { HeightRequest = 50 });
 
                 MainThreadHelper.InvokeOnMainThread(() =>
                 {

@@ -129,7 +129,7 @@ namespace Evletro.Companion.Efa.Views.Networkplans
             Children.Add(activityIndicator);
 
             // Add device specific workaround for underline
-            //#4011:Companion Android: Drawing of grid extra lines does not work: workaround
+            // Companion Android: drawing of grid extra lines does not work, hence the workaround.
             if(Device.RuntimePlatform == Device.Android)
             {
                 // On Android the separator is a one-unit-high grid in row 3 spanning all three

@@ -119,9 +119,9 @@ namespace Com.Evletro.Common.Droid.Common.ViewRenderers
 
         public override bool OnScale(ScaleGestureDetector detector)
         {
-            // Clamped to 0.1..5. When the fingers close, the factor is inverted so that the
-            // difference is taken against the previous value. Example: with a base of 1.0, a
-            // factor of 1.2 while spreading adds 0.2.
+            // Clamped to 0.1..5. When the fingers close, the factor is inverted so that closing
+            // takes away as much as spreading adds. Example: with a base of 1.0, a factor of 1.2
+            // while spreading adds 0.2.
             scaleFactor = Math.Max(0.1f, Math.Min(detector.ScaleFactor, 5.0f));
             var additionalScale = scaleFactor - _baseScale;
             if (detector.CurrentSpan < detector.PreviousSpan)
@@ -131,8 +131,9 @@ namespace Com.Evletro.Common.Droid.Common.ViewRenderers
             }
             MapView.OnScale(additionalScale);
 
-            // The next event's change is measured from this value.
-            _baseScale = scaleFactor;
+            // The detector's factor is relative to the previous event, so the next event's change
+            // is measured from no change again.
+            _baseScale = 1.0f;
             return base.OnScale(detector);
         }
 

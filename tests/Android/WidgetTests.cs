@@ -4,11 +4,13 @@ using Android.App;
 using Android.Appwidget;
 using Android.Content;
 using Com.Evletro.Common.Efa.Basic;
+using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Companion.Droid;
 using Com.Evletro.Companion.Droid.Widget;
 using Xunit;
 using static Tests.Common.JourneyPlannerParserTests;
+using Tests.Servers;
 using static Tests.Start.StartTests;
 
 namespace Tests.Android
@@ -17,7 +19,8 @@ namespace Tests.Android
     /// The home-screen widgets, as the launcher's widget host drives them: placed through their
     /// configure activity, filled by their provider.
     /// </summary>
-    public class WidgetTests
+    [Collection("Planner server")]
+    public class WidgetTests : IClassFixture<PlannerServer>
     {
         public WidgetTests()
         {
@@ -54,6 +57,26 @@ namespace Tests.Android
             Assert.Contains("[StopFinderPage]", screen);
             Assert.Contains("widget 1 (DepartureWidget)", screen);
             Assert.Matches(@"row: \d\d:\d\d \| 62 \| Messe", screen.Substring(screen.LastIndexOf("[home screen]")));
+        }
+
+        [Fact]
+        public void OneUpdateOfTwoDepartureWidgetsFillsEachWithItsOwnStopsDepartures()
+        {
+            Xamarin.Forms.Application.Current = new Xamarin.Forms.Application { Resources = { ["PrimaryColor"] = Xamarin.Forms.Color.Blue, ["ToolbarElementColor"] = Xamarin.Forms.Color.White } };
+            ProfileManager.Instance.AddAppSetting("ProfileManagerWidgetStopString_41", "Klinikum#Elbstadt# #1000007#stop");
+            ProfileManager.Instance.AddAppSetting("ProfileManagerWidgetStopString_42", "Neustadt Bahnhof#Elbstadt# #1000010#stop");
+
+            new WidgetCurrentPosition().OnUpdate(Application.Context, AppWidgetManager.GetInstance(Application.Context), new[] { 41, 42 });
+
+            var wait = System.Diagnostics.Stopwatch.StartNew();
+            while (!(GlobalDataManager.Instance.HasGlobalValue("Widget_Departures_41") && GlobalDataManager.Instance.HasGlobalValue("Widget_Departures_42")) && wait.ElapsedMilliseconds < 30000)
+                System.Threading.Thread.Sleep(100);
+            var klinikum = (List<Departure>)GlobalDataManager.Instance.GetGlobalValue("Widget_Departures_41");
+            var neustadt = (List<Departure>)GlobalDataManager.Instance.GetGlobalValue("Widget_Departures_42");
+            Assert.NotEmpty(klinikum);
+            Assert.All(klinikum, d => Assert.Equal("62", d.Line.Number));
+            Assert.NotEmpty(neustadt);
+            Assert.All(neustadt, d => Assert.Equal("RB 30", d.Line.Number));
         }
 
         /// <summary>The home screen as it showed last before the command was typed.</summary>

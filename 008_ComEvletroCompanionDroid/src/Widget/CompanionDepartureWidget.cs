@@ -551,7 +551,9 @@ namespace Com.Evletro.Companion.Droid.Widget
         {
             foreach (int appWidgetId in appWidgetIds)
             {
-                UpdateAppWidget(context, appWidgetManager, appWidgetId);
+                // Each widget gets a provider of its own, as the departure request, its list and the
+                // widget id it answers for are kept per provider.
+                ((CompanionDepartureWidget)Activator.CreateInstance(GetType())).UpdateAppWidget(context, appWidgetManager, appWidgetId);
             }
         }
 

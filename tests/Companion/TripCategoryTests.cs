@@ -3,8 +3,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Content;
+using Com.Evletro.Common.Page;
 using Com.Evletro.Common.Util;
+using Com.Evletro.Common.Views;
+using ElbeZa.PageController;
 using Tests.Servers;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Tests.Companion
@@ -52,6 +56,27 @@ namespace Tests.Companion
             Assert.NotEmpty(later.Trips);
             long lastShown = first.Trips.Max(t => t.PartialTrips[0].Origin.PlannedTime);
             Assert.All(later.Trips, t => Assert.True(t.PartialTrips[0].Origin.PlannedTime > lastShown));
+        }
+
+        [Fact]
+        public void CancellingASearchOfTwoCategoriesGoesBackOnePage()
+        {
+            var stack = new NavigationPage(new ContentPage());
+            stack.PushAsync(new ContentPage(), false).Wait();
+            stack.PushAsync(new ContentPage(), false).Wait();
+            NavigationManager.Instance.MasterDetailPage = new MasterDetailPage { Master = new ContentPage { Title = "menu" }, Detail = stack };
+            AppConfig.Instance.EfaConfigs["Multimodal"] = new AppConfig.EfaConfig { IsMultimodal = true };
+            var trips = new TELVILIATripPageController();
+            AppConfig.Instance.EfaConfigs.Remove("Multimodal");
+            ProgressViewCancelledHandler cancel = null;
+            MessagingCenter.Subscribe<object, ProgressViewCancelledHandler>(this, "SetProgressViewOnCancel", (s, onCancel) => cancel = onCancel);
+
+            trips.RequestTrips();
+            MessagingCenter.Unsubscribe<object, ProgressViewCancelledHandler>(this, "SetProgressViewOnCancel");
+            cancel(null);
+
+            Assert.Equal(2, stack.Navigation.NavigationStack.Count);
+            NavigationManager.Instance.MasterDetailPage = null;
         }
     }
 }

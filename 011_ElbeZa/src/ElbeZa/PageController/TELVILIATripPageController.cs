@@ -252,8 +252,8 @@ namespace ElbeZa.PageController
                     foreach (TripCategoryController tripCategoryController in _tripCategoryControllerList)
                     {
                         tripCategoryController.Abort();
-                        _ = NavigationManager.Instance.PopAsync();
                     }
+                    _ = NavigationManager.Instance.PopAsync();
                 }
             );
 

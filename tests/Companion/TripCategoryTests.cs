@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Content;
 using Com.Evletro.Common.Page;
@@ -77,6 +78,31 @@ namespace Tests.Companion
 
             Assert.Equal(2, stack.Navigation.NavigationStack.Count);
             NavigationManager.Instance.MasterDetailPage = null;
+        }
+
+        class Listener : PageControllerListener
+        {
+            public readonly TaskCompletionSource<bool> Finished = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            public void OnCommandTriggered(PageController source, EvletroCommand cmd)
+            {
+                if (cmd.CommandAction == EvletroCommandAction.TRIP_CALCULATION_FINISHED) Finished.TrySetResult(true);
+            }
+        }
+
+        [Fact]
+        public void SearchWithAMultimodalCategoryReportsItsPublicTransportAnswer()
+        {
+            var listener = new Listener();
+            var trips = new TELVILIATripPageController { ControllerListener = listener };
+            AppConfig.Instance.EfaConfigs["Multimodal"] = new AppConfig.EfaConfig { IsMultimodal = true };
+            trips.CurrentVias = null;
+            AppConfig.Instance.EfaConfigs.Remove("Multimodal");
+            trips.CurrentOrigin = new Odv { StatelessID = "1000006", Id = "1000006", Type = Odv.TYPE_ODV_STOP };
+            trips.CurrentDestination = new Odv { StatelessID = "1000011", Id = "1000011", Type = Odv.TYPE_ODV_STOP };
+
+            trips.RequestTrips();
+
+            Assert.True(listener.Finished.Task.Wait(30000), "the search did not finish");
         }
     }
 }

@@ -32,7 +32,7 @@ namespace ElbeZa.PageController
                     HidePleaseWait();
 
                     // Normal case, show alternatives in progress if not already done so
-                    if (_areAlternativesAutomaticallyCalculated && ProfileManager.Instance.GetSetting("useBikeSharing", null).Equals("true"))
+                    if (_areAlternativesAutomaticallyCalculated && ProfileManager.Instance.GetSetting("useBikeSharing", "false").Equals("true"))
                     {
                         EvletroCommand command = new EvletroCommand(EvletroCommandAction.SHOW_SNACKBAR);
                         command.SetParameter(EvletroCommandParameter.MESSAGE, I18n.Get("TripCalculation_StillCalculatingAlternatives", null));
@@ -314,7 +314,7 @@ namespace ElbeZa.PageController
                                     tripCategoryController.RequestTrips(_currentOrigin, _currentDestination, _currentVias, time, isArrival, ExcludedLine);
                                 }
                                 //If the trip category controller is about multimodal trip requests (bike sharing), we have to check whether the bike sharing setting is true to proceed the request or not
-                                if (tripCategoryController.Efa.IsMultimodal && ProfileManager.Instance.GetSetting("useBikeSharing", null).Equals("true"))
+                                if (tripCategoryController.Efa.IsMultimodal && ProfileManager.Instance.GetSetting("useBikeSharing", "false").Equals("true"))
                                 {
                                     tripCategoryController.RequestTrips(_currentOrigin, _currentDestination, _currentVias, time, isArrival, ExcludedLine);
                                 }

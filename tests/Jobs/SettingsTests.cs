@@ -46,6 +46,22 @@ namespace Tests.Jobs
             Assert.Contains("| 1 |", Between(screen.Substring(screen.LastIndexOf("tap Sidebar_Trips")), "[TripResultPage]", "> quit"));
         }
 
+        /// <summary>
+        /// With every means of transport switched off, the retry with all of them finds trips; a
+        /// new search of that connection (its time set to now) leaves them out again.
+        /// </summary>
+        [Fact]
+        public void NewSearchAfterTheRetryWithAllMeansOfTransportLeavesThemOutAgain()
+        {
+            string screen = RunHostAt("12:00:00", "menu", "tap Sidebar_Settings", "tap 5", "tap 7", "tap 9", "tap 11", "menu", "tap Sidebar_Trips",
+                "tap 3", "type 1 Südpark", "", "tap 4", "tap 6", "type 1 Albertplatz", "", "tap 4", "", "tap RETRYWITHALLMOTS", "",
+                "tap 7", "tap DATETIME_NOW", "", "quit");
+
+            Assert.DoesNotContain("[crash]", screen);
+            Assert.Contains("| 1 |", Between(screen, "> tap RETRYWITHALLMOTS", "> tap 7"));
+            Assert.Contains("Error_NoTrips_MOTsRestrictedDescription", screen.Substring(screen.LastIndexOf("[TripResultPage]")));
+        }
+
         static string Between(string screen, string from, string to)
         {
             int start = screen.IndexOf(from);

@@ -1526,8 +1526,9 @@ namespace Com.Evletro.Common.Efa.Content
 
                 // Clears the current settings
                 SettingsAlternativesMode = null;
-                // Starting a new search resets the fallback mode, the trips and the messages, so
-                // nothing from the previous route remains.
+                TripWithAllMOTs = false;
+                // Starting a new search resets the fallback mode, the all-means-of-transport
+                // retry, the trips and the messages, so nothing from the previous route remains.
                 ClearTrips();
 
                 // An explicit server configuration applies only to this request; EfaConfig is left

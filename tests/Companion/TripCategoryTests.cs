@@ -5,6 +5,7 @@ using Com.Evletro.Common.Commands;
 using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Efa.Content;
 using Com.Evletro.Common.Page;
+using Com.Evletro.Common.Profile.File;
 using Com.Evletro.Common.Util;
 using Com.Evletro.Common.Views;
 using ElbeZa.PageController;
@@ -103,6 +104,19 @@ namespace Tests.Companion
             trips.RequestTrips();
 
             Assert.True(listener.Finished.Task.Wait(30000), "the search did not finish");
+        }
+
+        /// <summary>A trip from the current position goes into the history without its coordinates.</summary>
+        [Fact]
+        public void TripFromTheCurrentPositionIsKeptWithoutItsCoordinates()
+        {
+            var here = new Odv { Type = Odv.TYPE_ODV_CURRENT_POSITION, Name = "CurrentPosition", CoordX = 1529362.82, CoordY = 13407418.55 };
+
+            var profile = new FileProfileManager(true);
+            profile.UpdateLastTrip(here, Stop("1000011"));
+
+            Odv kept = profile.GetLastTrips()[0].Origin;
+            Assert.Equal((-1d, -1d), (kept.CoordX, kept.CoordY));
         }
     }
 }

@@ -592,9 +592,8 @@ namespace Com.Evletro.Common.Profile
                 originTemp = Com.Evletro.Common.Util.GlobalDataManager.Instance.CurrentOdv.Copy();
             }
 
-            // GetType() returns a System.Type, and comparing it to a string is never equal. This
-            // branch therefore never runs, and the origin is stored with its real coordinates.
-            if (originTemp.GetType().Equals("current_position"))
+            //save the trip with the current position as a general current location pseudo point without coordinates
+            if ("current_position".Equals(originTemp.Type))
             {
                 currentPosTemp = originTemp.Copy();
                 currentPosTemp.CoordX = -1;
@@ -628,7 +627,7 @@ namespace Com.Evletro.Common.Profile
             }
 
             //save the trip with the current position as a general current location pseudo point without coordinates
-            if (odvTemp.GetType().Equals("current_position"))
+            if ("current_position".Equals(odvTemp.Type))
             {
                 currentPosTemp = odvTemp.Copy();
                 currentPosTemp.CoordX = -1;
@@ -661,7 +660,7 @@ namespace Com.Evletro.Common.Profile
             }
 
             //save the trip with the current position as a general current location pseudo point without coordinates
-            if (odvTemp.GetType().Equals("current_position"))
+            if ("current_position".Equals(odvTemp.Type))
             {
                 currentPosTemp = odvTemp.Copy();
                 currentPosTemp.CoordX = -1;
@@ -693,7 +692,7 @@ namespace Com.Evletro.Common.Profile
             }
 
             //save the trip with the current position as a general current location pseudo point without coordinates
-            if (odvTemp.GetType().Equals("current_position"))
+            if ("current_position".Equals(odvTemp.Type))
             {
                 currentPosTemp = odvTemp.Copy();
                 currentPosTemp.CoordX = -1;
@@ -734,7 +733,7 @@ namespace Com.Evletro.Common.Profile
             }
 
             //save the trip with the current position as a general current location pseudo point without coordinates
-            if (originTemp.GetType().Equals("current_position"))
+            if ("current_position".Equals(originTemp.Type))
             {
                 currentPosTemp = originTemp.Copy();
                 currentPosTemp.CoordX = -1;

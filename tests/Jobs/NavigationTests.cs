@@ -1,3 +1,10 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Com.Evletro.Common.Efa.Basic;
+using Com.Evletro.Common.Navigation.Events;
+using Com.Evletro.Common.Navigation.Observer;
+using Com.Evletro.Common.Util.Helpers;
+using Tests.Servers;
 using Xunit;
 using static Tests.Start.StartTests;
 
@@ -11,7 +18,8 @@ namespace Tests.Jobs
     /// 08:17:30, when the walk to Hauptbahnhof ends well before that stop's next tram (08:23) and
     /// the one before has left even with its delay.
     /// </summary>
-    public class NavigationTests
+    [Collection("Planner server")]
+    public class NavigationTests : IClassFixture<PlannerServer>
     {
         [Fact]
         public void GuidesFromTheDevicesPlaceToAPickedStop()
@@ -38,6 +46,29 @@ namespace Tests.Jobs
             Assert.Contains("TripAction_WALK_ARRIVE Postplatz", screen.Substring(walk, atPostplatz - walk));
             Assert.DoesNotContain("Navigation_ReachedDestination", screen.Substring(walk, atPostplatz - walk));
             Assert.Contains("Navigation_ReachedDestination", screen.Substring(atPostplatz));
+        }
+
+        /// <summary>The clock announces a boarding half a minute ahead as coming soon.</summary>
+        [Fact]
+        public void BoardingHalfAMinuteAheadIsSuggestedAsSoon()
+        {
+            var board = new TripEvent(TripEvent.Action.ENTER_VEHICLE, null) { Time = DateTimeHelper.Now() + 30000 };
+            var leave = new TripEvent(TripEvent.Action.EXIT_VEHICLE, null) { Time = DateTimeHelper.Now() + 600000 };
+            var observer = new TimeObserver(null, null, new List<TripEvent> { board, leave });
+            var suggested = new TaskCompletionSource<UpdateOnCurrentTripEventArgs>();
+            observer.OnNavigationEvent = args => { if (args is UpdateOnCurrentTripEventArgs e) suggested.TrySetResult(e); };
+            observer.SetCurrentTripEventIndex(0, -1);
+
+            observer.Start();
+            try
+            {
+                Assert.True(suggested.Task.Wait(5000), "no suggestion");
+                Assert.Equal(UpdateOnCurrentTripEventArgs.TripEventSuggestionType.Soon, suggested.Task.Result.Type);
+            }
+            finally
+            {
+                observer.Stop(true, true);
+            }
         }
     }
 }

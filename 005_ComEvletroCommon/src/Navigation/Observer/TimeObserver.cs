@@ -36,8 +36,8 @@ namespace Com.Evletro.Common.Navigation.Observer
 
             TripEvent currentTripEvent = _tripEvents[_currentTripEventIndex];
 
-            // First try with the one-minute lead; on failure boarding and leaving vehicles get a
-            // second try with no lead, flagged as Soon.
+            // First try with the one-minute lead, or none for boarding and leaving vehicles; on
+            // failure these get a second try with the lead, flagged as Soon.
             if (CheckTripEvents(currentTripEvent)) // This is for all cases apart WALK_ARRIVE and BOARD/ALIGHT; low setting is meant for the latter
             {
                 return;
@@ -64,9 +64,9 @@ namespace Com.Evletro.Common.Navigation.Observer
         private bool CheckTripEvents(TripEvent te, UpdateOnCurrentTripEventArgs.TripEventSuggestionType suggestionType = UpdateOnCurrentTripEventArgs.TripEventSuggestionType.Now)
         {
             long now        = DateTimeHelper.Now(); 
-            // Now suggests an event up to 60 s before its time; Soon waits until the time has
-            // passed.
-            long timeBuffer = (suggestionType == UpdateOnCurrentTripEventArgs.TripEventSuggestionType.Now ? 1000 * 60 : 0);
+            // Suggests an event up to 60 s before its time; Now for boarding and leaving waits
+            // until the time has passed, as Soon covers the minute before it.
+            long timeBuffer = (suggestionType == UpdateOnCurrentTripEventArgs.TripEventSuggestionType.Soon || (te.CurrentAction != TripEvent.Action.ENTER_VEHICLE && te.CurrentAction != TripEvent.Action.EXIT_VEHICLE) ? 1000 * 60 : 0);
 
             if (te.Time < now + timeBuffer) // Main event of the segment is in the past or coming up, suggest update to next segment
             {

@@ -1,3 +1,9 @@
+using System.Collections.Generic;
+using Com.Evletro.Common.Efa.Http.Trip;
+using Com.Evletro.Common.Profile;
+using Com.Evletro.Common.Util;
+using Com.Evletro.Common.Views.Settings;
+using Tests.Servers;
 using Xunit;
 using static Tests.Start.StartTests;
 
@@ -7,7 +13,8 @@ namespace Tests.Jobs
     /// Settings on the started app: a language chosen in the settings is the one the info page
     /// takes the remote config's imprint in; a means of transport switched off is left out.
     /// </summary>
-    public class SettingsTests
+    [Collection("Planner server")]
+    public class SettingsTests : IClassFixture<PlannerServer>
     {
         [Fact]
         public void ChosenLanguageGivesTheInfoPageItsImprint()
@@ -60,6 +67,36 @@ namespace Tests.Jobs
             Assert.DoesNotContain("[crash]", screen);
             Assert.Contains("| 1 |", Between(screen, "> tap RETRYWITHALLMOTS", "> tap 7"));
             Assert.Contains("Error_NoTrips_MOTsRestrictedDescription", screen.Substring(screen.LastIndexOf("[TripResultPage]")));
+        }
+
+        class NamingCustomizer : RequestCustomizer
+        {
+            public override string GetChangedSettingAsString(string key, string value) => key + " = " + value;
+        }
+
+        /// <summary>
+        /// A listed app setting's picker counts as changed only away from its default, and is
+        /// then named in the brand's customizer's words.
+        /// </summary>
+        [Fact]
+        public void ChangedAppPickerIsNamedByTheCustomizer()
+        {
+            var picker = new SettingsPicker("testPicker", Keys.App, new Dictionary<string, string> { ["A"] = "a", ["B"] = "b" }, "a");
+            var listed = new List<string> { "testPicker" };
+            RequestCustomizer customizer = AppConfig.Instance.Request_Customizer;
+            AppConfig.Instance.Request_Customizer = new NamingCustomizer();
+            try
+            {
+                ProfileManager.Instance.AddAppSetting("testPicker", "a");
+                Assert.Null(picker.GetChangedSettingAsString(false, listed));
+                ProfileManager.Instance.AddAppSetting("testPicker", "b");
+                Assert.Equal("testPicker = b", picker.GetChangedSettingAsString(false, listed));
+            }
+            finally
+            {
+                AppConfig.Instance.Request_Customizer = customizer;
+                ProfileManager.Instance.RemoveAppSetting("testPicker");
+            }
         }
 
         static string Between(string screen, string from, string to)

@@ -578,8 +578,8 @@ namespace Com.Evletro.Common.Views.Settings
         /// <returns>Returns the summery of the changes as a string</returns>
         public string GetChangedSettingAsString(bool ignoreEfaSetting, List<string> appSettingsWhiteList)
         {
-            // App settings count only when they are whitelisted and stored; a stored value equal
-            // to the default still goes to the customizer.
+            // App settings count only when they are whitelisted and stored; a value other than
+            // the default gets the customizer's text, or else its raw value.
             if (_type.Equals(Keys.App) && appSettingsWhiteList != null && appSettingsWhiteList.Contains(Key) && ProfileManager.Instance.HasAppSetting(Key))
             {
                 // The cast assumes the app setting holds a string.
@@ -587,9 +587,9 @@ namespace Com.Evletro.Common.Views.Settings
                 // The default comparison ignores case, so "TRUE" equals a default of "true".
                 if (!tmpValue.Equals(_defaultValue, StringComparison.OrdinalIgnoreCase))
                 {
-                    return I18n.I18n.Get("Settings_" + Key) + ": " + tmpValue;
+                    return AppConfig.Instance.Request_Customizer.GetChangedSettingAsString(Key, tmpValue) ?? I18n.I18n.Get("Settings_" + Key) + ": " + tmpValue;
                 }
-                return AppConfig.Instance.Request_Customizer.GetChangedSettingAsString(Key, tmpValue);
+                return null;
             }
             if (!ignoreEfaSetting && _type.Equals(Keys.Efa) && ProfileManager.Instance.HasEfaSetting(Key))
             {

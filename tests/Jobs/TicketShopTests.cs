@@ -5,8 +5,11 @@ using System.Threading.Tasks;
 using Com.Evletro.Common.Efa.EvletroTicketing;
 using Com.Evletro.Common.Efa.EvletroTicketing.Args;
 using Com.Evletro.Common.Efa.EvletroTicketing.Data;
+using Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions;
+using Com.Evletro.Common.Efa.Views;
 using Com.Evletro.Common.Util;
 using Tests.Servers;
+using Xamarin.Forms;
 using Xunit;
 using static Tests.Start.StartTests;
 
@@ -88,6 +91,29 @@ namespace Tests.Jobs
             var orders = new TaskCompletionSource<List<EvletroTicketingPurchasedTicket>>();
             manager.LoadOrderList(0, (request, args) => orders.TrySetResult(args.Orders), () => orders.TrySetException(new Exception("orders failed")));
             return Wait(orders);
+        }
+
+        /// <summary>
+        /// A choice preset on a product page that lets it change keeps the tap that opens the
+        /// picker.
+        /// </summary>
+        [Fact]
+        public void PresetChoiceThatMayChangeStillOpensThePicker()
+        {
+            Application.Current = new Application { Resources = { ["LabelSmallStyle"] = new Style(typeof(Label)) } };
+            try
+            {
+                var option = new EvletroTicketingCustomOption("class", "SingleSelect", new List<string> { "1. Klasse;1", "2. Klasse;2" }, false, false);
+                var view = new EvletroTicketingSingleSelectCustomOptionView(option);
+
+                view.SetPredefinedValue("2", null, true);
+
+                Assert.NotEmpty(Assert.IsType<ClickableLabel>(view.Children[0]).GestureRecognizers);
+            }
+            finally
+            {
+                Application.Current = null;
+            }
         }
 
         /// <summary>

@@ -103,8 +103,8 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
         }
 
         /// <summary>
-        /// Compared against values, not labels. A match fixes the choice and removes tapping; no
-        /// match leaves the view unchanged.
+        /// Compared against values, not labels. A match sets the choice and, unless the value may
+        /// change, removes tapping; no match leaves the view unchanged.
         /// </summary>
         public override void SetPredefinedValue(string value, Dictionary<string, string> additionalData, bool valueChangeAllowed = false)
         {
@@ -115,7 +115,10 @@ namespace Com.Evletro.Common.Efa.EvletroTicketing.Views.CustomOptions
                 {
                     _picker.SelectedIndex = i;
                     _clickableLabel.IsEnabled = valueChangeAllowed;
-                    _clickableLabel.GestureRecognizers.Clear();
+                    if (!valueChangeAllowed)
+                    {
+                        _clickableLabel.GestureRecognizers.Clear();
+                    }
                     return;
                 }
             }

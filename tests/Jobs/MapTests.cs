@@ -1,3 +1,5 @@
+using System.Linq;
+using Com.Evletro.Common.Maps.GIS;
 using Xunit;
 using static Tests.Start.StartTests;
 
@@ -33,6 +35,16 @@ namespace Tests.Jobs
             Assert.Contains("MapOptions_Title", screen.Substring(screen.LastIndexOf("> tap MapButtonView.Button.map_more")));
             // The stop's departures: the day's first buses.
             Assert.Matches("row: \\d\\d:\\d\\d \\| 62 .*Messe", screen.Substring(screen.LastIndexOf("Altmarkt, Elbstadt")));
+        }
+
+        /// <summary>A map style's scale for text borders is read from its own key.</summary>
+        [Fact]
+        public void StyleKeepsItsTextBorderScale()
+        {
+            var styles = new EvletroGisStyleRequestGenerator("http://127.0.0.1/").ParseJson(
+                "{\"areaStyles\": {\"1\": {\"maxScaleTextBorder\": 5000, \"minScaleBorder\": 100}}, \"lineStyles\": {}, \"pointStyles\": {}}");
+
+            Assert.Equal(5000f, styles.AreaStyles.Single().Scale.MaxTextBorder);
         }
 
         /// <summary>

@@ -182,7 +182,7 @@ namespace Com.Evletro.Common.Maps.GIS
                 Max = JObjectHelper.ParseFloat(token, "maxScale", 0f),
                 MaxBorder = JObjectHelper.ParseFloat(token, "maxScaleBorder", 0f),
                 MaxText = JObjectHelper.ParseFloat(token, "maxScaleText", 0f),
-                MaxTextBorder = JObjectHelper.ParseFloat(token, "minScaleBorder", 0f),
+                MaxTextBorder = JObjectHelper.ParseFloat(token, "maxScaleTextBorder", 0f),
                 Min = JObjectHelper.ParseFloat(token, "minScale", 0f),
                 MinText = JObjectHelper.ParseFloat(token, "minScaleText", 0f),
                 MinSignature = JObjectHelper.ParseFloat(token, "minScaleSignature", 0f),

@@ -1,4 +1,5 @@
 using System.Linq;
+using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Maps.GIS;
 using Xunit;
 using static Tests.Start.StartTests;
@@ -45,6 +46,17 @@ namespace Tests.Jobs
                 "{\"areaStyles\": {\"1\": {\"maxScaleTextBorder\": 5000, \"minScaleBorder\": 100}}, \"lineStyles\": {}, \"pointStyles\": {}}");
 
             Assert.Equal(5000f, styles.AreaStyles.Single().Scale.MaxTextBorder);
+        }
+
+        /// <summary>A map layer given without bounds, which covers every point, has no pixel size.</summary>
+        [Fact]
+        public void SublayerWithoutBoundsHasNoPixelSize()
+        {
+            var settings = EvletroMapSettings.FromJson("{caption: 'Karte', crs: {code: 'MRCV', transform: [1, 0, 0, 1], baseCrs: {code: 'WGS84', transform: [1, 0, 0, 1]},"
+                + " scales: [2, 1]}, layers: [{id: 'base', subLayer: [{url: ['t'], tileSize: [256, 256], tilingOrigin: [[0, 0]], minZoom: 0, maxZoom: 1}]}]}");
+            var layer = settings.Layers[0];
+
+            Assert.True(settings.PixelSizeForSublayer(layer, layer.Sublayers[0]).IsEmpty());
         }
 
         /// <summary>

@@ -98,10 +98,14 @@ namespace Com.Evletro.Common.Maps.Basic
 
         /// <summary>
         /// The sublayer's position in the layer selects both the bounds entry and the scale, so
-        /// sublayer i is sized at zoom level i.
+        /// sublayer i is sized at zoom level i. A sublayer without bounds has no size: Size.Empty.
         /// </summary>
         public Size PixelSizeForSublayer(Layer layer, Sublayer sublayer)
         {
+            if (sublayer.Bounds == null || sublayer.Bounds.Count == 0)
+            {
+                return Size.Empty;
+            }
             var zl = layer.Sublayers.IndexOf(sublayer);
             // Falls back to the first bounds entry when there are fewer bounds than the index.
             var bounds = sublayer.Bounds.Count > zl ? sublayer.Bounds[zl] : sublayer.Bounds[0];

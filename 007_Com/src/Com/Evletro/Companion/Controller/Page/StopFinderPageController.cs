@@ -545,10 +545,8 @@ namespace Com.Evletro.Companion.Controller.Page
 
         private void UpdateHistoryViewModelListPosition(FavouriteOdvViewModel viewModel)
         {
-            // The filters here are fewer than in UpdateHistory. EOS ticketing, CiBo and
-            // notification usage types are not filtered, and recent places that are also
-            // favourites are not skipped, so the computed index can differ from what UpdateHistory
-            // would build.
+            // The usage type filters here are those of UpdateHistory, so the computed index is
+            // the one of the list UpdateHistory built.
             List<FavouriteOdv> newFavs = new List<FavouriteOdv>();
             foreach (FavouriteOdv favOdv in ProfileManager.Instance.GetFavouriteOdvs())
             {
@@ -556,7 +554,15 @@ namespace Com.Evletro.Companion.Controller.Page
                 {
                     continue;
                 }
-                if (USAGETYPE_POINT_WIDGET.Equals(UsageType) && !favOdv.Type.Equals("stop"))
+                if ((USAGETYPE_POINT_EOSTICKETING.Equals(UsageType) || USAGETYPE_POINT_WIDGET.Equals(UsageType)) && !favOdv.Type.Equals("stop"))
+                {
+                    continue;
+                }
+                if ((USAGETYPE_CIBO_CHECKIN_POINT.Equals(UsageType) || USAGETYPE_CIBO_CHECKOUT_POINT.Equals(UsageType)) && !favOdv.Type.Equals("stop"))
+                {
+                    continue;
+                }
+                if ((UsageType.Equals(USAGETYPE_NOTIFICATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_DESTINATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_ORIGIN)) && !favOdv.Type.Equals("stop"))
                 {
                     continue;
                 }
@@ -568,7 +574,19 @@ namespace Com.Evletro.Companion.Controller.Page
             List<FavouriteOdv> newLast = new List<FavouriteOdv>();
             foreach (FavouriteOdv histOdv in ProfileManager.Instance.GetLastOdvs())
             {
+                if ((USAGETYPE_POINT_EOSTICKETING.Equals(UsageType) || USAGETYPE_POINT_WIDGET.Equals(UsageType)) && !histOdv.Type.Equals("stop"))
+                {
+                    continue;
+                }
                 if ((USAGETYPE_ORIGIN_MENTZTICKETING.Equals(UsageType) || USAGETYPE_DESTINATION_MENTZTICKETING.Equals(UsageType)) && !histOdv.HasTag("TAG_MENTZTICKETING_APPROVED"))
+                {
+                    continue;
+                }
+                if ((USAGETYPE_CIBO_CHECKIN_POINT.Equals(UsageType) || USAGETYPE_CIBO_CHECKOUT_POINT.Equals(UsageType)) && !histOdv.Type.Equals("stop"))
+                {
+                    continue;
+                }
+                if ((UsageType.Equals(USAGETYPE_NOTIFICATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_DESTINATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_ORIGIN)) && !histOdv.Type.Equals("stop"))
                 {
                     continue;
                 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 using static Tests.Start.StartTests;
 
@@ -31,6 +32,20 @@ namespace Tests.Companion
             Assert.Contains("Südpark, Elbstadt", results);
             Assert.Contains("| 1 | RB 30 |", results);
             Assert.DoesNotContain("[crash]", screen);
+        }
+
+        /// <summary>
+        /// The current position asked for in the stop finder while the device has no fix: after
+        /// the request's 30 s the wait ends with the position error.
+        /// </summary>
+        [Fact]
+        public void CurrentPositionWithoutAFixEndsWithAnError()
+        {
+            string screen = RunHost(new[] { "tap 2", "", "tap 2" }.Concat(Enumerable.Repeat("", 80)).Append("quit").ToArray());
+
+            string last = screen.Substring(screen.LastIndexOf("\n== "));
+            Assert.Contains("Error_CurrentPosition\n", last);
+            Assert.DoesNotContain("PleaseWait_CurrentPosition", last);
         }
 
         [Fact]

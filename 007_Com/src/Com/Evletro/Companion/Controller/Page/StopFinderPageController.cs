@@ -109,8 +109,9 @@ namespace Com.Evletro.Companion.Controller.Page
 
         private void LocationManager_OnPositionError(object sender, LocationManagerArgs args)
         {
-            // Consumes exactly one error after GetLocationOnce. A later error is shown normally.
-            if (_ignoreNextError)
+            // Consumes exactly one error after GetLocationOnce. A later error is shown normally,
+            // and so is the timeout, which only the manager reports, once.
+            if (_ignoreNextError && args.LocationErrorType != LocationErrorType.Timeout)
             {
                 _ignoreNextError = false;
                 return;

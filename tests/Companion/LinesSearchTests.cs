@@ -1,10 +1,12 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Com.Evletro.Common.Commands;
+using Com.Evletro.Common.Efa.Basic;
 using Com.Evletro.Common.Page;
 using Com.Evletro.Companion.Controller.Page;
 using Com.Evletro.Companion.ViewModels.Lines;
 using Tests.Servers;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Tests.Companion
@@ -40,6 +42,24 @@ namespace Tests.Companion
             Assert.All(rows, row => Assert.Equal("62", row.LineNumber));
             Assert.All(rows, row => Assert.Equal(FavouriteLineViewModel.TEMPLATESEARCH, row.TemplateMode));
             Assert.Equal(2, rows.Select(row => row.LineDescription).Distinct().Count());
+        }
+
+        [Fact]
+        public void LineStopAnswerEndsTheWaitView()
+        {
+            var controller = new LinesPageController(new Listener());
+            var hidden = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            MessagingCenter.Subscribe<object>(this, "HideProgressView", sender => { if (sender == controller) hidden.TrySetResult(true); });
+            try
+            {
+                controller.CreateLineStopRequest(new Line { EfaLineID = "ebz:11001:_:H:j25" });
+
+                Assert.True(hidden.Task.Wait(30000), "the wait view stays");
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<object>(this, "HideProgressView");
+            }
         }
     }
 }

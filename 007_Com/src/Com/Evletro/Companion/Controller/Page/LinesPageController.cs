@@ -239,6 +239,11 @@ namespace Com.Evletro.Companion.Controller.Page
 
                 this.HidePleaseWait();
             }
+            else if (request is LineStopRequest)
+            {
+                // The wait view CreateLineStopRequest showed ends with its answer.
+                this.HidePleaseWait();
+            }
         }
 
 

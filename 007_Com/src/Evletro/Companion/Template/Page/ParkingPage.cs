@@ -401,15 +401,15 @@ namespace Evletro.Companion.Template.Page
 
         private void OnParkingObjectsUpdateFailed(object sender, HttpRequest e)
         {
-            // Unlike the success handler, this ends refreshing and sends HideProgressView on the
-            // calling thread. Only the alert is posted to the main thread.
-            if (_listView != null && _listView.IsRefreshing)
-            {
-                _listView.EndRefresh();
-            }
-            MessagingCenter.Send<object>(new DefaultPageController(), "HideProgressView");
+            // The failure may arrive off the UI thread, so refreshing, the progress view and the
+            // alert are handled on the main thread, as in the success handler.
             Device.BeginInvokeOnMainThread(async () =>
             {
+                if (_listView != null && _listView.IsRefreshing)
+                {
+                    _listView.EndRefresh();
+                }
+                MessagingCenter.Send<object>(new DefaultPageController(), "HideProgressView");
                 // A NewInstance of the network service is created on each failure. The alert text
                 // is chosen by whether the device has internet at all or the server failed.
                 if (!DependencyService.Get<INetworkInformation>(DependencyFetchTarget.NewInstance).HasInternetAccess())

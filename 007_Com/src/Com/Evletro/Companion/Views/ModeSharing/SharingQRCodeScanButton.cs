@@ -92,10 +92,11 @@ namespace Com.Evletro.Companion.Views.ModeSharing
                             Title = I18n.Get("Title_QRCodePage"),
                         };
 
-                        // The result handler is attached on Appearing rather than at construction,
-                        // so it is added again each time the page reappears.
+                        // The result handler is attached on Appearing rather than at construction;
+                        // removing it first keeps one handler however often the page reappears.
                         _scanPage.Appearing += (Object sender, EventArgs eventArgs) =>
                         {
+                            _scanPage.OnScanResult -= ScanPage_OnScanResult;
                             _scanPage.OnScanResult += ScanPage_OnScanResult;
                         };
 

@@ -1,4 +1,12 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
+using Com.Evletro.Common.Droid.Util;
+using Com.Evletro.Common.Efa.Basic;
+using Com.Evletro.Common.Util.Helpers;
+using Com.Evletro.Companion.Efa.Views.Disruption;
+using Com.Evletro.Companion.ViewModels.Disruption;
+using Xamarin.Forms;
 using Xunit;
 using static Tests.Start.StartTests;
 
@@ -56,6 +64,19 @@ namespace Tests.Companion
             string page = screen.Substring(screen.LastIndexOf("[DisruptionPage]"));
             Assert.Contains("| RB 30", page);
             Assert.Contains("| 62", page);
+        }
+
+        [Fact]
+        public void ProviderFilterKeepsTheChosenProvidersNoteOfALine()
+        {
+            Forms.Init(global::Android.App.Application.Context, null);
+            DependencyService.Register<IImageHelperUtils, AndroidImageHelperUtils>();
+            var notes = new List<Note> { new Note { Provider = "EVB" }, new Note { Provider = "DB" } };
+            var lines = new ObservableCollection<DisruptionLineViewModel> { new DisruptionLineViewModel(new Line(), notes, null, null) };
+
+            new DisruptionProviderFilter(null) { SelectedElement = "EVB" }.Filter(lines);
+
+            Assert.Equal("EVB", Assert.Single(Assert.Single(lines).Notes).Provider);
         }
     }
 }

@@ -35,15 +35,16 @@ namespace Com.Evletro.Companion.Efa.Views.Disruption
                 {
                     if (!filteredDisruptionLines[i].IsFavourite)
                     {
-                        // A non-favourite line is dropped as soon as any one of its notes has a
-                        // different provider. Lines with no notes are never removed here.
-                        if (filteredDisruptionLines[i].Notes[j].Provider != SelectedElement)
+                        // A non-favourite line is dropped when none of its notes has the selected
+                        // provider; otherwise only its notes of other providers are removed. Lines
+                        // with no notes are never removed here.
+                        var filtered = filteredDisruptionLines[i].Notes.FindAll(x => x.Provider == SelectedElement);
+                        if (filtered == null || filtered.Count == 0)
                         {
                             filteredDisruptionLines.RemoveAt(i);
                             break;
                         }
-                        var filtered = filteredDisruptionLines[i].Notes.FindAll(x => x.Provider == SelectedElement);
-                        if (filtered == null || filtered.Count == 0)
+                        if (filteredDisruptionLines[i].Notes[j].Provider != SelectedElement)
                         {
                             filteredDisruptionLines[i].Notes.RemoveAt(j);
                         }

@@ -1,6 +1,7 @@
 using System.Linq;
 using Com.Evletro.Common.Maps.Basic;
 using Com.Evletro.Common.Maps.GIS;
+using Com.Evletro.Companion.Maps.Filter;
 using Xunit;
 using static Tests.Start.StartTests;
 
@@ -77,6 +78,12 @@ namespace Tests.Jobs
             string off = screen.Substring(screen.LastIndexOf("> tap switch: on"));
             Assert.Contains("Settings_veloc", off);
             Assert.DoesNotContain("(vehicle)", off.Substring(off.LastIndexOf("[MapDetailPage]")));
+        }
+
+        [Fact]
+        public void ACopiedPoiFilterKeepsItsDrawClass()
+        {
+            Assert.Equal(12, Assert.IsType<PoiMapFilter>(new PoiMapFilter(12).Copy()).DrawClass);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Com.Evletro.Common.Maps.Filter;
 using Com.Evletro.Common.Profile;
 using Com.Evletro.Common.Util;
 
@@ -46,6 +47,16 @@ namespace Com.Evletro.Companion.Maps.Filter
             // same.
             Key = "poi_" + drawClass.ToString();
             
+        }
+
+        private PoiMapFilter(PoiMapFilter poiMapFilter) : base(poiMapFilter)
+        {
+            DrawClass = poiMapFilter.DrawClass;
+        }
+
+        public override IMapFilter Copy()
+        {
+            return new PoiMapFilter(this);
         }
     }
 }

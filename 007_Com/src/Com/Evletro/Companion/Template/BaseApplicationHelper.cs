@@ -425,7 +425,7 @@ namespace Com.Evletro.Companion.Template
         /// Waits out the rest of the minimum splash time from begin, given in ms; for example, a
         /// 2000 minimum with 1200 elapsed waits 800, while 500 or less is skipped.
         /// </summary>
-        public async void DelaySplashScreen(long begin)
+        public async Task DelaySplashScreen(long begin)
         {
             long diff = AppConfig.Instance.SplashScreenMinShowTime - ((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - begin);
             if (diff > 500)

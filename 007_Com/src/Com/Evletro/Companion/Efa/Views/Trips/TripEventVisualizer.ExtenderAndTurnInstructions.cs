@@ -173,9 +173,9 @@ namespace Com.Evletro.Companion.Efa.Views.Trips
         {
             if (_tripEvent.CurrentAction.Equals(TripEvent.Action.WALK))
             {
-                return I18n.I18n.Get("Accessibility_DoubleTapToCollapseHints");
+                return I18n.I18n.Get("Accessibility_DoubleTapToExpandHints");
             }
-            return I18n.I18n.Get("Accessibility_DoubleTapToCollapseStops");
+            return I18n.I18n.Get("Accessibility_DoubleTapToExpandStops");
         }
 
         /// <summary>

@@ -413,21 +413,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 //collect favourite odvs
                 foreach (FavouriteOdv favOdv in ProfileManager.Instance.GetFavouriteOdvs())
                 {
-                    // These usage type filters must match the ones for recent places below.
-                    // Otherwise favourites and history would show different sets of places.
-                    if ((USAGETYPE_POINT_EOSTICKETING.Equals(UsageType) || USAGETYPE_POINT_WIDGET.Equals(UsageType)) && !favOdv.Type.Equals("stop"))
-                    {
-                        continue;
-                    }
-                    if ((USAGETYPE_ORIGIN_MENTZTICKETING.Equals(UsageType) || USAGETYPE_DESTINATION_MENTZTICKETING.Equals(UsageType)) && !favOdv.HasTag("TAG_MENTZTICKETING_APPROVED"))
-                    {
-                        continue;
-                    }
-                    if ((USAGETYPE_CIBO_CHECKIN_POINT.Equals(UsageType) || USAGETYPE_CIBO_CHECKOUT_POINT.Equals(UsageType)) && !favOdv.Type.Equals("stop"))
-                    {
-                        continue;
-                    }
-                    if ((UsageType.Equals(USAGETYPE_NOTIFICATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_DESTINATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_ORIGIN)) && !favOdv.Type.Equals("stop"))
+                    if (!IsShownForUsageType(favOdv))
                     {
                         continue;
                     }
@@ -449,19 +435,7 @@ namespace Com.Evletro.Companion.Controller.Page
                 //collect history odvs
                 foreach (FavouriteOdv histOdv in ProfileManager.Instance.GetLastOdvs())
                 {
-                    if ((USAGETYPE_POINT_EOSTICKETING.Equals(UsageType) || USAGETYPE_POINT_WIDGET.Equals(UsageType)) && !histOdv.Type.Equals("stop"))
-                    {
-                        continue;
-                    }
-                    if ((USAGETYPE_ORIGIN_MENTZTICKETING.Equals(UsageType) || USAGETYPE_DESTINATION_MENTZTICKETING.Equals(UsageType)) && !histOdv.HasTag("TAG_MENTZTICKETING_APPROVED"))
-                    {
-                        continue;
-                    }
-                    if ((USAGETYPE_CIBO_CHECKIN_POINT.Equals(UsageType) || USAGETYPE_CIBO_CHECKOUT_POINT.Equals(UsageType)) && !histOdv.Type.Equals("stop"))
-                    {
-                        continue;
-                    }
-                    if ((UsageType.Equals(USAGETYPE_NOTIFICATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_DESTINATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_ORIGIN)) && !histOdv.Type.Equals("stop"))
+                    if (!IsShownForUsageType(histOdv))
                     {
                         continue;
                     }
@@ -482,6 +456,29 @@ namespace Com.Evletro.Companion.Controller.Page
                     }
                 }
             });
+        }
+
+        // The usage type's filter, the same for favourites and recent places: ticketing, widget,
+        // CiBo and notification points keep only stops, Mentz ticketing only approved places.
+        private bool IsShownForUsageType(FavouriteOdv odv)
+        {
+            if ((USAGETYPE_POINT_EOSTICKETING.Equals(UsageType) || USAGETYPE_POINT_WIDGET.Equals(UsageType)) && !odv.Type.Equals("stop"))
+            {
+                return false;
+            }
+            if ((USAGETYPE_ORIGIN_MENTZTICKETING.Equals(UsageType) || USAGETYPE_DESTINATION_MENTZTICKETING.Equals(UsageType)) && !odv.HasTag("TAG_MENTZTICKETING_APPROVED"))
+            {
+                return false;
+            }
+            if ((USAGETYPE_CIBO_CHECKIN_POINT.Equals(UsageType) || USAGETYPE_CIBO_CHECKOUT_POINT.Equals(UsageType)) && !odv.Type.Equals("stop"))
+            {
+                return false;
+            }
+            if ((UsageType.Equals(USAGETYPE_NOTIFICATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_DESTINATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_ORIGIN)) && !odv.Type.Equals("stop"))
+            {
+                return false;
+            }
+            return true;
         }
 
         //Based on app config, adds history odv to OdvHistory if condition fullfilled
@@ -546,24 +543,12 @@ namespace Com.Evletro.Companion.Controller.Page
 
         private void UpdateHistoryViewModelListPosition(FavouriteOdvViewModel viewModel)
         {
-            // The usage type filters here are those of UpdateHistory, so the computed index is
-            // the one of the list UpdateHistory built.
+            // The usage type filter is the one of UpdateHistory, so the computed index is the one
+            // of the list UpdateHistory built.
             List<FavouriteOdv> newFavs = new List<FavouriteOdv>();
             foreach (FavouriteOdv favOdv in ProfileManager.Instance.GetFavouriteOdvs())
             {
-                if ((USAGETYPE_ORIGIN_MENTZTICKETING.Equals(UsageType) || USAGETYPE_DESTINATION_MENTZTICKETING.Equals(UsageType)) && !favOdv.HasTag("TAG_MENTZTICKETING_APPROVED"))
-                {
-                    continue;
-                }
-                if ((USAGETYPE_POINT_EOSTICKETING.Equals(UsageType) || USAGETYPE_POINT_WIDGET.Equals(UsageType)) && !favOdv.Type.Equals("stop"))
-                {
-                    continue;
-                }
-                if ((USAGETYPE_CIBO_CHECKIN_POINT.Equals(UsageType) || USAGETYPE_CIBO_CHECKOUT_POINT.Equals(UsageType)) && !favOdv.Type.Equals("stop"))
-                {
-                    continue;
-                }
-                if ((UsageType.Equals(USAGETYPE_NOTIFICATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_DESTINATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_ORIGIN)) && !favOdv.Type.Equals("stop"))
+                if (!IsShownForUsageType(favOdv))
                 {
                     continue;
                 }
@@ -575,19 +560,7 @@ namespace Com.Evletro.Companion.Controller.Page
             List<FavouriteOdv> newLast = new List<FavouriteOdv>();
             foreach (FavouriteOdv histOdv in ProfileManager.Instance.GetLastOdvs())
             {
-                if ((USAGETYPE_POINT_EOSTICKETING.Equals(UsageType) || USAGETYPE_POINT_WIDGET.Equals(UsageType)) && !histOdv.Type.Equals("stop"))
-                {
-                    continue;
-                }
-                if ((USAGETYPE_ORIGIN_MENTZTICKETING.Equals(UsageType) || USAGETYPE_DESTINATION_MENTZTICKETING.Equals(UsageType)) && !histOdv.HasTag("TAG_MENTZTICKETING_APPROVED"))
-                {
-                    continue;
-                }
-                if ((USAGETYPE_CIBO_CHECKIN_POINT.Equals(UsageType) || USAGETYPE_CIBO_CHECKOUT_POINT.Equals(UsageType)) && !histOdv.Type.Equals("stop"))
-                {
-                    continue;
-                }
-                if ((UsageType.Equals(USAGETYPE_NOTIFICATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_DESTINATION) || UsageType.Equals(USAGETYPE_NOTIFICATION_ORIGIN)) && !histOdv.Type.Equals("stop"))
+                if (!IsShownForUsageType(histOdv))
                 {
                     continue;
                 }

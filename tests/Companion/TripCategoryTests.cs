@@ -106,7 +106,7 @@ namespace Tests.Companion
             Assert.True(listener.Finished.Task.Wait(30000), "the search did not finish");
         }
 
-        /// <summary>A trip from the current position goes into the history without its coordinates.</summary>
+        /// <summary>A trip from the current position goes into the history without its coordinates, and one with no origin before a fix is left out.</summary>
         [Fact]
         public void TripFromTheCurrentPositionIsKeptWithoutItsCoordinates()
         {
@@ -117,6 +117,21 @@ namespace Tests.Companion
 
             Odv kept = profile.GetLastTrips()[0].Origin;
             Assert.Equal((-1d, -1d), (kept.CoordX, kept.CoordY));
+
+            // Before any location fix, a trip without an origin is not saved.
+            int saved = profile.GetLastTrips().Count;
+            Odv fix = GlobalDataManager.Instance.CurrentOdv;
+            GlobalDataManager.Instance.CurrentOdv = null;
+            try
+            {
+                profile.UpdateLastTrip(null, Stop("1000006"));
+                profile.UpdateLastTrip(null, Stop("1000006"), null);
+            }
+            finally
+            {
+                GlobalDataManager.Instance.CurrentOdv = fix;
+            }
+            Assert.Equal(saved, profile.GetLastTrips().Count);
         }
     }
 }

@@ -579,9 +579,9 @@ namespace Com.Evletro.Common.Profile
         }
 
         /// <summary>
-        /// A null origin falls back to a copy of the current position. CurrentOdv is not
-        /// null-checked here, unlike in the UpdateLastSelected* methods. After insertion the
-        /// history is trimmed to MAX_LAST_TRIPS.
+        /// A null origin falls back to a copy of the current position; without one nothing is
+        /// saved, as in the UpdateLastSelected* methods. After insertion the history is trimmed
+        /// to MAX_LAST_TRIPS.
         /// </summary>
         public void UpdateLastTrip(Odv origin, Odv destination)
         {
@@ -589,7 +589,12 @@ namespace Com.Evletro.Common.Profile
             Odv currentPosTemp = null;
             if (originTemp == null)
             {
-                originTemp = Com.Evletro.Common.Util.GlobalDataManager.Instance.CurrentOdv.Copy();
+                originTemp = Com.Evletro.Common.Util.GlobalDataManager.Instance.CurrentOdv?.Copy();
+            }
+
+            if (originTemp == null)
+            {
+                return;
             }
 
             //save the trip with the current position as a general current location pseudo point without coordinates
@@ -729,7 +734,12 @@ namespace Com.Evletro.Common.Profile
             Odv currentPosTemp = null;
             if (originTemp == null)
             {
-                originTemp = Com.Evletro.Common.Util.GlobalDataManager.Instance.CurrentOdv.Copy();
+                originTemp = Com.Evletro.Common.Util.GlobalDataManager.Instance.CurrentOdv?.Copy();
+            }
+
+            if (originTemp == null)
+            {
+                return;
             }
 
             //save the trip with the current position as a general current location pseudo point without coordinates
